@@ -1,0 +1,45 @@
+using System;
+using System.Runtime.InteropServices;
+
+
+namespace aw.engine.wrapper
+{
+    // Wrapper definition for DriverList objects
+    public unsafe partial class DriverListWrapper : DriverListInterface, IDisposable
+    {
+        private IDriverList* driverlist;
+
+        public DriverListWrapper(IDriverList* driverlist)
+          
+        {
+            this.driverlist = driverlist;
+        }
+
+        //Here are the methods
+        public virtual void Release()
+        {
+            // Release and Dispose do the same work, so call only one of them.
+            if (this != null)
+                this.Dispose();
+            GC.KeepAlive((object)(this));
+        }
+        //Here are the destructors
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        {
+            // Only an explicit Dispose releases; the false path does nothing.
+            if (A_0)
+                this.ik();
+        }
+
+        /// Dispose the DriverList so that it releases the native DriverList object
+
+        public void Dispose()
+        {
+            //Cleaning up code
+            Dispose(true);
+            // The release has already run, so any finalizer for this object is skipped.
+            GC.SuppressFinalize((object)(this));
+            GC.KeepAlive((object)(this));
+        }
+    }
+}

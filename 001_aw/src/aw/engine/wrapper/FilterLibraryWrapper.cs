@@ -1,0 +1,48 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace aw.engine.wrapper
+{
+    // Wrapper definition for FilterLibrary objects
+    public unsafe partial class FilterLibraryWrapper : FilterLibraryInterface, IDisposable
+    {
+        private IFilterLibrary* filterlibrary;
+
+        public FilterLibraryWrapper(IFilterLibrary* filterlibrary)
+        {
+            this.filterlibrary = filterlibrary;
+        }
+
+        //Here are the methods
+        public virtual void Release()
+        {
+            // Release and Dispose do the same work, so call only one of them.
+            if (this != null)
+                this.Dispose();
+            GC.KeepAlive((object)(this));
+        }
+
+        public virtual int SetName(string name)
+        {
+            return -1;
+        }
+        //Here are the destructors
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        {
+            // Only an explicit Dispose releases; the false path does nothing.
+            if (A_0)
+                il();
+        }
+
+        /// Dispose the FilterLibrary so that it releases the native FilterLibrary object
+
+        public void Dispose()
+        {
+            //Cleaning up code
+            Dispose(true);
+            // The release has already run, so any finalizer for this object is skipped.
+            GC.SuppressFinalize((object)(this));
+            GC.KeepAlive((object)(this));
+        }
+    }
+}

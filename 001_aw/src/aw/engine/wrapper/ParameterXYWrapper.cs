@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+
+namespace aw.engine.wrapper
+{
+	public partial class ParameterXYWrapper : ParameterWrapper, ParameterXYInterface
+	{
+        /// <summary>
+        /// Multicast list behind ParameterValueXYChanged. It stays null until the first handler is
+        /// added and becomes null again once the last one is removed.
+        /// </summary>
+        private ParameterValueXYChangedEventHandler? pParameterValueXYChangedEvent;
+
+        private void ReleaseHandle()
+        {
+            gch.Free();
+            // Keeps this instance reachable until after Free returns, so finalization cannot start
+            // while the release is still running.
+            GC.KeepAlive(this);
+        }
+
+        public virtual event ParameterValueXYChangedEventHandler? ParameterValueXYChanged
+        {
+            add
+            {
+                // Delegate.Combine returns the existing list unchanged when value is null, so
+                // adding a null handler does nothing.
+                pParameterValueXYChangedEvent = (ParameterValueXYChangedEventHandler?)Delegate.Combine(pParameterValueXYChangedEvent, value);
+                GC.KeepAlive(this);
+            }
+            remove
+            {
+                pParameterValueXYChangedEvent = (ParameterValueXYChangedEventHandler?)Delegate.Remove(pParameterValueXYChangedEvent, value);
+                GC.KeepAlive(this);
+            }
+        }
+
+        public virtual void raise_ParameterValueXYChanged(int value, int[] indexes)
+        {
+            // When nothing is subscribed, raising the event does nothing.
+            if (pParameterValueXYChangedEvent != null)
+            {
+                pParameterValueXYChangedEvent(value, indexes);
+            }
+
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Copies d ints out of the native buffer so handlers never keep the native pointer. A d of
+        /// zero gives an empty array, and a negative d throws OverflowException.
+        /// </summary>
+        private unsafe void NativeParameterValueXYChanged(int value, int* indexes, int d)
+        {
+            int index;
+            int[] array = new int[d];
+            for (index = 0; index < d; index = index + 1)
+            {
+                array[index] = ((int*)indexes)[index];
+            }
+
+            this.raise_ParameterValueXYChanged(value, array);
+        }
+
+        [global::System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
+        protected override void Dispose([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0)
+        {
+            // True means an explicit Dispose: release first, and base.Dispose still runs if the
+            // release throws. The false path skips ReleaseHandle.
+            if (A_0)
+            {
+                try
+                {
+                    ReleaseHandle();
+                }
+
+                finally
+                {
+                    base.Dispose(true);
+                }
+            }
+
+            else
+            {
+                base.Dispose(false);
+            }
+        }
+	}
+}

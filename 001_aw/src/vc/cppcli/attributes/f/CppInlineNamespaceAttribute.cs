@@ -1,0 +1,15 @@
+using System;
+
+namespace vc.cppcli.attributes.f
+{
+	/// <summary>
+	/// Assembly-level marker. AllowMultiple lets it appear once per name.
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+	internal class CppInlineNamespaceAttribute : Attribute
+	{
+		public CppInlineNamespaceAttribute(string A_0)
+		{
+		}
+	}
+}
