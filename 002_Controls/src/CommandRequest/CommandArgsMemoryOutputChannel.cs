@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Link.LinkProtocol;
 
 namespace CommandRequest
 {

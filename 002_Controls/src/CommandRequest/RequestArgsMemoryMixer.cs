@@ -1,6 +1,6 @@
 namespace CommandRequest
 {
-    using Link.LinkProtocol;
+    using static Link.LinkProtocol;
 
     /// <summary>
     /// Request arguments for a Mixer response
@@ -31,6 +31,6 @@ namespace CommandRequest
         /// <summary>
         /// Array of MixerSend objects
         /// </summary>
-        public MixerSend[] Sends { get; set; }
+        public Link.LinkProtocol.MixerSend[] Sends { get; set; }
     }
 }

@@ -139,7 +139,7 @@ namespace Controls
 			if(dravoNixHelper == null)
 				return -2;
 
-			if (dravoNixHelper.FrameworkState == EA_FRAMEWORK_STATE.eFS_Open)
+			if (dravoNixHelper.FrameworkState == FrameworkStates.BLANK)
 			{
 				// ASIO + WASAPI
 				EngineItem[] engines = new EngineItem[]

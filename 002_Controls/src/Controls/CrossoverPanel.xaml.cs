@@ -408,7 +408,7 @@ namespace Controls
             {
                 switch (CrossoverCopy.TypeMaskCollection[i])
                 {
-                    case CCrossover.TYPE_NORMAL:
+                    case (byte)CCrossover.CrossoverTypes.Flat:
                         CrossoverTypesCollection.Add
                         (
                             new CrossoverTypeItem
@@ -418,7 +418,7 @@ namespace Controls
                             )
                         );
                         break;
-                    case CCrossover.TYPE_HIGH_PASS:
+                    case (byte)CCrossover.CrossoverTypes.HighPass:
                         CrossoverTypesCollection.Add
                         (
                             new CrossoverTypeItem
@@ -428,7 +428,7 @@ namespace Controls
                             )
                         );
                         break;
-                    case CCrossover.TYPE_LOW_PASS:
+                    case (byte)CCrossover.CrossoverTypes.LowPass:
                         CrossoverTypesCollection.Add
                         (
                             new CrossoverTypeItem
@@ -438,7 +438,7 @@ namespace Controls
                             )
                         );
                         break;
-                    case CCrossover.TYPE_BAND_PASS:
+                    case (byte)CCrossover.CrossoverTypes.BandPass:
                         CrossoverTypesCollection.Add
                         (
                             new CrossoverTypeItem
@@ -462,7 +462,7 @@ namespace Controls
             for (int i = 0; i < CrossoverCopy.NameMaskCollection.Length; i++)
             {
                 // NAME_NONE entries are not offered, so index 0 is the first real name.
-                if (CrossoverCopy.NameMaskCollection [i] != CCrossover.NAME_NONE)
+                if (CrossoverCopy.NameMaskCollection [i] != (byte)CCrossover.CrossoverNames.None)
                 {
                     CrossoverNamesCollection.Add
                     (
@@ -518,7 +518,7 @@ namespace Controls
                 return;
             // Deactivated hides every part but keeps its space (Hidden). Inactive parts of an
             // active type are Collapsed instead.
-            if (CrossoverCopy.Type == CCrossover.TYPE_DEACTIVATED)
+            if (CrossoverCopy.Type == (byte)CCrossover.CrossoverTypes.Reserved)
             {
                 PART_CrossoverType.IsEnabled = false;
                 PART_CrossoverName.Visibility = System.Windows.Visibility.Hidden;
@@ -540,14 +540,14 @@ namespace Controls
             }
             PART_CrossoverType.IsEnabled = true;
             // Normal type has no name, so its combo is collapsed.
-            PART_CrossoverName.Visibility = (CrossoverCopy.Type != CCrossover.TYPE_NORMAL) ? Visibility.Visible : Visibility.Collapsed;
+            PART_CrossoverName.Visibility = (CrossoverCopy.Type != (byte)CCrossover.CrossoverTypes.Flat) ? Visibility.Visible : Visibility.Collapsed;
             // High-pass parts show for high-pass and band-pass; low-pass parts show for low-pass
             // and band-pass.
-            bool isHighPassActive = (CrossoverCopy.Type == CCrossover.TYPE_HIGH_PASS) || (CrossoverCopy.Type == CCrossover.TYPE_BAND_PASS);
+            bool isHighPassActive = (CrossoverCopy.Type == (byte)CCrossover.CrossoverTypes.HighPass) || (CrossoverCopy.Type == (byte)CCrossover.CrossoverTypes.BandPass);
             PART_CrossoverHighPassOrder.Visibility = (isHighPassActive) ? Visibility.Visible : Visibility.Collapsed;
             PART_CrossoverHighPassFrequencyKnob.Visibility = (isHighPassActive) ? Visibility.Visible : Visibility.Collapsed;
             PART_CrossoverHighPassFrequencyText.Visibility = (isHighPassActive) ? Visibility.Visible : Visibility.Collapsed;
-            bool isLowPassActive = (CrossoverCopy.Type == CCrossover.TYPE_LOW_PASS) || (CrossoverCopy.Type == CCrossover.TYPE_BAND_PASS);
+            bool isLowPassActive = (CrossoverCopy.Type == (byte)CCrossover.CrossoverTypes.LowPass) || (CrossoverCopy.Type == (byte)CCrossover.CrossoverTypes.BandPass);
             PART_CrossoverLowPassOrder.Visibility = (isLowPassActive) ? Visibility.Visible : Visibility.Collapsed;
             PART_CrossoverLowPassFrequencyKnob.Visibility = (isLowPassActive) ? Visibility.Visible : Visibility.Collapsed;
             PART_CrossoverLowPassFrequencyText.Visibility = (isLowPassActive) ? Visibility.Visible : Visibility.Collapsed;
@@ -591,7 +591,7 @@ namespace Controls
             InitializeCrossoverLowOrdersCollection();
 
             // For deactivated and normal types the list is rebuilt but nothing is selected.
-            if (CrossoverCopy.Type != CCrossover.TYPE_DEACTIVATED && CrossoverCopy.Type != CCrossover.TYPE_NORMAL)
+            if (CrossoverCopy.Type != (byte)CCrossover.CrossoverTypes.Reserved && CrossoverCopy.Type != (byte)CCrossover.CrossoverTypes.Flat)
             {
                 // The selection is cleared first so the check after the loop can tell whether a
                 // match was found.
@@ -622,7 +622,7 @@ namespace Controls
 
             InitializeCrossoverHighOrdersCollection();
 
-            if (CrossoverCopy.Type != CCrossover.TYPE_DEACTIVATED && CrossoverCopy.Type != CCrossover.TYPE_NORMAL)
+            if (CrossoverCopy.Type != (byte)CCrossover.CrossoverTypes.Reserved && CrossoverCopy.Type != (byte)CCrossover.CrossoverTypes.Flat)
             {
                 PART_CrossoverHighPassOrder.SelectedItem = null;
                 for (int i = 0; i < CrossoverHighPassOrdersCollection.Count; i++)
@@ -645,7 +645,7 @@ namespace Controls
         {
             if (CrossoverCopy == null)
                 return;
-            if (CrossoverCopy.Type == CCrossover.TYPE_NORMAL)
+            if (CrossoverCopy.Type == (byte)CCrossover.CrossoverTypes.Flat)
                 isLowPassOrderValid = true;
             else
             {
@@ -662,7 +662,7 @@ namespace Controls
                     }
                 }
             }
-            if (CrossoverCopy.Type == CCrossover.TYPE_NORMAL)
+            if (CrossoverCopy.Type == (byte)CCrossover.CrossoverTypes.Flat)
                 isHighPassOrderValid = true;
             else
             {
@@ -685,7 +685,7 @@ namespace Controls
         {
             // Moving to a filter type with no name picks the first offered name. This needs at
             // least one name that is not NAME_NONE in NameMaskCollection.
-            if (CrossoverCopy.Type != CCrossover.TYPE_NORMAL && CrossoverCopy.Name == CCrossover.NAME_NONE)
+            if (CrossoverCopy.Type != (byte)CCrossover.CrossoverTypes.Flat && CrossoverCopy.Name == (byte)CCrossover.CrossoverNames.None)
             {
                 CrossoverCopy.Name = CrossoverNamesCollection[0].ItemValue;
                 NameChanged();
@@ -727,16 +727,16 @@ namespace Controls
                 {
                     switch (CrossoverTypesCollection[i].ItemValue)
                     {
-                        case CCrossover.TYPE_NORMAL:
+                        case (byte)CCrossover.CrossoverTypes.Flat:
                             CrossoverTypesCollection[i].ToolTipText = CultureManager.GetString(LanguagePack, "100.21");
                             break;
-                        case CCrossover.TYPE_HIGH_PASS:
+                        case (byte)CCrossover.CrossoverTypes.HighPass:
                             CrossoverTypesCollection[i].ToolTipText = CultureManager.GetString(LanguagePack, "100.22");
                             break;
-                        case CCrossover.TYPE_LOW_PASS:
+                        case (byte)CCrossover.CrossoverTypes.LowPass:
                             CrossoverTypesCollection[i].ToolTipText = CultureManager.GetString(LanguagePack, "100.23");
                             break;
-                        case CCrossover.TYPE_BAND_PASS:
+                        case (byte)CCrossover.CrossoverTypes.BandPass:
                             CrossoverTypesCollection[i].ToolTipText = CultureManager.GetString(LanguagePack, "100.24");
                             break;
                         default:
@@ -791,7 +791,7 @@ namespace Controls
 	            {
 	                // This return exits the whole method, so for a deactivated type the frequency
 	                // limits and knob values below are not refreshed either.
-	                if (CrossoverCopy.Type == CCrossover.TYPE_DEACTIVATED)
+	                if (CrossoverCopy.Type == (byte)CCrossover.CrossoverTypes.Reserved)
 	                {
 	                    PART_ExportButton.IsEnabled = false;
 	                    return;
@@ -801,13 +801,13 @@ namespace Controls
 	                {
 	                    if (OutputChannels[i].Key == Crossover.OutputChannelRef)
 	                        outputKeyDeactivatedsList.Add(OutputChannels[i].Key);
-	                    else if (OutputChannels[i].IsEnabled == COutputChannel.OUTPUTCHANNEL_STATE_DEACTIVATED)
+	                    else if (OutputChannels[i].IsEnabled == COutputChannel.OUTPUTCHANNEL_ALWAYS_DISABLED)
 	                        outputKeyDeactivatedsList.Add(OutputChannels[i].Key);
 	                    // BridgeConfiguration is used as the key of the output taken by the
 	                    // bridge. Adding it more than once to the list does no harm, because the
 	                    // list is only queried with Contains.
 	                    if (OutputChannels[i].BridgeConfiguration != 0
-	                        && OutputChannels[i].Bridge == COutputChannel.OUTPUTCHANNEL_BRIDGE_STATE_ACTIVATED)
+	                        && OutputChannels[i].Bridge == COutputChannel.BRIDGE_ON)
 	                    {
 	                        outputKeyDeactivatedsList.Add(OutputChannels[i].BridgeConfiguration);
 	                    }
@@ -1105,7 +1105,7 @@ namespace Controls
 
             EvaluateSlopes();
 
-            if (CrossoverCopy.Type == CCrossover.TYPE_LOW_PASS || CrossoverCopy.Type == CCrossover.TYPE_BAND_PASS)
+            if (CrossoverCopy.Type == (byte)CCrossover.CrossoverTypes.LowPass || CrossoverCopy.Type == (byte)CCrossover.CrossoverTypes.BandPass)
             {
                 if (isLowPassOrderValid == false)
                     return false;
@@ -1117,7 +1117,7 @@ namespace Controls
             }
                 
             
-            if (CrossoverCopy.Type == CCrossover.TYPE_HIGH_PASS || CrossoverCopy.Type == CCrossover.TYPE_BAND_PASS)
+            if (CrossoverCopy.Type == (byte)CCrossover.CrossoverTypes.HighPass || CrossoverCopy.Type == (byte)CCrossover.CrossoverTypes.BandPass)
             {
                 if (isHighPassOrderValid == false)
                     return false;

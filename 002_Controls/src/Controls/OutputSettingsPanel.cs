@@ -998,8 +998,8 @@ namespace Controls
                                     // Copies skip the current memory and any memory marked
                                     // IsNotAvailable or IsVirtual.
                                     if (indexMemory != CurrentMemory - 1
-                                        && Memories[indexMemory].IsEnabled != (byte)CMemory.IsEnabledValues.IsNotAvailable
-                                        && Memories[indexMemory].IsEnabled != (byte)CMemory.IsEnabledValues.IsVirtual)
+                                        && Memories[indexMemory].IsEnabled != CMemory.MEMORY_ALWAYS_DISABLED
+                                        && Memories[indexMemory].IsEnabled != CMemory.MEMORY_DISABLED)
                                     { 
                                         Crossovers[CurrentMemory - 1, OutputChannel.Key - 1].CopyTo(
                                             Crossovers[indexMemory, OutputChannel.Key - 1]);
@@ -1554,7 +1554,7 @@ namespace Controls
             // before ChannelName and its baseline are set.
             try
             {
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.Unknown, CultureManager.GetString(LanguagePack, "10.3.1")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.NotConnected, CultureManager.GetString(LanguagePack, "10.3.1")));
                 OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FLO, CultureManager.GetString(LanguagePack, "10.3.2")));
                 OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FLOOW, CultureManager.GetString(LanguagePack, "10.3.3")));
                 OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FLOOK, CultureManager.GetString(LanguagePack, "10.3.4")));
@@ -1630,7 +1630,7 @@ namespace Controls
                 { 
                     for (int i = OutputChannelNameCollection.Count - 1; i >= 0; i--)
                     {
-                        if (OutputChannelNameCollection[i].Value != (byte)OutputChannelName.Unknown
+                        if (OutputChannelNameCollection[i].Value != (byte)OutputChannelName.NotConnected
                             && OutputChannelNameCollection[i].Value != (byte)OutputChannelName.LOH2TW
                             && OutputChannelNameCollection[i].Value != (byte)OutputChannelName.LOH2TK
                             && OutputChannelNameCollection[i].Value != (byte)OutputChannelName.LOH2TL)
@@ -1651,10 +1651,10 @@ namespace Controls
                 foreach (IOutputChannel item in OutputChannels)
                 {
                     if (item.Key != OutputChannel.Key &&
-                        item.IsEnabled != (byte)CDevice.DeviceIsEnabledValues.IsNotAvailable)
+                        item.IsEnabled != COutputChannel.OUTPUTCHANNEL_ALWAYS_DISABLED)
                     {
                         name = ((COutputChannel)item).GetOutputChannelNameFromPositionType(Groups);
-                        if (OutputChannelNameCollection.Where(o => o.Value == (byte)name).Count() > 0 && (byte)name != (byte)OutputChannelName.Unknown)
+                        if (OutputChannelNameCollection.Where(o => o.Value == (byte)name).Count() > 0 && (byte)name != (byte)OutputChannelName.NotConnected)
                             OutputChannelNameCollection.Remove(OutputChannelNameCollection.First(o => o.Value == (byte)name));
                     }
                 }
@@ -1681,7 +1681,7 @@ namespace Controls
 
             PART_LoudspeakerType.Visibility = Visibility.Visible;
             LoudspeakerTypesCollection.Add(new LoudspeakerTypeItem((byte)OutputLoudspeakerType.Unknown, CultureManager.GetString(LanguagePack, "100.100.0"), drawingsResourceDictionary));
-            LoudspeakerTypesCollection.Add(new LoudspeakerTypeItem((byte)OutputLoudspeakerType.FullRange, CultureManager.GetString(LanguagePack, "100.100.1"), drawingsResourceDictionary));
+            LoudspeakerTypesCollection.Add(new LoudspeakerTypeItem((byte)OutputLoudspeakerType.Fullrange, CultureManager.GetString(LanguagePack, "100.100.1"), drawingsResourceDictionary));
             LoudspeakerTypesCollection.Add(new LoudspeakerTypeItem((byte)OutputLoudspeakerType.Subwoofer, CultureManager.GetString(LanguagePack, "100.100.2"), drawingsResourceDictionary));
             LoudspeakerTypesCollection.Add(new LoudspeakerTypeItem((byte)OutputLoudspeakerType.Woofer, CultureManager.GetString(LanguagePack, "100.100.3"), drawingsResourceDictionary));
             LoudspeakerTypesCollection.Add(new LoudspeakerTypeItem((byte)OutputLoudspeakerType.Midrange, CultureManager.GetString(LanguagePack, "100.100.5"), drawingsResourceDictionary));

@@ -8,7 +8,6 @@ using System.ComponentModel;
 using System.Numerics;
 
 using bitComposer;
-using UsbDevice;
 using DataInterfaces;
 using DataProcessInterfaces;
 using System.Runtime.CompilerServices;
@@ -32,6 +31,21 @@ namespace DataModels
 		/// </summary>
 		public enum CrossoverTypes : byte { Flat = 0x00, HighPass = 0x01, LowPass = 0x02, BandPass = 0x03, Reserved = 0xFF };
 		public enum CrossoverNames : byte { None = 0x00, Butterworth = 0x01, LinkwitzRiley = 0x02, Bessel = 0x03, Chebyshev = 0x04, QuasiLinearPhase = 0x05 };
+
+		/// <summary>
+		/// The device's name for its subwoofer extension, which sets the cut frequencies itself.
+		/// This class has no synthesis for it: Synthesis gives flat sections and false.
+		/// </summary>
+		public const byte NAME_SUBWOOFER_EXTENSION = 0x06;
+
+		/// <summary>
+		/// How an edit of one channel's crossover is passed on to linked channels: none, to the
+		/// stereo twin, to the surround channels, or both.
+		/// </summary>
+		public const byte LINK_NONE = 0x00;
+		public const byte LINK_STEREO = 0x01;
+		public const byte LINK_SURROUND = 0x02;
+		public const byte LINK_STEREO_AND_SURROUND = 0x03;
 
 		#endregion
 

@@ -24,7 +24,7 @@ namespace DataModels
         public XmlElement CreateXmlElement(ref XmlDocument document)
         {
             // Only Key, IsEnabled and ChannelId are written, as decimal attributes.
-            XmlElement xmlelement = document.CreateElement("FeatureVolatileDefault");
+            XmlElement xmlelement = document.CreateElement("FeatureRVA");
 
             xmlelement.SetAttribute("Key", this.Key.ToString());
             xmlelement.SetAttribute("IsEnabled", this.IsEnabled.ToString());
@@ -38,7 +38,7 @@ namespace DataModels
             // stays null.
             if (node != null)
             {
-                if (node.Name == "FeatureVolatileDefault")
+                if (node.Name == "FeatureRVA")
                 {
                     try
                     {

@@ -36,6 +36,12 @@ namespace DataModels
 
         public const uint OUTPUTCHANNEL_PAINT_NOT_DEFINED = 0U;
 
+        /// <summary>
+        /// Values the crossover panel gives CCrossover.InvertPhase for this channel.
+        /// </summary>
+        public const byte INVERT_PHASE_DEACTIVATED = 0;
+        public const byte INVERT_PHASE_ACTIVATED = 1;
+
         private byte tagLength;
         public byte TagLength { get => tagLength; private set => SetField(ref tagLength, value); }     // size of the output channel name in bytes, must be max 14 bytes
 

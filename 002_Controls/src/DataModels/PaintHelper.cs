@@ -62,7 +62,7 @@ namespace DataModels
         /// </summary>
         /// <param name="value">цвет в ARGB (тип UInt32)</param>
         /// <returns>кисть (SolidColorBrush)</returns>
-        public static SolidColorBrush PaintToSolidBrush(UInt32 value)
+        public static SolidColorBrush PaintToSolidBrush(this UInt32 value)
         {
             // On a little-endian host GetBytes puts blue in bytes[0] and alpha in bytes[3]. The
             // indexes used here rely on that order.
@@ -106,7 +106,7 @@ namespace DataModels
             return mybrush;
         }
 
-        public static LinearGradientBrush PaintToLinearGradientBrush(UInt32 value)
+        public static LinearGradientBrush PaintToLinearGradientBrush(this UInt32 value)
         {
             byte[] bytes = BitConverter.GetBytes(value);
             LinearGradientBrush mybrush = new LinearGradientBrush();
@@ -129,7 +129,7 @@ namespace DataModels
         /// </summary>
         /// <param name="paint">Цвет типа UInt32.</param>
         /// <returns>Цвет в Color</returns>
-        public static Color PaintToColor(UInt32 paint)
+        public static Color PaintToColor(this UInt32 paint)
         {
             byte[] bytes = BitConverter.GetBytes(paint);
             return Color.FromArgb(bytes[3], bytes[2], bytes[1], bytes[0]);

@@ -34,16 +34,16 @@ namespace DeviceData
                     // here.
                     switch (Generators[i].Key)
                     {
-                        case (int)ePortStimulusSignal.WhiteNoise:
+                        case (int)CGenerator.GeneratorType.WHITE_NOISE:
                             generators[i] = (CGeneratorWhiteNoise)((CGeneratorWhiteNoise)Generators[i]).Clone();
                             break;
-                        case (int)ePortStimulusSignal.PinkNoise:
+                        case (int)CGenerator.GeneratorType.PINK_NOISE:
                             generators[i] = (CGeneratorPinkNoise)((CGeneratorPinkNoise)Generators[i]).Clone();
                             break;
-                        case (int)ePortStimulusSignal.LogSweep:
+                        case (int)CGenerator.GeneratorType.LOG_SWEEP:
                             generators[i] = (CGeneratorLogSweep)((CGeneratorLogSweep)Generators[i]).Clone();
                             break;
-                        case (int)ePortStimulusSignal.Tones:
+                        case (int)CGenerator.GeneratorType.TONES:
                             generators[i] = (CGeneratorTones)((CGeneratorTones)Generators[i]).Clone();
                             break;
                         default:
@@ -89,16 +89,16 @@ namespace DeviceData
                 {
                     switch (audioDeviceConfiguration.Generators[i].Key)
                     {
-                        case (int)ePortStimulusSignal.WhiteNoise:
+                        case (int)CGenerator.GeneratorType.WHITE_NOISE:
                             Generators[i] = (CGeneratorWhiteNoise)((CGeneratorWhiteNoise)audioDeviceConfiguration.Generators[i]).Clone();
                             break;
-                        case (int)ePortStimulusSignal.PinkNoise:
+                        case (int)CGenerator.GeneratorType.PINK_NOISE:
                             Generators[i] = (CGeneratorPinkNoise)((CGeneratorPinkNoise)audioDeviceConfiguration.Generators[i]).Clone();
                             break;
-                        case (int)ePortStimulusSignal.LogSweep:
+                        case (int)CGenerator.GeneratorType.LOG_SWEEP:
                             Generators[i] = (CGeneratorLogSweep)((CGeneratorLogSweep)audioDeviceConfiguration.Generators[i]).Clone();
                             break;
-                        case (int)ePortStimulusSignal.Tones:
+                        case (int)CGenerator.GeneratorType.TONES:
                             Generators[i] = (CGeneratorTones)((CGeneratorTones)audioDeviceConfiguration.Generators[i]).Clone();
                             break;
                         default:
@@ -133,16 +133,16 @@ namespace DeviceData
                     // Key.
                     switch (generators[i].Key)
                     {
-                        case (int)ePortStimulusSignal.WhiteNoise:
+                        case (int)CGenerator.GeneratorType.WHITE_NOISE:
                             Generators[i] = (CGeneratorWhiteNoise)generators[i];
                             break;
-                        case (int)ePortStimulusSignal.PinkNoise:
+                        case (int)CGenerator.GeneratorType.PINK_NOISE:
                             Generators[i] = (CGeneratorPinkNoise)generators[i];
                             break;
-                        case (int)ePortStimulusSignal.LogSweep:
+                        case (int)CGenerator.GeneratorType.LOG_SWEEP:
                             Generators[i] = (CGeneratorLogSweep)generators[i];
                             break;
-                        case (int)ePortStimulusSignal.Tones:
+                        case (int)CGenerator.GeneratorType.TONES:
                             Generators[i] = (CGeneratorTones)generators[i];
                             break;
                         default:

@@ -830,9 +830,9 @@ namespace DeviceData
                                     InputEqualizers[i][j].Sections[k].SetDefault();
                                 }
 
-                                InputEqualizers[i][j].Bypass = (byte)EqualizerBypass.On;
+                                InputEqualizers[i][j].Bypass = (byte)CEqualizer.EqualizerCtrl.BypassOn;
                                 if (InputEqualizers[i][j].Type != 1 &&
-                                    Equalizers[i, j].TypeMaskCollection.Contains((byte)1))
+                                    InputEqualizers[i][j].TypeMaskCollection.Contains((byte)1))
                                 {
                                     InputEqualizers[i][j].Type = 1;
                                 }
@@ -923,7 +923,7 @@ namespace DeviceData
                             Equalizers[i, j].Sections[k].SetDefault();
                         }
 
-                        Equalizers[i, j].Bypass = (byte)EqualizerBypass.On;
+                        Equalizers[i, j].Bypass = (byte)CEqualizer.EqualizerCtrl.BypassOn;
                         if (Equalizers[i, j].Type != 1 &&
                             Equalizers[i, j].TypeMaskCollection.Contains((byte)1))
                         {
@@ -986,7 +986,7 @@ namespace DeviceData
             // channels.
             for (int i = 0; i < Sources[sourceIndex - 1].InputChannels.Length; i++)
             {
-                SetInputChannel(source.InputChannels[i], sourceIndex, source.InputChannels[i].Key);
+                SetInputChannel((CInputChannel)source.InputChannels[i], sourceIndex, source.InputChannels[i].Key);
             }
         }
 

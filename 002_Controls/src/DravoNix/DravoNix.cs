@@ -139,7 +139,7 @@ namespace DravoNix
         /// single object[] parameter rather than as separate arguments. On success the engine's own
         /// int result is returned, not a forced 0.
         /// </summary>
-        public int SetValues(object[] values)
+        public int SetValues(params object[] values)
         {
             try
             {

@@ -15,7 +15,7 @@ namespace Extensions
         /// Returns Unknown when Info is not a valid stream or has no one-byte record 0x01. The cast
         /// does not check that the byte is a defined InputChannelType.
         /// </summary>
-        public static InputChannelType GetInputChannelType(this DataModels.CInputChannel inputChannel)
+        public static InputChannelType GetInputChannelType(this DataInterfaces.IInputChannel inputChannel)
         {
             if (ChunkData.IsValidStream(inputChannel.Info.ToArray()))
             {
@@ -33,7 +33,7 @@ namespace Extensions
         /// Edits Info in place. True means only that Info was valid; without an existing one-byte
         /// record 0x01, nothing is written.
         /// </summary>
-        public static bool SetInputChannelType(this DataModels.CInputChannel inputChannel, InputChannelType channelType)
+        public static bool SetInputChannelType(this DataInterfaces.IInputChannel inputChannel, InputChannelType channelType)
         {
             if (ChunkData.IsValidStream(inputChannel.Info.ToArray()))
             {

@@ -333,7 +333,7 @@ namespace GraphTools
                         double xCoord = TopMargin + (ActualHeight - TopMargin - BottomMargin) * normXCoord;
 
                         // Ticks whose position is not a number are not drawn.
-                        if (!MathHelper.IsNaN(xCoord))
+                        if (!double.IsNaN(xCoord))
                         {
                             // Tick
                             Line tick = new Line() { Y1 = xCoord, Y2 = xCoord, Fill = Foreground, Stroke = Foreground, StrokeThickness = 1.0 };

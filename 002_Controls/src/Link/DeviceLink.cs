@@ -55,8 +55,8 @@ namespace Link
             // unset build or revision.
             queryBytes.Add(Convert.ToByte(device.FirmwareVersion.Major));
             queryBytes.Add(Convert.ToByte(device.FirmwareVersion.Minor));
-            queryBytes.Add(Convert.ToByte(device.FirmwareVersion.Revision));
             queryBytes.Add(Convert.ToByte(device.FirmwareVersion.Build));
+            queryBytes.Add(Convert.ToByte(device.FirmwareVersion.Revision));
 
             return queryBytes.ToArray();
         }

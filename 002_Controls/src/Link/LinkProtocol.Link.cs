@@ -1,4 +1,3 @@
-using Link.Models.UsbHid;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -188,6 +188,18 @@ namespace Link
             UNKNOWN_ERROR = 0xee,
             NOT_AVAILABLE_FEATURE = 0xff
         }
+
+        /// <summary>
+        /// The results of the Get*/Set* calls as DownloadFromDevice reads them: 0 success, the
+        /// device's NOT_AVAILABLE_FEATURE answer when it has no such part, -4 when the answer is no
+        /// frame of this protocol (wrong opcode, size or checksum).
+        /// </summary>
+        public enum ERR_CODE : int
+        {
+            ERROR_OK = 0,
+            MISMATCH_PROTOCOL = -4,
+            NO_DEVICE = (int)ResponseCode.NOT_AVAILABLE_FEATURE,
+        }
         
         /// <summary>
         /// One mixer cell for SetMixerSends. Each instance becomes three payload bytes: input

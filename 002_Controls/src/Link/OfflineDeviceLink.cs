@@ -1186,8 +1186,8 @@ namespace Link
 							responseData.AddRange(Encoding.UTF8.GetBytes(deviceConfiguration.Device.UniqueDeviceIdentifier));
 							responseData.Add(Convert.ToByte(deviceConfiguration.Device.FirmwareVersion.Major));
 							responseData.Add(Convert.ToByte(deviceConfiguration.Device.FirmwareVersion.Minor));
-							responseData.Add(Convert.ToByte(deviceConfiguration.Device.FirmwareVersion.Revision));
 							responseData.Add(Convert.ToByte(deviceConfiguration.Device.FirmwareVersion.Build));
+							responseData.Add(Convert.ToByte(deviceConfiguration.Device.FirmwareVersion.Revision));
 							responseData.Add(deviceConfiguration.Device.DeviceLinkDelayInMs);
 							responseData.Add((byte)deviceConfiguration.Device.SamplingFrequencyMaskCollection.Length);
 							foreach (byte samplingFrequencyMask in deviceConfiguration.Device.SamplingFrequencyMaskCollection)

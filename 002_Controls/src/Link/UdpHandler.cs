@@ -33,6 +33,8 @@ namespace Link
         public UdpHandler(IPAddress localAddress, int receivePort, bool enableQueue)
         {
             localHost = new UdpClient();
+            // Discovery sends to the subnet's broadcast address, which a socket may only do with this set.
+            localHost.EnableBroadcast = true;
             // Binding throws when the address and port cannot be taken, for example when the port
             // is in use.
             localHost.Client.Bind(new IPEndPoint(localAddress, receivePort));

@@ -33,9 +33,9 @@ using System.Windows.Controls.Primitives;
 using Path = System.IO.Path;
 using Cursors = System.Windows.Input.Cursors;
 using File = System.IO.File;
-using Settings.Audio;
+using NumericUpDown = Controls.NumericUpDown;
 using DataInterfaces;
-using WebClient;
+using static WebClient;
 
 namespace bitComposer
 {
@@ -44,12 +44,6 @@ namespace bitComposer
     /// </summary>
     public partial class MainWindow : Window, IDestroyer
     {
-        private CaptureItem selectedCaptureItem;
-        private FilterLibraryItem rtaFilterLibrary;
-        private FilterItem rtaFilter;
-
-        private PlotBars rtaPlotBars;
-        private PlotLines rtaPlotLines;
 
         private System.Windows.Controls.Expander PART_Expander;
         private System.Windows.Controls.StackPanel PART_AlgorithmParametersWindow;
@@ -89,41 +83,20 @@ namespace bitComposer
 
         #endregion
 
-        private readonly SettingsManager settingsManager = new SettingsManager();
-        private readonly CultureManager cultureManager = new CultureManager();
-        private readonly AudioAndGraphSettingsManager audioAndGraphSettingsManager = new AudioAndGraphSettingsManager();
-        private readonly DravoNixHelper dravoNixHelper;
         private bool isCommandsDisabled;
 
-        // CDevice Link protocol
-        private LinkProtocol linkProtocol;
-        private DeviceConfiguration deviceConfiguration;
-        private AudioDeviceConfiguration audioDeviceConfiguration; //+110.3.R03 TK20
 
-        private System.Windows.Interop.HwndSource WinSource;
-        private const int WM_SIZING = 0x0214;
-        private const int WM_EXITSIZEMOVE = 0x0232;
-        private bool WindowIsResizing = false;
 
         private bool isDataOnChangedLocked = false;
-        private bool isLinkErrorOccurredCloseWoSave = false;
-        private bool isCurrentDeviceConfigModified = true;
-        private bool isModified = false;
 
-        private bool isOnlineDevice = false;
-        private bool isDeviceConnected = false;
         private const int PING_TIMEOUT_DEFAULT_INMS = 1000;
         private const int PING_FAILED_MAX_COUNT = 2;
-        private int pingFailedCount = 0;
-        private System.Threading.Timer pingTimer;
 
         //@110.2.R00
         private const int AUTOSNAPSHOT_TIMEOUT_DEFAULT_INMS = 60000;
-        private System.Threading.Timer autoSnapshotTimer;
 
         private List<KeyValuePair<UpdateOpcode, Version>> updatesList = null;
 
-        private Balloon balloon;
 
         private const uint MF_GRAYED = 0x00000001;
         private const uint MF_ENABLED = 0x00000000;
@@ -178,10 +151,10 @@ namespace bitComposer
         {
             try
             {
-                // InitializeAudioEngine runs only when the engine is UNLOADED, and a return of 0
+                // InitializeAudioEngine runs only when no engine is selected (BLANK), and a return of 0
                 // means it succeeded. An engine in any other state, or a failed init, takes the
                 // else branch.
-                if (dravoNixHelper.FrameworkState == FrameworkStates.UNLOADED && InitializeAudioEngine(audioAndGraphSettingsManager.AudioSettings.Source, audioAndGraphSettingsManager.AcousticGraphSettings.RtaBands, audioAndGraphSettingsManager.AcousticGraphSettings.RtaAverage) == 0)
+                if (dravoNixHelper.FrameworkState == FrameworkStates.BLANK && InitializeAudioEngine(audioAndGraphSettingsManager.AudioSettings.Source, audioAndGraphSettingsManager.AcousticGraphSettings.RtaBands, audioAndGraphSettingsManager.AcousticGraphSettings.RtaAverage) == 0)
                 {
                     // These stay disabled while the RTA runs. They are re-enabled only in the
                     // Unchecked handler's PLAYING branch.

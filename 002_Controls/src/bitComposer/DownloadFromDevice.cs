@@ -949,11 +949,11 @@ namespace bitComposer
                             // device's trigger list, not ctlKey.
                             switch (ctlId)
                             {
-                                case (byte)DataInterfaces.TriggerType.HiIn:
+                                case (byte)CTrigger.TriggerType.TRIGGER_GP_HI_IN:
                                     triggers[i] = new CTriggerGpHiIn(ctlData[i], ctlKey, ctlWBuffer, ctlStatus, ctlOptions, ctlTimers, ctlNTargets, ctlName);
                                     break;
 
-                                case (byte)DataInterfaces.TriggerType.LoIn:
+                                case (byte)CTrigger.TriggerType.TRIGGER_GP_LO_IN:
                                     triggers[i] = new CTriggerGpLoIn(ctlData[i], ctlKey, ctlWBuffer, ctlStatus, ctlOptions, ctlTimers, ctlNTargets, ctlName);
                                     break;
 
@@ -1028,11 +1028,11 @@ namespace bitComposer
                                 // not listed get a plain CFeature.
                                 switch (featureData[0])
                                 {
-                                    case (byte)DataInterfaces.FeatureClass.OnOffDelayer:
+                                    case (byte)CFeature.FeatureType.ON_OFF_DELAY:
                                         features[i] = new CFeatureOnOffDelay(featureData[0], featureData[1], featureData[2]);
                                         break;
 
-                                    case (byte)DataInterfaces.FeatureClass.VolatileDefault:
+                                    case (byte)CFeature.FeatureType.VOLATILE_DEFAULT:
                                         // The VolatileDefault layout runs as follows. Five bytes
                                         // from offset 0, the fifth being the group pair count.
                                         // Then that many (group key, value) pairs, then a zone
@@ -1202,7 +1202,7 @@ namespace bitComposer
                             // Types not listed here leave this slot null.
                             switch (generatorData[0])
                             {
-                                case (byte)DataInterfaces.GeneratorType.WhiteNoise:
+                                case (byte)CGenerator.GeneratorType.WHITE_NOISE:
                                     mixSrcData = generatorData[deviceWorkPos]; deviceWorkPos++;
                                     // There is one 4-byte float per output channel, then one more
                                     // float. With 4 outputs the gains take bytes 2 to 17 and the
@@ -1215,7 +1215,7 @@ namespace bitComposer
                                     generators[i] = new CGeneratorWhiteNoise(generatorId, mixSrcData, gains, EndianBitConverter.ToSingle(generatorData, deviceWorkPos));
                                     break;
 
-                                case (byte)DataInterfaces.GeneratorType.PinkNoise:
+                                case (byte)CGenerator.GeneratorType.PINK_NOISE:
                                     mixSrcData = generatorData[deviceWorkPos]; deviceWorkPos++;
                                     for (int j = 0; j < outputChannels.Length; j++)
                                     {
@@ -1225,7 +1225,7 @@ namespace bitComposer
                                     generators[i] = new CGeneratorPinkNoise(generatorId, mixSrcData, gains, EndianBitConverter.ToSingle(generatorData, deviceWorkPos));
                                     break;
 
-                                case (byte)DataInterfaces.GeneratorType.LogSweep:
+                                case (byte)CGenerator.GeneratorType.LOG_SWEEP:
                                     mixSrcData = generatorData[deviceWorkPos]; deviceWorkPos++;
                                     for (int j = 0; j < outputChannels.Length; j++)
                                     {
@@ -1245,7 +1245,7 @@ namespace bitComposer
                                     generators[i] = new CGeneratorLogSweep(generatorId, mixSrcData, gains, start, end, length, backoff);
                                     break;
 
-                                case (byte)DataInterfaces.GeneratorType.Tones:
+                                case (byte)CGenerator.GeneratorType.TONES:
                                     mixSrcData = generatorData[deviceWorkPos]; deviceWorkPos++;
                                     byte[] tones = new byte[3];
                                     float[] frequencies = new float[3];

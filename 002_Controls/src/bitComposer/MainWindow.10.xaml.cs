@@ -1,5 +1,4 @@
 using Controls.Feature;
-using Controls.FindDevices;
 using Link;
 using System;
 using System.Collections.Concurrent;

@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 
-using bitComposer.Controls;
+using Controls;
 
 using Culture;
 using Interfaces;
@@ -241,9 +241,9 @@ namespace bitComposer
         /// <summary>
         /// RTA A-weighted display range, a 50 dB span from -75 to -25 dB.
         /// </summary>
-        public static double MIN_DB_RTA_A { get; } = -75d;
+        public const double MIN_DB_RTA_A = -75d;
 
-        public static double MAX_DB_RTA_A { get; } = -25d;
+        public const double MAX_DB_RTA_A = -25d;
 
         /// <summary>
         /// The vertical scale spans -160 to +40 dB, which at 5 dB per step is 40 steps.
@@ -289,7 +289,7 @@ namespace bitComposer
         /// <summary>
         /// Delay in milliseconds. As a byte, it can never exceed 255.
         /// </summary>
-        public static byte WAIT_DELAY_COMMAND_INMS { get; } = 5;
+        public const byte WAIT_DELAY_COMMAND_INMS = 5;
         #endregion
 
         #region Event Args and Delegates

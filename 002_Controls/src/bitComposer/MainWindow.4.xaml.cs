@@ -4,7 +4,7 @@ using System.Numerics;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using bitComposer.Controls;
+using Controls;
 using DataInterfaces;
 using DataModels;
 
@@ -43,7 +43,7 @@ namespace bitComposer
                 // For each bridged channel in the current zone, BridgeConfiguration holds the key
                 // of its partner channel. Collecting those keys lets the second loop collapse the
                 // partner's plot, so a bridged pair shows as one curve.
-                if ((deviceConfiguration.OutputChannels[i].BridgeConfiguration != (byte)EChannelBridgeConfiguration.EnumNone) && (deviceConfiguration.OutputChannels[i].Bridge != (byte)EChannelBridge.EnumNone) && (deviceConfiguration.Zones[ZoneControl.CurrentZone - 1].ZoneOutputChannelRefs.Contains(deviceConfiguration.OutputChannels[i].Key)))
+                if ((deviceConfiguration.OutputChannels[i].BridgeConfiguration != COutputChannel.BRIDGE_NOT_AVAILABLE) && (deviceConfiguration.OutputChannels[i].Bridge != COutputChannel.BRIDGE_OFF) && (deviceConfiguration.Zones[ZoneControl.CurrentZone - 1].ZoneOutputChannelRefs.Contains(deviceConfiguration.OutputChannels[i].Key)))
                 {
                     CollectionDrivenChannelKeys.Add(deviceConfiguration.OutputChannels[i].BridgeConfiguration);
                 }
@@ -315,7 +315,7 @@ namespace bitComposer
                 // wpoints are normalized angular frequencies, where 0 to π spans 0 Hz to half the
                 // sampling rate. For example, w = π/2 at a 48000 Hz rate gives 0.5 · 24000 = 12000
                 // Hz.
-                double freqHz = wpoints[i] / Math.PI * deviceConfiguration.Device.SamplingFrequency.GetSamplingFrequencyHz() / 2;
+                double freqHz = wpoints[i] / Math.PI * CDevice.GetSamplingFrequencyHz(deviceConfiguration.Device.SamplingFrequency) / 2;
 
                 // Points are written into existing slots by index rather than appended, so the
                 // plot's collection must already hold one slot per wpoints entry.
@@ -361,7 +361,7 @@ namespace bitComposer
                             // their phase is ignored. All other crossover types are added as
                             // complex values, so phase differences between channels can cancel or
                             // reinforce.
-                            if (deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, n].Type == (byte)ECrossoverType.EnumLR)
+                            if (deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, n].Name == (byte)CCrossover.CrossoverNames.LinkwitzRiley)
                             {
                                 magLow += deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, n].FrequencyResponse![i].Magnitude;
                             }
@@ -387,7 +387,7 @@ namespace bitComposer
                 // log10(1.0), so 0 dB before the EQ term. If no output is selected, both terms are
                 // zero and the log gives negative infinity.
                 double value = 20 * Math.Log10(complex.Magnitude + magLow) + magHigh;
-                double freq = wpoints[i] / Math.PI * deviceConfiguration.Device.SamplingFrequency.GetSamplingFrequencyHz() / 2;
+                double freq = wpoints[i] / Math.PI * CDevice.GetSamplingFrequencyHz(deviceConfiguration.Device.SamplingFrequency) / 2;
 
                 // Points go into slot i + 1, so the sum plot's collection must hold one more slot
                 // than wpoints. Slot 0 is left untouched here.
@@ -436,7 +436,7 @@ namespace bitComposer
                 res *= Math.Sqrt(Math.Pow(complex.Real, 2) + Math.Pow(complex.Imaginary, 2));
 
                 value = 20 * Math.Log10(res);
-                freqHz = wpoints[i] / Math.PI * deviceConfiguration.Device.SamplingFrequency.GetSamplingFrequencyHz() / 2;
+                freqHz = wpoints[i] / Math.PI * CDevice.GetSamplingFrequencyHz(deviceConfiguration.Device.SamplingFrequency) / 2;
                 eqSectionPlot!.DataCollection[i] = new Point(freqHz, value);
             }
         }
@@ -456,8 +456,8 @@ namespace bitComposer
                 return;
             }
 
-            freqMin = wpoints[0] / Math.PI * deviceConfiguration.Device.SamplingFrequency.GetSamplingFrequencyHz() / 2;
-            freqMax = wpoints[wpoints.Length - 1] / Math.PI * deviceConfiguration.Device.SamplingFrequency.GetSamplingFrequencyHz() / 2;
+            freqMin = wpoints[0] / Math.PI * CDevice.GetSamplingFrequencyHz(deviceConfiguration.Device.SamplingFrequency) / 2;
+            freqMax = wpoints[wpoints.Length - 1] / Math.PI * CDevice.GetSamplingFrequencyHz(deviceConfiguration.Device.SamplingFrequency) / 2;
             valueMin = MIN_DB;
             valueMax = MAX_DB;
 
@@ -478,18 +478,18 @@ namespace bitComposer
                     Shape = GraphTools.PinpointMarker.PinpointMarkerShape.Ellipse,
                     Width = 10,
                     Height = 10,
-                    Visibility = (deviceConfiguration.Equalizers[deviceConfiguration.Device.CurrentMemory - 1, IORoutingControl.CurrentOutputChannel - 1].Sections[i].Type == (byte)EFilterType.EnumNone ? System.Windows.Visibility.Hidden : System.Windows.Visibility.Visible)
+                    Visibility = (deviceConfiguration.Equalizers[deviceConfiguration.Device.CurrentMemory - 1, IORoutingControl.CurrentOutputChannel - 1].Sections[i].Type == (byte)BiquadSection.SectionTypes.Flat ? System.Windows.Visibility.Hidden : System.Windows.Visibility.Visible)
                 };
 
-                // First- and second-order low-pass sections are drawn with the all-pass shapes and
+                // First- and second-order all-pass sections are drawn with the all-pass shapes and
                 // a white border. Other types are drawn as ellipses with a background-colored
                 // border.
-                if (deviceConfiguration.Equalizers[deviceConfiguration.Device.CurrentMemory - 1, IORoutingControl.CurrentOutputChannel - 1].Sections[i].Type == (byte)EFilterType.EnumLowPassFirstOrder)
+                if (deviceConfiguration.Equalizers[deviceConfiguration.Device.CurrentMemory - 1, IORoutingControl.CurrentOutputChannel - 1].Sections[i].Type == (byte)BiquadSection.SectionTypes.AllPass1st)
                 {
                     eqSectionsPinpoints[i].Shape = GraphTools.PinpointMarker.PinpointMarkerShape.AllPass1;
                     eqSectionsPinpoints[i].BorderBrush = (Brush)FindResource("Qualenia.White.Foreground");
                 }
-                else if (deviceConfiguration.Equalizers[deviceConfiguration.Device.CurrentMemory - 1, IORoutingControl.CurrentOutputChannel - 1].Sections[i].Type == (byte)EFilterType.EnumLowPass2ndOrder)
+                else if (deviceConfiguration.Equalizers[deviceConfiguration.Device.CurrentMemory - 1, IORoutingControl.CurrentOutputChannel - 1].Sections[i].Type == (byte)BiquadSection.SectionTypes.AllPass2nd)
                 {
                     eqSectionsPinpoints[i].Shape = GraphTools.PinpointMarker.PinpointMarkerShape.AllPass2;
                     eqSectionsPinpoints[i].BorderBrush = (Brush)FindResource("Qualenia.White.Foreground");
@@ -528,8 +528,8 @@ namespace bitComposer
 
             // The view's frequency bounds depend on the sampling frequency. This must run again
             // whenever that frequency changes, or the markers stay placed against the old range.
-            freqMin = wpoints[0] / Math.PI * deviceConfiguration.Device.SamplingFrequency.GetSamplingFrequencyHz() / 2;
-            freqMax = wpoints[wpoints.Length - 1] / Math.PI * deviceConfiguration.Device.SamplingFrequency.GetSamplingFrequencyHz() / 2;
+            freqMin = wpoints[0] / Math.PI * CDevice.GetSamplingFrequencyHz(deviceConfiguration.Device.SamplingFrequency) / 2;
+            freqMax = wpoints[wpoints.Length - 1] / Math.PI * CDevice.GetSamplingFrequencyHz(deviceConfiguration.Device.SamplingFrequency) / 2;
             valueMin = MIN_DB;
             valueMax = MAX_DB;
 
@@ -578,7 +578,7 @@ namespace bitComposer
 
                 // A marker is hidden for an unused section, or when the current channel is not
                 // part of the current zone.
-                if ((section.Type == (byte)EFilterType.EnumNone) || (!deviceConfiguration.Zones[ZoneControl.CurrentZone - 1].ZoneOutputChannelRefs.Contains(deviceConfiguration.OutputChannels[IORoutingControl.CurrentOutputChannel - 1].Key)))
+                if ((section.Type == (byte)BiquadSection.SectionTypes.Flat) || (!deviceConfiguration.Zones[ZoneControl.CurrentZone - 1].ZoneOutputChannelRefs.Contains(deviceConfiguration.OutputChannels[IORoutingControl.CurrentOutputChannel - 1].Key)))
                 {
                     eqSectionsPinpoints![section.Key - 1].Visibility = System.Windows.Visibility.Hidden;
                 }
@@ -596,12 +596,12 @@ namespace bitComposer
                     {
                         if (IORoutingControl.CurrentOutputChannel > 0)
                         {
-                            if (section.Type == (byte)EFilterType.EnumLowPassFirstOrder)
+                            if (section.Type == (byte)BiquadSection.SectionTypes.AllPass1st)
                             {
                                 eqSectionsPinpoints[section.Key - 1].Shape = GraphTools.PinpointMarker.PinpointMarkerShape.AllPass1;
                                 eqSectionsPinpoints[section.Key - 1].BorderBrush = (Brush)FindResource("Qualenia.White.Foreground");
                             }
-                            else if (section.Type == (byte)EFilterType.EnumLowPass2ndOrder)
+                            else if (section.Type == (byte)BiquadSection.SectionTypes.AllPass2nd)
                             {
                                 eqSectionsPinpoints[section.Key - 1].Shape = GraphTools.PinpointMarker.PinpointMarkerShape.AllPass2;
                                 eqSectionsPinpoints[section.Key - 1].BorderBrush = (Brush)FindResource("Qualenia.White.Foreground");
@@ -617,12 +617,12 @@ namespace bitComposer
                     }
                     else
                     {
-                        if (section.Type == (byte)EFilterType.EnumLowPassFirstOrder)
+                        if (section.Type == (byte)BiquadSection.SectionTypes.AllPass1st)
                         {
                             eqSectionsPinpoints[section.Key - 1].Shape = GraphTools.PinpointMarker.PinpointMarkerShape.AllPass1;
                             eqSectionsPinpoints[section.Key - 1].BorderBrush = (Brush)FindResource("Qualenia.White.Foreground");
                         }
-                        else if (section.Type == (byte)EFilterType.EnumLowPass2ndOrder)
+                        else if (section.Type == (byte)BiquadSection.SectionTypes.AllPass2nd)
                         {
                             eqSectionsPinpoints[section.Key - 1].Shape = GraphTools.PinpointMarker.PinpointMarkerShape.AllPass2;
                             eqSectionsPinpoints[section.Key - 1].BorderBrush = (Brush)FindResource("Qualenia.White.Foreground");
@@ -639,12 +639,12 @@ namespace bitComposer
                 else
                 {
 
-                    if (section.Type == (byte)EFilterType.EnumLowPassFirstOrder)
+                    if (section.Type == (byte)BiquadSection.SectionTypes.AllPass1st)
                     {
                         eqSectionsPinpoints[section.Key - 1].Shape = GraphTools.PinpointMarker.PinpointMarkerShape.AllPass1;
                         eqSectionsPinpoints[section.Key - 1].BorderBrush = (Brush)FindResource("Qualenia.White.Foreground");
                     }
-                    else if (section.Type == (byte)EFilterType.EnumLowPass2ndOrder)
+                    else if (section.Type == (byte)BiquadSection.SectionTypes.AllPass2nd)
                     {
                         eqSectionsPinpoints[section.Key - 1].Shape = GraphTools.PinpointMarker.PinpointMarkerShape.AllPass2;
                         eqSectionsPinpoints[section.Key - 1].BorderBrush = (Brush)FindResource("Qualenia.White.Foreground");
@@ -671,7 +671,7 @@ namespace bitComposer
         {
             if (section != null && eqSectionsPinpoints != null)
             {
-                if (section.Type == (byte)EFilterType.EnumNone)
+                if (section.Type == (byte)BiquadSection.SectionTypes.Flat)
                 {
                     eqSectionsPinpoints![section.Key - 1].Visibility = System.Windows.Visibility.Hidden;
                 }
@@ -701,12 +701,12 @@ namespace bitComposer
             {
                 if (IORoutingControl.CurrentOutputChannel > 0)
                 {
-                    if (section.Type == (byte)EFilterType.EnumLowPassFirstOrder)
+                    if (section.Type == (byte)BiquadSection.SectionTypes.AllPass1st)
                     {
                         eqSectionsPinpoints[section.Key - 1].Shape = GraphTools.PinpointMarker.PinpointMarkerShape.AllPass1;
                         eqSectionsPinpoints[section.Key - 1].BorderBrush = (Brush)FindResource("Qualenia.White.Foreground");
                     }
-                    else if (section.Type == (byte)EFilterType.EnumLowPass2ndOrder)
+                    else if (section.Type == (byte)BiquadSection.SectionTypes.AllPass2nd)
                     {
                         eqSectionsPinpoints[section.Key - 1].Shape = GraphTools.PinpointMarker.PinpointMarkerShape.AllPass2;
                         eqSectionsPinpoints[section.Key - 1].BorderBrush = (Brush)FindResource("Qualenia.White.Foreground");
@@ -735,12 +735,12 @@ namespace bitComposer
                 eqPrevSectionPinpoint = eqSectionsPinpoints![section.Key - 1];
                 if (IORoutingControl.CurrentOutputChannel > 0)
                 {
-                    if (section.Type == (byte)EFilterType.EnumLowPassFirstOrder)
+                    if (section.Type == (byte)BiquadSection.SectionTypes.AllPass1st)
                     {
                         eqSectionsPinpoints[section.Key - 1].Shape = GraphTools.PinpointMarker.PinpointMarkerShape.AllPass1;
                         eqSectionsPinpoints[section.Key - 1].BorderBrush = (Brush)FindResource("Qualenia.White.Foreground");
                     }
-                    else if (section.Type == (byte)EFilterType.EnumLowPass2ndOrder)
+                    else if (section.Type == (byte)BiquadSection.SectionTypes.AllPass2nd)
                     {
                         eqSectionsPinpoints[section.Key - 1].Shape = GraphTools.PinpointMarker.PinpointMarkerShape.AllPass2;
                         eqSectionsPinpoints[section.Key - 1].BorderBrush = (Brush)FindResource("Qualenia.White.Foreground");
@@ -770,7 +770,7 @@ namespace bitComposer
 
             if ((deviceConfiguration.Device.CurrentSource > 0) && (IORoutingControl.CurrentOutputChannel > 0) && (deviceConfiguration.Zones[ZoneControl.CurrentZone - 1].ZoneOutputChannelRefs.Count > 0))
             {
-                if (deviceConfiguration.Equalizers[deviceConfiguration.Device.CurrentMemory - 1, IORoutingControl.CurrentOutputChannel - 1].Type == (byte)EEqualizerType.EnumParametric)
+                if (deviceConfiguration.Equalizers[deviceConfiguration.Device.CurrentMemory - 1, IORoutingControl.CurrentOutputChannel - 1].Type == (byte)CEqualizer.EqualizerTypes.Parametric)
                 {
                     GraphControl.ShowEqSection();
                 }
@@ -793,7 +793,7 @@ namespace bitComposer
 
             for (int i = 0; i < deviceConfiguration.OutputChannels.Length; i++)
             {
-                if (deviceConfiguration.OutputChannels[i].IsEnabled == (byte)EChannelEnable.EnumDisable || deviceConfiguration.OutputChannels[i].IsEnabled == (byte)EChannelEnable.EnumDisableConfig)
+                if (deviceConfiguration.OutputChannels[i].IsEnabled == COutputChannel.OUTPUTCHANNEL_DISABLED || deviceConfiguration.OutputChannels[i].IsEnabled == COutputChannel.OUTPUTCHANNEL_ALWAYS_DISABLED)
                 {
                     CollectionDrivenChannelKeys.Add(deviceConfiguration.OutputChannels[i].Key);
                 }
@@ -805,7 +805,7 @@ namespace bitComposer
                 {
                     // BridgeConfiguration holds the partner's key. Listing the partner leaves a
                     // bridged pair as one entry.
-                    if ((deviceConfiguration.OutputChannels[i].BridgeConfiguration != (byte)EChannelBridgeConfiguration.EnumNone) && (deviceConfiguration.OutputChannels[i].Bridge != (byte)EChannelBridge.EnumNone))
+                    if ((deviceConfiguration.OutputChannels[i].BridgeConfiguration != COutputChannel.BRIDGE_NOT_AVAILABLE) && (deviceConfiguration.OutputChannels[i].Bridge != COutputChannel.BRIDGE_OFF))
                     {
                         CollectionDrivenChannelKeys.Add(deviceConfiguration.OutputChannels[i].BridgeConfiguration);
                     }

@@ -1,13 +1,9 @@
-using bitComposer.Controls;
-using bitComposer.CustomGraph;
-using bitComposer.Extensions;
-using bitComposer.Files.Readers;
-using bitComposer.Files.Writers;
-using bitComposer.Interfaces;
+using Controls;
+using Extensions;
+using Interfaces;
 using DataInterfaces;
 using DataModels;
 using DeviceData;
-using DeviceData.Enums;
 using Microsoft.Win32;
 using System;
 using System.Linq;

@@ -10,9 +10,7 @@ using DataInterfaces;
 using DeviceData;
 using Interfaces;
 using Link;
-using Utility;
 using DravoNix;
-using Security;
 using UsbLink;
 
 namespace bitComposer

@@ -1,12 +1,5 @@
-using ACDLib;
-using Common;
-using Common.Dsp;
-using Common.Dsp.Calculators;
-using Common.Dsp.Calculators.Iir;
 using Controls;
-using Controls.StatusBar;
 using DataModels;
-using DataValidation;
 using DeviceData;
 using Interfaces;
 using Link;
@@ -20,29 +13,18 @@ using System.Windows.Controls;
 using UsbLink;
 using Culture;
 using System.ServiceModel;
-using CompassService;
 using System.ServiceModel.Description;
-using Ionic.Zip;
 using System.Timers;
 using System.Threading;
 using System.Windows.Media.Imaging;
 using System.Windows.Input;
 using System.ServiceProcess;
 using static DataModels.VolumeHelper;
-using Controls.Layouts;
-using Controls.Router;
 using System.Windows.Threading;
-using NetworkLink;
 using System.ServiceModel.Discovery;
-using UsbHidLink;
-using Newtonsoft.Json;
-using Controls.SpeakerDiagnostic;
 using Controls.Wizard;
-using Common.Dsp.DspEntity;
 using System.Windows.Forms;
 using System.Text;
-using Telretor.LanraVex.EXDALib;
-using EXCommon;
 
 namespace bitComposer
 {
@@ -272,7 +254,7 @@ namespace bitComposer
             Focus();
             if (wizardWindow != null)
             {
-                if (wizardWindow.TheWizardResult == WizardWindow.WizardResult.Selection)
+                if (wizardWindow.TheWizardResult == WizardResult.WizardCompleted)
                 {
                     ConfigFromConfigurationWizard_LoadConfig();
                     // Both the stored configuration and the device get -24 dB. The device command
@@ -290,7 +272,7 @@ namespace bitComposer
                         }
                     }
                 }
-                else // res == WizardWindow.WizardResult.DirectlyPlay
+                else // WizardResult.WizardCanceled
                 {
                     // per tutti i source abilitati ed input channels abilitati
                     // metti il valore della sensibilita' in tutti gli input channels
@@ -484,10 +466,10 @@ namespace bitComposer
                     System.Windows.Controls.Image iconImage = new System.Windows.Controls.Image();
                     for (int i = 0; i < deviceConfiguration.Wizards.Length; i++)
                     {
-                        if (deviceConfiguration.Wizards[i].Id == (int)WizardSupportedType.ConfigurationWizard)
+                        if (deviceConfiguration.Wizards[i].Id == (int)CWizard.WizardIds.SETUP_01)
                         {
-                            headerText = Culture.CultureManager.GetString(cultureManager.LanguagePack, $"wiz.2.{(int)WizardSupportedType.ConfigurationWizard}.0");
-                            subHeaderText = Culture.CultureManager.GetString(cultureManager.LanguagePack, $"wiz.2.{(int)WizardSupportedType.ConfigurationWizard}.1");
+                            headerText = Culture.CultureManager.GetString(cultureManager.LanguagePack, $"wiz.2.{(int)CWizard.WizardIds.SETUP_01}.0");
+                            subHeaderText = Culture.CultureManager.GetString(cultureManager.LanguagePack, $"wiz.2.{(int)CWizard.WizardIds.SETUP_01}.1");
                             // get the icon
                             iconImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Wizards/ConfigurationWizard.png"));
                         }
@@ -517,7 +499,7 @@ namespace bitComposer
         {
             // Convert.ToByte throws OverflowException for a Tag above 255. Only the configuration
             // wizard id opens anything.
-            if (sender is System.Windows.Controls.MenuItem && Convert.ToByte(((System.Windows.Controls.MenuItem)sender).Tag) == (int)WizardSupportedType.ConfigurationWizard)
+            if (sender is System.Windows.Controls.MenuItem && Convert.ToByte(((System.Windows.Controls.MenuItem)sender).Tag) == (int)CWizard.WizardIds.SETUP_01)
             {
                 ConfigurationWizard_Selected(this);
             }

@@ -1,31 +1,12 @@
-using Communication;
-using Communication.Library.DataModel;
 using DataModels;
-using DataModels.Library.DataModel;
-using DataValidation;
-using bitDevice;
-using bitDrive.Library.commons;
-using bitDrive.Library.converter;
-using Binding;
 using Controls;
 using Culture;
 using DataInterfaces;
 using DeviceData;
-using ECP;
-using WPFSoundVisualizationLib;
 using Interfaces;
 using Link;
-using LogManager;
 using Microsoft.Win32;
-using QUAMELIN;
-using Presets;
-using CommandInterface;
 using CommandRequest;
-using Communication.Library.NAudio.Wave;
-using Riddles;
-using Riddles.Library;
-using ShowConfiguration;
-using ShowConfiguration.Library.DataModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,14 +18,9 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using UsbLink;
-using UsbLink.Exceptions;
-using bitDrive.Library.extension;
 using static DataInterfaces.Biquad;
 using static DataInterfaces.DataValidationResult;
-using FieldNoMethodSyntax.Extensions;
-using Communication.EventViewer;
 using System.Numerics;
-using bitDrive;
 
 namespace bitComposer
 {
@@ -154,7 +130,7 @@ namespace bitComposer
                         // mismatch outright.
                         if (deviceConfig.Sources[sourceIndex].Key == 3 && deviceConfig.Sources[sourceIndex].InputChannels.Length == 2)
                         {
-                            isOnDeviceF2oSource = (sourceEnabledDevice == (int)CSource.IsEnabledKeys.Enabled || sourceEnabledDevice == (int)CSource.IsEnabledKeys.Disabled_Forced);
+                            isOnDeviceF2oSource = (sourceEnabledDevice == CSource.SOURCE_ENABLED || sourceEnabledDevice == CSource.SOURCE_ALWAYS_ENABLED);
                             // When online, any F2O difference is reported, naming the side that
                             // has the expansion on. Nothing is asked.
                             if (this.IsOnlineDevice)
@@ -167,10 +143,10 @@ namespace bitComposer
                                 // Offline, the user is asked only when the file has F2O on and the
                                 // device has it off. A Yes answer, or the opposite difference,
                                 // lets the check go on without a mismatch.
-                                if ((deviceConfig.Sources[sourceIndex].IsEnabled == (int)CSource.IsEnabledKeys.Enabled ||
-                                     deviceConfig.Sources[sourceIndex].IsEnabled == (int)CSource.IsEnabledKeys.Disabled_Forced) &&
-                                    (sourceEnabledDevice == (int)CSource.IsEnabledKeys.Disabled ||
-                                     sourceEnabledDevice == (int)CSource.IsEnabledKeys.Disabled_Soft) &&
+                                if ((deviceConfig.Sources[sourceIndex].IsEnabled == CSource.SOURCE_ENABLED ||
+                                     deviceConfig.Sources[sourceIndex].IsEnabled == CSource.SOURCE_ALWAYS_ENABLED) &&
+                                    (sourceEnabledDevice == CSource.SOURCE_DISABLED ||
+                                     sourceEnabledDevice == CSource.SOURCE_ALWAYS_DISABLED) &&
                                     Controls.DialogMessageBox.Show(string.Format(Culture.CultureManager.GetString(this.cultureManager.LanguagePack, "1.3.9"), "F2O"), Culture.CultureManager.GetString(this.cultureManager.LanguagePack, "1.2.0"), Culture.CultureManager.GetButtonsString(this.cultureManager.LanguagePack), Controls.DialogBase.DialogBaseVisibleButtons.YesNo, Controls.DialogBase.DialogBaseButtonsPosition.Center, this) == Controls.DialogBase.DialogBaseResult.No)
                                 {
                                     deviceConfigMismatch = "(" + deviceConfig.Device.Tag + " + F2O file).";
@@ -215,7 +191,7 @@ namespace bitComposer
                             isF4InCheck.Add(true);
                             // Overwritten by each differing F4IN channel, so the message reflects
                             // the last one seen.
-                            isOnDeviceF4inSource = (inputChannelEnabledDevice == (int)CInputChannel.IsEnabledKeys.Enabled || inputChannelEnabledDevice == (int)CInputChannel.IsEnabledKeys.Disabled_Forced);
+                            isOnDeviceF4inSource = (inputChannelEnabledDevice == CInputChannel.INPUTCHANNEL_ENABLED || inputChannelEnabledDevice == CInputChannel.INPUTCHANNEL_ALWAYS_ENABLED);
                         }
                         else
                         {
@@ -258,10 +234,10 @@ namespace bitComposer
                     return -5;
                 if (!this.IsEnabledMatch(deviceConfig.OutputChannels[outputChannelIndex].IsEnabled, outputChannelEnabledDevice))
                 {
-                    // The message names the device side when the device's output is Enabled or
-                    // Disabled_Forced, and the file side otherwise.
+                    // The message names the device side when the device's output is enabled or
+                    // always enabled, and the file side otherwise.
                     deviceConfigMismatch = "(" + deviceConfig.Device.Tag +
-                        " " + ((outputChannelEnabledDevice == (int)COutputChannel.IsEnabledKeys.Enabled || outputChannelEnabledDevice == (int)COutputChannel.IsEnabledKeys.Disabled_Forced) ? "device" : "file") + ").";
+                        " " + ((outputChannelEnabledDevice == COutputChannel.OUTPUTCHANNEL_ENABLED || outputChannelEnabledDevice == COutputChannel.OUTPUTCHANNEL_ALWAYS_ENABLED) ? "device" : "file") + ").";
                     return 1;
                 }
             }
@@ -269,19 +245,19 @@ namespace bitComposer
         }
 
         /// <summary>
-        /// Symmetric match of two enable states. Disabled_Forced and Disabled_Soft each match only
+        /// Symmetric match of two enable states. Always enabled and always disabled each match only
         /// themselves, while Enabled and Disabled count as equal to each other. Any other value
-        /// matches nothing. The CSource key values are used for source, input and output channel
+        /// matches nothing. The CSource values are used for source, input and output channel
         /// states alike.
         /// </summary>
         private bool IsEnabledMatch(byte isEnabled1, byte isEnabled2)
         {
-            if (isEnabled1 == (int)CSource.IsEnabledKeys.Disabled_Forced && isEnabled2 == (int)CSource.IsEnabledKeys.Disabled_Forced)
+            if (isEnabled1 == CSource.SOURCE_ALWAYS_ENABLED && isEnabled2 == CSource.SOURCE_ALWAYS_ENABLED)
                 return true;
-            if (isEnabled1 == (int)CSource.IsEnabledKeys.Disabled_Soft && isEnabled2 == (int)CSource.IsEnabledKeys.Disabled_Soft)
+            if (isEnabled1 == CSource.SOURCE_ALWAYS_DISABLED && isEnabled2 == CSource.SOURCE_ALWAYS_DISABLED)
                 return true;
-            if ((isEnabled1 == (int)CSource.IsEnabledKeys.Enabled || isEnabled1 == (int)CSource.IsEnabledKeys.Disabled) &&
-                (isEnabled2 == (int)CSource.IsEnabledKeys.Enabled || isEnabled2 == (int)CSource.IsEnabledKeys.Disabled))
+            if ((isEnabled1 == CSource.SOURCE_ENABLED || isEnabled1 == CSource.SOURCE_DISABLED) &&
+                (isEnabled2 == CSource.SOURCE_ENABLED || isEnabled2 == CSource.SOURCE_DISABLED))
                 return true;
             return false;
         }

@@ -1,14 +1,8 @@
-using bitCommon.Help;
-using bitComposer.Commands;
-using bitComposer.InterfacesDevice;
 using CommandRequest;
-using Communication;
 using Controls;
 using DataInterfaces;
 using DataModels;
-using DataModels.HardwareEdit;
 using DeviceData;
-using OutputAudioMapping;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -18,7 +12,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using static bitComposer.Loader.HardwareEditDataLoader;
 
 namespace bitComposer
 {

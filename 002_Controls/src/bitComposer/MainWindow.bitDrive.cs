@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using bitComposer.Controls;
+using Controls;
+using Extensions;
 
 namespace bitComposer
 {
@@ -93,7 +94,7 @@ private void OnCrossoverChangedOutputChannelLink(object sender, DataInterfaces.D
 
                 // Front linking applies only to a channel with a non-Common position and a known
                 // loudspeaker type; otherwise mode 2 does nothing.
-                if (outputChannelPosition != Extensions.OutputChannelPosition.Common && outputLoudspeakerType != Extensions.OutputLoudspeakerType.Unknown)
+                if (outputChannelPosition != Extensions.OutputChannelPosition.Unknown && outputLoudspeakerType != Extensions.OutputLoudspeakerType.Unknown)
                 {
                     DataModels.COutputChannel[] linkedChannelsFront = deviceConfiguration.OutputChannels.GetOutputChannelLoudspeakerTypeFront(deviceConfiguration.Zones[ZoneControl.CurrentZone - 1], deviceConfiguration.Groups, outputChannelPosition);
 
@@ -222,7 +223,7 @@ private void OnCrossoverChangedOutputChannelLink(object sender, DataInterfaces.D
                 
                 // In mode 3, failing this test skips only the neighbour part; the twin copy after
                 // the block still runs.
-                if (outputChannelPosition2 != Extensions.OutputChannelPosition.Common && outputLoudspeakerType2 != Extensions.OutputLoudspeakerType.Unknown)
+                if (outputChannelPosition2 != Extensions.OutputChannelPosition.Unknown && outputLoudspeakerType2 != Extensions.OutputLoudspeakerType.Unknown)
                 {
                     DataModels.COutputChannel[] linkedChannelsFront = deviceConfiguration.OutputChannels.GetOutputChannelLoudspeakerTypeFront(deviceConfiguration.Zones[ZoneControl.CurrentZone - 1], deviceConfiguration.Groups, outputChannelPosition2);
                     

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using CommandRequest;
-using bitComposer.Controls;
+using Controls;
 using UsbLink;
 using Microsoft.Win32;
 using System.Windows.Threading;
@@ -370,7 +370,7 @@ namespace bitComposer
             IORoutingControl.Visibility = Visibility.Visible;
             // The routing panel shows the inputs of the current source only. Switching sources
             // needs a new layout pass for the inputs to change.
-            IORoutingControl.InputChannels = deviceConfiguration.Sources[deviceConfiguration.Device.CurrentSource - 1].InputChannels;
+            IORoutingControl.InputChannels = (DataModels.CInputChannel[])deviceConfiguration.Sources[deviceConfiguration.Device.CurrentSource - 1].InputChannels;
             bool advancedMode = false;
             // Advanced input settings turn on when any input equalizer set matches the current
             // source's input channel count and is non-empty. For example, 4 input channels and one

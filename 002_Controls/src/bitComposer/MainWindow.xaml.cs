@@ -1,24 +1,14 @@
 #region "Libraries"
 
-using bitComposer.Commands;
-using bitComposer.Controls;
-using bitComposer.Culture;
-using bitComposer.Data;
-using bitComposer.DeviceData;
-using bitComposer.Help;
-using bitComposer.Interfaces;
-using bitComposer.Link;
-using bitComposer.MainMenu;
-using bitComposer.MainStatusBar;
-using bitComposer.Peq;
-using bitComposer.PrintLayouts;
-using bitComposer.Settings;
-using bitComposer.SignalGenerator;
-using bitComposer.Tuning;
-using bitComposer.Wire;
+using Controls;
+using Culture;
+using DeviceData;
+using Help;
+using Interfaces;
+using Link;
+using Settings;
 using DataModels;
 using GraphTools;
-using Library;
 using Microsoft.Win32;
 using System;
 using System.Collections.Concurrent;
@@ -52,17 +42,11 @@ namespace bitComposer
         private HelpId helpId = HelpId.MAIN_WINDOW;
         public HelpId HelpId { get { return helpId; } set { helpId = value; } }
 
-        public delegate void UploadToDeviceRequestedEventHandler();
         public event UploadToDeviceRequestedEventHandler UploadToDeviceRequested;
-        public delegate void DownloadFromDeviceRequestedEventHandler();
         public event DownloadFromDeviceRequestedEventHandler DownloadFromDeviceRequested;
-        public delegate void InputsDigitalClipsEventHandler(Object sender, byte[] digitalClips);
         public event InputsDigitalClipsEventHandler InputsDigitalClipsReceived;
-        public delegate void OutputsDigitalClipsEventHandler(Object sender, byte[] digitalClips);
         public event OutputsDigitalClipsEventHandler OutputsDigitalClipsReceived;
-        public delegate void BatteryVoltageEventHandler(Object sender, Single batteryVoltage);
         public event BatteryVoltageEventHandler BatteryVoltageReceived;
-        public delegate void DeviceTemperatureEventHandler(Object sender, Single deviceTemperature);
         public event DeviceTemperatureEventHandler DeviceTemperatureReceived;
         public event EventHandler OnMainWindowClose;
 

@@ -1,8 +1,6 @@
-using Updater;
 using DeviceData;
 using Extensions;
 using DataModels;
-using Shared;
 using System;
 using System.Windows;
 using System.Windows.Documents;
@@ -243,7 +241,7 @@ namespace bitComposer
                     // which is why the orientation switches to horizontal. It bypasses the row
                     // count below, so it is added even with no channels, and the channel table is
                     // skipped.
-                    if (deviceConfiguration.Sources[index].IsEnabled == (Byte)FeatureOptions.DISABLED)
+                    if (deviceConfiguration.Sources[index].IsEnabled == CSource.SOURCE_DISABLED)
                     {
                         sourceInfo.Orientation = Orientation.Horizontal;
                         Label sourceEnabled = new Label
@@ -253,7 +251,7 @@ namespace bitComposer
                             VerticalAlignment = VerticalAlignment.Stretch,
                             HorizontalContentAlignment = HorizontalAlignment.Center,
                             VerticalContentAlignment = VerticalAlignment.Bottom,
-                            Content = deviceConfiguration.Sources[index].IsEnabled == (Byte)FeatureOptions.DISABLED ? "DISABLE" : "ENABLE"
+                            Content = deviceConfiguration.Sources[index].IsEnabled == CSource.SOURCE_DISABLED ? "DISABLE" : "ENABLE"
                         };
                         sourceInfo.Children.Add(sourceEnabled);
                         contentPanel.Children.Add(sourceInfo);
@@ -395,7 +393,7 @@ namespace bitComposer
                                 VerticalAlignment = VerticalAlignment.Stretch,
                                 HorizontalContentAlignment = HorizontalAlignment.Left,
                                 VerticalContentAlignment = VerticalAlignment.Center,
-                                Content = deviceConfiguration.Sources[index].InputChannels[indexInputChannel].IsEnabled == (Byte)FeatureOptions.DISABLED ? "DISABLE" : "ENABLE"
+                                Content = deviceConfiguration.Sources[index].InputChannels[indexInputChannel].IsEnabled == CInputChannel.INPUTCHANNEL_DISABLED ? "DISABLE" : "ENABLE"
                             };
                             Grid.SetColumn(inputChannelStateTag, 2);
                             sourceContent.Children.Add(inputChannelStateTag);
@@ -549,7 +547,7 @@ namespace bitComposer
                     // and channels whose IsEnabled is 254 are left out. Every zone scans the whole
                     // OutputChannels array, so a channel matching several zones would be listed
                     // under each.
-                    if ((deviceConfiguration.OutputChannels[indexOutputChannel].GetOutputChannelZoneKey(deviceConfiguration.Zones) == deviceConfiguration.Zones[index].Key) && (deviceConfiguration.OutputChannels[indexOutputChannel].Bridge != (Byte)BridgeStatus.SLAVE) && (deviceConfiguration.OutputChannels[indexOutputChannel].IsEnabled != 254))
+                    if ((deviceConfiguration.OutputChannels[indexOutputChannel].GetOutputChannelZoneKey(deviceConfiguration.Zones) == deviceConfiguration.Zones[index].Key) && (deviceConfiguration.OutputChannels[indexOutputChannel].Bridge != COutputChannel.BRIDGE_ON_SLAVE) && (deviceConfiguration.OutputChannels[indexOutputChannel].IsEnabled != 254))
                     {
 
                         Grid zoneContent = new Grid
@@ -601,7 +599,7 @@ namespace bitComposer
                             VerticalAlignment = VerticalAlignment.Stretch,
                             HorizontalContentAlignment = HorizontalAlignment.Left,
                             VerticalContentAlignment = VerticalAlignment.Center,
-                            Content = deviceConfiguration.OutputChannels[indexOutputChannel].IsEnabled == (Byte)FeatureOptions.DISABLED ? "DISABLE" : "ENABLE"
+                            Content = deviceConfiguration.OutputChannels[indexOutputChannel].IsEnabled == COutputChannel.OUTPUTCHANNEL_DISABLED ? "DISABLE" : "ENABLE"
                         };
                         Grid.SetColumn(outputChannelStateTag, 2);
                         zoneContent.Children.Add(outputChannelStateTag);

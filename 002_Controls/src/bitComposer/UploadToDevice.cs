@@ -1,4 +1,4 @@
-using bitComposer.DeviceData;
+using DeviceData;
 using System;
 using System.Collections.Generic;
 using System.Linq;

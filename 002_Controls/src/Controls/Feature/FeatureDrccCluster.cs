@@ -221,7 +221,7 @@ namespace Controls.Feature
             {
                 ushort featureKey;
                 byte[] data;
-                if (LinkProtocol.GetFeatureData(DataInterfaces.EFeatures.DRCC, out featureKey, out data) == 0)
+                if (LinkProtocol.GetFeatureData((byte)DataModels.CFeature.FeatureType.DRCC, out featureKey, out data) == 0)
                 {
                     // Feature data layout: the find byte, then the record count, then per record 8
                     // UID bytes, 16 serial bytes, 4 version bytes, brightness, sleep mode, the

@@ -872,11 +872,11 @@ namespace Controls.Trigger
                         // Found: append to collection as Value element
                         switch (bitmask_actions[ix])
                         {
-                            case (byte)CTrigger.TriggerAction.NoAction:
+                            case (byte)CTrigger.TriggerAction.NO_ACTION:
                                 this.TriggerActionCollection.Add(new ValueItem<byte>((byte)values.GetValue(index), CultureManager.GetString(this.LanguagePack, "trg.1.2.1")));
                                 break;
 
-                            case (byte)CTrigger.TriggerAction.Source:
+                            case (byte)CTrigger.TriggerAction.SOURCE_CHANGE:
                                 if (this.Sources != null)
                                 {
                                     // Switching source is offered only when there is more than one
@@ -889,7 +889,7 @@ namespace Controls.Trigger
                                 }
                                 break;
 
-                            case (byte)CTrigger.TriggerAction.Memory:
+                            case (byte)CTrigger.TriggerAction.MEMORY_CHANGE:
                                 if (this.Memories != null)
                                 {
                                     if (this.Memories.Length > 1)
@@ -899,7 +899,7 @@ namespace Controls.Trigger
                                 }
                                 break;
 
-                            case (byte)CTrigger.TriggerAction.Bass:
+                            case (byte)CTrigger.TriggerAction.FEATURE_ENABLE:
                                 if (this.Features != null)
                                 {
                                     if (this.Features.Length >= 1)
@@ -909,7 +909,7 @@ namespace Controls.Trigger
                                 }
                                 break;
 
-                            case (byte)CTrigger.TriggerAction.Volume:
+                            case (byte)CTrigger.TriggerAction.VOLUME_CHANGE:
                                 // Volume and user tuning are offered only when the object they
                                 // rely on is set. These properties have no change callback, so the
                                 // list reflects them as of the last build.
@@ -919,7 +919,7 @@ namespace Controls.Trigger
                                 }
                                 break;
 
-                            case (byte)CTrigger.TriggerAction.UserTuning:
+                            case (byte)CTrigger.TriggerAction.USERTUNING_ENABLE:
                                 if (this.UserTuning != null)
                                 {
                                     this.TriggerActionCollection.Add(new ValueItem<byte>((byte)values.GetValue(index), CultureManager.GetString(this.LanguagePack, "trg.1.2.6")));
@@ -977,7 +977,7 @@ namespace Controls.Trigger
             switch(selectedAction)
             {
                 // Source
-                case (byte)CTrigger.TriggerAction.Source:
+                case (byte)CTrigger.TriggerAction.SOURCE_CHANGE:
                     if (this.Sources != null)
                     {
                         for (int ix = 0; ix < this.Sources.Length; ix++)
@@ -999,7 +999,7 @@ namespace Controls.Trigger
                     break;
 
                 // Memory
-                case (byte)CTrigger.TriggerAction.Memory:
+                case (byte)CTrigger.TriggerAction.MEMORY_CHANGE:
                     if (this.Memories != null)
                     {
                         for (int ix = 0; ix < this.Memories.Length; ix++)
@@ -1019,7 +1019,7 @@ namespace Controls.Trigger
                     break;
 
                 // Bass
-                case (byte)CTrigger.TriggerAction.Bass:
+                case (byte)CTrigger.TriggerAction.FEATURE_ENABLE:
                     if (this.Features != null)
                     {
                         for (int ix = 0; ix < this.Features.Length; ix++)
@@ -1071,7 +1071,7 @@ namespace Controls.Trigger
                     break;
 
                 // Volume
-                case (byte)CTrigger.TriggerAction.Volume:
+                case (byte)CTrigger.TriggerAction.VOLUME_CHANGE:
                     if (this.Device != null)
                     {
                         // Max volume to byte
@@ -1098,7 +1098,7 @@ namespace Controls.Trigger
                     break;
 
                 // UserTuning
-                case (byte)CTrigger.TriggerAction.UserTuning:
+                case (byte)CTrigger.TriggerAction.USERTUNING_ENABLE:
                     if (this.UserTuning != null)
                     {
                         // UserTuning not active
@@ -1120,7 +1120,7 @@ namespace Controls.Trigger
                     break;
 
                 // None: do nothing
-                case (byte)CTrigger.TriggerAction.NoAction:
+                case (byte)CTrigger.TriggerAction.NO_ACTION:
                     break;
             }
 

@@ -6,10 +6,102 @@ namespace aw.engine.wrapper
     // Wrapper definition for Capture objects
     public unsafe partial class CaptureWrapper : CaptureInterface, IDisposable
     {
-        private ICapture* capture;
+        internal ICapture* capture;
         private GCHandle gch;
         // Here are the event handling
         private GraphNotificationEventHandler graph_notification;
+
+        public CaptureWrapper(ICapture* capture)
+        {
+            this.capture = capture;
+            // The handle keeps the callback alive while the native capture holds its pointer.
+            NativeGraphNotificationEventHandler callback = new NativeGraphNotificationEventHandler(this.NativeGraphNotificationCallback);
+            this.gch = GCHandle.Alloc((object)callback);
+            capture->SetGraphNotificationCallback(Marshal.GetFunctionPointerForDelegate(callback));
+        }
+
+        // Releases the native Capture object: the device stays the engine's, so this unhooks the
+        // callback, frees its handle and forgets the pointer.
+        private void ih()
+        {
+            if (this.capture != null)
+            {
+                this.capture->SetGraphNotificationCallback(IntPtr.Zero);
+                this.gch.Free();
+                this.capture = (ICapture*)0;
+            }
+        }
+
+        //Here are the methods
+        public virtual string GetId()
+        {
+            char* id = this.capture->GetId();
+            return id == null ? null : new string(id);
+        }
+
+        public virtual string GetName()
+        {
+            return new string(this.capture->GetName());
+        }
+
+        public virtual int GetOutputChannelCount()
+        {
+            return this.capture->GetOutputChannelCount();
+        }
+
+        public virtual int GetOutputChannelDef()
+        {
+            return this.capture->GetOutputChannelDef();
+        }
+
+        public virtual int GetOutputChannelMin()
+        {
+            return this.capture->GetOutputChannelMin();
+        }
+
+        public virtual int GetOutputChannelMax()
+        {
+            return this.capture->GetOutputChannelMax();
+        }
+
+        public virtual int GetOutputChannelIndex(string id)
+        {
+            fixed (char* p = id) return this.capture->GetOutputChannelIndex(p);
+        }
+
+        public virtual ChannelInterface GetOutputChannel(int index)
+        {
+            IChannel* channel = this.capture->GetOutputChannel(index);
+            return channel == null ? null : new ChannelWrapper(channel, this);
+        }
+
+        public virtual ChannelInterface GetOutputChannel(string id)
+        {
+            IChannel* channel;
+            fixed (char* p = id) channel = this.capture->GetOutputChannel(p);
+            return channel == null ? null : new ChannelWrapper(channel, this);
+        }
+
+        public virtual int AddOutputChannel()
+        {
+            return this.capture->AddOutputChannel();
+        }
+
+        public virtual int RemoveOutputChannel(string id)
+        {
+            fixed (char* p = id) return this.capture->RemoveOutputChannel(p);
+        }
+
+        public virtual int RemoveOutputChannel(int index)
+        {
+            return this.capture->RemoveOutputChannel(index);
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public virtual bool IsSelected()
+        {
+            return this.capture->IsSelected() != 0;
+        }
 
         public virtual int SetName(string name)
         {

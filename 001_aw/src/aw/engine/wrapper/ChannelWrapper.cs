@@ -7,7 +7,7 @@ namespace aw.engine.wrapper
     // Wrapper definition for Channel objects
     public unsafe class ChannelWrapper : ChannelInterface, IDisposable
     {
-        private IChannel* channel;
+        internal IChannel* channel;
         private BlockInterface parent;
        private void ReleaseChannel()
         {
@@ -24,6 +24,27 @@ namespace aw.engine.wrapper
         }
 
         //Here are the methods
+        public virtual string GetId()
+        {
+            char* id = this.channel->GetId();
+            return id == null ? null : new string(id);
+        }
+
+        public virtual string GetName()
+        {
+            return new string(this.channel->GetName());
+        }
+
+        public new virtual int GetType()
+        {
+            return this.channel->GetType();
+        }
+
+        public virtual int GetIndex()
+        {
+            return this.channel->GetIndex();
+        }
+
         public virtual BlockInterface GetBlock()
         {
             // Returns the block given at construction, unchanged.

@@ -15,6 +15,16 @@ namespace aw.engine.wrapper
             this.driverlist = driverlist;
         }
 
+        // Releases the native DriverList object, which the engine made for this wrapper.
+        private void ik()
+        {
+            if (this.driverlist != null)
+            {
+                this.driverlist->Release();
+                this.driverlist = (IDriverList*)0;
+            }
+        }
+
         //Here are the methods
         public virtual void Release()
         {
@@ -22,6 +32,23 @@ namespace aw.engine.wrapper
             if (this != null)
                 this.Dispose();
             GC.KeepAlive((object)(this));
+        }
+
+        public virtual int GetDriverCount()
+        {
+            return this.driverlist->GetDriverCount();
+        }
+
+        public virtual string GetDriverId(int index)
+        {
+            char* id = this.driverlist->GetDriverId(index);
+            return id == null ? null : new string(id);
+        }
+
+        public virtual string GetDriverName(int index)
+        {
+            char* name = this.driverlist->GetDriverName(index);
+            return name == null ? null : new string(name);
         }
         //Here are the destructors
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)

@@ -13,6 +13,16 @@ namespace aw.engine.wrapper
             this.filterlibrary = filterlibrary;
         }
 
+        // Releases the native FilterLibrary object: the engine removes the library.
+        private void il()
+        {
+            if (this.filterlibrary != null)
+            {
+                this.filterlibrary->Release();
+                this.filterlibrary = (IFilterLibrary*)0;
+            }
+        }
+
         //Here are the methods
         public virtual void Release()
         {
@@ -25,6 +35,27 @@ namespace aw.engine.wrapper
         public virtual int SetName(string name)
         {
             return -1;
+        }
+
+        public virtual string GetId()
+        {
+            char* id = this.filterlibrary->GetId();
+            return id == null ? null : new string(id);
+        }
+
+        public virtual string GetName()
+        {
+            return new string(this.filterlibrary->GetName());
+        }
+
+        public virtual string GetVersion()
+        {
+            return new string(this.filterlibrary->GetVersion());
+        }
+
+        public virtual string GetPath()
+        {
+            return new string(this.filterlibrary->GetPath());
         }
         //Here are the destructors
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)

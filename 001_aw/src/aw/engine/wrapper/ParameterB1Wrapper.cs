@@ -10,6 +10,16 @@ namespace aw.engine.wrapper
     {
         // Here are the event handling
         private ParameterValueB1ChangedEventHandler pParameterValueB1ChangedEvent;
+        // Alive as long as this wrapper, which the base class's handle keeps.
+        private NativeParameterValueB1ChangedEventHandler nativeParameterValueB1Changed;
+
+        public ParameterB1Wrapper(IParameter* parameter)
+            : base(parameter)
+        {
+            this.nativeParameterValueB1Changed = new NativeParameterValueB1ChangedEventHandler(this.NativeParameterValueB1Changed);
+            parameter->SetValueTypedChangedCallback(Marshal.GetFunctionPointerForDelegate(this.nativeParameterValueB1Changed));
+        }
+
         private void FreeHandle()
         {
             // The handle must still be allocated, because GCHandle.Free throws
@@ -37,6 +47,25 @@ namespace aw.engine.wrapper
             if (this.pParameterValueB1ChangedEvent != null)
                 this.pParameterValueB1ChangedEvent(value, indexes);
             GC.KeepAlive((object)this);
+        }
+
+        //Here are the methods
+        public virtual int SetValue([MarshalAs(UnmanagedType.U1)] bool value, int[] indexes)
+        {
+            // A bool travels as one byte.
+            byte b = value ? (byte)1 : (byte)0;
+            fixed (int* p = indexes)
+                return this.parameter->SetValue(&b, p, indexes == null ? 0 : indexes.Length);
+        }
+
+        public virtual int GetValue(ref bool value, int[] indexes)
+        {
+            byte b = 0;
+            int result;
+            fixed (int* p = indexes)
+                result = this.parameter->GetValue(&b, p, indexes == null ? 0 : indexes.Length);
+            value = b != 0;
+            return result;
         }
 
         // Native Event: ParameterValueB1Changed

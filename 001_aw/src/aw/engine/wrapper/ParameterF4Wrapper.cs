@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
 
 
 namespace aw.engine.wrapper
@@ -9,6 +10,16 @@ namespace aw.engine.wrapper
     {
         // Here are the event handling
         private ParameterValueF4ChangedEventHandler pParameterValueF4ChangedEvent;
+        // Alive as long as this wrapper, which the base class's handle keeps.
+        private NativeParameterValueF4ChangedEventHandler nativeParameterValueF4Changed;
+
+        public ParameterF4Wrapper(IParameter* parameter)
+            : base(parameter)
+        {
+            this.nativeParameterValueF4Changed = new NativeParameterValueF4ChangedEventHandler(this.NativeParameterValueF4Changed);
+            parameter->SetValueTypedChangedCallback(Marshal.GetFunctionPointerForDelegate(this.nativeParameterValueF4Changed));
+        }
+
         private void FreeHandle()
         {
             // The handle must still be allocated, because GCHandle.Free throws
@@ -36,6 +47,20 @@ namespace aw.engine.wrapper
             if (this.pParameterValueF4ChangedEvent != null)
                 this.pParameterValueF4ChangedEvent(value, indexes);
             GC.KeepAlive((object)this);
+        }
+
+        //Here are the methods
+        public virtual int SetValue(float value, int[] indexes)
+        {
+            fixed (int* p = indexes)
+                return this.parameter->SetValue(&value, p, indexes == null ? 0 : indexes.Length);
+        }
+
+        public virtual int GetValue(ref float value, int[] indexes)
+        {
+            fixed (float* v = &value)
+            fixed (int* p = indexes)
+                return this.parameter->GetValue(v, p, indexes == null ? 0 : indexes.Length);
         }
 
         // Native Event: ParameterValueF4Changed

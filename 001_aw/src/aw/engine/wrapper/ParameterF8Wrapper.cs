@@ -10,6 +10,16 @@ namespace aw.engine.wrapper
     {
         // Here are the event handling
         private ParameterValueF8ChangedEventHandler pParameterValueF8ChangedEvent;
+        // Alive as long as this wrapper, which the base class's handle keeps.
+        private NativeParameterValueF8ChangedEventHandler nativeParameterValueF8Changed;
+
+        public ParameterF8Wrapper(IParameter* parameter)
+            : base(parameter)
+        {
+            this.nativeParameterValueF8Changed = new NativeParameterValueF8ChangedEventHandler(this.NativeParameterValueF8Changed);
+            parameter->SetValueTypedChangedCallback(Marshal.GetFunctionPointerForDelegate(this.nativeParameterValueF8Changed));
+        }
+
         private void FreeHandle()
         {
             // The handle must still be allocated, because GCHandle.Free throws
@@ -37,6 +47,20 @@ namespace aw.engine.wrapper
             if (this.pParameterValueF8ChangedEvent != null)
                 this.pParameterValueF8ChangedEvent(value, indexes);
             GC.KeepAlive((object)this);
+        }
+
+        //Here are the methods
+        public virtual int SetValue(double value, int[] indexes)
+        {
+            fixed (int* p = indexes)
+                return this.parameter->SetValue(&value, p, indexes == null ? 0 : indexes.Length);
+        }
+
+        public virtual int GetValue(ref double value, int[] indexes)
+        {
+            fixed (double* v = &value)
+            fixed (int* p = indexes)
+                return this.parameter->GetValue(v, p, indexes == null ? 0 : indexes.Length);
         }
 
         // Native Event: ParameterValueF8Changed

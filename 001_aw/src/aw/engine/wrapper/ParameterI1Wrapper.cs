@@ -10,6 +10,16 @@ namespace aw.engine.wrapper
     {
         // Here are the event handling
         private ParameterValueI1ChangedEventHandler pParameterValueI1ChangedEvent;
+        // Alive as long as this wrapper, which the base class's handle keeps.
+        private NativeParameterValueI1ChangedEventHandler nativeParameterValueI1Changed;
+
+        public ParameterI1Wrapper(IParameter* parameter)
+            : base(parameter)
+        {
+            this.nativeParameterValueI1Changed = new NativeParameterValueI1ChangedEventHandler(this.NativeParameterValueI1Changed);
+            parameter->SetValueTypedChangedCallback(Marshal.GetFunctionPointerForDelegate(this.nativeParameterValueI1Changed));
+        }
+
         private void FreeHandle()
         {
             // The handle must still be allocated, because GCHandle.Free throws
@@ -37,6 +47,20 @@ namespace aw.engine.wrapper
             if (this.pParameterValueI1ChangedEvent != null)
                 this.pParameterValueI1ChangedEvent(value, indexes);
             GC.KeepAlive((object)this);
+        }
+
+        //Here are the methods
+        public virtual int SetValue(sbyte value, int[] indexes)
+        {
+            fixed (int* p = indexes)
+                return this.parameter->SetValue(&value, p, indexes == null ? 0 : indexes.Length);
+        }
+
+        public virtual int GetValue(ref sbyte value, int[] indexes)
+        {
+            fixed (sbyte* v = &value)
+            fixed (int* p = indexes)
+                return this.parameter->GetValue(v, p, indexes == null ? 0 : indexes.Length);
         }
 
         // Native Event: ParameterValueI1Changed

@@ -10,6 +10,16 @@ namespace aw.engine.wrapper
     {
         // Here are the event handling
         private ParameterValueI4ChangedEventHandler pParameterValueI4ChangedEvent;
+        // Alive as long as this wrapper, which the base class's handle keeps.
+        private NativeParameterValueI4ChangedEventHandler nativeParameterValueI4Changed;
+
+        public ParameterI4Wrapper(IParameter* parameter)
+            : base(parameter)
+        {
+            this.nativeParameterValueI4Changed = new NativeParameterValueI4ChangedEventHandler(this.NativeParameterValueI4Changed);
+            parameter->SetValueTypedChangedCallback(Marshal.GetFunctionPointerForDelegate(this.nativeParameterValueI4Changed));
+        }
+
         private void FreeHandle()
         {
             // The handle must still be allocated, because GCHandle.Free throws
@@ -37,6 +47,20 @@ namespace aw.engine.wrapper
             if (this.pParameterValueI4ChangedEvent != null)
                 this.pParameterValueI4ChangedEvent(value, indexes);
             GC.KeepAlive((object)this);
+        }
+
+        //Here are the methods
+        public virtual int SetValue(int value, int[] indexes)
+        {
+            fixed (int* p = indexes)
+                return this.parameter->SetValue(&value, p, indexes == null ? 0 : indexes.Length);
+        }
+
+        public virtual int GetValue(ref int value, int[] indexes)
+        {
+            fixed (int* v = &value)
+            fixed (int* p = indexes)
+                return this.parameter->GetValue(v, p, indexes == null ? 0 : indexes.Length);
         }
 
         // Native Event: ParameterValueI4Changed

@@ -10,6 +10,16 @@ namespace aw.engine.wrapper
     {
         // Here are the event handling
         private ParameterValueU1ChangedEventHandler pParameterValueU1ChangedEvent;
+        // Alive as long as this wrapper, which the base class's handle keeps.
+        private NativeParameterValueU1ChangedEventHandler nativeParameterValueU1Changed;
+
+        public ParameterU1Wrapper(IParameter* parameter)
+            : base(parameter)
+        {
+            this.nativeParameterValueU1Changed = new NativeParameterValueU1ChangedEventHandler(this.NativeParameterValueU1Changed);
+            parameter->SetValueTypedChangedCallback(Marshal.GetFunctionPointerForDelegate(this.nativeParameterValueU1Changed));
+        }
+
         private void FreeHandle()
         {
             // The handle must still be allocated, because GCHandle.Free throws
@@ -37,6 +47,20 @@ namespace aw.engine.wrapper
             if (this.pParameterValueU1ChangedEvent != null)
                 this.pParameterValueU1ChangedEvent(value, indexes);
             GC.KeepAlive((object)this);
+        }
+
+        //Here are the methods
+        public virtual int SetValue(byte value, int[] indexes)
+        {
+            fixed (int* p = indexes)
+                return this.parameter->SetValue(&value, p, indexes == null ? 0 : indexes.Length);
+        }
+
+        public virtual int GetValue(ref byte value, int[] indexes)
+        {
+            fixed (byte* v = &value)
+            fixed (int* p = indexes)
+                return this.parameter->GetValue(v, p, indexes == null ? 0 : indexes.Length);
         }
 
         // Native Event: ParameterValueU1Changed

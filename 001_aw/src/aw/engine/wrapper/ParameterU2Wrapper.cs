@@ -10,6 +10,16 @@ namespace aw.engine.wrapper
     {
         // Here are the event handling
         private ParameterValueU2ChangedEventHandler pParameterValueU2ChangedEvent;
+        // Alive as long as this wrapper, which the base class's handle keeps.
+        private NativeParameterValueU2ChangedEventHandler nativeParameterValueU2Changed;
+
+        public ParameterU2Wrapper(IParameter* parameter)
+            : base(parameter)
+        {
+            this.nativeParameterValueU2Changed = new NativeParameterValueU2ChangedEventHandler(this.NativeParameterValueU2Changed);
+            parameter->SetValueTypedChangedCallback(Marshal.GetFunctionPointerForDelegate(this.nativeParameterValueU2Changed));
+        }
+
         private void FreeHandle()
         {
             // The handle must still be allocated, because GCHandle.Free throws
@@ -37,6 +47,20 @@ namespace aw.engine.wrapper
             if (this.pParameterValueU2ChangedEvent != null)
                 this.pParameterValueU2ChangedEvent(value, indexes);
             GC.KeepAlive((object)this);
+        }
+
+        //Here are the methods
+        public virtual int SetValue(ushort value, int[] indexes)
+        {
+            fixed (int* p = indexes)
+                return this.parameter->SetValue(&value, p, indexes == null ? 0 : indexes.Length);
+        }
+
+        public virtual int GetValue(ref ushort value, int[] indexes)
+        {
+            fixed (ushort* v = &value)
+            fixed (int* p = indexes)
+                return this.parameter->GetValue(v, p, indexes == null ? 0 : indexes.Length);
         }
 
         // Native Event: ParameterValueU2Changed

@@ -10,6 +10,16 @@ namespace aw.engine.wrapper
     {
         // Here are the event handling
         private ParameterValueU4ChangedEventHandler pParameterValueU4ChangedEvent;
+        // Alive as long as this wrapper, which the base class's handle keeps.
+        private NativeParameterValueU4ChangedEventHandler nativeParameterValueU4Changed;
+
+        public ParameterU4Wrapper(IParameter* parameter)
+            : base(parameter)
+        {
+            this.nativeParameterValueU4Changed = new NativeParameterValueU4ChangedEventHandler(this.NativeParameterValueU4Changed);
+            parameter->SetValueTypedChangedCallback(Marshal.GetFunctionPointerForDelegate(this.nativeParameterValueU4Changed));
+        }
+
         private void FreeHandle()
         {
             // The handle must still be allocated, because GCHandle.Free throws
@@ -37,6 +47,20 @@ namespace aw.engine.wrapper
             if (this.pParameterValueU4ChangedEvent != null)
                 this.pParameterValueU4ChangedEvent(value, indexes);
             GC.KeepAlive((object)this);
+        }
+
+        //Here are the methods
+        public virtual int SetValue(uint value, int[] indexes)
+        {
+            fixed (int* p = indexes)
+                return this.parameter->SetValue(&value, p, indexes == null ? 0 : indexes.Length);
+        }
+
+        public virtual int GetValue(ref uint value, int[] indexes)
+        {
+            fixed (uint* v = &value)
+            fixed (int* p = indexes)
+                return this.parameter->GetValue(v, p, indexes == null ? 0 : indexes.Length);
         }
 
         // Native Event: ParameterValueU4Changed

@@ -10,6 +10,15 @@ namespace aw.engine.wrapper
     {
         // Here are the event handling
         private ParameterValueU8ChangedEventHandler pParameterValueU8ChangedEvent;
+        // Alive as long as this wrapper, which the base class's handle keeps.
+        private NativeParameterValueU8ChangedEventHandler nativeParameterValueU8Changed;
+
+        public ParameterU8Wrapper(IParameter* parameter)
+            : base(parameter)
+        {
+            this.nativeParameterValueU8Changed = new NativeParameterValueU8ChangedEventHandler(this.NativeParameterValueU8Changed);
+            parameter->SetValueTypedChangedCallback(Marshal.GetFunctionPointerForDelegate(this.nativeParameterValueU8Changed));
+        }
 
         private void FreeHandle()
         {
@@ -38,6 +47,20 @@ namespace aw.engine.wrapper
             if (this.pParameterValueU8ChangedEvent != null)
                 this.pParameterValueU8ChangedEvent(value, indexes);
             GC.KeepAlive((object)this);
+        }
+
+        //Here are the methods
+        public virtual int SetValue(ulong value, int[] indexes)
+        {
+            fixed (int* p = indexes)
+                return this.parameter->SetValue(&value, p, indexes == null ? 0 : indexes.Length);
+        }
+
+        public virtual int GetValue(ref ulong value, int[] indexes)
+        {
+            fixed (ulong* v = &value)
+            fixed (int* p = indexes)
+                return this.parameter->GetValue(v, p, indexes == null ? 0 : indexes.Length);
         }
 
         // Native Event: ParameterValueU8Changed

@@ -11,6 +11,35 @@ namespace aw.engine.wrapper
         /// </summary>
         private ParameterValueXYChangedEventHandler? pParameterValueXYChangedEvent;
 
+        /// <summary>
+        /// Alive as long as this wrapper, which the base class's handle keeps.
+        /// </summary>
+        private NativeParameterValueXYChangedEventHandler nativeParameterValueXYChanged;
+
+        public unsafe ParameterXYWrapper(IParameter* parameter)
+            : base(parameter)
+        {
+            nativeParameterValueXYChanged = new NativeParameterValueXYChangedEventHandler(NativeParameterValueXYChanged);
+            parameter->SetValueTypedChangedCallback(System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(nativeParameterValueXYChanged));
+        }
+
+        public virtual unsafe int SetValue(int value, int[] indexes)
+        {
+            fixed (int* p = indexes)
+            {
+                return parameter->SetValue(&value, p, indexes == null ? 0 : indexes.Length);
+            }
+        }
+
+        public virtual unsafe int GetValue(ref int value, int[] indexes)
+        {
+            fixed (int* v = &value)
+            fixed (int* p = indexes)
+            {
+                return parameter->GetValue(v, p, indexes == null ? 0 : indexes.Length);
+            }
+        }
+
         private void ReleaseHandle()
         {
             gch.Free();

@@ -6,10 +6,102 @@ namespace aw.engine.wrapper
     // Wrapper definition for Render objects
     public unsafe partial class RenderWrapper : RenderInterface, IDisposable
     {
-        private IRender* render;
+        internal IRender* render;
         private GCHandle gch;		
 		// Here are the event handling
         private GraphNotificationEventHandler graph_notification;
+
+        public RenderWrapper(IRender* render)
+        {
+            this.render = render;
+            // The handle keeps the callback alive while the native render holds its pointer.
+            NativeGraphNotificationEventHandler callback = new NativeGraphNotificationEventHandler(this.NativeGraphNotificationCallback);
+            this.gch = GCHandle.Alloc((object)callback);
+            render->SetGraphNotificationCallback(Marshal.GetFunctionPointerForDelegate(callback));
+        }
+
+        // Releases the native Render object: the device stays the engine's, so this unhooks the
+        // callback, frees its handle and forgets the pointer.
+        private void ii()
+        {
+            if (this.render != null)
+            {
+                this.render->SetGraphNotificationCallback(IntPtr.Zero);
+                this.gch.Free();
+                this.render = (IRender*)0;
+            }
+        }
+
+        //Here are the methods
+        public virtual string GetId()
+        {
+            char* id = this.render->GetId();
+            return id == null ? null : new string(id);
+        }
+
+        public virtual string GetName()
+        {
+            return new string(this.render->GetName());
+        }
+
+        public virtual int GetInputChannelCount()
+        {
+            return this.render->GetInputChannelCount();
+        }
+
+        public virtual int GetInputChannelDef()
+        {
+            return this.render->GetInputChannelDef();
+        }
+
+        public virtual int GetInputChannelMin()
+        {
+            return this.render->GetInputChannelMin();
+        }
+
+        public virtual int GetInputChannelMax()
+        {
+            return this.render->GetInputChannelMax();
+        }
+
+        public virtual int GetInputChannelIndex(string id)
+        {
+            fixed (char* p = id) return this.render->GetInputChannelIndex(p);
+        }
+
+        public virtual ChannelInterface GetInputChannel(int index)
+        {
+            IChannel* channel = this.render->GetInputChannel(index);
+            return channel == null ? null : new ChannelWrapper(channel, this);
+        }
+
+        public virtual ChannelInterface GetInputChannel(string id)
+        {
+            IChannel* channel;
+            fixed (char* p = id) channel = this.render->GetInputChannel(p);
+            return channel == null ? null : new ChannelWrapper(channel, this);
+        }
+
+        public virtual int AddInputChannel()
+        {
+            return this.render->AddInputChannel();
+        }
+
+        public virtual int RemoveInputChannel(string id)
+        {
+            fixed (char* p = id) return this.render->RemoveInputChannel(p);
+        }
+
+        public virtual int RemoveInputChannel(int index)
+        {
+            return this.render->RemoveInputChannel(index);
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public virtual bool IsSelected()
+        {
+            return this.render->IsSelected() != 0;
+        }
 
         public virtual int SetName(string name)
         {

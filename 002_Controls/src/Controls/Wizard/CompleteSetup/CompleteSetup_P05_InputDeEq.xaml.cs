@@ -19,7 +19,7 @@ using System.Windows.Threading;
 using DataInterfaces;
 using DataModels;
 using DeviceData;
-using DialogBase;
+using static Controls.DialogBase;
 using Culture;
 
 namespace Controls.Wizard.CompleteSetup

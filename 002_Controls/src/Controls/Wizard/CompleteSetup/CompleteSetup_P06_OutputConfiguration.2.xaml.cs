@@ -296,12 +296,12 @@ namespace Controls.Wizard.CompleteSetup
 
                         outputChannelGrid.Children.Add(channelNameComboBox);
 
-                        // A name other than none is removed from every other output's list, so
+                        // A name other than NotConnected is removed from every other output's list, so
                         // each name can be picked only once. The position j is compared with the
                         // output index i, so the sorted lists are expected to hold one entry per
                         // output, in output order. Removal happens while rows are built, so an
                         // output's list also loses names taken by outputs built after it.
-                        if ((OutputChannelName)channelNameComboBox.SelectedValue != OutputChannelName.none)
+                        if ((OutputChannelName)channelNameComboBox.SelectedValue != OutputChannelName.NotConnected)
                         {
                             for (int j = 0; j < OutputChannelNamesSortedLists.Count; j++)
                             {
@@ -427,7 +427,7 @@ namespace Controls.Wizard.CompleteSetup
 
                             // keep readability missing Master
                             bridgeStackPanel.IsEnabled =
-                                (OutputChannelNames[i] != OutputChannelName.none) &&
+                                ((OutputChannelName)OutputChannelNames[i] != OutputChannelName.NotConnected) &&
                                 (Outputs[Outputs[i].BridgeConfiguration - 1].IsEnabled != 254);
 
 
@@ -458,10 +458,10 @@ namespace Controls.Wizard.CompleteSetup
 
                         // if it's a Master but standBy the code below show the SlaveMessage
                         // if it's a Slave standalone show the message
-                        if ((Outputs[i].BridgeConfiguration != 0) ? Outputs[i].Bridge == (byte)Bridge.MASTER : false)
+                        if ((Outputs[i].BridgeConfiguration != 0) ? Outputs[i].Bridge == DataModels.COutputChannel.BRIDGE_ON : false)
                         {
                             // A master keeps its bridge panel usable even when its channel name is
-                            // none, overriding the name test applied when the switch was created.
+                            // NotConnected, overriding the name test applied when the switch was created.
                             bridgeStackPanel.IsEnabled = true;
                         }
                         else if (Outputs[i].BridgeConfiguration == 0)
@@ -473,7 +473,7 @@ namespace Controls.Wizard.CompleteSetup
                                 // its partner and is in MASTER mode. Its name, model and reset
                                 // controls are then blocked. Because of the break, only the first
                                 // such master counts.
-                                if ((Outputs[s].BridgeConfiguration == Outputs[i].Key) ? Outputs[s].Bridge == (byte)Bridge.MASTER : false)
+                                if ((Outputs[s].BridgeConfiguration == Outputs[i].Key) ? Outputs[s].Bridge == DataModels.COutputChannel.BRIDGE_ON : false)
                                 {
                                     channelNameComboBox.Visibility = Visibility.Hidden;
                                     loudspeakerModelComboBox.Visibility = Visibility.Hidden;

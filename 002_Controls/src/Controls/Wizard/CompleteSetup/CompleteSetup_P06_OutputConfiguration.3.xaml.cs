@@ -6,18 +6,14 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using Katana.Userguide;
 using Catalogues;
 using DataModels;
-using UsbLink;
 using Culture;
 using Controls.Wizard;
 using Controls.Wizard.CompleteSetup;
 using System.IO;
 using System.Windows.Media.Animation;
 using System.Xml;
-using Services;
-using static Controls.Wizard.CompleteSetup.CompleteSetup_P00_Connect;
 using Extensions;
 
 
@@ -63,7 +59,7 @@ namespace Controls.Wizard.CompleteSetup
                     OutputChannelNames[(int)channelNameComboBox.Tag] = (byte)channelNameComboBox.SelectedValue;
                     Outputs[(int)channelNameComboBox.Tag].SetOutputChannelGroupsLoudTypeFromName((OutputChannelName)OutputChannelNames[(int)channelNameComboBox.Tag], Groups);
                     
-                    if ((byte)channelNameComboBox.SelectedValue == (byte)OutputChannelName.OUTUnused)
+                    if ((byte)channelNameComboBox.SelectedValue == (byte)OutputChannelName.NotConnected)
                     {
                         TextBlock nameTextBox = FindChild<TextBlock>(ContentGrid, "outputNameTextBlock" + ((int)channelNameComboBox.Tag).ToString());
 
@@ -88,9 +84,9 @@ namespace Controls.Wizard.CompleteSetup
 
                     // Bridge controls are touched only for outputs whose BridgeConfiguration is
                     // not Single. An unused output is unbridged and its bridge panel disabled.
-                    if (bridgeStackPanel != null && Outputs[(int)channelNameComboBox.Tag].BridgeConfiguration != EnumBridgeConfiguration.Single) // 2 canales bridged only
+                    if (bridgeStackPanel != null && Outputs[(int)channelNameComboBox.Tag].BridgeConfiguration != COutputChannel.BRIDGE_NOT_AVAILABLE) // 2 canales bridged only
                     {
-                        if ((byte)channelNameComboBox.SelectedValue == (byte)OutputChannelName.OUTUnused)
+                        if ((byte)channelNameComboBox.SelectedValue == (byte)OutputChannelName.NotConnected)
                         {
                             if(bridgeSwitchToggleButton != null)
                             {
@@ -145,8 +141,8 @@ namespace Controls.Wizard.CompleteSetup
 
             if (selectedItem != null)
             {
-                // Se remueve para todos los otros channelNameComboBox, en el caso que el seleccionado sea del enum "OUTUnused", en caso contrario si iu en oms, se remueve, 
-                // si el enum seleccionado es "OUTUnused" , se inserta el removedItem. Y si este no es oms, se inserta en orden segun la prioridad. 
+                // Se remueve para todos los otros channelNameComboBox, en el caso que el seleccionado sea del enum "NotConnected", en caso contrario si iu en oms, se remueve, 
+                // si el enum seleccionado es "NotConnected" , se inserta el removedItem. Y si este no es oms, se inserta en orden segun la prioridad. 
                 // por ultimo hay que remover selectedItem del orden que corresponda en la otra lista sortedList. 
                 for (int i = 0; i < Outputs.Length; ++i)
                 {
@@ -158,8 +154,8 @@ namespace Controls.Wizard.CompleteSetup
 
                         if (toUpdate_channelNameComboBox != null && toUpdate_channelNameComboBox.Name != currentChannelNameComboBox.Name)
                         {
-                            // En el caso que el enum que se removio sea el OUTUnused, es que se habilito uno antes deshabilitado lo que significa que se puede agregar. 
-                            if (removedItem.Value == (byte)OutputChannelName.OUTUnused)
+                            // En el caso que el enum que se removio sea el NotConnected, es que se habilito uno antes deshabilitado lo que significa que se puede agregar. 
+                            if (removedItem.Value == (byte)OutputChannelName.NotConnected)
                             {
                                 // First throws if an output has no entry in
                                 // OutputChannelNamesSortedLists.
@@ -167,14 +163,14 @@ namespace Controls.Wizard.CompleteSetup
                             }
                             else
                             {
-                                // Si el enum seleccionado es el OUTUnused, solo se habilitan para todas las otras listas, excepto para la de el comboBox iterado . 
-                                if (selectedItem.Value == (byte)OutputChannelName.OUTUnused)
+                                // Si el enum seleccionado es el NotConnected, solo se habilitan para todas las otras listas, excepto para la de el comboBox iterado . 
+                                if (selectedItem.Value == (byte)OutputChannelName.NotConnected)
                                 {
                                     InsertItem_OrderSortedList(i, OutputChannelNamesSortedLists.ToList().First(o => o.Key == i).Value, removedItem);
                                 }
                                 else
                                 {
-                                    // En cambio cuando el enum selecionado no es el OUTUnused, en el caso que el removedItem sea un oms, sera insertado, 
+                                    // En cambio cuando el enum selecionado no es el NotConnected, en el caso que el removedItem sea un oms, sera insertado, 
                                     // en el caso contrario sera eliminado. 
                                     InsertItem_OrderSortedList(i, OutputChannelNamesSortedLists.ToList().First(o => o.Key == i).Value, removedItem);
 
@@ -196,7 +192,7 @@ namespace Controls.Wizard.CompleteSetup
             if (collection != null && item != null)
             {
                 // Outputs whose info gives an upper cut above 0 and at most 500, with the lower
-                // cut below it, take back only OUTUnused, OMSWoofer1, OMSMidBass and OMSTweeter1.
+                // cut below it, take back only NotConnected and the three subwoofers.
                 // Any other item is reported as handled but kept out of that list.
                 if(outputIndex < Outputs.Length && Outputs[outputIndex].Info != null)
                 {
@@ -205,10 +201,10 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         if(lowCut < highCut)
                         {
-                            if (item.Value != (byte)OutputChannelName.OUTUnused &&
-                                item.Value != (byte)OutputChannelName.OMSWoofer1 &&
-                                item.Value != (byte)OutputChannelName.OMSMidBass &&
-                                item.Value != (byte)OutputChannelName.OMSTweeter1)
+                            if (item.Value != (byte)OutputChannelName.NotConnected &&
+                                item.Value != (byte)OutputChannelName.SubwooferLeft &&
+                                item.Value != (byte)OutputChannelName.SubwooferRight &&
+                                item.Value != (byte)OutputChannelName.SubwooferCenter)
                             {
                                 return true;
                             }
@@ -274,8 +270,8 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         // Setting SelectedValue raises OutputChannelNameComboBox_SelectionChanged,
                         // which releases the old role and turns bridging off. An output that is
-                        // already OUTUnused raises nothing.
-                        channelNameComboBox.SelectedValue = (byte)OutputChannelName.OUTUnused;
+                        // already NotConnected raises nothing.
+                        channelNameComboBox.SelectedValue = (byte)OutputChannelName.NotConnected;
                     }
                 }
             }
@@ -285,180 +281,180 @@ namespace Controls.Wizard.CompleteSetup
 		{
             switch (channelName)
 			{
-			// OUTUnused shows its full text, and every other role shows the acronym part of its
+			// NotConnected shows its full text, and every other role shows the acronym part of its
 			// text. An unknown value gives an empty string.
-			case (byte)OutputChannelName.OUTUnused:
+			case (byte)OutputChannelName.NotConnected:
                 return CultureManager.GetString(LanguagePack, "6.3.1");
 
-			case (byte)OutputChannelName.OUTSlave_TitleChange:
+			case (byte)OutputChannelName.FrontLeftFullRange:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.2"));
 				
-			case (byte)OutputChannelName.OUTSlave_PatchChange:
+			case (byte)OutputChannelName.FrontLeftSuperTweeter:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.3"));
 				
-			case (byte)OutputChannelName.OUTSlave_PresetChange:
+			case (byte)OutputChannelName.FrontLeftTweeter:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.4"));
 				
-			case (byte)OutputChannelName.OUTSlave_ChannelChange:
+			case (byte)OutputChannelName.FrontLeftMidRange:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.5"));
 				
-			case (byte)OutputChannelName.OUTSlave_UserChange:
+			case (byte)OutputChannelName.FrontLeftWoofer:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.6"));
 				
-			case (byte)OutputChannelName.OUTSlave_TipTap_on:
+			case (byte)OutputChannelName.FrontLeftWideRange:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.7"));
 				
-			case (byte)OutputChannelName.OUTSlave_Tap_on:
+			case (byte)OutputChannelName.FrontLeftCoaxial:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.8"));
 				
-			case (byte)OutputChannelName.OUTSlave_Top_on:
+			case (byte)OutputChannelName.FrontLeftPassivecx2:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.9"));
 				
-			case (byte)OutputChannelName.OUTSlave_TipTipBypas:
+			case (byte)OutputChannelName.FrontLeftPassivecx3:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.10"));
 				
-			case (byte)OutputChannelName.OUTCtl0_Red_on:
+			case (byte)OutputChannelName.FrontRightFullRange:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.11"));
 				
-			case (byte)OutputChannelName.OUTCtl1_Green_on:
+			case (byte)OutputChannelName.FrontRightSuperTweeter:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.12"));
 				
-			case (byte)OutputChannelName.OUTCtl2_Orange_on:
+			case (byte)OutputChannelName.FrontRightTweeter:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.13"));
 				
-			case (byte)OutputChannelName.OUTCtl3_Yellow_on:
+			case (byte)OutputChannelName.FrontRightMidRange:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.14"));
 				
-			case (byte)OutputChannelName.OUTCtl4_A:
+			case (byte)OutputChannelName.FrontRightWoofer:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.15"));
 				
-			case (byte)OutputChannelName.OUTCtl5_B_on:
+			case (byte)OutputChannelName.FrontRightWideRange:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.16"));
 				
-			case (byte)OutputChannelName.OUTCtl6_C_on:
+			case (byte)OutputChannelName.FrontRightCoaxial:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.17"));
 				
-			case (byte)OutputChannelName.OUTCtl7_D:
+			case (byte)OutputChannelName.FrontRightPassivecx2:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.18"));
 				
-			case (byte)OutputChannelName.OUTNotify1:
+			case (byte)OutputChannelName.FrontRightPassivecx3:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.19"));
 				
-			case (byte)OutputChannelName.OUTWrite:
+			case (byte)OutputChannelName.FrontCenterFullRange:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.20"));
 				
-			case (byte)OutputChannelName.OUTExpFet1:
+			case (byte)OutputChannelName.FrontCenterTweeter:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.21"));
 				
-			case (byte)OutputChannelName.OUTExpFet2:
+			case (byte)OutputChannelName.FrontCenterMidRange:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.22"));
 				
-			case (byte)OutputChannelName.OUTExpFet3:
+			case (byte)OutputChannelName.FrontCenterWoofer:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.23"));
 				
-			case (byte)OutputChannelName.OUTExpFet4:
+			case (byte)OutputChannelName.FrontCenterWideRange:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.24"));
 				
-			case (byte)OutputChannelName.OUTExp1:
+			case (byte)OutputChannelName.FrontCenterCoaxial:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.25"));
 				
-			case (byte)OutputChannelName.OUTExp2:
+			case (byte)OutputChannelName.FrontCenterPassivecx2:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.26"));
 				
-			case (byte)OutputChannelName.OUTExp3:
+			case (byte)OutputChannelName.FrontCenterPassivecx3:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.27"));
 				
-			case (byte)OutputChannelName.OUTExp4:
+			case (byte)OutputChannelName.RearLeftFullRange:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.28"));
 				
-			case (byte)OutputChannelName.OUTDelay:
+			case (byte)OutputChannelName.RearLeftTweeter:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.29"));
 				
-			case (byte)OutputChannelName.OUTDisablePGM:
+			case (byte)OutputChannelName.RearLeftMidRange:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.30"));
 				
-			case (byte)OutputChannelName.OUTMidi:
+			case (byte)OutputChannelName.RearLeftWoofer:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.31"));
 				
-			case (byte)OutputChannelName.OUTChange:
+			case (byte)OutputChannelName.RearLeftWideRange:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.32"));
 				
-			case (byte)OutputChannelName.OUTTAP:
+			case (byte)OutputChannelName.RearLeftCoaxial:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.33"));
 				
-			case (byte)OutputChannelName.OUTTuner:
+			case (byte)OutputChannelName.RearLeftPassivecx2:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.34"));
 				
-			case (byte)OutputChannelName.OUTBypass:
+			case (byte)OutputChannelName.RearLeftPassivecx3:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.35"));
 				
-			case (byte)OutputChannelName.OUTXLR_Comp:
+			case (byte)OutputChannelName.RearRightFullRange:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.36"));
 				
-			case (byte)OutputChannelName.OUTInp1:
+			case (byte)OutputChannelName.RearRightTweeter:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.37"));
 				
-			case (byte)OutputChannelName.OUTInp2:
+			case (byte)OutputChannelName.RearRightMidRange:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.38"));
 				
-			case (byte)OutputChannelName.OUTInp3:
+			case (byte)OutputChannelName.RearRightWoofer:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.39"));
 				
-			case (byte)OutputChannelName.OUTInp4:
+			case (byte)OutputChannelName.RearRightWideRange:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.40"));
 				
-			case (byte)OutputChannelName.OUTInp5:
+			case (byte)OutputChannelName.RearRightCoaxial:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.41"));
 				
-			case (byte)OutputChannelName.OUTInp6:
+			case (byte)OutputChannelName.RearRightPassivecx2:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.42"));
 				
-			case (byte)OutputChannelName.OUTInp7:
+			case (byte)OutputChannelName.RearRightPassivecx3:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.43"));
 				
-			case (byte)OutputChannelName.OUTInp8:
+			case (byte)OutputChannelName.RearCenterFullRange:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.44"));
 				
-			case (byte)OutputChannelName.OUTCtl8:
+			case (byte)OutputChannelName.RearCenterTweeter:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.45"));
 				
-			case (byte)OutputChannelName.OUTCtl9:
+			case (byte)OutputChannelName.RearCenterMidRange:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.46"));
 				
-			case (byte)OutputChannelName.OUTCtl10:
+			case (byte)OutputChannelName.RearCenterWoofer:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.47"));
 				
-			case (byte)OutputChannelName.OUTCtl11:
+			case (byte)OutputChannelName.RearCenterWideRange:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.48"));
 				
-			case (byte)OutputChannelName.OUTCtl12:
+			case (byte)OutputChannelName.RearCenterCoaxial:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.49"));
 				
-			case (byte)OutputChannelName.OUTCtl13:
+			case (byte)OutputChannelName.RearCenterPassivecx2:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.50"));
 				
-			case (byte)OutputChannelName.OUTCtl14:
+			case (byte)OutputChannelName.RearCenterPassivecx3:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.51"));
                 
-			case (byte)OutputChannelName.OMSWoofer1:
+			case (byte)OutputChannelName.SubwooferLeft:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.52"));
 				
-			case (byte)OutputChannelName.OMSMidBass:
+			case (byte)OutputChannelName.SubwooferRight:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.53"));
 
-			case (byte)OutputChannelName.OMSTweeter1:
+			case (byte)OutputChannelName.SubwooferCenter:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.54"));
 				
-			case (byte)OutputChannelName.OMSWoofer2:
+			case (byte)OutputChannelName.SurroundFrontLeftWideRange:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.55"));
 				
-			case (byte)OutputChannelName.OUTMainLeft:
+			case (byte)OutputChannelName.SurroundFrontRightWideRange:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.56"));
 				
-			case (byte)OutputChannelName.OUTMainRight:
+			case (byte)OutputChannelName.SurroundRearLeftWideRange:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.57"));
 				
-			case (byte)OutputChannelName.OUTMidi_A:
+			case (byte)OutputChannelName.SurroundRearRightWideRange:
 				return GetAcronym(CultureManager.GetString(LanguagePack, "6.3.58"));
 				
 			default:

@@ -1,4 +1,3 @@
-using Controls.Wizard.Interfaces;
 using Culture;
 using DataModels;
 using Extensions;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Messenger;
 using Culture;
 using Controls.Wizard;
 using DataModels;
@@ -72,7 +71,7 @@ namespace Controls.Wizard.CompleteSetup
                 // woofers.
                 for (int frontIndex = 0; frontIndex < frontEnum.Length; frontIndex++)
                 {
-                    if (frontEnum[frontIndex] != (byte)Extensions.OutputChannelPosition.None && frontEnum[frontIndex] != (byte)Extensions.OutputChannelPosition.SubwooferCenter &&
+                    if (frontEnum[frontIndex] != (byte)Extensions.OutputChannelPosition.Unknown && frontEnum[frontIndex] != (byte)Extensions.OutputChannelPosition.SubwooferCenter &&
                         frontEnum[frontIndex] != (byte)Extensions.OutputChannelPosition.SubwooferLeft && frontEnum[frontIndex] != (byte)Extensions.OutputChannelPosition.SubwooferRight)
                     {
                         List<OutputCrossoverFront> currentOutputCrossoverFronts = OutputCrossoverFronts.Where(o => (byte)o.Position == frontEnum[frontIndex]).ToList();
@@ -84,7 +83,7 @@ namespace Controls.Wizard.CompleteSetup
                             // Centre positions never align their woofers to the subwoofer. They
                             // fall to the clamp below, as do positions with no woofer, where that
                             // clamp loop has nothing to do.
-                            if (woofers != null && woofers.Count > 0 && frontEnum[frontIndex] != (byte)Extensions.OutputChannelPosition.CenterFront && frontEnum[frontIndex] != (byte)Extensions.OutputChannelPosition.CenterRear)
+                            if (woofers != null && woofers.Count > 0 && frontEnum[frontIndex] != (byte)Extensions.OutputChannelPosition.FrontCenter && frontEnum[frontIndex] != (byte)Extensions.OutputChannelPosition.RearCenter)
                             {
                                 if (woofers != null && woofers.Count > 0 && mainSubwoofers != null && mainSubwoofers.Count > 0)
                                 {
@@ -254,12 +253,13 @@ namespace Controls.Wizard.CompleteSetup
                                 {
                                     if (supertweeters[i].XoHighPassFrequency < tweeters[0].XoLowPassFrequency && Crossovers[memory, supertweeters[i].CrossoverChannelIndex].Type != 0)
                                     {
-                                        // The tweeter is switched to Linkwitz-Riley 3rd order
-                                        // whenever its channel offers that type, even if the
-                                        // midpoint below is then rejected.
-                                        if (Crossovers[memory, tweeters[0].CrossoverChannelIndex].TypeMaskCollection.Contains((byte)CCrossover.CrossoverType.LinkwitzRiley3rd))
+                                        // The tweeter is switched to band pass, so that the
+                                        // low-pass written below takes effect, whenever its channel
+                                        // offers that type, even if the midpoint below is then
+                                        // rejected.
+                                        if (Crossovers[memory, tweeters[0].CrossoverChannelIndex].TypeMaskCollection.Contains((byte)CCrossover.CrossoverTypes.BandPass))
                                         {
-                                            Crossovers[memory, tweeters[0].CrossoverChannelIndex].Type = (byte)CCrossover.CrossoverType.LinkwitzRiley3rd;
+                                            Crossovers[memory, tweeters[0].CrossoverChannelIndex].Type = (byte)CCrossover.CrossoverTypes.BandPass;
                                         }
 
                                         // A tweeter low-pass limit of 0 or below is treated as no
@@ -291,7 +291,7 @@ namespace Controls.Wizard.CompleteSetup
                                                                  e.LoudspeakerType == Extensions.OutputLoudspeakerType.Passivecx3).ToList();
 
                             // Only the four main corner positions align full-range drivers. Centre
-                            // and height positions keep theirs as they are.
+                            // and surround positions keep theirs as they are.
                             if ((frontEnum[frontIndex] == (byte)Extensions.OutputChannelPosition.FrontLeft || frontEnum[frontIndex] == (byte)Extensions.OutputChannelPosition.FrontRight ||
                                 frontEnum[frontIndex] == (byte)Extensions.OutputChannelPosition.RearLeft || frontEnum[frontIndex] == (byte)Extensions.OutputChannelPosition.RearRight) &&
                                 senders != null && senders.Count > 0 && woofers != null && woofers.Count > 0)
@@ -413,40 +413,40 @@ namespace Controls.Wizard.CompleteSetup
                                 // Any output whose position code matches no case keeps zero sends.
                                 switch (OutputChannelNames[o])
                                 {
-                                    case (byte)Extensions.OutputChannelPosition.FrontLeft:
-                                    case (byte)Extensions.OutputChannelPosition.FrontLeftWoofer:
-                                    case (byte)Extensions.OutputChannelPosition.FrontLeftMidrange:
-                                    case (byte)Extensions.OutputChannelPosition.FrontLeftTweeter:
-                                    case (byte)Extensions.OutputChannelPosition.FrontLeftSupertweeter:
-                                    case (byte)Extensions.OutputChannelPosition.FrontLeftWiderange:
-                                    case (byte)Extensions.OutputChannelPosition.FrontLeftCoaxial:
-                                    case (byte)Extensions.OutputChannelPosition.FrontLeftPassivecx2:
-                                    case (byte)Extensions.OutputChannelPosition.FrontLeftPassivecx3:
+                                    case (byte)Extensions.OutputChannelName.FrontLeftFullRange:
+                                    case (byte)Extensions.OutputChannelName.FrontLeftWoofer:
+                                    case (byte)Extensions.OutputChannelName.FrontLeftMidRange:
+                                    case (byte)Extensions.OutputChannelName.FrontLeftTweeter:
+                                    case (byte)Extensions.OutputChannelName.FrontLeftSuperTweeter:
+                                    case (byte)Extensions.OutputChannelName.FrontLeftWideRange:
+                                    case (byte)Extensions.OutputChannelName.FrontLeftCoaxial:
+                                    case (byte)Extensions.OutputChannelName.FrontLeftPassivecx2:
+                                    case (byte)Extensions.OutputChannelName.FrontLeftPassivecx3:
                                         // Each send is level times polarity for one input column,
                                         // narrowed to sbyte. The narrowing is unchecked by
                                         // default, so a product outside -128..127 wraps. Column 0
                                         // feeds every left-front driver.
                                         Mixers[s, o].Sends[input] = (sbyte)(p03.Fronts[s].InputSends[input, 0] * p03.Fronts[s].InputSendsPolarity[input, 0]);
                                         break;
-                                    case (byte)Extensions.OutputChannelPosition.FrontRight:
-                                    case (byte)Extensions.OutputChannelPosition.FrontRightWoofer:
-                                    case (byte)Extensions.OutputChannelPosition.FrontRightMidrange:
-                                    case (byte)Extensions.OutputChannelPosition.FrontRightTweeter:
-                                    case (byte)Extensions.OutputChannelPosition.FrontRightSupertweeter:
-                                    case (byte)Extensions.OutputChannelPosition.FrontRightWiderange:
-                                    case (byte)Extensions.OutputChannelPosition.FrontRightCoaxial:
-                                    case (byte)Extensions.OutputChannelPosition.FrontRightPassivecx2:
-                                    case (byte)Extensions.OutputChannelPosition.FrontRightPassivecx3:
+                                    case (byte)Extensions.OutputChannelName.FrontRightFullRange:
+                                    case (byte)Extensions.OutputChannelName.FrontRightWoofer:
+                                    case (byte)Extensions.OutputChannelName.FrontRightMidRange:
+                                    case (byte)Extensions.OutputChannelName.FrontRightTweeter:
+                                    case (byte)Extensions.OutputChannelName.FrontRightSuperTweeter:
+                                    case (byte)Extensions.OutputChannelName.FrontRightWideRange:
+                                    case (byte)Extensions.OutputChannelName.FrontRightCoaxial:
+                                    case (byte)Extensions.OutputChannelName.FrontRightPassivecx2:
+                                    case (byte)Extensions.OutputChannelName.FrontRightPassivecx3:
                                         Mixers[s, o].Sends[input] = (sbyte)(p03.Fronts[s].InputSends[input, 1] * p03.Fronts[s].InputSendsPolarity[input, 1]);
                                         break;
-                                    case (byte)Extensions.OutputChannelPosition.CenterFront:
-                                    case (byte)Extensions.OutputChannelPosition.CenterFrontMidrange:
-                                    case (byte)Extensions.OutputChannelPosition.CenterFrontTweeter:
-                                    case (byte)Extensions.OutputChannelPosition.CenterFrontSupertweeter:
-                                    case (byte)Extensions.OutputChannelPosition.CenterFrontWiderange:
-                                    case (byte)Extensions.OutputChannelPosition.CenterFrontCoaxial:
-                                    case (byte)Extensions.OutputChannelPosition.CenterFrontPassivecx2:
-                                    case (byte)Extensions.OutputChannelPosition.CenterFrontPassivecx3:
+                                    case (byte)Extensions.OutputChannelName.FrontCenterFullRange:
+                                    case (byte)Extensions.OutputChannelName.FrontCenterMidRange:
+                                    case (byte)Extensions.OutputChannelName.FrontCenterTweeter:
+                                    case (byte)Extensions.OutputChannelName.FrontCenterWoofer:
+                                    case (byte)Extensions.OutputChannelName.FrontCenterWideRange:
+                                    case (byte)Extensions.OutputChannelName.FrontCenterCoaxial:
+                                    case (byte)Extensions.OutputChannelName.FrontCenterPassivecx2:
+                                    case (byte)Extensions.OutputChannelName.FrontCenterPassivecx3:
                                         // With no centre column, the centre takes half of left
                                         // plus half of right. Integer division truncates: levels 7
                                         // and 7 give 3 + 3 = 6.
@@ -460,14 +460,14 @@ namespace Controls.Wizard.CompleteSetup
                                             Mixers[s, o].Sends[input] += (sbyte)(p03.Fronts[s].InputSends[input, 1] / 2 * p03.Fronts[s].InputSendsPolarity[input, 1]);
                                         }
                                         break;
-                                    case (byte)Extensions.OutputChannelPosition.RearLeft:
-                                    case (byte)Extensions.OutputChannelPosition.RearLeftMidrange:
-                                    case (byte)Extensions.OutputChannelPosition.RearLeftTweeter:
-                                    case (byte)Extensions.OutputChannelPosition.RearLeftSupertweeter:
-                                    case (byte)Extensions.OutputChannelPosition.RearLeftWiderange:
-                                    case (byte)Extensions.OutputChannelPosition.RearLeftCoaxial:
-                                    case (byte)Extensions.OutputChannelPosition.RearLeftPassivecx2:
-                                    case (byte)Extensions.OutputChannelPosition.RearLeftPassivecx3:
+                                    case (byte)Extensions.OutputChannelName.RearLeftFullRange:
+                                    case (byte)Extensions.OutputChannelName.RearLeftMidRange:
+                                    case (byte)Extensions.OutputChannelName.RearLeftTweeter:
+                                    case (byte)Extensions.OutputChannelName.RearLeftWoofer:
+                                    case (byte)Extensions.OutputChannelName.RearLeftWideRange:
+                                    case (byte)Extensions.OutputChannelName.RearLeftCoaxial:
+                                    case (byte)Extensions.OutputChannelName.RearLeftPassivecx2:
+                                    case (byte)Extensions.OutputChannelName.RearLeftPassivecx3:
                                         // A rear output with no rear column repeats the front
                                         // column of the same side.
                                         if (!p03.Fronts[s].IsFrontEmpty(2))
@@ -479,14 +479,14 @@ namespace Controls.Wizard.CompleteSetup
                                             Mixers[s, o].Sends[input] = (sbyte)(p03.Fronts[s].InputSends[input, 0] * p03.Fronts[s].InputSendsPolarity[input, 0]);
                                         }
                                         break;
-                                    case (byte)Extensions.OutputChannelPosition.RearRight:
-                                    case (byte)Extensions.OutputChannelPosition.RearRightMidrange:
-                                    case (byte)Extensions.OutputChannelPosition.RearRightTweeter:
-                                    case (byte)Extensions.OutputChannelPosition.RearRightSupertweeter:
-                                    case (byte)Extensions.OutputChannelPosition.RearRightWiderange:
-                                    case (byte)Extensions.OutputChannelPosition.RearRightCoaxial:
-                                    case (byte)Extensions.OutputChannelPosition.RearRightPassivecx2:
-                                    case (byte)Extensions.OutputChannelPosition.RearRightPassivecx3:
+                                    case (byte)Extensions.OutputChannelName.RearRightFullRange:
+                                    case (byte)Extensions.OutputChannelName.RearRightMidRange:
+                                    case (byte)Extensions.OutputChannelName.RearRightTweeter:
+                                    case (byte)Extensions.OutputChannelName.RearRightWoofer:
+                                    case (byte)Extensions.OutputChannelName.RearRightWideRange:
+                                    case (byte)Extensions.OutputChannelName.RearRightCoaxial:
+                                    case (byte)Extensions.OutputChannelName.RearRightPassivecx2:
+                                    case (byte)Extensions.OutputChannelName.RearRightPassivecx3:
                                         if (!p03.Fronts[s].IsFrontEmpty(3))
                                         {
                                             Mixers[s, o].Sends[input] = (sbyte)(p03.Fronts[s].InputSends[input, 3] * p03.Fronts[s].InputSendsPolarity[input, 3]);
@@ -496,14 +496,14 @@ namespace Controls.Wizard.CompleteSetup
                                             Mixers[s, o].Sends[input] = (sbyte)(p03.Fronts[s].InputSends[input, 1] * p03.Fronts[s].InputSendsPolarity[input, 1]);
                                         }
                                         break;
-                                    case (byte)Extensions.OutputChannelPosition.CenterRear:
-                                    case (byte)Extensions.OutputChannelPosition.CenterRearMidrange:
-                                    case (byte)Extensions.OutputChannelPosition.CenterRearTweeter:
-                                    case (byte)Extensions.OutputChannelPosition.CenterRearSupertweeter:
-                                    case (byte)Extensions.OutputChannelPosition.CenterRearWiderange:
-                                    case (byte)Extensions.OutputChannelPosition.CenterRearCoaxial:
-                                    case (byte)Extensions.OutputChannelPosition.CenterRearPassivecx2:
-                                    case (byte)Extensions.OutputChannelPosition.CenterRearPassivecx3:
+                                    case (byte)Extensions.OutputChannelName.RearCenterFullRange:
+                                    case (byte)Extensions.OutputChannelName.RearCenterMidRange:
+                                    case (byte)Extensions.OutputChannelName.RearCenterTweeter:
+                                    case (byte)Extensions.OutputChannelName.RearCenterWoofer:
+                                    case (byte)Extensions.OutputChannelName.RearCenterWideRange:
+                                    case (byte)Extensions.OutputChannelName.RearCenterCoaxial:
+                                    case (byte)Extensions.OutputChannelName.RearCenterPassivecx2:
+                                    case (byte)Extensions.OutputChannelName.RearCenterPassivecx3:
                                         if (!p03.Fronts[s].IsFrontEmpty(4))
                                         {
                                             Mixers[s, o].Sends[input] = (sbyte)(p03.Fronts[s].InputSends[input, 4] * p03.Fronts[s].InputSendsPolarity[input, 4]);
@@ -516,7 +516,7 @@ namespace Controls.Wizard.CompleteSetup
                                         break;
                                     // Left subwoofer order: its own column 6, then column 5, then
                                     // a mix from DeriveSub.
-                                    case (byte)Extensions.OutputChannelPosition.SubwooferLeftSubwoofer:
+                                    case (byte)Extensions.OutputChannelName.SubwooferLeft:
                                         if (!p03.Fronts[s].IsFrontEmpty(6))
                                         {
                                             Mixers[s, o].Sends[input] = (sbyte)(p03.Fronts[s].InputSends[input, 6] * p03.Fronts[s].InputSendsPolarity[input, 6]);
@@ -547,7 +547,7 @@ namespace Controls.Wizard.CompleteSetup
                                             }
                                         }
                                         break;
-                                    case (byte)Extensions.OutputChannelPosition.SubwooferRightSubwoofer:
+                                    case (byte)Extensions.OutputChannelName.SubwooferRight:
                                         if (!p03.Fronts[s].IsFrontEmpty(7))
                                         {
                                             Mixers[s, o].Sends[input] = (sbyte)(p03.Fronts[s].InputSends[input, 7] * p03.Fronts[s].InputSendsPolarity[input, 7]);
@@ -575,7 +575,7 @@ namespace Controls.Wizard.CompleteSetup
                                             }
                                         }
                                         break;
-                                    case (byte)Extensions.OutputChannelPosition.SubwooferCenterSubwoofer:
+                                    case (byte)Extensions.OutputChannelName.SubwooferCenter:
                                         // Centre subwoofer: column 5, then the average of columns
                                         // 6 and 7 when both are present. Otherwise a mix from
                                         // DeriveSub.
@@ -615,28 +615,28 @@ namespace Controls.Wizard.CompleteSetup
                                             }
                                         }
                                         break;
-                                    case (byte)Extensions.OutputChannelPosition.HeightFrontLeftWiderange:
-                                        // Height outputs get sends only when their column is
+                                    case (byte)Extensions.OutputChannelName.SurroundFrontLeftWideRange:
+                                        // Surround outputs get sends only when their column is
                                         // filled. Otherwise they stay silent.
                                         if (!p03.Fronts[s].IsFrontEmpty(8))
                                         {
                                             Mixers[s, o].Sends[input] = (sbyte)(p03.Fronts[s].InputSends[input, 8] * p03.Fronts[s].InputSendsPolarity[input, 8]);
                                         }
                                         break;
-                                    case (byte)Extensions.OutputChannelPosition.HeightFrontRightWiderange:
+                                    case (byte)Extensions.OutputChannelName.SurroundFrontRightWideRange:
                                         if (!p03.Fronts[s].IsFrontEmpty(9))
                                         {
                                             Mixers[s, o].Sends[input] = (sbyte)(p03.Fronts[s].InputSends[input, 9] * p03.Fronts[s].InputSendsPolarity[input, 9]);
                                         }
                                         break;
-                                    case (byte)Extensions.OutputChannelPosition.HeightRearLeftWiderange:
-                                        // The rear heights reuse the front height columns 8 and 9.
+                                    case (byte)Extensions.OutputChannelName.SurroundRearLeftWideRange:
+                                        // The rear surrounds reuse the front surround columns 8 and 9.
                                         if (!p03.Fronts[s].IsFrontEmpty(8))
                                         {
                                             Mixers[s, o].Sends[input] = (sbyte)(p03.Fronts[s].InputSends[input, 8] * p03.Fronts[s].InputSendsPolarity[input, 8]);
                                         }
                                         break;
-                                    case (byte)Extensions.OutputChannelPosition.HeightRearRightWiderange:
+                                    case (byte)Extensions.OutputChannelName.SurroundRearRightWideRange:
                                         if (!p03.Fronts[s].IsFrontEmpty(9))
                                         {
                                             Mixers[s, o].Sends[input] = (sbyte)(p03.Fronts[s].InputSends[input, 9] * p03.Fronts[s].InputSendsPolarity[input, 9]);

@@ -2,9 +2,6 @@ using DataModels;
 using System.Windows;
 using System.Windows.Controls;
 using Extensions;
-using Utils;
-using Helpers;
-using Options;
 using Culture;
 
 namespace Controls.Wizard.CompleteSetup

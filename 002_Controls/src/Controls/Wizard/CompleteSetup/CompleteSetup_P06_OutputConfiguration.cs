@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Extensions;
 
 namespace Controls.Wizard.CompleteSetup
 {
@@ -140,7 +141,7 @@ namespace Controls.Wizard.CompleteSetup
                         // name written by the earlier one. A null from FindChild for this name
                         // throws here, and the catch ends the run just as it does for a failed
                         // lookup.
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Left_SuperTweeter;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontLeftSuperTweeter;
                         // Only Mode.Bridge checks the switch; any other enabled mode names the
                         // channel without bridging. This method only ever writes true to
                         // IsChecked. A switch that was checked before therefore stays checked when
@@ -168,7 +169,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontRightSuperTweeter.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Right_SuperTweeter;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontRightSuperTweeter;
                         if (carSetup.FrontRightSuperTweeter.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -185,14 +186,14 @@ namespace Controls.Wizard.CompleteSetup
                     #region Tweeter
 
                     // Each block below repeats the super tweeter pattern with its own speaker and
-                    // CarriageNameType. It skips a disabled speaker, looks up the position by Key,
+                    // OutputChannelName. It skips a disabled speaker, looks up the position by Key,
                     // writes the name, checks the bridge switch for Mode.Bridge, and then advances
                     // index.
                     if (carSetup.FrontLeftTweeter.Mode != (byte)Mode.Disabled)
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontLeftTweeter.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Left_Tweeter;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontLeftTweeter;
                         if (carSetup.FrontLeftTweeter.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -208,7 +209,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontRightTweeter.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Right_Tweeter;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontRightTweeter;
                         if (carSetup.FrontRightTweeter.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -228,7 +229,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontLeftMidRange.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Left_Midrange;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontLeftMidRange;
                         if (carSetup.FrontLeftMidRange.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -244,7 +245,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontRightMidRange.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Right_Midrange;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontRightMidRange;
                         if (carSetup.FrontRightMidRange.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -264,7 +265,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontLeftPassivecx2.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Left_Passivecx2;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontLeftPassivecx2;
                         if (carSetup.FrontLeftPassivecx2.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -280,7 +281,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontRightPassivecx2.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Right_Passivecx2;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontRightPassivecx2;
                         if (carSetup.FrontRightPassivecx2.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -300,7 +301,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontLeftPassivecx3.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Left_Passivecx3;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontLeftPassivecx3;
                         if (carSetup.FrontLeftPassivecx3.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -316,7 +317,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontRightPassivecx3.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Right_Passivecx3;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontRightPassivecx3;
                         if (carSetup.FrontRightPassivecx3.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -336,7 +337,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontLeftWoofer.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Left_Woofer;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontLeftWoofer;
                         if (carSetup.FrontLeftWoofer.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -352,7 +353,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontRightWoofer.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Right_Woofer;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontRightWoofer;
                         if (carSetup.FrontRightWoofer.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -372,7 +373,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontLeftWideRange.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Left_WideRange;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontLeftWideRange;
                         if (carSetup.FrontLeftWideRange.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -388,7 +389,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontRightWideRange.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Right_WideRange;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontRightWideRange;
                         if (carSetup.FrontRightWideRange.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -408,7 +409,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontLeftFullRange.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Left_Fullrange;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontLeftFullRange;
                         if (carSetup.FrontLeftFullRange.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -424,7 +425,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontRightFullRange.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Right_Fullrange;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontRightFullRange;
                         if (carSetup.FrontRightFullRange.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -444,7 +445,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontLeftCoaxial.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Left_Coaxial;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontLeftCoaxial;
                         if (carSetup.FrontLeftCoaxial.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -460,7 +461,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontRightCoaxial.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Right_Coaxial;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontRightCoaxial;
                         if (carSetup.FrontRightCoaxial.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -484,7 +485,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.RearLeftTweeter.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Rear_Left_Tweeter;
+                        channelName.SelectedValue = (byte)OutputChannelName.RearLeftTweeter;
                         if (carSetup.RearLeftTweeter.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -500,7 +501,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.RearRightTweeter.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Rear_Right_Tweeter;
+                        channelName.SelectedValue = (byte)OutputChannelName.RearRightTweeter;
                         if (carSetup.RearRightTweeter.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -520,7 +521,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.RearLeftMidRange.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Rear_Left_Midrange;
+                        channelName.SelectedValue = (byte)OutputChannelName.RearLeftMidRange;
                         if (carSetup.RearLeftMidRange.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -536,7 +537,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.RearRightMidRange.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Rear_Right_Midrange;
+                        channelName.SelectedValue = (byte)OutputChannelName.RearRightMidRange;
                         if (carSetup.RearRightMidRange.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -556,7 +557,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.RearLeftPassivecx2.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Rear_Left_Passivecx2;
+                        channelName.SelectedValue = (byte)OutputChannelName.RearLeftPassivecx2;
                         if (carSetup.RearLeftPassivecx2.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -572,7 +573,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.RearRightPassivecx2.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Rear_Right_Passivecx2;
+                        channelName.SelectedValue = (byte)OutputChannelName.RearRightPassivecx2;
                         if (carSetup.RearRightPassivecx2.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -592,7 +593,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.RearLeftPassivecx3.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Rear_Left_Passivecx3;
+                        channelName.SelectedValue = (byte)OutputChannelName.RearLeftPassivecx3;
                         if (carSetup.RearLeftPassivecx3.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -608,7 +609,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.RearRightPassivecx3.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Rear_Right_Passivecx3;
+                        channelName.SelectedValue = (byte)OutputChannelName.RearRightPassivecx3;
                         if (carSetup.RearRightPassivecx3.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -628,7 +629,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.RearLeftWoofer.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Rear_Left_Woofer;
+                        channelName.SelectedValue = (byte)OutputChannelName.RearLeftWoofer;
                         if (carSetup.RearLeftWoofer.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -644,7 +645,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.RearRightWoofer.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Rear_Right_Woofer;
+                        channelName.SelectedValue = (byte)OutputChannelName.RearRightWoofer;
                         if (carSetup.RearRightWoofer.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -664,7 +665,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.RearLeftWideRange.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Rear_Left_WideRange;
+                        channelName.SelectedValue = (byte)OutputChannelName.RearLeftWideRange;
                         if (carSetup.RearLeftWideRange.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -680,7 +681,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.RearRightWideRange.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Rear_Right_WideRange;
+                        channelName.SelectedValue = (byte)OutputChannelName.RearRightWideRange;
                         if (carSetup.RearRightWideRange.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -700,7 +701,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.RearLeftFullRange.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Rear_Left_Fullrange;
+                        channelName.SelectedValue = (byte)OutputChannelName.RearLeftFullRange;
                         if (carSetup.RearLeftFullRange.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -716,7 +717,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.RearRightFullRange.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Rear_Right_Fullrange;
+                        channelName.SelectedValue = (byte)OutputChannelName.RearRightFullRange;
                         if (carSetup.RearRightFullRange.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -736,7 +737,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.RearLeftCoaxial.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Rear_Left_Coaxial;
+                        channelName.SelectedValue = (byte)OutputChannelName.RearLeftCoaxial;
                         if (carSetup.RearLeftCoaxial.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -752,7 +753,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.RearRightCoaxial.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Rear_Right_Coaxial;
+                        channelName.SelectedValue = (byte)OutputChannelName.RearRightCoaxial;
                         if (carSetup.RearRightCoaxial.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -776,7 +777,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.SubwooferLeft.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Subwoofer_Left;
+                        channelName.SelectedValue = (byte)OutputChannelName.SubwooferLeft;
                         if (carSetup.SubwooferLeft.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -792,7 +793,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.SubwooferRight.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Subwoofer_Right;
+                        channelName.SelectedValue = (byte)OutputChannelName.SubwooferRight;
                         if (carSetup.SubwooferRight.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -815,7 +816,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.SurroundFrontLeft.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Surround_Front_Left;
+                        channelName.SelectedValue = (byte)OutputChannelName.SurroundFrontLeftWideRange;
                         if (carSetup.SurroundFrontLeft.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -831,7 +832,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.SurroundFrontRight.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Surround_Front_Right;
+                        channelName.SelectedValue = (byte)OutputChannelName.SurroundFrontRightWideRange;
                         if (carSetup.SurroundFrontRight.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -851,7 +852,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.SurroundRearLeft.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Surround_Rear_Left;
+                        channelName.SelectedValue = (byte)OutputChannelName.SurroundRearLeftWideRange;
                         if (carSetup.SurroundRearLeft.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -867,7 +868,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.SurroundRearRight.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Surround_Rear_Right;
+                        channelName.SelectedValue = (byte)OutputChannelName.SurroundRearRightWideRange;
                         if (carSetup.SurroundRearRight.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -893,7 +894,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontCenterTweeter.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Center_Tweeter;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontCenterTweeter;
                         if (carSetup.FrontCenterTweeter.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -913,7 +914,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontCenterMidRange.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Center_Midrange;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontCenterMidRange;
                         if (carSetup.FrontCenterMidRange.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -933,7 +934,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontCenterPassivecx2.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Center_Passivecx2;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontCenterPassivecx2;
                         if (carSetup.FrontCenterPassivecx2.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -953,7 +954,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontCenterPassivecx3.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Center_Passivecx3;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontCenterPassivecx3;
                         if (carSetup.FrontCenterPassivecx3.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -973,7 +974,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontCenterWoofer.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Center_Woofer;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontCenterWoofer;
                         if (carSetup.FrontCenterWoofer.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -993,7 +994,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontCenterWideRange.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Center_WideRange;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontCenterWideRange;
                         if (carSetup.FrontCenterWideRange.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -1013,7 +1014,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontCenterFullRange.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Center_Fullrange;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontCenterFullRange;
                         if (carSetup.FrontCenterFullRange.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -1033,7 +1034,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.FrontCenterCoaxial.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Front_Center_Coaxial;
+                        channelName.SelectedValue = (byte)OutputChannelName.FrontCenterCoaxial;
                         if (carSetup.FrontCenterCoaxial.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -1058,7 +1059,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.RearCenterTweeter.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Rear_Center_Tweeter;
+                        channelName.SelectedValue = (byte)OutputChannelName.RearCenterTweeter;
                         if (carSetup.RearCenterTweeter.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -1078,7 +1079,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.RearCenterMidRange.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Rear_Center_Midrange;
+                        channelName.SelectedValue = (byte)OutputChannelName.RearCenterMidRange;
                         if (carSetup.RearCenterMidRange.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -1098,7 +1099,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.RearCenterPassivecx2.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Rear_Center_Passivecx2;
+                        channelName.SelectedValue = (byte)OutputChannelName.RearCenterPassivecx2;
                         if (carSetup.RearCenterPassivecx2.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -1118,7 +1119,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.RearCenterPassivecx3.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Rear_Center_Passivecx3;
+                        channelName.SelectedValue = (byte)OutputChannelName.RearCenterPassivecx3;
                         if (carSetup.RearCenterPassivecx3.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -1138,7 +1139,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.RearCenterWoofer.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Rear_Center_Woofer;
+                        channelName.SelectedValue = (byte)OutputChannelName.RearCenterWoofer;
                         if (carSetup.RearCenterWoofer.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -1158,7 +1159,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.RearCenterWideRange.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Rear_Center_WideRange;
+                        channelName.SelectedValue = (byte)OutputChannelName.RearCenterWideRange;
                         if (carSetup.RearCenterWideRange.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -1178,7 +1179,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.RearCenterFullRange.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Rear_Center_Fullrange;
+                        channelName.SelectedValue = (byte)OutputChannelName.RearCenterFullRange;
                         if (carSetup.RearCenterFullRange.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -1198,7 +1199,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.RearCenterCoaxial.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Rear_Center_Coaxial;
+                        channelName.SelectedValue = (byte)OutputChannelName.RearCenterCoaxial;
                         if (carSetup.RearCenterCoaxial.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());
@@ -1225,7 +1226,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         var position = OutputChannelUIPosition.First(o => o.Key == carSetup.SubwooferCenter.Key).Value;
                         var channelName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + position.ToString());
-                        channelName.SelectedValue = (byte)CarriageNameType.Subwoofer_Center;
+                        channelName.SelectedValue = (byte)OutputChannelName.SubwooferCenter;
                         if (carSetup.SubwooferCenter.Mode == (byte)Mode.Bridge)
                         {
                             var bridgeSwitchToggleButton = FindChild<SwitchToggleButton>(ContentGrid, "bridgeSwitchToggleButton" + position.ToString());

@@ -3,9 +3,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Extensions;
-using Utils;
-using Helpers;
-using Options;
 using Culture;
 using System.Windows.Media;
 

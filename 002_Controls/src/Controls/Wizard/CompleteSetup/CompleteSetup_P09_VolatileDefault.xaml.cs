@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using Controls.Common;
 using Controls.Feature;
 
 namespace Controls.Wizard.CompleteSetup

@@ -742,7 +742,7 @@ namespace Controls.Wizard.CompleteSetup
                 {
                     // The CopyElement tag is the list index, and the OK handler uses it to pick
                     // the destination equalizer.
-                    dests.Add(new CopyElement(i, InputChannels[i].Tag, InputChannels[i].Paint));
+                    dests.Add(new CopyElement(i, InputChannels[i].Tag, InputChannels[i].Paint, false));
                 }
             }
 
@@ -751,7 +751,7 @@ namespace Controls.Wizard.CompleteSetup
             {
                 Style = (Style)FindResource("Qualenia.CopyPanelStyle"),
                 LanguagePack = LanguagePack,
-                SourceCopy = new CopyElement(indexCurrentInput, InputChannels[indexCurrentInput].Tag, InputChannels[indexCurrentInput].Paint),
+                SourceCopy = new CopyElement(indexCurrentInput, InputChannels[indexCurrentInput].Tag, InputChannels[indexCurrentInput].Paint, false),
                 DestinationsCopy = dests.ToArray()
             };
 

@@ -1,4 +1,3 @@
-using Qualenia.WPFControlsLibrary.Dialogs;
 using Culture;
 using DataModels;
 using Link;
@@ -319,7 +318,7 @@ namespace Controls.Wizard.CompleteSetup
         {
             string msg = Culture.CultureManager.GetString(LanguagePack, "5.9");
             string caption = Culture.CultureManager.GetString(LanguagePack, "80.0");
-            DialogMessageBox.Show(msg, caption, Culture.CultureManager.GetButtonsString(LanguagePack), Qualenia.WPFControlsLibrary.Dialogs.DialogBase.DialogBaseVisibleButtons.Ok, Qualenia.WPFControlsLibrary.Dialogs.DialogBase.DialogBaseButtonsPosition.Center, Window.GetWindow(this));
+            DialogMessageBox.Show(msg, caption, Culture.CultureManager.GetButtonsString(LanguagePack), DialogBase.DialogBaseVisibleButtons.Ok, DialogBase.DialogBaseButtonsPosition.Center, Window.GetWindow(this));
         }
 
 
@@ -541,7 +540,7 @@ namespace Controls.Wizard.CompleteSetup
                                 if (!terminateAutoSensMre)
                                 {
                                     SetCursorArrow();
-                                    DialogBase.DialogBaseResult result = DialogMessageBox.Show(string.Format(Culture.CultureManager.GetString(LanguagePack, "4.4"), Sources[sourceIndex].InputChannels[i].Tag), Culture.CultureManager.GetString(LanguagePack, "80.0"), Culture.CultureManager.GetButtonsString(LanguagePack), Qualenia.WPFControlsLibrary.Dialogs.DialogBase.DialogBaseVisibleButtons.YesNo, Qualenia.WPFControlsLibrary.Dialogs.DialogBase.DialogBaseButtonsPosition.Center, Window.GetWindow(this));
+                                    DialogBase.DialogBaseResult result = DialogMessageBox.Show(string.Format(Culture.CultureManager.GetString(LanguagePack, "4.4"), Sources[sourceIndex].InputChannels[i].Tag), Culture.CultureManager.GetString(LanguagePack, "80.0"), Culture.CultureManager.GetButtonsString(LanguagePack), DialogBase.DialogBaseVisibleButtons.YesNo, DialogBase.DialogBaseButtonsPosition.Center, Window.GetWindow(this));
                                     // Any answer other than Yes stops measuring the rest of the
                                     // channels. Yes moves on to the next channel.
                                     if (result != DialogBase.DialogBaseResult.Yes)
@@ -568,7 +567,7 @@ namespace Controls.Wizard.CompleteSetup
                                 if (!terminateAutoSensMre)
                                 {
                                     SetCursorArrow();
-                                    DialogBase.DialogBaseResult result = DialogMessageBox.Show(string.Format(Culture.CultureManager.GetString(LanguagePack, "4.3"), Sources[sourceIndex].InputChannels[i].Tag), Culture.CultureManager.GetString(LanguagePack, "80.0"), Culture.CultureManager.GetButtonsString(LanguagePack), Qualenia.WPFControlsLibrary.Dialogs.DialogBase.DialogBaseVisibleButtons.YesNo, Qualenia.WPFControlsLibrary.Dialogs.DialogBase.DialogBaseButtonsPosition.Center, Window.GetWindow(this));
+                                    DialogBase.DialogBaseResult result = DialogMessageBox.Show(string.Format(Culture.CultureManager.GetString(LanguagePack, "4.3"), Sources[sourceIndex].InputChannels[i].Tag), Culture.CultureManager.GetString(LanguagePack, "80.0"), Culture.CultureManager.GetButtonsString(LanguagePack), DialogBase.DialogBaseVisibleButtons.YesNo, DialogBase.DialogBaseButtonsPosition.Center, Window.GetWindow(this));
                                     if (result != DialogBase.DialogBaseResult.Yes)
                                     {
                                         break;
@@ -600,7 +599,7 @@ namespace Controls.Wizard.CompleteSetup
                                 if (!terminateAutoSensMre)
                                 {
                                     SetCursorArrow();
-                                    DialogBase.DialogBaseResult result = DialogMessageBox.Show(string.Format(Culture.CultureManager.GetString(LanguagePack, "4.6"), Sources[sourceIndex].InputChannels[i].Tag), Culture.CultureManager.GetString(LanguagePack, "80.0"), Culture.CultureManager.GetButtonsString(LanguagePack), Qualenia.WPFControlsLibrary.Dialogs.DialogBase.DialogBaseVisibleButtons.YesNo, Qualenia.WPFControlsLibrary.Dialogs.DialogBase.DialogBaseButtonsPosition.Center, Window.GetWindow(this));
+                                    DialogBase.DialogBaseResult result = DialogMessageBox.Show(string.Format(Culture.CultureManager.GetString(LanguagePack, "4.6"), Sources[sourceIndex].InputChannels[i].Tag), Culture.CultureManager.GetString(LanguagePack, "80.0"), Culture.CultureManager.GetButtonsString(LanguagePack), DialogBase.DialogBaseVisibleButtons.YesNo, DialogBase.DialogBaseButtonsPosition.Center, Window.GetWindow(this));
                                     if (result != DialogBase.DialogBaseResult.Yes)
                                     {
                                         break;

@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+
+namespace Culture
+{
+    /// <summary>
+    /// The main program's German texts.
+    /// </summary>
+    public class GermanLanguage : ILanguagePack
+    {
+        public string LanguageCode { get { return "deu"; } }
+
+        public override string ToString() { return "Deutsch"; }
+
+        public IReadOnlyDictionary<string, string> Strings { get; } = new Dictionary<string, string>
+        {
+        };
+    }
+}

@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+
+namespace Culture
+{
+    /// <summary>
+    /// The configuration wizard's Italian texts.
+    /// </summary>
+    public class CompleteSetup_ItalianLanguage : ILanguagePack
+    {
+        public string LanguageCode { get { return "ita"; } }
+
+        public override string ToString() { return "Italiano"; }
+
+        public IReadOnlyDictionary<string, string> Strings { get; } = new Dictionary<string, string>
+        {
+        };
+    }
+}

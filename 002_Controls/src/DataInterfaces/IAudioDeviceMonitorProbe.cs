@@ -1,0 +1,11 @@
+namespace DataInterfaces
+{
+    /// <summary>
+    /// One monitor probe with its sends.
+    /// </summary>
+    public interface IAudioDeviceMonitorProbe : IData
+    {
+        byte MonitorChannelRef { get; set; }
+        float[] Sends { get; set; }
+    }
+}

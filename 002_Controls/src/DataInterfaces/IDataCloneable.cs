@@ -1,0 +1,10 @@
+namespace DataInterfaces
+{
+    /// <summary>
+    /// Data that can give a deep copy of itself.
+    /// </summary>
+    public interface IDataCloneable
+    {
+        IData Clone();
+    }
+}

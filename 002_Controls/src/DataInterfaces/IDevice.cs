@@ -1,0 +1,9 @@
+namespace DataInterfaces
+{
+    /// <summary>
+    /// Device-wide settings (CDevice).
+    /// </summary>
+    public interface IDevice : IData
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace DataInterfaces
+{
+    /// <summary>
+    /// A device feature (CFeature).
+    /// </summary>
+    public interface IFeature : IData
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace DataInterfaces
+{
+    /// <summary>
+    /// The ADS Maestro AR feature (CFeatureAdsMaestroAr).
+    /// </summary>
+    public interface IFeatureAdsMaestroAr : IFeature
+    {
+    }
+}

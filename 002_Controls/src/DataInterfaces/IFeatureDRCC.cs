@@ -1,0 +1,9 @@
+namespace DataInterfaces
+{
+    /// <summary>
+    /// The remote control feature (CFeatureDRCC).
+    /// </summary>
+    public interface IFeatureDRCC : IFeature
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace DataInterfaces
+{
+    /// <summary>
+    /// The volatile defaults feature (CFeatureVolatileDefault).
+    /// </summary>
+    public interface IFeatureVolatileDefault : IFeature
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace DataInterfaces
+{
+    /// <summary>
+    /// A signal generator of the device (CGenerator).
+    /// </summary>
+    public interface IGenerator : IData
+    {
+    }
+}

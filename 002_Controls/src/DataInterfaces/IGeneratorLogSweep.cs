@@ -1,0 +1,9 @@
+namespace DataInterfaces
+{
+    /// <summary>
+    /// Logarithmic sweep generator.
+    /// </summary>
+    public interface IGeneratorLogSweep : IGenerator
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace DataInterfaces
+{
+    /// <summary>
+    /// Pink noise generator.
+    /// </summary>
+    public interface IGeneratorPinkNoise : IGenerator
+    {
+    }
+}

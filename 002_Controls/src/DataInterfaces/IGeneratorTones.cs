@@ -1,0 +1,9 @@
+namespace DataInterfaces
+{
+    /// <summary>
+    /// Tones generator.
+    /// </summary>
+    public interface IGeneratorTones : IGenerator
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace DataInterfaces
+{
+    /// <summary>
+    /// White noise generator.
+    /// </summary>
+    public interface IGeneratorWhiteNoise : IGenerator
+    {
+    }
+}

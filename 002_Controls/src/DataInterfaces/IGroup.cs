@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+
+namespace DataInterfaces
+{
+    /// <summary>
+    /// A group of output channels with one volume (CGroup).
+    /// </summary>
+    public interface IGroup : IData
+    {
+        byte TagLength { get; }
+        string Tag { get; set; }
+        byte IsEnabled { get; set; }
+        byte MinimumVolume { get; }
+        byte MaximumVolume { get; }
+        byte Volume { get; set; }
+        List<byte> GroupOutputChannelRefs { get; }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+
+namespace DataInterfaces
+{
+    /// <summary>
+    /// A memory preset (CMemory).
+    /// </summary>
+    public interface IMemory : IData
+    {
+        byte TagLength { get; }
+        string Tag { get; set; }
+        byte IsEnabled { get; set; }
+        List<byte> MemorySourceRefs { get; }
+        uint[] MemoryZoneListeningPoint { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace DataInterfaces
+{
+    /// <summary>
+    /// The sends of one source to one output channel (CMixer).
+    /// </summary>
+    public interface IMixer : IData
+    {
+    }
+}

@@ -1,0 +1,13 @@
+namespace DataInterfaces
+{
+    /// <summary>
+    /// An audio source with its input channels (CSource).
+    /// </summary>
+    public interface ISource : IData
+    {
+        byte TagLength { get; }
+        string Tag { get; set; }
+        byte IsEnabled { get; set; }
+        IInputChannel[] InputChannels { get; }
+    }
+}

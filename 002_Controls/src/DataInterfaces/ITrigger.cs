@@ -1,0 +1,9 @@
+namespace DataInterfaces
+{
+    /// <summary>
+    /// A trigger input (CTrigger).
+    /// </summary>
+    public interface ITrigger : IData
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace DataInterfaces
+{
+    /// <summary>
+    /// The stored state of the configuration wizard (CWizard).
+    /// </summary>
+    public interface IWizard : IData
+    {
+    }
+}

@@ -1,0 +1,43 @@
+using DataInterfaces;
+using Link;
+using Xunit;
+
+namespace Tests.Link
+{
+    [Collection(OfflineDevice.Collection)]
+    public class CommandTests
+    {
+        [Fact]
+        public void CrossoverCommandReachesTheDeviceAndReadsBack()
+        {
+            using (OfflineDevice device = new OfflineDevice())
+            {
+                LinkProtocol protocol = device.Protocol;
+                Biquad[] highPass = { new Biquad(), new Biquad(), new Biquad(), new Biquad() };
+                Biquad[] lowPass = { new Biquad(), new Biquad(), new Biquad(), new Biquad() };
+                highPass[0].B0 = 0.5f;
+
+                Assert.Equal(0, protocol.SetCrossover(2, 4, 1, 1, 3, 120, 0, 20000, 0, highPass, lowPass));
+
+                Assert.Equal(0, protocol.GetCrossover(2, 4, out byte[] types, out byte type, out byte[] names, out byte name, out byte highPassOrder, out float highPassFrequency,
+                    out byte lowPassOrder, out float lowPassFrequency, out byte invertPhase, out Biquad[] highPassRead, out Biquad[] lowPassRead));
+                Assert.Equal(1, type);
+                Assert.Equal(1, name);
+                Assert.Equal(3, highPassOrder);
+                Assert.Equal(120, highPassFrequency);
+                Assert.Equal(0.5f, highPassRead[0].B0);
+            }
+        }
+
+        [Fact]
+        public void RequestForAPartTheDeviceLacksGivesItsErrorCode()
+        {
+            using (OfflineDevice device = new OfflineDevice())
+            {
+                LinkProtocol protocol = device.Protocol;
+                Assert.Equal((int)LinkProtocol.ResponseCode.OUT_OF_BOUNDS, protocol.GetSource(3, out _, out _, out _, out _));
+                Assert.Equal((int)LinkProtocol.ERR_CODE.NO_DEVICE, protocol.GetTrigger(out _, out _));
+            }
+        }
+    }
+}

@@ -1,0 +1,38 @@
+using System.Linq;
+using DeviceData;
+using Xunit;
+
+namespace Tests.Link
+{
+    [Collection(OfflineDevice.Collection)]
+    public class DownloadTests
+    {
+        [Fact]
+        public void DownloadReadsTheWholeConfigurationOfTheDevice()
+        {
+            DeviceConfiguration model;
+            Assert.True(DeviceConfiguration.LoadFromFile(out model, OfflineDevice.ModelPath));
+
+            using (OfflineDevice device = new OfflineDevice())
+            {
+                var download = device.Download();
+
+                Assert.Equal(0, download.ReturnCode);
+                DeviceConfiguration configuration = download.Configuration;
+                Assert.Equal(model.Device.ProductCode, configuration.Device.ProductCode);
+                Assert.Equal(model.Device.UniqueDeviceIdentifier, configuration.Device.UniqueDeviceIdentifier);
+                Assert.Equal(model.Device.FirmwareVersion, configuration.Device.FirmwareVersion);
+                Assert.Equal(model.Sources.Select(s => s.Tag), configuration.Sources.Select(s => s.Tag));
+                Assert.Equal(model.Sources.Select(s => s.InputChannels.Length), configuration.Sources.Select(s => s.InputChannels.Length));
+                Assert.Equal(model.OutputChannels.Select(o => o.Tag), configuration.OutputChannels.Select(o => o.Tag));
+                Assert.Equal(model.Zones[0].ZoneOutputChannelRefs, configuration.Zones[0].ZoneOutputChannelRefs);
+                Assert.Equal(model.Mixers[0, 0].Sends, configuration.Mixers[0, 0].Sends);
+                Assert.Equal(model.Crossovers.Length, configuration.Crossovers.Length);
+                Assert.Equal(model.Equalizers[1, 3].Sections.Select(s => s.Frequency), configuration.Equalizers[1, 3].Sections.Select(s => s.Frequency));
+                Assert.Equal(model.InputEqualizers[0].Count, configuration.InputEqualizers[0].Count);
+                Assert.Equal(model.UserTuning.Tag, configuration.UserTuning.Tag);
+                Assert.NotNull(download.AudioConfiguration);
+            }
+        }
+    }
+}
