@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Generic;
 using bitDrive.Settings;
-using bitDrive.Culture;
+using Culture;
 using Collections = System.Collections.ObjectModel;
 using System.IO;
 using DravoNix;

@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Threading;
 using Culture;
 using DataModels;
 using DravoNix;
@@ -138,13 +139,18 @@ namespace bitComposer
             splashWindow.Close();
         }
 
-        private async void MainWindow_UploadToDeviceRequested(object sender, MainWindow.UploadToDeviceEventArgs e)
+        /// <summary>
+        /// The main window goes on after its upload and download requests as if the work were done
+        /// (it restarts the ping, marks the device connected, resets the progress): so each request
+        /// returns when the work has ended, while the dispatcher keeps running to show its progress.
+        /// </summary>
+        private void MainWindow_UploadToDeviceRequested(object sender, MainWindow.UploadToDeviceEventArgs e)
         {
             linkProtocol = e.LinkProtocol;
             mainWindow.SetUploadToDeviceLayout(true);
             UploadToDevice upload = new UploadToDevice(e.LinkProtocol, e.DeviceConfiguration, mainWindow);
             upload.ProgressChanged += (s, percentage) => mainWindow.SetProgress(percentage);
-            await Task.Run(() => upload.RunAndWait(Timeout.Infinite));
+            WaitWithDispatcher(() => upload.RunAndWait(Timeout.Infinite));
             mainWindow.SetProgress(0);
             mainWindow.SetUploadToDeviceLayout(false);
 
@@ -154,13 +160,13 @@ namespace bitComposer
                 mainWindow.CommunicationError();
         }
 
-        private async void MainWindow_DownloadFromDeviceRequested(object sender, MainWindow.DownloadFromDeviceEventArgs e)
+        private void MainWindow_DownloadFromDeviceRequested(object sender, MainWindow.DownloadFromDeviceEventArgs e)
         {
             linkProtocol = e.LinkProtocol;
             mainWindow.SetDownloadFromDeviceLayout(true);
             DownloadFromDevice download = new DownloadFromDevice(e.Info, e.LinkProtocol, mainWindow);
             download.ProgressChanged += (s, percentage) => mainWindow.SetProgress(percentage);
-            await Task.Run(() => download.RunAndWait(Timeout.Infinite));
+            WaitWithDispatcher(() => download.RunAndWait(Timeout.Infinite));
             mainWindow.SetProgress(0);
             mainWindow.SetDownloadFromDeviceLayout(false);
 
@@ -168,6 +174,17 @@ namespace bitComposer
                 mainWindow.DownloadFromDeviceCompleted(download.Configuration, download.AudioConfiguration);
             else
                 mainWindow.CommunicationError();
+        }
+
+        /// <summary>
+        /// Runs the work on the thread pool and returns when it has ended, running the
+        /// dispatcher's queue (progress reports, rendering) meanwhile.
+        /// </summary>
+        private static void WaitWithDispatcher(Func<bool> work)
+        {
+            DispatcherFrame frame = new DispatcherFrame();
+            Task.Run(work).ContinueWith(task => frame.Continue = false);
+            Dispatcher.PushFrame(frame);
         }
 
         private void MainWindow_OnMainWindowClose(object sender, EventArgs e)

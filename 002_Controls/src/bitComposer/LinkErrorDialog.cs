@@ -34,12 +34,12 @@ namespace bitComposer
             for (int choice = 1; choice <= 4; choice++)
             {
                 int value = choice;
-                Button button = new Button { Content = CultureManager.GetString(LanguagePack, "1.3.1." + value), Margin = new Thickness(4), Padding = new Thickness(8, 2, 8, 2) };
+                Button button = new Button { Content = CultureManager.GetString(LanguagePack, "1.3.4." + value), Margin = new Thickness(4), Padding = new Thickness(8, 2, 8, 2) };
                 button.Click += (sender, e) => { ReturnValue = value; Close(); };
                 buttons.Children.Add(button);
             }
             StackPanel content = new StackPanel { Margin = new Thickness(12) };
-            content.Children.Add(new TextBlock { Text = CultureManager.GetString(LanguagePack, "1.3.1"), TextWrapping = TextWrapping.Wrap, MaxWidth = 400, Margin = new Thickness(4, 4, 4, 12) });
+            content.Children.Add(new TextBlock { Text = CultureManager.GetString(LanguagePack, "1.3.4"), TextWrapping = TextWrapping.Wrap, MaxWidth = 400, Margin = new Thickness(4, 4, 4, 12) });
             content.Children.Add(buttons);
             Content = content;
         }

@@ -263,9 +263,9 @@ namespace bitComposer
         /// <summary>
         /// Editable frequency range in Hz, 20 to 20000.
         /// </summary>
-        public static float MIN_FREQUENCY { get; } = 20f;
+        public const float MIN_FREQUENCY = 20f;
 
-        public static float MAX_FREQUENCY { get; } = 20000f;
+        public const float MAX_FREQUENCY = 20000f;
 
         /// <summary>
         /// High-shelf filters start no lower than 8 kHz, and low-shelf filters end no higher than 1

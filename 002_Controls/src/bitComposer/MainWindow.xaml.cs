@@ -376,8 +376,10 @@ namespace bitComposer
 
         public int UploadToDeviceCompleted(DeviceConfiguration dc)
         {
+            // The configuration uploaded is the one the device now holds.
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
+                deviceConfiguration = dc;
             }));
             return 0;
         }

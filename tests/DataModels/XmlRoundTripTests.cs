@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using DataModels;
+using DeviceData;
+using Xunit;
+
+namespace Tests.DataModels
+{
+    public class XmlRoundTripTests
+    {
+        static readonly string ModelPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "Models", "DSP-6x4.od");
+
+        static string Xml(DeviceConfiguration configuration)
+        {
+            XmlDocument document = new XmlDocument();
+            configuration.CreateXmlModel(ref document);
+            return document.OuterXml;
+        }
+
+        [Fact]
+        public void DeviceModelsReadBackFromTheirXmlAsTheyWere()
+        {
+            DeviceConfiguration model;
+            Assert.True(DeviceConfiguration.LoadFromFile(out model, ModelPath));
+            // The shipped model has no triggers or features: give it one of each kind.
+            model = new DeviceConfiguration(model.Device, model.Sources, model.OutputChannels, model.Mixers, model.Zones, model.Groups, model.Memories,
+                model.Crossovers, model.Equalizers, model.Delays, model.Levels, model.UserTuning,
+                new CTrigger[]
+                {
+                    new CTriggerGpHiIn(1, 1, new byte[] { 0, 1, 2 }, 1, new byte[] { 2 }, 1500, 5, "Pin 1"),
+                    new CTriggerGpLoIn(2, 0, new byte[] { 0, 4 }, 4, new byte[] { 30 }, 0, 5, "Pin 2"),
+                },
+                new CFeature[]
+                {
+                    new CFeatureOnOffDelay(1, 3, 4),
+                    new CFeatureVolatileDefault(2, 40, 1, 1, new byte[] { 48 }, new byte[] { 48 }, 0),
+                    new CFeatureVOCALlite(129, 1, 2),
+                },
+                model.Wizards, model.InputEqualizers, model.InputDelays);
+            string xml = Xml(model);
+
+            XmlDocument document = new XmlDocument();
+            document.LoadXml(xml);
+            DeviceConfiguration loaded = new DeviceConfiguration(document);
+
+            Assert.IsType<CTriggerGpLoIn>(loaded.Triggers[1]);
+            Assert.Equal(new byte[] { 30 }, ((CTriggerGpLoIn)loaded.Triggers[1]).ActionParameter);
+            Assert.Equal(new[] { typeof(CFeatureOnOffDelay), typeof(CFeatureVolatileDefault), typeof(CFeatureVOCALlite) }, loaded.Features.Select(f => f.GetType()));
+            Assert.Equal(2, ((CFeatureVOCALlite)loaded.Features[2]).ChannelId);
+            Assert.Equal(model.Zones[0].ZoneOutputChannelRefs, loaded.Zones[0].ZoneOutputChannelRefs);
+            Assert.Equal(xml, Xml(loaded));
+        }
+    }
+}
