@@ -5,7 +5,7 @@ namespace DataInterfaces
     /// </summary>
     public interface IAudioDeviceMonitorProbe : IData
     {
-        byte MonitorChannelRef { get; set; }
-        float[] Sends { get; set; }
+        byte MonitorChannelRef { get; }
+        float[] Sends { get; }
     }
 }

@@ -6,14 +6,14 @@ namespace DataInterfaces
     public interface ICrossover : IData
     {
         byte[] TypeMaskCollection { get; }
-        byte Type { get; set; }
+        byte Type { get; }
         byte[] NameMaskCollection { get; }
-        byte Name { get; set; }
-        byte HighPassOrder { get; set; }
-        float HighPassFrequency { get; set; }
-        byte LowPassOrder { get; set; }
-        float LowPassFrequency { get; set; }
-        byte InvertPhase { get; set; }
+        byte Name { get; }
+        byte HighPassOrder { get; }
+        float HighPassFrequency { get; }
+        byte LowPassOrder { get; }
+        float LowPassFrequency { get; }
+        byte InvertPhase { get; }
         Biquad[] HighPassSections { get; }
         Biquad[] LowPassSections { get; }
     }

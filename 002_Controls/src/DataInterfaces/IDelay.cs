@@ -5,8 +5,8 @@ namespace DataInterfaces
     /// </summary>
     public interface IDelay : IData
     {
-        float TimeOfFlight { get; set; }
-        float DelayInSamples { get; set; }
-        float DelayCorrection { get; set; }
+        float TimeOfFlight { get; }
+        float DelayInSamples { get; }
+        float DelayCorrection { get; }
     }
 }

@@ -6,8 +6,8 @@ namespace DataInterfaces
     public interface IEqualizer : IData
     {
         byte[] TypeMaskCollection { get; }
-        byte Type { get; set; }
-        byte Bypass { get; set; }
+        byte Type { get; }
+        byte Bypass { get; }
         BiquadSection[] Sections { get; }
     }
 }

@@ -5,6 +5,6 @@ namespace DataInterfaces
     /// </summary>
     public interface IInputDelay : IData
     {
-        float DelayInSamples { get; set; }
+        float DelayInSamples { get; }
     }
 }

@@ -6,7 +6,7 @@ namespace DataInterfaces
     public interface IInputEqualizer : IData
     {
         byte[] TypeMaskCollection { get; }
-        byte Type { get; set; }
+        byte Type { get; }
         byte Bypass { get; set; }
         BiquadSection[] Sections { get; }
     }

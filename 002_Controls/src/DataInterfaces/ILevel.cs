@@ -7,6 +7,6 @@ namespace DataInterfaces
     {
         byte MemoryRef { get; }
         byte OutputChannelRef { get; }
-        byte Level { get; set; }
+        byte Level { get; }
     }
 }

@@ -8,8 +8,8 @@ namespace DataInterfaces
     public interface IMemory : IData
     {
         byte TagLength { get; }
-        string Tag { get; set; }
-        byte IsEnabled { get; set; }
+        string Tag { get; }
+        byte IsEnabled { get; }
         List<byte> MemorySourceRefs { get; }
         uint[] MemoryZoneListeningPoint { get; }
     }

@@ -10,16 +10,16 @@ namespace DataInterfaces
         byte Key { get; }
         byte TagLength { get; }
         string Tag { get; set; }
-        uint Paint { get; set; }
+        uint Paint { get; }
         byte IsEnabled { get; set; }
         byte MinimumVolume { get; }
         byte MaximumVolume { get; }
         byte DigitalClipEnabled { get; }
-        byte Mute { get; set; }
-        byte Solo { get; set; }
+        byte Mute { get; }
+        byte Solo { get; }
         byte BridgeConfiguration { get; }
         byte Bridge { get; set; }
         float MaximumDelayInSamples { get; }
-        List<byte> Info { get; set; }
+        List<byte> Info { get; }
     }
 }

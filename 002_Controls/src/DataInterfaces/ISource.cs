@@ -6,8 +6,8 @@ namespace DataInterfaces
     public interface ISource : IData
     {
         byte TagLength { get; }
-        string Tag { get; set; }
-        byte IsEnabled { get; set; }
+        string Tag { get; }
+        byte IsEnabled { get; }
         IInputChannel[] InputChannels { get; }
     }
 }

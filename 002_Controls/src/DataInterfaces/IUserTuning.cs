@@ -6,11 +6,11 @@ namespace DataInterfaces
     public interface IUserTuning : IData
     {
         byte TagLength { get; }
-        string Tag { get; set; }
+        string Tag { get; }
         byte[] TypeMaskCollection { get; }
-        byte Type { get; set; }
-        byte IsEnabled { get; set; }
-        byte Bypass { get; set; }
+        byte Type { get; }
+        byte IsEnabled { get; }
+        byte Bypass { get; }
         BiquadSection[] Sections { get; }
     }
 }

@@ -8,11 +8,11 @@ namespace DataInterfaces
     public interface IZone : IData
     {
         byte TagLength { get; }
-        string Tag { get; set; }
-        byte IsEnabled { get; set; }
+        string Tag { get; }
+        byte IsEnabled { get; }
         byte MinimumVolume { get; }
         byte MaximumVolume { get; }
-        byte Volume { get; set; }
+        byte Volume { get; }
         List<byte> ZoneOutputChannelRefs { get; }
     }
 }

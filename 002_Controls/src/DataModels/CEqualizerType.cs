@@ -8,8 +8,8 @@ namespace DataModels
     /// </summary>
     public enum CEqualizerType : byte
     {
-        PeakingEQ = BiquadSection.SectionTypes.Peak,
-        LowShelf = BiquadSection.SectionTypes.LowShelf,
-        HighShelf = BiquadSection.SectionTypes.HighShelf
+        PeakingEQ = (byte)BiquadSection.SectionTypes.Peak,
+        LowShelf = (byte)BiquadSection.SectionTypes.LowShelf,
+        HighShelf = (byte)BiquadSection.SectionTypes.HighShelf
     }
 }

@@ -6,11 +6,11 @@ namespace DataModels
     /// </summary>
     public enum EqualizerType : byte
     {
-        Disabled = CInputEqualizer.EqualizerTypes.None,
-        EqBypass = CInputEqualizer.EqualizerTypes.None,
-        Parametric = CInputEqualizer.EqualizerTypes.Parametric,
-        EqMasterParametricEq = CInputEqualizer.EqualizerTypes.Parametric,
-        Graphic = CInputEqualizer.EqualizerTypes.Graphic,
-        EqMasterGraphicEq = CInputEqualizer.EqualizerTypes.Graphic
+        Disabled = (byte)CInputEqualizer.EqualizerTypes.None,
+        EqBypass = (byte)CInputEqualizer.EqualizerTypes.None,
+        Parametric = (byte)CInputEqualizer.EqualizerTypes.Parametric,
+        EqMasterParametricEq = (byte)CInputEqualizer.EqualizerTypes.Parametric,
+        Graphic = (byte)CInputEqualizer.EqualizerTypes.Graphic,
+        EqMasterGraphicEq = (byte)CInputEqualizer.EqualizerTypes.Graphic
     }
 }
