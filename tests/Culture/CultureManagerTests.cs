@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using Culture;
 using Xunit;
 
-namespace Tests.LanguagePacks
+namespace Tests
 {
     public class CultureManagerTests
     {

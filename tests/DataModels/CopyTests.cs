@@ -3,7 +3,7 @@ using DataInterfaces;
 using DataModels;
 using Xunit;
 
-namespace Tests.DataModels
+namespace Tests
 {
     /// <summary>
     /// The copy panel's rule: the destination decides whether a copy is allowed, and a refused copy changes nothing.

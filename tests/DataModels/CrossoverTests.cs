@@ -4,7 +4,7 @@ using DataInterfaces;
 using DataModels;
 using Xunit;
 
-namespace Tests.DataModels
+namespace Tests
 {
     public class CrossoverTests
     {

@@ -6,7 +6,7 @@ using DataProcessInterfaces;
 using DataModels;
 using Xunit;
 
-namespace Tests.DataModels
+namespace Tests
 {
     public class EqualizerTests
     {

@@ -6,7 +6,7 @@ using DataModels;
 using DeviceData;
 using Xunit;
 
-namespace Tests.DataModels
+namespace Tests
 {
     public class XmlRoundTripTests
     {

@@ -1,7 +1,7 @@
 using DeviceData;
 using Xunit;
 
-namespace Tests.DeviceData
+namespace Tests
 {
     public class SecurityManagerTests
     {

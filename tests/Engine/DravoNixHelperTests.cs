@@ -5,7 +5,7 @@ using System.Threading;
 using DravoNix;
 using Xunit;
 
-namespace Tests.Engine
+namespace Tests
 {
     /// <summary>
     /// The engine jobs through DravoNixHelper, on the built aw.engine.dll and the native stand-in

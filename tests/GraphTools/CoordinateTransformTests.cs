@@ -2,7 +2,7 @@ using System.Windows;
 using GraphTools;
 using Xunit;
 
-namespace Tests.GraphTools
+namespace Tests
 {
     /// <summary>
     /// The mapping every plot draws with: its DataView onto the plot canvas (0, 0, PlotWidth,

@@ -2,7 +2,7 @@ using DataInterfaces;
 using Link;
 using Xunit;
 
-namespace Tests.Link
+namespace Tests
 {
     [Collection(OfflineDevice.Collection)]
     public class CommandTests

@@ -4,7 +4,7 @@ using DataInterfaces;
 using DeviceData;
 using Xunit;
 
-namespace Tests.Link
+namespace Tests
 {
     [Collection(OfflineDevice.Collection)]
     public class ConfigurationFileTests

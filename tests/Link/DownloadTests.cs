@@ -2,7 +2,7 @@ using System.Linq;
 using DeviceData;
 using Xunit;
 
-namespace Tests.Link
+namespace Tests
 {
     [Collection(OfflineDevice.Collection)]
     public class DownloadTests

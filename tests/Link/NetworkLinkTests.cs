@@ -5,7 +5,7 @@ using bitComposer;
 using Link;
 using Xunit;
 
-namespace Tests.Link
+namespace Tests
 {
     /// <summary>
     /// The network link against the stand-in device (stubs/NetworkDevice) on a loopback address.

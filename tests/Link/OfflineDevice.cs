@@ -5,7 +5,7 @@ using DeviceData;
 using Link;
 using Xunit;
 
-namespace Tests.Link
+namespace Tests
 {
     /// <summary>
     /// The shipped device model opened in the program's simulated device (OfflineDeviceLink), behind a LinkProtocol.

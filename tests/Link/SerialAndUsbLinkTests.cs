@@ -9,7 +9,7 @@ using Link;
 using UsbLink;
 using Xunit;
 
-namespace Tests.Link
+namespace Tests
 {
     [Collection(OfflineDevice.Collection)]
     public class SerialAndUsbLinkTests

@@ -2,7 +2,7 @@ using DeviceData;
 using bitComposer;
 using Xunit;
 
-namespace Tests.Link
+namespace Tests
 {
     [Collection(OfflineDevice.Collection)]
     public class UploadTests

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xunit;
 
-namespace Tests.Main
+namespace Tests
 {
     /// <summary>
     /// The update check against the stand-in update service (stubs/UpdateService).

@@ -6,10 +6,9 @@ using System.Xml;
 using Catalogues;
 using DeviceData;
 using Extensions;
-using Tests.Link;
 using Xunit;
 
-namespace Tests.Wizard
+namespace Tests
 {
     /// <summary>
     /// The data the wizard's output page works from: the shipped car presets

@@ -178,7 +178,7 @@ namespace Catalogues
         /// <summary>
         /// Catalogues Helper for id
         /// </summary>
-        public static readonly string UNKNOWN_MODEL_ID = "00000000";
+        public const string UNKNOWN_MODEL_ID = "00000000";
 
         public static readonly string BRAND_NAME = AssemblyHelper.GetTrademark(Assembly.GetExecutingAssembly());
         public static readonly string APP_NAME = AssemblyHelper.GetProduct(Assembly.GetExecutingAssembly());

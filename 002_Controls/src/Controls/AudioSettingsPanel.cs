@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Generic;
-using bitDrive.Settings;
+using Settings;
 using Culture;
 using Collections = System.Collections.ObjectModel;
 using System.IO;

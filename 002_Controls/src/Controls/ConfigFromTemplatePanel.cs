@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using DataModels;
 using System.IO;
-using Communication;
 using TaskInterfaces;
 
 namespace Controls

@@ -6,7 +6,7 @@ namespace Controls
     using Culture;
     using Extensions;
     using Help;
-    using DialogBase;
+    using static Controls.DialogBase;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;

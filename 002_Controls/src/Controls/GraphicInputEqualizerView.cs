@@ -243,7 +243,7 @@ public class GraphicInputEqualizerView : Control, IDestroyer, INotifyDataChanged
     this.InputEqualizer.Sections[tag].Synthesis();
     this.InputEqualizer.Sections[tag].EvaluateFrequencyResponse();
     this.InputEqualizer.EvaluateTotalFrequencyResponse();
-    this.DataChanged((object) this, new DataChangedEventArgs((object) this.prevEqualizer.Sections[tag], (object) this.InputEqualizer.Sections[tag]));
+    this.DataChanged((object) this, new DataChangedEventArgs(this.prevEqualizer.Sections[tag], this.InputEqualizer.Sections[tag]));
     // The snapshot is updated after DataChanged, so the next edit reports this state as its old
     // value.
     this.prevEqualizer.Sections[tag].CopyFrom(this.InputEqualizer.Sections[tag]);
@@ -257,9 +257,9 @@ public class GraphicInputEqualizerView : Control, IDestroyer, INotifyDataChanged
       this.InputEqualizer.Sections[tag]
     };
     // CanExecute is queried with null rather than with the section args.
-    if (!this.SectionChangedCommand.CanExecute((object) null))
+    if (!this.SectionChangedCommand.CanExecute(null))
       return;
-    this.SectionChangedCommand.Execute((object) equalizerSection);
+    this.SectionChangedCommand.Execute(equalizerSection);
   }
 
   /// <summary>

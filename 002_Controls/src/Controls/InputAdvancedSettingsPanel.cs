@@ -84,7 +84,7 @@ namespace Controls
         }
 
         /// <summary>
-        /// Forwarded to the monitor panel only when it is above InternalChoice.Unknown. Otherwise
+        /// Forwarded to the monitor panel only when it is a memory key (above 0). Otherwise
         /// the monitor panel keeps whatever key it already had.
         /// </summary>
         public static readonly System.Windows.DependencyProperty CurrentMemoryKeyProperty = System.Windows.DependencyProperty.Register("CurrentMemoryKey", typeof(byte),
@@ -277,20 +277,20 @@ namespace Controls
                 List<CInputChannel> listInputChannels = new List<CInputChannel>();
                 for (int s = 0; s < Sources.Length; s++)
                 {
-                    if ((Sources[s].IsEnabled != (byte)DefineDevice.InternalEnabling.Disable) &&
-                        (Sources[s].IsEnabled != (byte)DefineDevice.InternalEnabling.Unknown))
+                    if ((Sources[s].IsEnabled != CSource.SOURCE_DISABLED) &&
+                        (Sources[s].IsEnabled != CSource.SOURCE_ALWAYS_DISABLED))
                     {
                         for (int ic = 0; ic < Sources[s].InputChannels.Length; ic++)
                         {
-                            if ((Sources[s].InputChannels[ic].IsEnabled != (byte)DefineDevice.InternalEnabling.Disable) &&
-                                (Sources[s].InputChannels[ic].IsEnabled != (byte)DefineDevice.InternalEnabling.Unknown))
+                            if ((Sources[s].InputChannels[ic].IsEnabled != CInputChannel.INPUTCHANNEL_DISABLED) &&
+                                (Sources[s].InputChannels[ic].IsEnabled != CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED))
                             {
                                 for (int t = 0; t < InputEqualizers.Count; t++)
                                 {
                                     if ((InputEqualizers[t].SourceRef == Sources[s].Key) &&
                                         (InputEqualizers[t].InputChannelRef == Sources[s].InputChannels[ic].Key))
                                     {
-                                        listInputChannels.Add(Sources[s].InputChannels[ic]);
+                                        listInputChannels.Add((CInputChannel)Sources[s].InputChannels[ic]);
 
                                         // The break stops at the first matching equalizer, so a
                                         // channel is added only once. The order follows Sources,
@@ -332,7 +332,7 @@ namespace Controls
                         PART_InputMonitorPanel.Mixers = Mixers;
                     }
 
-                    if (CurrentMemoryKey > (byte)DefineDevice.InternalChoice.Unknown)
+                    if (CurrentMemoryKey > 0)
                     {
                         PART_InputMonitorPanel.CurrentMemoryKey = CurrentMemoryKey;
                     }

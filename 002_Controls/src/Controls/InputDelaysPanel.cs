@@ -206,8 +206,8 @@ namespace Controls
                 {
                     for (int i = 0; i < InputChannels.Length; i++)
                     {
-                        if ((InputChannels[i].IsEnabled == (byte)DefineDevice.InternalEnabling.Disable) ||
-                        (InputChannels[i].IsEnabled == (byte)DefineDevice.InternalEnabling.Unknown))
+                        if ((InputChannels[i].IsEnabled == CInputChannel.INPUTCHANNEL_DISABLED) ||
+                        (InputChannels[i].IsEnabled == CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED))
                         {
                             notUsed++;
 

@@ -508,8 +508,8 @@ namespace Controls
                         // Contains, so duplicates do no harm.
                         invalid_eqindex_list.Add(InputChannels[i].Key);
                     }
-                    else if(InputChannels[i].IsEnabled == (byte)InputChannelEnableStatus.Off
-                        || InputChannels[i].IsEnabled == (byte)InputChannelEnableStatus.Reserved)
+                    else if(InputChannels[i].IsEnabled == DataModels.CInputChannel.INPUTCHANNEL_DISABLED
+                        || InputChannels[i].IsEnabled == DataModels.CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED)
                     {
                         invalid_eqindex_list.Add(InputChannels[i].Key);
                     }
@@ -558,8 +558,8 @@ namespace Controls
                 {
                     invalid_eqindex_list.Add(InputChannels[i].Key);
                 }
-                else if(InputChannels[i].IsEnabled == (byte)InputChannelEnableStatus.Off
-                    || InputChannels[i].IsEnabled == (byte)InputChannelEnableStatus.Reserved) // skip the one is disabled
+                else if(InputChannels[i].IsEnabled == DataModels.CInputChannel.INPUTCHANNEL_DISABLED
+                    || InputChannels[i].IsEnabled == DataModels.CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED) // skip the one is disabled
                 {
                     invalid_eqindex_list.Add(InputChannels[i].Key);
                 }
@@ -641,7 +641,7 @@ namespace Controls
         /// </summary>
         private int SendInputEqualizerCommands(DataModels.CInputEqualizer equalizerDest)
         {
-            int UpdateResult = (int)CommandErrors.CommandError_None;
+            int UpdateResult = (int)Link.LinkProtocol.ERR_CODE.ERROR_OK;
             if (TypeChangedCommand != null && !isDataUpdating)
             {
                 CommandArgsInputEqualizerType commandArgsInputEqualizerType = new CommandArgsInputEqualizerType
@@ -653,7 +653,7 @@ namespace Controls
                 if (TypeChangedCommand.CanExecute(null))
                 {
                     UpdateResult = TypeChangedCommand.Execute(commandArgsInputEqualizerType);
-                    if(UpdateResult != (int) CommandErrors.CommandError_None)
+                    if(UpdateResult != (int)Link.LinkProtocol.ERR_CODE.ERROR_OK)
                     {
                         return UpdateResult;
                     }
@@ -671,7 +671,7 @@ namespace Controls
                 if (BypassRestoreChangedCommand.CanExecute(null))
                 {
                     UpdateResult = BypassRestoreChangedCommand.Execute(commandArgsInputEqualizerBypassRestore);
-                    if (UpdateResult != (int)CommandErrors.CommandError_None)
+                    if (UpdateResult != (int)Link.LinkProtocol.ERR_CODE.ERROR_OK)
                     {
                         return UpdateResult;
                     }
@@ -770,8 +770,8 @@ namespace Controls
                     int drawedIndex = 0;
                     for (int i = 0; i < InputChannels.Length; i++)
                     {
-                        if (InputChannels[i].IsEnabled != (byte)InputChannelEnableStatus.Off
-                            && InputChannels[i].IsEnabled != (byte)InputChannelEnableStatus.Reserved)
+                        if (InputChannels[i].IsEnabled != DataModels.CInputChannel.INPUTCHANNEL_DISABLED
+                            && InputChannels[i].IsEnabled != DataModels.CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED)
                         {
                             // Only enabled channels get a row, so rows are numbered by
                             // drawedIndex, not by i. With channels 0 and 2 enabled, they go in
@@ -935,8 +935,8 @@ namespace Controls
                 // SelectedInputEqualizer null. It does not fall back to another channel.
                 if (inputChannelIndex < InputChannels.Length)
                 {
-                    if (InputChannels[inputChannelIndex].IsEnabled != (byte)InputChannelEnableStatus.Off
-                        && InputChannels[inputChannelIndex].IsEnabled != (byte)InputChannelEnableStatus.Reserved)
+                    if (InputChannels[inputChannelIndex].IsEnabled != DataModels.CInputChannel.INPUTCHANNEL_DISABLED
+                        && InputChannels[inputChannelIndex].IsEnabled != DataModels.CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED)
                     {
                         CurrentInputChannel = inputChannelIndex;
                         found = true;
@@ -945,8 +945,8 @@ namespace Controls
                     {
                         for (int i = 0; i < InputChannels.Length; i++)
                         {
-                            if (InputChannels[i].IsEnabled != (byte)InputChannelEnableStatus.Off
-                                && InputChannels[i].IsEnabled != (byte)InputChannelEnableStatus.Reserved)
+                            if (InputChannels[i].IsEnabled != DataModels.CInputChannel.INPUTCHANNEL_DISABLED
+                                && InputChannels[i].IsEnabled != DataModels.CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED)
                             {
                                 CurrentInputChannel = (byte)i;
                                 found = true;

@@ -30,17 +30,17 @@ namespace Controls
         public InputEqualizerTypeItem(byte value, string display)
         {
             this.ItemValue = value;
-            // Display text is stored only for the three keyboard types listed. Any other value
+            // Display text is stored only for the three equalizer types listed. Any other value
             // leaves ItemDisplay at its initial value.
             switch (value)
             {
-                case (byte)constants.jsoGetKBdType.kKBdTypeDefault:
+                case (byte)DataModels.CInputEqualizer.EqualizerTypes.None:
                     this.ItemDisplay = display;
                     break;
-                case (byte)constants.jsoGetKBdType.kKBdType101:
+                case (byte)DataModels.CInputEqualizer.EqualizerTypes.Parametric:
                     this.ItemDisplay = display;
                     break;
-                case (byte)constants.jsoGetKBdType.kKBdType106J:
+                case (byte)DataModels.CInputEqualizer.EqualizerTypes.Graphic:
                     this.ItemDisplay = display;
                     break;
                 default:

@@ -53,6 +53,14 @@ namespace Controls
                 new FrameworkPropertyMetadata()
                 );
 
+        /// <summary>
+        /// The values of MuteDevice: 0 is not muted.
+        /// </summary>
+        public enum MuteStates : byte
+        {
+            MUTESTATE_FALSE = 0
+        }
+
         private ILanguagePack languagePack;
 
 

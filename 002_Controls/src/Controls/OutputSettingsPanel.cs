@@ -973,10 +973,10 @@ namespace Controls
                                 // When the name was changed to 0, type and name fall back to None
                                 // if the mask allows it, else to the first mask entry. The mask
                                 // collections must not be empty in that case.
-                                Crossovers[CurrentMemory - 1, OutputChannel.Key - 1].Type = Crossovers[CurrentMemory - 1, OutputChannel.Key - 1].TypeMaskCollection.Contains((byte)CrossoverType.None)
-                                    ? (byte)CrossoverType.None : Crossovers[CurrentMemory - 1, OutputChannel.Key - 1].TypeMaskCollection[0];
-                                Crossovers[CurrentMemory - 1, OutputChannel.Key - 1].Name = Crossovers[CurrentMemory - 1, OutputChannel.Key - 1].NameMaskCollection.Contains((byte)CrossoverName.None)
-                                    ? (byte)CrossoverName.None : Crossovers[CurrentMemory - 1, OutputChannel.Key - 1].NameMaskCollection[0];
+                                Crossovers[CurrentMemory - 1, OutputChannel.Key - 1].Type = Crossovers[CurrentMemory - 1, OutputChannel.Key - 1].TypeMaskCollection.Contains((byte)CCrossover.CrossoverTypes.Flat)
+                                    ? (byte)CCrossover.CrossoverTypes.Flat : Crossovers[CurrentMemory - 1, OutputChannel.Key - 1].TypeMaskCollection[0];
+                                Crossovers[CurrentMemory - 1, OutputChannel.Key - 1].Name = Crossovers[CurrentMemory - 1, OutputChannel.Key - 1].NameMaskCollection.Contains((byte)CCrossover.CrossoverNames.None)
+                                    ? (byte)CCrossover.CrossoverNames.None : Crossovers[CurrentMemory - 1, OutputChannel.Key - 1].NameMaskCollection[0];
                             }
                             IsCrossoverChanged = true;
                             // Synthesis and EvaluateFrequencyResponse follow every change to a
@@ -1555,63 +1555,63 @@ namespace Controls
             try
             {
                 OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.NotConnected, CultureManager.GetString(LanguagePack, "10.3.1")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FLO, CultureManager.GetString(LanguagePack, "10.3.2")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FLOOW, CultureManager.GetString(LanguagePack, "10.3.3")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FLOOK, CultureManager.GetString(LanguagePack, "10.3.4")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FLOOTW, CultureManager.GetString(LanguagePack, "10.3.5")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FLOOTK, CultureManager.GetString(LanguagePack, "10.3.6")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FLOOM, CultureManager.GetString(LanguagePack, "10.3.7")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FLOOMW, CultureManager.GetString(LanguagePack, "10.3.8")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FLOOMK, CultureManager.GetString(LanguagePack, "10.3.9")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FLOOMNC, CultureManager.GetString(LanguagePack, "10.3.10")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FROH, CultureManager.GetString(LanguagePack, "10.3.11")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FROHW, CultureManager.GetString(LanguagePack, "10.3.12")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FROHK, CultureManager.GetString(LanguagePack, "10.3.13")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FROHSLW, CultureManager.GetString(LanguagePack, "10.3.14")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FROHSLK, CultureManager.GetString(LanguagePack, "10.3.15")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FROHT, CultureManager.GetString(LanguagePack, "10.3.16")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FROHTW, CultureManager.GetString(LanguagePack, "10.3.17")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FROHTK, CultureManager.GetString(LanguagePack, "10.3.18")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FROHSHW, CultureManager.GetString(LanguagePack, "10.3.19")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.SWO, CultureManager.GetString(LanguagePack, "10.3.20")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.ROHIWO, CultureManager.GetString(LanguagePack, "10.3.21")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.ROHIWMO, CultureManager.GetString(LanguagePack, "10.3.22")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.ROHIWMI, CultureManager.GetString(LanguagePack, "10.3.23")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.ROHIWTI, CultureManager.GetString(LanguagePack, "10.3.24")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.ROHIWT, CultureManager.GetString(LanguagePack, "10.3.25")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.ROHIWTL, CultureManager.GetString(LanguagePack, "10.3.26")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.ROHIWO1, CultureManager.GetString(LanguagePack, "10.3.27")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FRO, CultureManager.GetString(LanguagePack, "10.3.28")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FROOW, CultureManager.GetString(LanguagePack, "10.3.29")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FROOTW, CultureManager.GetString(LanguagePack, "10.3.30")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FROOM, CultureManager.GetString(LanguagePack, "10.3.31")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FROOMW, CultureManager.GetString(LanguagePack, "10.3.32")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FROOMTW, CultureManager.GetString(LanguagePack, "10.3.33")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FROOMNC, CultureManager.GetString(LanguagePack, "10.3.34")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.ROH, CultureManager.GetString(LanguagePack, "10.3.35")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.ROHTW, CultureManager.GetString(LanguagePack, "10.3.36")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.ROHTK, CultureManager.GetString(LanguagePack, "10.3.37")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.ROHTL, CultureManager.GetString(LanguagePack, "10.3.38")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.ROHO, CultureManager.GetString(LanguagePack, "10.3.39")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.ROHOW, CultureManager.GetString(LanguagePack, "10.3.40")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.ROHOM, CultureManager.GetString(LanguagePack, "10.3.41")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.ROHONC, CultureManager.GetString(LanguagePack, "10.3.42")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FLOOS, CultureManager.GetString(LanguagePack, "10.3.43")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FLOOSW, CultureManager.GetString(LanguagePack, "10.3.44")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FLOOSTW, CultureManager.GetString(LanguagePack, "10.3.45")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FLOOSS, CultureManager.GetString(LanguagePack, "10.3.46")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FLOOSM, CultureManager.GetString(LanguagePack, "10.3.47")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FLOOSK, CultureManager.GetString(LanguagePack, "10.3.48")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FLOOSSO, CultureManager.GetString(LanguagePack, "10.3.49")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.LOH, CultureManager.GetString(LanguagePack, "10.3.50")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.LOH2W, CultureManager.GetString(LanguagePack, "10.3.51")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.LOH2TW, CultureManager.GetString(LanguagePack, "10.3.52")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.LOH2TK, CultureManager.GetString(LanguagePack, "10.3.53")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.LOH2TL, CultureManager.GetString(LanguagePack, "10.3.54")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.LOH2O, CultureManager.GetString(LanguagePack, "10.3.55")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.LOH2SW, CultureManager.GetString(LanguagePack, "10.3.56")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.LOH2OW, CultureManager.GetString(LanguagePack, "10.3.57")));
-                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.LOH2ONC, CultureManager.GetString(LanguagePack, "10.3.58")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontLeftFullRange, CultureManager.GetString(LanguagePack, "10.3.2")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontLeftSuperTweeter, CultureManager.GetString(LanguagePack, "10.3.3")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontLeftTweeter, CultureManager.GetString(LanguagePack, "10.3.4")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontLeftMidRange, CultureManager.GetString(LanguagePack, "10.3.5")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontLeftWoofer, CultureManager.GetString(LanguagePack, "10.3.6")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontLeftWideRange, CultureManager.GetString(LanguagePack, "10.3.7")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontLeftCoaxial, CultureManager.GetString(LanguagePack, "10.3.8")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontLeftPassivecx2, CultureManager.GetString(LanguagePack, "10.3.9")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontLeftPassivecx3, CultureManager.GetString(LanguagePack, "10.3.10")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontRightFullRange, CultureManager.GetString(LanguagePack, "10.3.11")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontRightSuperTweeter, CultureManager.GetString(LanguagePack, "10.3.12")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontRightTweeter, CultureManager.GetString(LanguagePack, "10.3.13")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontRightMidRange, CultureManager.GetString(LanguagePack, "10.3.14")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontRightWoofer, CultureManager.GetString(LanguagePack, "10.3.15")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontRightWideRange, CultureManager.GetString(LanguagePack, "10.3.16")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontRightCoaxial, CultureManager.GetString(LanguagePack, "10.3.17")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontRightPassivecx2, CultureManager.GetString(LanguagePack, "10.3.18")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontRightPassivecx3, CultureManager.GetString(LanguagePack, "10.3.19")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontCenterFullRange, CultureManager.GetString(LanguagePack, "10.3.20")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontCenterTweeter, CultureManager.GetString(LanguagePack, "10.3.21")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontCenterMidRange, CultureManager.GetString(LanguagePack, "10.3.22")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontCenterWoofer, CultureManager.GetString(LanguagePack, "10.3.23")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontCenterWideRange, CultureManager.GetString(LanguagePack, "10.3.24")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontCenterCoaxial, CultureManager.GetString(LanguagePack, "10.3.25")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontCenterPassivecx2, CultureManager.GetString(LanguagePack, "10.3.26")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.FrontCenterPassivecx3, CultureManager.GetString(LanguagePack, "10.3.27")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.RearLeftFullRange, CultureManager.GetString(LanguagePack, "10.3.28")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.RearLeftTweeter, CultureManager.GetString(LanguagePack, "10.3.29")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.RearLeftMidRange, CultureManager.GetString(LanguagePack, "10.3.30")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.RearLeftWoofer, CultureManager.GetString(LanguagePack, "10.3.31")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.RearLeftWideRange, CultureManager.GetString(LanguagePack, "10.3.32")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.RearLeftCoaxial, CultureManager.GetString(LanguagePack, "10.3.33")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.RearLeftPassivecx2, CultureManager.GetString(LanguagePack, "10.3.34")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.RearLeftPassivecx3, CultureManager.GetString(LanguagePack, "10.3.35")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.RearRightFullRange, CultureManager.GetString(LanguagePack, "10.3.36")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.RearRightTweeter, CultureManager.GetString(LanguagePack, "10.3.37")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.RearRightMidRange, CultureManager.GetString(LanguagePack, "10.3.38")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.RearRightWoofer, CultureManager.GetString(LanguagePack, "10.3.39")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.RearRightWideRange, CultureManager.GetString(LanguagePack, "10.3.40")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.RearRightCoaxial, CultureManager.GetString(LanguagePack, "10.3.41")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.RearRightPassivecx2, CultureManager.GetString(LanguagePack, "10.3.42")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.RearRightPassivecx3, CultureManager.GetString(LanguagePack, "10.3.43")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.RearCenterFullRange, CultureManager.GetString(LanguagePack, "10.3.44")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.RearCenterTweeter, CultureManager.GetString(LanguagePack, "10.3.45")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.RearCenterMidRange, CultureManager.GetString(LanguagePack, "10.3.46")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.RearCenterWoofer, CultureManager.GetString(LanguagePack, "10.3.47")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.RearCenterWideRange, CultureManager.GetString(LanguagePack, "10.3.48")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.RearCenterCoaxial, CultureManager.GetString(LanguagePack, "10.3.49")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.RearCenterPassivecx2, CultureManager.GetString(LanguagePack, "10.3.50")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.RearCenterPassivecx3, CultureManager.GetString(LanguagePack, "10.3.51")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.SubwooferLeft, CultureManager.GetString(LanguagePack, "10.3.52")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.SubwooferRight, CultureManager.GetString(LanguagePack, "10.3.53")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.SubwooferCenter, CultureManager.GetString(LanguagePack, "10.3.54")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.SurroundFrontLeftWideRange, CultureManager.GetString(LanguagePack, "10.3.55")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.SurroundFrontRightWideRange, CultureManager.GetString(LanguagePack, "10.3.56")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.SurroundRearLeftWideRange, CultureManager.GetString(LanguagePack, "10.3.57")));
+                OutputChannelNameCollection.Add(new ValueItem((byte)OutputChannelName.SurroundRearRightWideRange, CultureManager.GetString(LanguagePack, "10.3.58")));
             }
             catch { return; }
             PART_OutputChannelName.Visibility = Visibility.Visible;
@@ -1622,8 +1622,8 @@ namespace Controls
             { 
                 COutputChannelExtension.GetInfoOutputChannelCutFrequency(
                     (COutputChannel)OutputChannel, out float minFc, out float maxFc);
-                // When the channel's max cut is in (0, 500] and above its min cut, only Unknown,
-                // LOH2TW, LOH2TK and LOH2TL stay in the list. For example, minFc 0 and maxFc 300
+                // When the channel's max cut is in (0, 500] and above its min cut, only
+                // NotConnected and the three subwoofer names stay in the list. For example, minFc 0 and maxFc 300
                 // leave those four. The loop runs backwards so that removing an item does not skip
                 // the next one.
                 if (maxFc > 0 && maxFc <= 500 && minFc < maxFc)
@@ -1631,9 +1631,9 @@ namespace Controls
                     for (int i = OutputChannelNameCollection.Count - 1; i >= 0; i--)
                     {
                         if (OutputChannelNameCollection[i].Value != (byte)OutputChannelName.NotConnected
-                            && OutputChannelNameCollection[i].Value != (byte)OutputChannelName.LOH2TW
-                            && OutputChannelNameCollection[i].Value != (byte)OutputChannelName.LOH2TK
-                            && OutputChannelNameCollection[i].Value != (byte)OutputChannelName.LOH2TL)
+                            && OutputChannelNameCollection[i].Value != (byte)OutputChannelName.SubwooferLeft
+                            && OutputChannelNameCollection[i].Value != (byte)OutputChannelName.SubwooferRight
+                            && OutputChannelNameCollection[i].Value != (byte)OutputChannelName.SubwooferCenter)
                             OutputChannelNameCollection.Remove(OutputChannelNameCollection[i]);
                     }
                 }

@@ -226,15 +226,15 @@ namespace Controls
             {
                 return false;
             }
-            if (section.Type == FilterType.FLAT)
+            if (section.Type == BiquadType.Bypass)
             {
                 return true;
             }
-            if (section.Q == 0f && section.Type != FilterType.NONE)
+            if (section.Q == 0f && section.Type != BiquadType.HighPass)
             {
                 return false;
             }
-            if (section.Type == FilterType.HIGH_SHELV)
+            if (section.Type == BiquadType.HighShelv)
             {
                 if (section.Frequency < MainWindow.MIN_FREQUENCY_HIGHSHELV || section.Frequency > MainWindow.MAX_FREQUENCY)
                 {
@@ -242,7 +242,7 @@ namespace Controls
                 }
                 return true;
             }
-            if (section.Type == FilterType.LOW_SHELV)
+            if (section.Type == BiquadType.LowShelv)
             {
                 if (section.Frequency < MainWindow.MIN_FREQUENCY || section.Frequency > MainWindow.MAX_FREQUENCY_LOWSHELV)
                 {
@@ -263,7 +263,7 @@ namespace Controls
         /// </summary>
         private void SetLayout()
         {
-            if (Equalizer.Sections[indexSelectedSection].Type == FilterType.FLAT)
+            if (Equalizer.Sections[indexSelectedSection].Type == BiquadType.Bypass)
             {
                 PART_GainGrid.Visibility = Visibility.Hidden;
                 PART_FrequencyGrid.Visibility = Visibility.Hidden;
@@ -536,14 +536,14 @@ namespace Controls
         /// </summary>
         private void SetLayout4SelectedSectionType()
         {
-            if (Equalizer.Sections[indexSelectedSection].Type == FilterType.FLAT)
+            if (Equalizer.Sections[indexSelectedSection].Type == BiquadType.Bypass)
             {
                 if (PART_DashboardGrid != null)
                 {
                     PART_DashboardGrid.IsEnabled = false;
                 }
             }
-            else if (Equalizer.Sections[indexSelectedSection].Type == FilterType.NOTCH || Equalizer.Sections[indexSelectedSection].Type == FilterType.ALLPASS)
+            else if (Equalizer.Sections[indexSelectedSection].Type == BiquadType.Notch || Equalizer.Sections[indexSelectedSection].Type == BiquadType.AllPass)
             {
                 Equalizer.Sections[indexSelectedSection].Gain = 0f;
                 if (PART_DashboardGrid != null)
@@ -559,7 +559,7 @@ namespace Controls
                     PART_QGrid.IsEnabled = true;
                 }
             }
-            else if (Equalizer.Sections[indexSelectedSection].Type == FilterType.NONE)
+            else if (Equalizer.Sections[indexSelectedSection].Type == BiquadType.HighPass)
             {
                 Equalizer.Sections[indexSelectedSection].Gain = 0f;
                 // Q stays 0 because ParseQ has no branch for NONE, and IsConsistentData accepts a
@@ -605,7 +605,7 @@ namespace Controls
         /// </summary>
         private void ParseFrequency()
         {
-            if (Equalizer.Sections[indexSelectedSection].Type == FilterType.HIGH_SHELV)
+            if (Equalizer.Sections[indexSelectedSection].Type == BiquadType.HighShelv)
             {
                 if (Equalizer.Sections[indexSelectedSection].Frequency < MainWindow.MIN_FREQUENCY_HIGHSHELV)
                 {
@@ -625,7 +625,7 @@ namespace Controls
                     PART_FrequencyKnob.Value = freq;
                 }
             }
-            else if (Equalizer.Sections[indexSelectedSection].Type == FilterType.LOW_SHELV)
+            else if (Equalizer.Sections[indexSelectedSection].Type == BiquadType.LowShelv)
             {
                 if (PART_FrequencyKnob != null)
                 {
@@ -671,7 +671,7 @@ namespace Controls
         /// </summary>
         private void ParseQ()
         {
-            if (Equalizer.Sections[indexSelectedSection].Type == FilterType.PEAK)
+            if (Equalizer.Sections[indexSelectedSection].Type == BiquadType.Peaking)
             {
                 if (PART_QKnob != null)
                 {
@@ -689,7 +689,7 @@ namespace Controls
                     Equalizer.Sections[indexSelectedSection].Q = MAX_Q_PEAK;
                 }
             }
-            else if (Equalizer.Sections[indexSelectedSection].Type == FilterType.LOW_SHELV || Equalizer.Sections[indexSelectedSection].Type == FilterType.HIGH_SHELV)
+            else if (Equalizer.Sections[indexSelectedSection].Type == BiquadType.LowShelv || Equalizer.Sections[indexSelectedSection].Type == BiquadType.HighShelv)
             {
                 if (PART_QKnob != null)
                 {
@@ -707,7 +707,7 @@ namespace Controls
                     Equalizer.Sections[indexSelectedSection].Q = MAX_Q_SHELV;
                 }
             }
-            else if (Equalizer.Sections[indexSelectedSection].Type == FilterType.NOTCH)
+            else if (Equalizer.Sections[indexSelectedSection].Type == BiquadType.Notch)
             {
                 if (PART_QKnob != null)
                 {
@@ -725,7 +725,7 @@ namespace Controls
                     Equalizer.Sections[indexSelectedSection].Q = MAX_Q_NOTCH;
                 }
             }
-            else if (Equalizer.Sections[indexSelectedSection].Type == FilterType.ALLPASS)
+            else if (Equalizer.Sections[indexSelectedSection].Type == BiquadType.AllPass)
             {
                 if (PART_QKnob != null)
                 {

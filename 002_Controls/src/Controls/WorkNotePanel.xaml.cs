@@ -316,6 +316,7 @@ namespace Controls
         /// <summary>
         /// Handler dell'evento per la richiesta di caricamento di uno snapshot
         /// </summary>
+        public delegate void LoadSnapshotEventHandler(object sender, string snapshotRef);
         public event LoadSnapshotEventHandler LoadSnapshotEvent;
         #endregion
 

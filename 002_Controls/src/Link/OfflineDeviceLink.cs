@@ -34,7 +34,7 @@ namespace Link
 		private readonly byte PING_NEWS_LENGTH = 0;
 		private readonly byte[] PING_NEWS = new byte[0];
 		public static readonly string OFFLINE_EXT = "od";
-		private static readonly string OFFLINE_PATH = Path.Combine(App.APPDATA_PATH, "Models");
+		private static string OFFLINE_PATH => Path.Combine(App.APPDATA_PATH, "Models");
 		#endregion
 
 		#region Private properties

@@ -7,7 +7,6 @@ using DataModels;
 using DeviceData;
 using Culture;
 using System.Windows.Media.Effects;
-using PinMixer;
 
 namespace Controls.Feature
 {

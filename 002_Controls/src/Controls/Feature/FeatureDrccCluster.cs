@@ -1,7 +1,7 @@
 using CommandRequest;
 using DataModels;
 using Culture;
-using DialogBase;
+using static Controls.DialogBase;
 using Link;
 using DataInterfaces;
 using System;

@@ -93,6 +93,19 @@ namespace Controls.Feature
 
         #endregion Variables
 
+        /// <summary>
+        /// The feature keys the main window names its feature menu entries by (texts fea.2.N.0,
+        /// the titles the feature dialogs below use). USER_TUNING is a key no device feature has.
+        /// </summary>
+        public enum FeatureKey : byte
+        {
+            CROSSOVER_LINKWITZ = (byte)DataModels.CFeature.FeatureType.ON_OFF_DELAY,
+            DOLBYD = (byte)DataModels.CFeature.FeatureType.ADS_MAESTRO_AR,
+            QUALENIA_DRC_AC = (byte)DataModels.CFeature.FeatureType.DRCC,
+            EQUALIZER_VEQ = (byte)DataModels.CFeature.FeatureType.VOLATILE_DEFAULT,
+            USER_TUNING = 0x05
+        }
+
         #region Propiedades
 
         /// <summary>
@@ -228,27 +241,27 @@ namespace Controls.Feature
                 // Each case opens a modal dialog and returns only after it closes.
                 switch (Feature.Key)
                 {
-                    case (ushort)EnumFeatures.EnumFeaturesKeyIndex.TurnOnOffDelay:
+                    case (byte)DataModels.CFeature.FeatureType.ON_OFF_DELAY:
                         {
                             TurnOnOffDelayClicked();
                             break;
                         }
-                    case (ushort)EnumFeatures.EnumFeaturesKeyIndex.VolatileDefault:
+                    case (byte)DataModels.CFeature.FeatureType.VOLATILE_DEFAULT:
                         {
                             VolatileDefaultClicked();
                             break;
                         }
-                    case (ushort)EnumFeatures.EnumFeaturesKeyIndex.AdsMaestroAr:
+                    case (byte)DataModels.CFeature.FeatureType.ADS_MAESTRO_AR:
                         {
                             AdsMaestroArClicked();
                             break;
                         }
-                    case (ushort)EnumFeatures.EnumFeaturesKeyIndex.DRCC:
+                    case (byte)DataModels.CFeature.FeatureType.DRCC:
                         {
                             DrccClicked();
                             break;
                         }
-                    case (ushort)EnumFeatures.EnumFeaturesKeyIndex.VOCALlite:
+                    case (byte)DataModels.CFeature.FeatureType.VOCAL_LITE:
                         {
                             VocalLiteClicked();
                             break;
@@ -394,7 +407,7 @@ namespace Controls.Feature
             // Payload layout is 6 single-byte settings, 16 signed filter performance bytes and 32
             // signed amplification bytes, so at least 54 bytes. A return of 0 is taken as success,
             // and the returned length is not consulted.
-            if (LinkProtocol != null && LinkProtocol.GetFeatureData((ushort)EnumFeatures.EnumFeaturesKeyIndex.AdsMaestroAr, out ushort length, out byte[] data) == 0 && data != null && data.Length >= 6 + 16 + 32)
+            if (LinkProtocol != null && LinkProtocol.GetFeatureData((byte)DataModels.CFeature.FeatureType.ADS_MAESTRO_AR, out ushort length, out byte[] data) == 0 && data != null && data.Length >= 6 + 16 + 32)
             {
                 int index = 0;
 
@@ -485,7 +498,7 @@ namespace Controls.Feature
             // Header is a byte kept as deviceNumber, then a byte giving the entry count (mode).
             // Each entry is an 8-byte UID, a 16-byte serial, 4 version bytes, brightness, sleep
             // mode and slot count (31 bytes), then 5 bytes per slot.
-            if (LinkProtocol != null && LinkProtocol.GetFeatureData((ushort)EnumFeatures.EnumFeaturesKeyIndex.DRCC, out ushort length, out byte[] data) == 0 && data != null && data.Length >= 2)
+            if (LinkProtocol != null && LinkProtocol.GetFeatureData((byte)DataModels.CFeature.FeatureType.DRCC, out ushort length, out byte[] data) == 0 && data != null && data.Length >= 2)
             {
                 int index = 0;
 
@@ -635,7 +648,7 @@ namespace Controls.Feature
             // is under 2 bytes.
             serialNumber = null;
             fwVersion = null;
-            if (linkProtocol != null && linkProtocol.GetFeatureData((ushort)EnumFeatures.EnumFeaturesKeyIndex.DRCC, out ushort length, out byte[] data) == 0 && length > 0 && data != null && data.Length >= 2)
+            if (linkProtocol != null && linkProtocol.GetFeatureData((byte)DataModels.CFeature.FeatureType.DRCC, out ushort length, out byte[] data) == 0 && length > 0 && data != null && data.Length >= 2)
             {
                 int index = 0;
 
@@ -700,7 +713,7 @@ namespace Controls.Feature
 
             // Layout is state, level mode, level value and group count, then one byte per group,
             // so at least 4 bytes.
-            if (LinkProtocol != null && LinkProtocol.GetFeatureData((ushort)EnumFeatures.EnumFeaturesKeyIndex.VOCALlite, out ushort length, out byte[] data) == 0 && data != null && data.Length >= 4)
+            if (LinkProtocol != null && LinkProtocol.GetFeatureData((byte)DataModels.CFeature.FeatureType.VOCAL_LITE, out ushort length, out byte[] data) == 0 && data != null && data.Length >= 4)
             {
                 int index = 0;
 

@@ -12,7 +12,6 @@ using CommandRequest;
 using Culture;
 using DataInterfaces;
 using DataModels;
-using WindowsInterfaces;
 
 namespace Controls.Feature
 {

@@ -9,7 +9,6 @@ using CommandRequest;
 using Culture;
 using DataModels;
 using DataInterfaces;
-using Utils;
 
 namespace Controls.Trigger
 {
