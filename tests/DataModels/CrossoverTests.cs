@@ -46,14 +46,16 @@ namespace Tests
         }
 
         // Each name with an order byte of at least 12 dB/octave (QuasiLinearPhase: 12 dB/octave).
+        // The names are given as numbers: under Mono, xunit drops a theory whose data is an enum of the program.
         [Theory]
-        [InlineData(CCrossover.CrossoverNames.Butterworth, 3)]
-        [InlineData(CCrossover.CrossoverNames.LinkwitzRiley, 1)]
-        [InlineData(CCrossover.CrossoverNames.Bessel, 3)]
-        [InlineData(CCrossover.CrossoverNames.Chebyshev, 3)]
-        [InlineData(CCrossover.CrossoverNames.QuasiLinearPhase, 1)]
-        public void EachNamePassesItsBandAndStopsTheRest(CCrossover.CrossoverNames name, byte order)
+        [InlineData((int)CCrossover.CrossoverNames.Butterworth, 3)]
+        [InlineData((int)CCrossover.CrossoverNames.LinkwitzRiley, 1)]
+        [InlineData((int)CCrossover.CrossoverNames.Bessel, 3)]
+        [InlineData((int)CCrossover.CrossoverNames.Chebyshev, 3)]
+        [InlineData((int)CCrossover.CrossoverNames.QuasiLinearPhase, 1)]
+        public void EachNamePassesItsBandAndStopsTheRest(int crossoverName, byte order)
         {
+            CCrossover.CrossoverNames name = (CCrossover.CrossoverNames)crossoverName;
             double[] highPass = ResponseDb(Synthesize(name, CCrossover.CrossoverTypes.HighPass, order, 200, 20000, Fs48), 25, 4000);
             Assert.True(highPass[0] < -30, $"{name} high pass at 25 Hz: {highPass[0]} dB");
             Assert.InRange(highPass[1], -1.5, 1.5);

@@ -12,13 +12,15 @@ namespace Tests
     {
         private static readonly Rect Canvas = new Rect(0, 0, 600, 400);
 
+        // The modes are given as numbers: under Mono, xunit drops a theory whose data is an enum of the program.
         [Theory]
-        [InlineData(ScaleModes.Linear, 10010, 0, 300, 200)]
-        [InlineData(ScaleModes.LogX, 200, 0, 200, 200)]
-        [InlineData(ScaleModes.LogY, 10010, 1, 300, 200)]
-        [InlineData(ScaleModes.LogXY, 2000, 1, 400, 200)]
-        public void DataViewFillsTheCanvasInEachScaleMode(ScaleModes mode, double x, double y, double screenX, double screenY)
+        [InlineData((int)ScaleModes.Linear, 10010, 0, 300, 200)]
+        [InlineData((int)ScaleModes.LogX, 200, 0, 200, 200)]
+        [InlineData((int)ScaleModes.LogY, 10010, 1, 300, 200)]
+        [InlineData((int)ScaleModes.LogXY, 2000, 1, 400, 200)]
+        public void DataViewFillsTheCanvasInEachScaleMode(int scaleMode, double x, double y, double screenX, double screenY)
         {
+            ScaleModes mode = (ScaleModes)scaleMode;
             // 20..20000 Hz across, -100..100 (or 0.01..100 in log Y) up, as the graphs set their views.
             DataRect view = (mode == ScaleModes.LogY || mode == ScaleModes.LogXY)
                 ? new DataRect(20, 0.01, 19980, 99.99)
