@@ -72,8 +72,9 @@ namespace Tests
         [Fact]
         public void GroupAndMemoryCopyOnlyWithinTheDestinationsLimits()
         {
-            CGroup loud = new CGroup(1, 8, "Front", 1, 0, 90, 80, new List<byte> { 1, 2 });
-            CGroup limited = new CGroup(2, 8, "Rear", 1, 10, 60, 40, new List<byte> { 3, 4 });
+            // Volumes count attenuation: MaximumVolume is the smaller byte.
+            CGroup loud = new CGroup(1, 8, "Front", 1, 90, 0, 5, new List<byte> { 1, 2 });
+            CGroup limited = new CGroup(2, 8, "Rear", 1, 60, 10, 40, new List<byte> { 3, 4 });
             Assert.False(loud.CopyTo(limited));
             Assert.Equal(40, limited.Volume);
             Assert.True(limited.CopyTo(loud));

@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection(OfflineDevice.Collection)]
     public class XmlRoundTripTests
     {
         static readonly string ModelPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "Models", "DSP-6x4.od");

@@ -1,5 +1,6 @@
 using System.Linq;
 using DeviceData;
+using Extensions;
 using Xunit;
 
 namespace Tests
@@ -26,6 +27,8 @@ namespace Tests
                 Assert.Equal(model.Sources.Select(s => s.InputChannels.Length), configuration.Sources.Select(s => s.InputChannels.Length));
                 Assert.Equal(model.OutputChannels.Select(o => o.Tag), configuration.OutputChannels.Select(o => o.Tag));
                 Assert.Equal(model.Zones[0].ZoneOutputChannelRefs, configuration.Zones[0].ZoneOutputChannelRefs);
+                // An output's place in the car comes from the groups that list it and its Info.
+                Assert.Equal(model.OutputChannels.Select(o => o.GetOutputChannelNameFromPositionType(model.Groups)), configuration.OutputChannels.Select(o => o.GetOutputChannelNameFromPositionType(configuration.Groups)));
                 Assert.Equal(model.Mixers[0, 0].Sends, configuration.Mixers[0, 0].Sends);
                 Assert.Equal(model.Crossovers.Length, configuration.Crossovers.Length);
                 Assert.Equal(model.Equalizers[1, 3].Sections.Select(s => s.Frequency), configuration.Equalizers[1, 3].Sections.Select(s => s.Frequency));

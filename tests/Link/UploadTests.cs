@@ -40,6 +40,20 @@ namespace Tests
         }
 
         [Fact]
+        public void UploadToADeviceThatNoLongerAnswersFails()
+        {
+            using (OfflineDevice device = new OfflineDevice())
+            {
+                DeviceConfiguration configuration = device.Download().Configuration;
+                device.Protocol.Connection.CloseDevice();
+
+                UploadToDevice upload = new UploadToDevice(device.Protocol, configuration, null);
+                Assert.True(upload.RunAndWait(60000));
+                Assert.NotEqual(0, upload.ReturnCode);
+            }
+        }
+
+        [Fact]
         public void ConfigurationMatchesOnlyTheDeviceItWasMadeFor()
         {
             using (OfflineDevice device = new OfflineDevice())

@@ -92,7 +92,7 @@ namespace Tests
         {
             XmlDocument document = new XmlDocument();
             document.LoadXml("<Loudspeakers>"
-                + "<Loudspeaker Id='00000007' Name='SW' Type='0A' HighPassFrequency='' LowPassFrequency='80' />"
+                + "<Loudspeaker Id='00000007' Name='SW' Type='05' HighPassFrequency='' LowPassFrequency='80' />"
                 + "<Loudspeaker Name='X' Type='1G' LowPassFrequency='high' />"
                 + "<Other />"
                 + "</Loudspeakers>");

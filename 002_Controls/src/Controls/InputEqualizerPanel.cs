@@ -637,7 +637,7 @@ namespace Controls
 
         /// <summary>
         /// Sends type, then bypass, then sections, and stops at the first result that is not
-        /// CommandError_None. It returns -1 when the section command is missing or cannot execute.
+        /// ERROR_OK. It returns -1 when the section command is missing or cannot execute.
         /// </summary>
         private int SendInputEqualizerCommands(DataModels.CInputEqualizer equalizerDest)
         {

@@ -216,10 +216,11 @@ namespace DataModels
             if (sourceToCheck.GetType() != destinationToCheck.GetType())
                 return false;
 
-            // The source volume must lie within the destination's own limits. For example, limits
-            // 10..80 accept 10 and 80 but reject 5 and 90.
-            if ((((CGroup)destinationToCheck).MaximumVolume < ((CGroup)sourceToCheck).Volume) ||
-                (((CGroup)destinationToCheck).MinimumVolume > ((CGroup)sourceToCheck).Volume))
+            // The source volume must lie within the destination's own limits. The byte counts
+            // attenuation (see VolumeHelper), so MaximumVolume is the smaller byte: limits 10..80
+            // accept 10 and 80 but reject 5 and 90.
+            if ((((CGroup)destinationToCheck).MaximumVolume > ((CGroup)sourceToCheck).Volume) ||
+                (((CGroup)destinationToCheck).MinimumVolume < ((CGroup)sourceToCheck).Volume))
             {
                 return false;
             }

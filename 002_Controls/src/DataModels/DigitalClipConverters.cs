@@ -23,13 +23,14 @@ namespace DataModels
     }
 
     /// <summary>
-    /// A clip LED is lit while the channel's DigitalClip counter is non-zero.
+    /// A clip LED is lit while the channel's DigitalClip reads clipping (1); 0 is no clip and 0xFF
+    /// clip not supported.
     /// </summary>
     public class DigitalClipToIsCheckedConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return System.Convert.ToByte(value) != 0;
+            return System.Convert.ToByte(value) == 0x01;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
@@ -39,13 +40,13 @@ namespace DataModels
     }
 
     /// <summary>
-    /// The colour of a clip LED: orange-red while the channel clips, grey otherwise.
+    /// The colour of a clip LED: orange-red while the channel clips (1), grey otherwise.
     /// </summary>
     public class DigitalClipToBrushConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return System.Convert.ToByte(value) != 0 ? Brushes.OrangeRed : Brushes.Gray;
+            return System.Convert.ToByte(value) == 0x01 ? Brushes.OrangeRed : Brushes.Gray;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

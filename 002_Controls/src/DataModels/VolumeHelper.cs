@@ -3,14 +3,15 @@ using System;
 namespace DataModels
 {
     /// <summary>
-    /// Converts volumes between the device's byte scale and dB. The device counts in half dB with
-    /// 0 dB at CDevice.VOLUME_VALUE_0DB (48): byte 0 is -24 dB, byte 60 is +6 dB.
+    /// Converts volumes between the device's byte scale and dB. The device counts attenuation in
+    /// half dB with 0 dB at CDevice.VOLUME_VALUE_0DB (48): byte 0 is +24 dB, byte 60 is -6 dB, so a
+    /// larger byte is a lower volume (MaximumVolume is below MinimumVolume as a byte).
     /// </summary>
     public static class VolumeHelper
     {
         public static float FromByteTodB(byte value)
         {
-            return (value - CDevice.VOLUME_VALUE_0DB) / 2.0f;
+            return (CDevice.VOLUME_VALUE_0DB - value) / 2.0f;
         }
 
         /// <summary>
@@ -18,7 +19,7 @@ namespace DataModels
         /// </summary>
         public static byte FromdBToByte(float value)
         {
-            double steps = Math.Round(value * 2.0 + CDevice.VOLUME_VALUE_0DB, MidpointRounding.AwayFromZero);
+            double steps = Math.Round(CDevice.VOLUME_VALUE_0DB - value * 2.0, MidpointRounding.AwayFromZero);
             return (byte)Math.Max(byte.MinValue, Math.Min(byte.MaxValue, steps));
         }
 

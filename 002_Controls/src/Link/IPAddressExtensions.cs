@@ -1,4 +1,3 @@
-using System;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
@@ -32,10 +31,6 @@ namespace Link
         {
             byte[] addressBytes = address.GetAddressBytes();
             byte[] maskBytes = subnetMask.GetAddressBytes();
-            if (addressBytes.Length != maskBytes.Length)
-            {
-                throw new ArgumentException("Lengths of IP address and subnet mask do not match.");
-            }
 
             byte[] broadcastBytes = new byte[addressBytes.Length];
             for (int i = 0; i < broadcastBytes.Length; i++)

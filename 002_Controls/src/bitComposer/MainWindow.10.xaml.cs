@@ -738,14 +738,17 @@ namespace bitComposer
         #region ZonesGroupsEtc
         void ZonesButton_Click(object sender, RoutedEventArgs e)
         {
+            OnZonesSettingsClicked(sender, e);
         }
 
         void GroupsButton_Click(object sender, RoutedEventArgs e)
         {
+            OnGroupsSettingsClicked(sender, e);
         }
 
         void MemoriesButton_Click(object sender, RoutedEventArgs e)
         {
+            OnMemorySettingsClicked(sender, e);
         }
 
         void TriggersButton_Click(object sender, RoutedEventArgs e)

@@ -92,7 +92,7 @@ private void OnCrossoverChangedOutputChannelLink(object sender, DataInterfaces.D
                 Extensions.OutputChannelPosition outputChannelPosition = deviceConfiguration.OutputChannels[indexCurrentOutput].GetOutputChannelPosition(deviceConfiguration.Groups);
                 Extensions.OutputLoudspeakerType outputLoudspeakerType = deviceConfiguration.OutputChannels[indexCurrentOutput].GetOutputLoudspeakerType();
 
-                // Front linking applies only to a channel with a non-Common position and a known
+                // Front linking applies only to a channel with a known position and a known
                 // loudspeaker type; otherwise mode 2 does nothing.
                 if (outputChannelPosition != Extensions.OutputChannelPosition.Unknown && outputLoudspeakerType != Extensions.OutputLoudspeakerType.Unknown)
                 {
@@ -365,7 +365,7 @@ private void OnCrossoverChangedOutputChannelLink(object sender, DataInterfaces.D
                 var twinChannel = deviceConfiguration.OutputChannels.GetOutputChannelTwin(this.IORoutingControl.CurrentOutputChannel, deviceConfiguration.Zones[ZoneControl.CurrentZone - 1], deviceConfiguration.Groups);
 
                 // In mode 3 this twin copy runs whether or not the front-channel part above
-                // applied. So a Common position, an Unknown loudspeaker type or an empty front
+                // applied. So an Unknown position, an Unknown loudspeaker type or an empty front
                 // list still leaves the edited channel's twin updated with its whole crossover.
                 if (twinChannel != null)
                 {

@@ -302,9 +302,10 @@ namespace bitComposer
                 // Every failure path sets the same code: the number of completed steps, shifted
                 // left 8 bits and negated, so the low byte is always 0. For example, a failure
                 // while cptStep is 5 gives -(5 << 8) = -1280, and -ReturnCode >> 8 gives back 5.
-                // The link's own error value is not kept. A run that completes never assigns
-                // ReturnCode.
-                ReturnCode = (-(cptStep << 8));
+                // A failure before the first step completes gives -1 instead, since -(0 << 8)
+                // would be 0, the code of success. The link's own error value is not kept. A run
+                // that completes never assigns ReturnCode.
+                ReturnCode = -1;
                 // End sync is sent before CloseDevice, while the connection is still open. Its
                 // result is ignored because the upload is already ending. The pause after closing
                 // keeps the same spacing as after every other command.
@@ -321,7 +322,7 @@ namespace bitComposer
             Thread.Sleep(MainWindow.WAIT_DELAY_COMMAND_INMS);
             if (retVal != 0)
             {
-                ReturnCode = (-(cptStep << 8));
+                ReturnCode = -1;
                 Link.SetEndSync();
                 Link.Connection.CloseDevice();
                 Thread.Sleep(MainWindow.WAIT_DELAY_COMMAND_INMS);
@@ -332,7 +333,7 @@ namespace bitComposer
             Thread.Sleep(MainWindow.WAIT_DELAY_COMMAND_INMS);
             if (retVal != 0)
             {
-                ReturnCode = (-(cptStep << 8));
+                ReturnCode = -1;
                 Link.SetEndSync();
                 Link.Connection.CloseDevice();
                 Thread.Sleep(MainWindow.WAIT_DELAY_COMMAND_INMS);

@@ -216,8 +216,21 @@ namespace Controls.Wizard.CompleteSetup
         {
             if (sender is CheckBox sourceCheckBox && this.DeviceConfiguration != null)
             {
-                CSource source = this.DeviceConfiguration.Sources[Convert.ToInt32(sourceCheckBox.Tag)];
+                int index = Convert.ToInt32(sourceCheckBox.Tag);
+                CSource source = this.DeviceConfiguration.Sources[index];
                 source.IsEnabled = (sourceCheckBox.IsChecked == true) ? (byte)TargetEnableStatus.Default : (byte)TargetEnableStatus.IsDisabled;
+
+                // The input pages walk the sources in order and stop at the first one not in use, so
+                // the sources in use stay in front: checking one checks those before it, unchecking
+                // one unchecks those after it.
+                foreach (CheckBox other in ((Panel)sourceCheckBox.Parent).Children.OfType<CheckBox>())
+                {
+                    int otherIndex = Convert.ToInt32(other.Tag);
+                    if (other.IsEnabled && ((sourceCheckBox.IsChecked == true) ? otherIndex < index : otherIndex > index))
+                    {
+                        other.IsChecked = sourceCheckBox.IsChecked;
+                    }
+                }
 
                 this.Wizard.Button1.IsEnabled = this.CheckConfiguration();
             }
