@@ -183,12 +183,19 @@ namespace aw.engine
 
     public unsafe struct IEngine
     {
+        // Stop and CloseDriver wait for the engine's own threads, which call back into managed code.
+        // They go through a marshalled delegate, which lets the runtime collect garbage meanwhile
+        // (Mono doesn't during a call through an unmanaged function pointer, and a callback waiting
+        // for that collection would then never end).
+        [System.Runtime.InteropServices.UnmanagedFunctionPointer(System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        public delegate int WaitingCall(IEngine* engine);
+
         public void** vtbl;
 
         public void Release() { fixed (IEngine* t = &this) ((delegate* unmanaged[Cdecl]<IEngine*, void>)vtbl[0])(t); }
         public IDriverList* GetDriverList() { fixed (IEngine* t = &this) return ((delegate* unmanaged[Cdecl]<IEngine*, IDriverList*>)vtbl[1])(t); }
         public int OpenDriver(char* id) { fixed (IEngine* t = &this) return ((delegate* unmanaged[Cdecl]<IEngine*, char*, int>)vtbl[2])(t, id); }
-        public int CloseDriver() { fixed (IEngine* t = &this) return ((delegate* unmanaged[Cdecl]<IEngine*, int>)vtbl[3])(t); }
+        public int CloseDriver() { fixed (IEngine* t = &this) return System.Runtime.InteropServices.Marshal.GetDelegateForFunctionPointer<WaitingCall>((System.IntPtr)vtbl[3])(t); }
         public int GetInputDeviceCount() { fixed (IEngine* t = &this) return ((delegate* unmanaged[Cdecl]<IEngine*, int>)vtbl[4])(t); }
         public int GetOutputDeviceCount() { fixed (IEngine* t = &this) return ((delegate* unmanaged[Cdecl]<IEngine*, int>)vtbl[5])(t); }
         public ICapture* GetInputDevice(char* id) { fixed (IEngine* t = &this) return ((delegate* unmanaged[Cdecl]<IEngine*, char*, ICapture*>)vtbl[6])(t, id); }
@@ -211,7 +218,7 @@ namespace aw.engine
         public int GetBufferSize() { fixed (IEngine* t = &this) return ((delegate* unmanaged[Cdecl]<IEngine*, int>)vtbl[23])(t); }
         public int SetBufferSize(int buffersize) { fixed (IEngine* t = &this) return ((delegate* unmanaged[Cdecl]<IEngine*, int, int>)vtbl[24])(t, buffersize); }
         public int Start() { fixed (IEngine* t = &this) return ((delegate* unmanaged[Cdecl]<IEngine*, int>)vtbl[25])(t); }
-        public int Stop() { fixed (IEngine* t = &this) return ((delegate* unmanaged[Cdecl]<IEngine*, int>)vtbl[26])(t); }
+        public int Stop() { fixed (IEngine* t = &this) return System.Runtime.InteropServices.Marshal.GetDelegateForFunctionPointer<WaitingCall>((System.IntPtr)vtbl[26])(t); }
         public void SetSynchCallback(System.IntPtr callback) { fixed (IEngine* t = &this) ((delegate* unmanaged[Cdecl]<IEngine*, System.IntPtr, void>)vtbl[27])(t, callback); }
         public void SetDriverNotificationCallback(System.IntPtr callback) { fixed (IEngine* t = &this) ((delegate* unmanaged[Cdecl]<IEngine*, System.IntPtr, void>)vtbl[28])(t, callback); }
         public void SetGraphNotificationCallback(System.IntPtr callback) { fixed (IEngine* t = &this) ((delegate* unmanaged[Cdecl]<IEngine*, System.IntPtr, void>)vtbl[29])(t, callback); }
