@@ -30,6 +30,23 @@ namespace Tests
         }
 
         [Fact]
+        public void InputEqualizerSectionCommandReadsBackWithItsParameters()
+        {
+            using (OfflineDevice device = new OfflineDevice())
+            {
+                LinkProtocol protocol = device.Protocol;
+                BiquadSection section = new BiquadSection(1, new byte[] { 1 }, 1, 0, 0, 0, -3, 500, 2, 0, 0, 1, 0, 0, 1);
+
+                Assert.Equal(0, protocol.SetInputEqualizerSection(1, 1, new[] { section }));
+
+                Assert.Equal(0, protocol.GetInputEqualizer(1, 1, out _, out _, out _, out BiquadSection[] sections));
+                Assert.Equal(-3, sections[0].Gain);
+                Assert.Equal(500, sections[0].Frequency);
+                Assert.Equal(2, sections[0].Q);
+            }
+        }
+
+        [Fact]
         public void RequestForAPartTheDeviceLacksGivesItsErrorCode()
         {
             using (OfflineDevice device = new OfflineDevice())

@@ -65,7 +65,7 @@ namespace Controls
             SoundSystemElement.IsSelectedProperty = DependencyProperty.Register("IsSelected", typeof(bool), typeof(SoundSystemElement), new FrameworkPropertyMetadata(false));
             SoundSystemElement.DashedSelectionProperty = DependencyProperty.Register("DashedSelection", typeof(bool), typeof(SoundSystemElement), new FrameworkPropertyMetadata(false));
 
-            FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(SoundSystemElement), new FrameworkPropertyMetadata(typeof(SoundSystemPanel)));
+            FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(SoundSystemElement), new FrameworkPropertyMetadata(typeof(SoundSystemElement)));
         }
 
         public SoundSystemElement()

@@ -1022,9 +1022,6 @@ namespace Link
 							inputIndex = inData[index++];
 							if (deviceConfiguration.InputEqualizers != null && deviceConfiguration.Sources != null && deviceConfiguration.Sources[sourceIndex - 1].InputChannels != null && sourceIndex <= deviceConfiguration.Sources.Length && inputIndex <= deviceConfiguration.Sources[sourceIndex - 1].InputChannels.Length && deviceConfiguration.InputEqualizers[sourceIndex - 1] != null)
 							{
-								// Input equalizer entries use a different field order: type,
-								// frequency, Q, gain, then B2, B1, B0, A2, A1. Each parser must
-								// keep its own order.
 								byte sectionsLength = inData[index++];
 								// The equalizer is found by InputChannelRef. If none matches,
 								// List.Find returns null, and the exception that follows makes
@@ -1035,11 +1032,11 @@ namespace Link
 									if (deviceConfiguration.InputEqualizers[sourceIndex - 1].Find(x => x.InputChannelRef.Equals(inputIndex)).Sections != null && indexCount <= deviceConfiguration.InputEqualizers[sourceIndex - 1].Find(x => x.InputChannelRef.Equals(inputIndex)).Sections.Length)
 									{
 										deviceConfiguration.InputEqualizers[sourceIndex - 1].Find(x => x.InputChannelRef.Equals(inputIndex)).Sections[indexCount - 1].Type = inData[index++];
+										deviceConfiguration.InputEqualizers[sourceIndex - 1].Find(x => x.InputChannelRef.Equals(inputIndex)).Sections[indexCount - 1].Gain = DataModels.EndianBitConverter.ToSingle(inData, index);
+										index += 4;
 										deviceConfiguration.InputEqualizers[sourceIndex - 1].Find(x => x.InputChannelRef.Equals(inputIndex)).Sections[indexCount - 1].Frequency = DataModels.EndianBitConverter.ToSingle(inData, index);
 										index += 4;
 										deviceConfiguration.InputEqualizers[sourceIndex - 1].Find(x => x.InputChannelRef.Equals(inputIndex)).Sections[indexCount - 1].Q = DataModels.EndianBitConverter.ToSingle(inData, index);
-										index += 4;
-										deviceConfiguration.InputEqualizers[sourceIndex - 1].Find(x => x.InputChannelRef.Equals(inputIndex)).Sections[indexCount - 1].Gain = DataModels.EndianBitConverter.ToSingle(inData, index);
 										index += 4;
 										deviceConfiguration.InputEqualizers[sourceIndex - 1].Find(x => x.InputChannelRef.Equals(inputIndex)).Sections[indexCount - 1].B2 = DataModels.EndianBitConverter.ToSingle(inData, index);
 										index += 4;
