@@ -1,4 +1,5 @@
 using DataInterfaces;
+using DataModels;
 using Link;
 using Xunit;
 
@@ -47,13 +48,31 @@ namespace Tests
         }
 
         [Fact]
+        public void UserTuningSwitchAndVocalLiteFieldReadBackAfterTheirCommands()
+        {
+            using (OfflineDevice device = new OfflineDevice())
+            {
+                LinkProtocol protocol = device.Protocol;
+
+                Assert.Equal(0, protocol.SetUserTuningEnabled(1));
+                Assert.Equal(0, protocol.GetUserTuning(out _, out _, out _, out _, out _, out byte isEnabled, out _));
+                Assert.Equal(1, isEnabled);
+
+                Assert.Equal(0, protocol.SetFeatureField((byte)CFeature.FeatureType.VOCAL_LITE, 1, 1, new byte[] { 3 }));
+                Assert.Equal(0, protocol.GetFeatureData((byte)CFeature.FeatureType.VOCAL_LITE, out _, out byte[] data));
+                // key, enabled, channel, group count: the layout the feature menu reads
+                Assert.Equal(new byte[] { 129, 0, 3, 0 }, data);
+            }
+        }
+
+        [Fact]
         public void RequestForAPartTheDeviceLacksGivesItsErrorCode()
         {
             using (OfflineDevice device = new OfflineDevice())
             {
                 LinkProtocol protocol = device.Protocol;
                 Assert.Equal((int)LinkProtocol.ResponseCode.OUT_OF_BOUNDS, protocol.GetSource(3, out _, out _, out _, out _));
-                Assert.Equal((int)LinkProtocol.ERR_CODE.NO_DEVICE, protocol.GetTrigger(out _, out _));
+                Assert.Equal((int)LinkProtocol.ERR_CODE.NO_DEVICE, protocol.GetAudioDevice(out _, out _, out _, out _, out _));
             }
         }
     }

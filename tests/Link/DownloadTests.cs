@@ -1,4 +1,5 @@
 using System.Linq;
+using DataModels;
 using DeviceData;
 using Extensions;
 using Xunit;
@@ -35,6 +36,10 @@ namespace Tests
                 Assert.Equal(model.InputEqualizers[0].Count, configuration.InputEqualizers[0].Count);
                 Assert.Equal(model.UserTuning.Tag, configuration.UserTuning.Tag);
                 Assert.NotNull(download.AudioConfiguration);
+                Assert.Equal(new[] { typeof(CFeatureOnOffDelay), typeof(CFeatureVolatileDefault), typeof(CFeatureVOCALlite) }, configuration.Features.Select(f => f.GetType()));
+                Assert.Equal(new byte[] { 1, 2, 129 }, configuration.Features.Select(f => f.Key));
+                Assert.Equal(new[] { typeof(CTriggerGpHiIn), typeof(CTriggerGpLoIn) }, configuration.Triggers.Select(t => t.GetType()));
+                Assert.Equal(((CTriggerGpLoIn)model.Triggers[1]).ActionParameter, ((CTriggerGpLoIn)configuration.Triggers[1]).ActionParameter);
             }
         }
     }

@@ -980,6 +980,11 @@ namespace Link
 										((CFeatureVolatileDefault)deviceConfiguration.Features[maximumIndex]).UserTuningEnable = inData[index++];
 										responseData.Add(0);
 										break;
+									case 129:
+										((CFeatureVOCALlite)deviceConfiguration.Features[maximumIndex]).IsEnabled = inData[index++];
+										((CFeatureVOCALlite)deviceConfiguration.Features[maximumIndex]).ChannelId = inData[index++];
+										responseData.Add(0);
+										break;
 									// Other feature ids are accepted silently, with no reply.
 									default:
 										break;
@@ -2586,9 +2591,7 @@ namespace Link
 						break;
 					case LinkProtocol.Opcode.USER_TUNING_ISENABLED_ACKCMD:
 						{
-							// The enable flag is the second data byte; the first data byte is not
-							// read.
-							byte isEnabled = inData[LinkProtocol.DATA_POSITION + 1];
+							byte isEnabled = inData[LinkProtocol.DATA_POSITION];
 							if (deviceConfiguration == null)
 							{
 								responseData.Add(255);
@@ -2905,12 +2908,13 @@ namespace Link
 								case 129:
 									CFeatureVOCALlite featureVOCALlite = (CFeatureVOCALlite)deviceConfiguration.Features[maximumIndex];
 									responseData.Add(0);
-									featureLength = 3;
+									featureLength = 4;
 									responseData.Add((byte)(featureLength >> 8));
 									responseData.Add((byte)(featureLength & 0xFF));
 									responseData.Add(featureVOCALlite.Key);
 									responseData.Add(featureVOCALlite.IsEnabled);
 									responseData.Add(featureVOCALlite.ChannelId);
+									responseData.Add(0);
 									break;
 								default:
 									responseData.Add(255);
@@ -2920,9 +2924,8 @@ namespace Link
 						break;
 					case LinkProtocol.Opcode.FEATURE_SET_FIELD_ACKCMD:
 						{
-							byte featureId = inData[LinkProtocol.DATA_POSITION];
-							byte featureIndex = inData[index];
-							byte fieldId = inData[index + 1];
+							byte featureId = inData[index++];
+							ushort fieldOffset = (ushort)((inData[index] << 8) + inData[index + 1]);
 							index += 2;
 							ushort fieldLength = (ushort)((inData[index] << 8) + inData[index + 1]);
 							index += 2;
@@ -2952,9 +2955,12 @@ namespace Link
 							}
 							try
 							{
-								for (int i = 0; i < fieldLength; i++)
+								CFeatureVOCALlite featureVOCALlite = deviceConfiguration.Features[maximumIndex] as CFeatureVOCALlite;
+								for (int i = 0; i < fieldLength && featureVOCALlite != null; i++)
 								{
-								}								
+									if (fieldOffset + i == 0) featureVOCALlite.IsEnabled = inData[index + i];
+									else if (fieldOffset + i == 1) featureVOCALlite.ChannelId = inData[index + i];
+								}
 								responseData.Add(0);
 							}
 							catch

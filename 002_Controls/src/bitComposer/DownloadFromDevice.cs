@@ -1025,7 +1025,7 @@ namespace bitComposer
                                 }
 
                                 // Byte 0 of the feature data selects the feature class. Classes
-                                // not listed get a plain CFeature.
+                                // not listed get a plain CFeature with that key.
                                 switch (featureData[0])
                                 {
                                     case (byte)CFeature.FeatureType.ON_OFF_DELAY:
@@ -1094,8 +1094,12 @@ namespace bitComposer
                                         features[i] = new CFeatureVolatileDefault(vdDefaultMemory, vdDefaultMode, vdDefaultGrp, vdGenSrc, genGrp.Select(o => o.Value).ToArray(), genZon.Select(o => o.Value).ToArray(), vdLvlBump);
                                         break;
 
+                                    case (byte)CFeature.FeatureType.VOCAL_LITE:
+                                        features[i] = new CFeatureVOCALlite(featureData[0], featureData[1], featureData[2]);
+                                        break;
+
                                     default:
-                                        features[i] = new CFeature();
+                                        features[i] = new CFeature(featureData[0]);
                                         break;
                                 }
                                 
