@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net;
 using bitComposer;
@@ -61,6 +63,22 @@ namespace Tests
                 standIn.Dispose();
                 link.CloseDevice();
                 protocol.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Closing while a reply is handed on, in a process of its own (tests/ReceiveLoop): the test
+        /// host would swallow an exception escaping the receive loop, the program ends on it.
+        /// </summary>
+        [Fact]
+        public void ClosingWhileAReplyIsHandedOnLeavesTheProcessRunning()
+        {
+            string helper = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ReceiveLoop.exe");
+            using (Process process = Process.Start(new ProcessStartInfo(helper) { UseShellExecute = false, RedirectStandardError = true }))
+            {
+                string error = process.StandardError.ReadToEnd();
+                Assert.True(process.WaitForExit(30000));
+                Assert.True(0 == process.ExitCode, error);
             }
         }
     }

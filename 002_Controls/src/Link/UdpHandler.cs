@@ -57,7 +57,8 @@ namespace Link
         /// </summary>
         private async void ReceiverThreadWorker()
         {
-            while (WaitHandle.WaitAny(new WaitHandle[] { closeEvent }, 0) == WaitHandle.WaitTimeout)
+            // Close cancels before Dispose disposes, so a closed handler's loop ends here.
+            while (!cancellationTokenSource.IsCancellationRequested && WaitHandle.WaitAny(new WaitHandle[] { closeEvent }, 0) == WaitHandle.WaitTimeout)
             {
                 try
                 {
@@ -82,6 +83,11 @@ namespace Link
                 catch (OperationCanceledException)
                 {
                     // Task is cancelled
+                    break;
+                }
+                catch (ObjectDisposedException)
+                {
+                    // Disposed while a packet was handed on
                     break;
                 }
             }
