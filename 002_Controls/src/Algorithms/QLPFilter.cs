@@ -81,7 +81,7 @@ namespace Algorithms
                         // For an off-grid fc, BinarySearch returns the complement of the index of
                         // the next larger entry, and this converts it to that index. Example: fc =
                         // 22 gives index 2 (23 Hz). Any fc above 20000 gives index 100, which the
-                        // next check resets to 0 (20 Hz).
+                        // next check clamps to 99 (20000 Hz).
                         int tabulatedFc = Array.BinarySearch(Fc, fc);
                         if (tabulatedFc < 0)
                         {
@@ -90,7 +90,7 @@ namespace Algorithms
 
                         if (tabulatedFc < 0 || tabulatedFc >= NFC)
                         {
-                            tabulatedFc = 0;
+                            tabulatedFc = tabulatedFc < 0 ? 0 : NFC - 1;
                         }
 
                         fcTabulated = (double)Fc.GetValue(tabulatedFc);
@@ -140,7 +140,7 @@ namespace Algorithms
 
                         if (tabulatedFc < 0 || tabulatedFc >= NFC)
                         {
-                            tabulatedFc = 0;
+                            tabulatedFc = tabulatedFc < 0 ? 0 : NFC - 1;
                         }
 
                         fcTabulated = (double)Fc.GetValue(tabulatedFc);
@@ -192,7 +192,7 @@ namespace Algorithms
 
                         if (tabulatedFc < 0 || tabulatedFc >= NFC)
                         {
-                            tabulatedFc = 0;
+                            tabulatedFc = tabulatedFc < 0 ? 0 : NFC - 1;
                         }
 
                         fcTabulated = (double)Fc.GetValue(tabulatedFc);
@@ -230,7 +230,7 @@ namespace Algorithms
 
                         if (tabulatedFc < 0 || tabulatedFc >= NFC)
                         {
-                            tabulatedFc = 0;
+                            tabulatedFc = tabulatedFc < 0 ? 0 : NFC - 1;
                         }
 
                         fcTabulated = (double)Fc.GetValue(tabulatedFc);
