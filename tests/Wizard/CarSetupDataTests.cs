@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -117,6 +118,16 @@ namespace Tests
             Assert.Equal(CataloguesHelper.UNKNOWN_MODEL_ID, placeholder.Id);
             Assert.Equal("None", placeholder.Name);
             Assert.Equal("Unknown", new LoudspeakerModel(null, null).Name);
+
+            // The catalogue's decimal separator is a point, whatever the user's culture.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                document.LoadXml("<Loudspeaker Id='00000008' Name='TW' Type='01' HighPassFrequency='2500.5' LowPassFrequency='' />");
+                Assert.Equal(2500.5f, new LoudspeakerModel(document.DocumentElement, null).HighPassFrequency);
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
     }
 }

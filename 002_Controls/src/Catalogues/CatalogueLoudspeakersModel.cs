@@ -1,6 +1,7 @@
 using DataModels;
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Xml;
@@ -124,9 +125,9 @@ namespace Catalogues
                 try
                 {
                     // An empty attribute counts as 0. Otherwise the text is parsed with the
-                    // current culture, so a value such as 80.5 reads as intended only where the
-                    // decimal separator is a point.
-                    HighPassFrequency = Convert.ToSingle(string.IsNullOrEmpty(node.Attributes["HighPassFrequency"].Value) ? "0" : node.Attributes["HighPassFrequency"].Value);
+                    // invariant culture, so a value such as 80.5 reads as intended whatever the
+                    // current decimal separator is.
+                    HighPassFrequency = Convert.ToSingle(string.IsNullOrEmpty(node.Attributes["HighPassFrequency"].Value) ? "0" : node.Attributes["HighPassFrequency"].Value, CultureInfo.InvariantCulture);
                 }
                 catch
                 {
@@ -135,7 +136,7 @@ namespace Catalogues
 
                 try
                 {
-                    LowPassFrequency = Convert.ToSingle(string.IsNullOrEmpty(node.Attributes["LowPassFrequency"].Value) ? "0" : node.Attributes["LowPassFrequency"].Value);
+                    LowPassFrequency = Convert.ToSingle(string.IsNullOrEmpty(node.Attributes["LowPassFrequency"].Value) ? "0" : node.Attributes["LowPassFrequency"].Value, CultureInfo.InvariantCulture);
                 }
                 catch
                 {
