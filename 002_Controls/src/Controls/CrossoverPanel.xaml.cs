@@ -220,8 +220,10 @@ namespace Controls
 
             CrossoverPanel crossoverPanel = d as CrossoverPanel;
             crossoverPanel.InitializeCrossoverTypesCollection();
-            // The template parts are used here without null checks, so this expects
-            // OnApplyTemplate to have run.
+            // Before OnApplyTemplate the parts are null; OnApplyTemplate repeats this call once
+            // they exist.
+            if (crossoverPanel.PART_CrossoverType == null)
+                return;
             crossoverPanel.PART_CrossoverType.SelectedIndex = 0;
             crossoverPanel.InitializeCrossoverNamesCollection();
             crossoverPanel.PART_CrossoverName.SelectedIndex = 0;
@@ -1048,6 +1050,14 @@ namespace Controls
             // SetLayout returns early while there is no copy; OnCrossoverCopyChanged lays out the
             // parts again later.
             SetLayout();
+            // A copy assigned before the template had no parts to fill, so it is laid out now.
+            if (CrossoverCopy != null)
+            {
+                isDataUpdating = true;
+                OnCrossoverCopyChanged(this, new DependencyPropertyChangedEventArgs());
+                isDataUpdating = false;
+                DrawControl();
+            }
         }
         #endregion
 
@@ -1136,7 +1146,7 @@ namespace Controls
             TaskStarting?.Invoke(this, new EventArgs());
 
             // Si el cambio es en el boton de invert phase o de Bridge
-            if (sender as ToggleButton == PART_InvertPhase)
+            if (PART_InvertPhase != null && sender as ToggleButton == PART_InvertPhase)
             {
                 // An indeterminate IsChecked (null) leaves InvertPhase as it was, but the rest of
                 // the apply still runs.
@@ -1144,6 +1154,7 @@ namespace Controls
                     Crossover.InvertPhase = (byte)COutputChannel.INVERT_PHASE_ACTIVATED;
                 else if (PART_InvertPhase.IsChecked == false)
                     Crossover.InvertPhase = (byte)COutputChannel.INVERT_PHASE_DEACTIVATED;
+                CrossoverCopy.InvertPhase = Crossover.InvertPhase;
             }
             else  // Si es un cambio en el crossover
             {
