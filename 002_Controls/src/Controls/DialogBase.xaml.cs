@@ -661,7 +661,7 @@ namespace Controls
             // placed to the left of the pointer instead. Example at scale 1 (M11 = 1), with the
             // working area starting at 0 and 1920 wide: a pointer at x = 1800 and Width = 300 give
             // 1800 + 300 = 2100 > 1920, so Left = 1500.
-            if (targetPoint.X - location.X + this.Width > size.Width * trans.M11)
+            if (targetPoint.X - location.X * trans.M11 + this.Width > size.Width * trans.M11)
             {
                 this.Left = targetPoint.X - this.Width;
             }
@@ -673,7 +673,7 @@ namespace Controls
             // The same rule applies vertically. A pointer at y = 1000 with Height = 200 and a
             // working area 1040 high gives 1200 > 1040, so Top = 800 and the window opens above
             // the pointer.
-            if (targetPoint.Y - location.Y + this.Height > size.Height * trans.M22)
+            if (targetPoint.Y - location.Y * trans.M22 + this.Height > size.Height * trans.M22)
             {
                 this.Top = targetPoint.Y - this.Height;
             }
