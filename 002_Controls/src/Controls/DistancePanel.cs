@@ -662,9 +662,13 @@ namespace Controls
                     // against the list from the caller's last CreateOutputChannelsFilteredList
                     // call, before it is rebuilt below; a mismatch falls back to the zone list
                     // view.
-                    if ((this.IsDesignModeEnabled == true) && (this.outputChannelsFilteredList.Count == this.loudspeakersTypePriorityOrder.Count))
+                    if ((this.IsDesignModeEnabled == true) && (this.outputChannelsFilteredList != null) && (this.outputChannelsFilteredList.Count == this.loudspeakersTypePriorityOrder.Count))
                     {
                         this.LoadSoundSystemLayout();
+                        foreach (WrapPanel layoutPanel in new[] { this.PART_TopLeft, this.PART_TopCenter, this.PART_TopRight, this.PART_LeftUpper, this.PART_RightUpper, this.PART_LeftLower, this.PART_RightLower, this.PART_BottomLeft, this.PART_BottomCenter, this.PART_BottomRight })
+                        {
+                            layoutPanel?.Children.Clear();
+                        }
                         this.PART_SoundSystemLayout.Visibility = Visibility.Visible;
                         this.PART_Vehicle.Visibility = Visibility.Visible;
                         this.PART_ContentPanel.Visibility = Visibility.Hidden;
@@ -832,7 +836,7 @@ namespace Controls
                                 // the last non-empty zone once the loop ends.
                                 this.CreateOutputChannelsFilteredList((byte)Zone_index);
 
-                                if ((this.outputChannelsFilteredList.Count > 0))
+                                if ((this.outputChannelsFilteredList != null) && (this.outputChannelsFilteredList.Count > 0))
                                 {
                                     Border ZoneBorder = new Border
                                     {
@@ -1023,8 +1027,6 @@ namespace Controls
                 return;
             }
 
-            this.isDataUpdating = true;
-
             if (this.Delays == null || this.OutputChannels == null)
             {
                 return;
@@ -1101,6 +1103,8 @@ namespace Controls
 
                 return;
             }
+
+            this.isDataUpdating = true;
 
             // Stored rounded to six decimals, that is whole microseconds: 0.0035981 s becomes
             // 0.003598 s.
