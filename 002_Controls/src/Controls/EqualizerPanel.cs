@@ -247,6 +247,8 @@ namespace Controls
 
             KeyDown += EqualizerPanel_KeyDown;
             SetToolTips();
+            DrawControl();
+            SetCommands();
         }//OnApplyTemplate
 
         private void SetStrings()
@@ -672,11 +674,13 @@ namespace Controls
                             Equalizer.Sections[parametric_equalizer_view.SelectedSection.Key - 1].Q = Equalizer.Sections[parametric_equalizer_view.SelectedSection.Key - 1].DefaultQ;
                             Equalizer.Sections[parametric_equalizer_view.SelectedSection.Key - 1].Synthesis();
                             Equalizer.Sections[parametric_equalizer_view.SelectedSection.Key - 1].EvaluateFrequencyResponse();
+                            Equalizer.EvaluateTotalFrequencyResponse();
 
                             // DataChanged is raised here with the section pair, not the whole
                             // equalizer. The baseline section is then updated so the next edit
                             // compares against the reset values.
                             DataChanged?.Invoke(this, new DataInterfaces.DataChangedEventArgs(prevEqualizer.Sections[parametric_equalizer_view.SelectedSection.Key - 1], Equalizer.Sections[parametric_equalizer_view.SelectedSection.Key - 1]));
+                            SendSections(new DataInterfaces.DataChangedEventArgs(prevEqualizer.Sections[parametric_equalizer_view.SelectedSection.Key - 1], Equalizer.Sections[parametric_equalizer_view.SelectedSection.Key - 1]));
                             prevEqualizer.Sections[parametric_equalizer_view.SelectedSection.Key - 1].CopyFrom(Equalizer.Sections[parametric_equalizer_view.SelectedSection.Key - 1]);
                         }
                         break;
@@ -688,8 +692,10 @@ namespace Controls
                             Equalizer.Sections[graphic_equalizer_view.SelectedSection.Key - 1].Gain = Equalizer.Sections[graphic_equalizer_view.SelectedSection.Key - 1].DefaultGain;
                             Equalizer.Sections[graphic_equalizer_view.SelectedSection.Key - 1].Synthesis();
                             Equalizer.Sections[graphic_equalizer_view.SelectedSection.Key - 1].EvaluateFrequencyResponse();
+                            Equalizer.EvaluateTotalFrequencyResponse();
 
                             DataChanged?.Invoke(this, new DataInterfaces.DataChangedEventArgs(prevEqualizer.Sections[graphic_equalizer_view.SelectedSection.Key - 1], Equalizer.Sections[graphic_equalizer_view.SelectedSection.Key - 1]));
+                            SendSections(new DataInterfaces.DataChangedEventArgs(prevEqualizer.Sections[graphic_equalizer_view.SelectedSection.Key - 1], Equalizer.Sections[graphic_equalizer_view.SelectedSection.Key - 1]));
                             prevEqualizer.Sections[graphic_equalizer_view.SelectedSection.Key - 1].CopyFrom(Equalizer.Sections[graphic_equalizer_view.SelectedSection.Key - 1]);
                         }
                         break;
@@ -699,6 +705,24 @@ namespace Controls
 
             }//if
         }//EqualizerPanel_KeyDown
+
+        private void SendSections(DataInterfaces.DataChangedEventArgs linkArgs)
+        {
+            if (SectionChangedCommand != null && SectionChangedCommand.CanExecute(null))
+            {
+                SectionChangedCommand.Execute(new CommandRequest.CommandArgsEqualizerSection()
+                {
+                    MemoryRef = Equalizer.MemoryRef,
+                    OutputChannelRef = Equalizer.OutputChannelRef,
+                    Sections = Equalizer.Sections
+                });
+            }
+
+            if (OutputChannelLink != 0)
+            {
+                OutputChannelLinkEqualizerChanged?.Invoke(this, linkArgs);
+            }
+        }//SendSections
 
         /// <summary>
         ///     Draw control content.
