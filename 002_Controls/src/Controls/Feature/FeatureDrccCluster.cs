@@ -280,6 +280,7 @@ namespace Controls.Feature
                             // Runs after the flag is cleared. The slot combos are new and get
                             // their handlers only after their initial selection is set, so the
                             // rebuild itself sends nothing.
+                            InitializeFunctionNameCollection();
                             DrawControl();
 
                             break;
