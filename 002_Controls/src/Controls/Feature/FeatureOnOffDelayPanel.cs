@@ -91,6 +91,7 @@ namespace Controls.Feature
         private static void OnFeatureChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             (d as FeatureOnOffDelayPanel).prevFeatureOnOffDelay = (d as FeatureOnOffDelayPanel).FeatureOnOffDelay?.Clone() as CFeatureOnOffDelay;
+            (d as FeatureOnOffDelayPanel).DrawControl();
         }
         #endregion
 
@@ -339,6 +340,7 @@ namespace Controls.Feature
             // holders of this reference see the revert and the snapshot is not re-cloned.
             FeatureOnOffDelay.TurnOnDelay = prevFeatureOnOffDelay.TurnOnDelay;
             FeatureOnOffDelay.TurnOffDelay = prevFeatureOnOffDelay.TurnOffDelay;
+            DrawControl();
         }
 
         // Prepare to hear the content when feature is enabled
