@@ -310,7 +310,7 @@ namespace Controls
 
             // The old copy is reported first and updated afterwards, so the next change is
             // reported against this one.
-            DataChanged.Invoke(this, new DataChangedEventArgs(prevEqualizer.Sections[index], Equalizer.Sections[index]));
+            DataChanged?.Invoke(this, new DataChangedEventArgs(prevEqualizer.Sections[index], Equalizer.Sections[index]));
             prevEqualizer.Sections[index].CopyFrom(Equalizer.Sections[index]);
 
             if (SectionChangedCommand != null)
