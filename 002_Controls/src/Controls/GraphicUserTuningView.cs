@@ -358,7 +358,7 @@ namespace Controls
 
             // Listeners get the snapshot as the old value before it is overwritten. The next
             // change to this band then reports the current values as previous.
-            DataChanged.Invoke(this, new DataChangedEventArgs(prevUserTuning.Sections[i], UserTuning.Sections[i]));
+            DataChanged?.Invoke(this, new DataChangedEventArgs(prevUserTuning.Sections[i], UserTuning.Sections[i]));
             prevUserTuning.Sections[i].CopyFrom(UserTuning.Sections[i]);
 
             if (SectionChangedCommand != null)
