@@ -154,6 +154,8 @@ namespace Controls
             }
 
             SetToolTips();
+            // Groups set before the template had no box to select the first one in.
+            InitializeGroupsCollection();
         }
 
         public void Refresh()
@@ -253,7 +255,7 @@ namespace Controls
                 for (Int32 i = 0; i < Groups.Length; i++)
                     GroupsCollection.Add(new GroupItem() { ItemValue = Groups[i], ItemDisplay = Groups[i].Tag });
 
-                if (GroupsCollection.Count > 0)
+                if (GroupsCollection.Count > 0 && PART_GroupBox != null)
                     PART_GroupBox.SelectedIndex = 0;
             }
         }
