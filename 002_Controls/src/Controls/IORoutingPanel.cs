@@ -465,6 +465,13 @@ namespace Controls
             SetInputChannels();
             SetAdvancedSettingsButtonVisibility();
             SetOutputChannels();
+            SetSources();
+            SetCurrentSource();
+            SetZones();
+            SetLevels();
+            SetCurrentMemory();
+            SetCurrentZone();
+            SetIsDistanceInInches();
             SetMemory();
             SetLanguagePack();
             SetCommands();
