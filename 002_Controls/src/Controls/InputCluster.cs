@@ -146,7 +146,7 @@ namespace Controls
                 if (LanguagePack == null)
                     return;
 
-                if (SensitivityCollection == null && LanguagePack != null)
+                if (SensitivityCollection == null || (sender as ComboBox).SelectedIndex < 0)
                     (sender as ComboBox).ToolTip = CultureManager.GetString(LanguagePack, "100.14");
                 else
                     (sender as ComboBox).ToolTip = CultureManager.GetString(LanguagePack, "100.14") + ": " + SensitivityCollection[((sender as ComboBox).SelectedIndex)].ItemDisplay;
@@ -163,7 +163,7 @@ namespace Controls
                 return;
 
             SensitivityCollection = new ObservableCollection<SensitivityItem>();
-            for (Int32 i = 0; i < InputChannel.SensitivityScale.Length; i++)
+            for (Int32 i = 0; InputChannel.SensitivityScale != null && i < InputChannel.SensitivityScale.Length; i++)
                 SensitivityCollection.Add(new SensitivityItem((Byte)i, InputChannel.SensitivityScale[i], InputChannel.SensitivityFactor));
         }
 
