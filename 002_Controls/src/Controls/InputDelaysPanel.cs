@@ -315,8 +315,12 @@ namespace Controls
                 {
                     CInputDelay[] InputDelayToBeRestored = null;
                     InputDelayToBeRestored = new CInputDelay[1];
-                    InputDelays.Find(x => x.InputChannelRef.Equals(InputChannels[i].Key)).DelayInSamples = 0;
-                    InputDelays.CopyTo(i, InputDelayToBeRestored, 0, 1);
+                    InputDelayToBeRestored[0] = InputDelays.Find(x => x.InputChannelRef.Equals(InputChannels[i].Key));
+                    if (InputDelayToBeRestored[0] == null)
+                    {
+                        continue;
+                    }
+                    InputDelayToBeRestored[0].DelayInSamples = 0;
 
                     if (DelayInSamplesCommand != null)
                     {
