@@ -577,7 +577,7 @@ namespace Controls
                 if (!invalid_eqindex_list.Contains(InputChannels[i].Key))
                 {
                     // The CopyElement tag holds the channel's array position. The OK handler uses
-                    // that position to index InputEqualizers.
+                    // that position to look up the channel and then its equalizer.
                     dests.Add(new CopyElement(i, InputChannels[i].Tag, uint.MaxValue, false));
                 }
             }
@@ -599,11 +599,12 @@ namespace Controls
                 IsToolTip = true,
                 DialogContent = copyPanel
             };
-            // This relies on InputEqualizers being in the same order as InputChannels, because
-            // both the source and the destinations are looked up by channel position.
+            // The source and the destinations are found by matching each channel's Key against
+            // the equalizers' InputChannelRef.
             dialogBase.OkEvent += (lo, le) =>
             {
-                DataModels.CInputEqualizer source = InputEqualizers.ElementAt(indexCurrentInput);
+                DataModels.CInputEqualizer source = InputEqualizers.Find(o => o.InputChannelRef == InputChannels[indexCurrentInput].Key);
+                if (source == null) return;
 
                 // The wait cursor is set for both WinForms and WPF because the loop blocks the UI
                 // thread while commands are sent.
@@ -614,7 +615,8 @@ namespace Controls
                 {
                     if (dests[i].IsSelected)
                     { 
-                        DataModels.CInputEqualizer dest = InputEqualizers.ElementAt((int)dests[i].Tag);
+                        DataModels.CInputEqualizer dest = InputEqualizers.Find(o => o.InputChannelRef == InputChannels[(int)dests[i].Tag].Key
+                            && o.SourceRef == InputChannels[(int)dests[i].Tag].SourceRef);
                         // Only destinations that CopyTo reports as changed are synthesized and
                         // sent to the device.
                         if (source.CopyTo(dest))
