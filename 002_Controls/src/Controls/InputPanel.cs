@@ -100,6 +100,8 @@ namespace Controls
         {
             base.OnApplyTemplate();
             PART_ContentPanel = Template.FindName("PART_ContentPanel", this) as StackPanel;
+            DrawControl();
+            SetCommands();
 
             SetToolTips();
         }
