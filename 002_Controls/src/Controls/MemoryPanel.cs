@@ -186,6 +186,7 @@ namespace Controls
 
             // Device or Memories may have been set before the template existed.
             DrawControl();
+            SetButtonsLayout();
             SetToolTips();
         }
 
@@ -261,7 +262,7 @@ namespace Controls
                         }
                     }
 
-                    if (iMemNotEmpty > 0)
+                    if (Device.CurrentMemory > 0 && iMemNotEmpty > 0)
                     {
                         PART_ExportButton.IsEnabled = true;
                     }
