@@ -248,6 +248,7 @@ namespace Controls
                     // The list is cleared on every draw so repeated draws do not duplicate
                     // entries. While the toggle is unchecked, it stays empty.
                     PART_ContentPanelSources.Children.Clear();
+                    PART_ContentPanelSources.IsEnabled = true;
 
                     if (PART_IsEnabledToggleButton != null)
                     {
