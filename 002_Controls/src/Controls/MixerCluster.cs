@@ -87,7 +87,8 @@ namespace Controls
             control!.DrawControl();
             // The shared brush follows the new channel's paint, so it is recomputed on every
             // channel change.
-            control.Paint = PaintHelper.PaintToSolidBrush(control.OutputChannel!.Paint);
+            if (control.OutputChannel != null)
+                control.Paint = PaintHelper.PaintToSolidBrush(control.OutputChannel.Paint);
         }
 
         //--------------------
@@ -277,7 +278,9 @@ namespace Controls
             foreach (var slider in ContentPanel.Children.OfType<NumericUpDownMixer>())
             {
                 // Each editor's Tag is the send index assigned in DrawControl.
-                slider.Value = Mixer.Sends[(int)slider.Tag];
+                sbyte send = Mixer.Sends[(int)slider.Tag];
+                slider.InvertPhase = send < 0;
+                slider.Value = Math.Abs(send);
             }
         }
 
