@@ -259,7 +259,7 @@ namespace Controls
             if (e.DataObject.GetDataPresent(typeof(String)))
             {
                 String text = (String)e.DataObject.GetData(typeof(String));
-                if (!IsTextAllowed(text)) e.CancelCommand();
+                if (text == null || !text.All(c => IsTextAllowed(c.ToString()))) e.CancelCommand();
             }
             else e.CancelCommand();
         }
