@@ -298,7 +298,7 @@ namespace Controls
         /// </summary>
         protected virtual void DrawControl()
         {
-            if (OutputChannel.IsEnabled == (byte)0)
+            if (OutputChannel == null || OutputChannel.IsEnabled == (byte)0)
             {
                 if (PART_DigitalClip != null)
                 {
