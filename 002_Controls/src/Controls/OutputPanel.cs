@@ -936,11 +936,11 @@ namespace Controls
                     // Only keys in this zone's filtered list are selected. Array.Find returns null
                     // for a key absent from OutputChannels, and the list never holds null, so such
                     // a key selects nothing.
-                    if (outputChannelsFilteredList.Contains(Array.Find<DataModels.COutputChannel>(OutputChannels, (DataModels.COutputChannel o) => { return o.Key == e.SelectedOutputChannelIndex; })))
+                    if (outputChannelsFilteredList != null && outputChannelsFilteredList.Contains(Array.Find<DataModels.COutputChannel>(OutputChannels, (DataModels.COutputChannel o) => { return o.Key == e.SelectedOutputChannelIndex; })))
                     {
                         CurrentOutputChannel = e.SelectedOutputChannelIndex;
                     }
-                    else
+                    else if (Zones != null)
                     {
                         foreach (DataModels.CZone zone in Zones)
                         {
