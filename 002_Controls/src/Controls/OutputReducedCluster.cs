@@ -284,6 +284,11 @@ namespace Controls
             // A disabled channel (IsEnabled == 0) hides every part this method touches. Hidden
             // keeps their layout space, so the row keeps its size. The border and modify button
             // are never changed here.
+            if (OutputChannel == null)
+            {
+                return;
+            }
+
             if (OutputChannel.IsEnabled == 0)
             {
                 if (PART_Select != null)
