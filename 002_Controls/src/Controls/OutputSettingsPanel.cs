@@ -838,8 +838,8 @@ namespace Controls
             // Models are compared by Id. The model is written into the channel before the Info
             // comparison below, so whatever SetOutputLoudspeakerModel and the group update write
             // into Info is picked up there.
-            if (showLoudspeakerModelControl &&
-                prevLoudspeakerModel.Id != LoudspeakerModel.Id)
+            if (showLoudspeakerModelControl && LoudspeakerModel != null &&
+                prevLoudspeakerModel?.Id != LoudspeakerModel.Id)
             {
                 COutputChannelExtension.SetOutputLoudspeakerModel(
                     (COutputChannel)OutputChannel, LoudspeakerModel.Id);
@@ -1753,7 +1753,7 @@ namespace Controls
                 // treated as a user choice. prevLoudspeakerModel is the baseline that ApplyChanges
                 // compares against.
                 PART_LoudspeakerModel.SelectionChanged -= PART_LoudspeakerModel_SelectionChanged;
-                if (LoudspeakerModelCollection != null
+                if (LoudspeakerModelCollection != null && loudspkModel != null
                     && FilteredLoudspeakerModelCollection.Where(o => o.Id == loudspkModel.Id).Count() > 0)
                     LoudspeakerModel = loudspkModel;
                 else
