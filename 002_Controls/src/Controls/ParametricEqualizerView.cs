@@ -287,7 +287,7 @@ namespace Controls
             // An inconsistent section is not recalculated, reported or sent, and its snapshot in
             // prevEqualizer is left alone. The next consistent edit therefore reports the last
             // consistent state as the old value.
-            if (isDataUpdating || !IsConsistentData(Equalizer.Sections[indexSelectedSection]))
+            if (isDataUpdating || Equalizer == null || indexSelectedSection < 0 || !IsConsistentData(Equalizer.Sections[indexSelectedSection]))
             {
                 return;
             }
@@ -322,6 +322,7 @@ namespace Controls
         /// </summary>
         private void DrawControl()
         {
+            indexSelectedSection = -1;
             if (PART_ContentGrid != null)
             {
                 PART_ContentGrid.Children.Clear();
@@ -413,11 +414,21 @@ namespace Controls
                     scroll_container.Content = equalizer_sections_container;
                     PART_ContentGrid.Children.Add(scroll_container);
                     /* select cluster 0 when scroll_container is loaded */
-                    PART_ContentGrid.Loaded += delegate (object ls, RoutedEventArgs le)
+                    PART_ContentGrid.Loaded -= PART_ContentGrid_Loaded;
+                    PART_ContentGrid.Loaded += PART_ContentGrid_Loaded;
+                    if (PART_ContentGrid.IsLoaded)
                     {
                         SelectSection(0);
-                    };
+                    }
                 }
+            }
+        }
+
+        private void PART_ContentGrid_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (Equalizer != null)
+            {
+                SelectSection(0);
             }
         }
 
@@ -480,7 +491,10 @@ namespace Controls
                 } 
             }
             // Runs after the loop, using indexSelectedSection as the loop left it.
-            SetLayout();
+            if (indexSelectedSection >= 0)
+            {
+                SetLayout();
+            }
         }
 
         private void Combo_box_DropDownClosed(object sender, EventArgs e, int index)
