@@ -400,14 +400,22 @@ namespace Controls
 
                     PART_ContentGrid.Children.Add(scrollViewer);
 
-                    // Selects section 0 once the content grid loads, so indexSelectedSection is
-                    // valid before any value handler can index with it.
-                    PART_ContentGrid.Loaded += (ls, le) =>
-                    {
+                    // Selects section 0 now if the content grid is loaded, otherwise once it
+                    // loads, so indexSelectedSection is valid before any value handler can index
+                    // with it.
+                    PART_ContentGrid.Loaded -= ContentGrid_Loaded;
+                    if (PART_ContentGrid.IsLoaded)
                         SelectSection(0);
-                    };
+                    else
+                        PART_ContentGrid.Loaded += ContentGrid_Loaded;
                 }
             }
+        }
+
+        private void ContentGrid_Loaded(object sender, RoutedEventArgs e)
+        {
+            ((Grid)sender).Loaded -= ContentGrid_Loaded;
+            SelectSection(0);
         }
 
         /// <summary>
@@ -760,8 +768,8 @@ namespace Controls
                 return;
             }
 
-            InputEqualizer.Sections[indexSelectedSection].Synthesis();
-            InputEqualizer.Sections[indexSelectedSection].EvaluateFrequencyResponse();
+            InputEqualizer.Sections[index].Synthesis();
+            InputEqualizer.Sections[index].EvaluateFrequencyResponse();
             InputEqualizer.EvaluateTotalFrequencyResponse();
 
             DataChanged?.Invoke(this, new DataInterfaces.DataChangedEventArgs(prevEqualizer.Sections[index], InputEqualizer.Sections[index]));
