@@ -233,7 +233,7 @@ namespace Controls
 
         private void OnSection_ValuesChanged(object sender, double value)
         {
-            if (this.isDataUpdating)
+            if (this.isDataUpdating || this.UserTuning == null)
             {
                 return;
             }
@@ -373,14 +373,24 @@ namespace Controls
                     // The first section is selected once the grid has loaded, because
                     // SelectSection walks the visual tree of the new borders to find each
                     // cluster's ComboBox.
-                    this.PART_ContentGrid.Loaded += (ls, le) => { SelectSection(0); };
+                    this.PART_ContentGrid.Loaded -= PART_ContentGrid_Loaded;
+                    this.PART_ContentGrid.Loaded += PART_ContentGrid_Loaded;
+                    if (this.PART_ContentGrid.IsLoaded)
+                    {
+                        Dispatcher.BeginInvoke(new Action(() => SelectSection(0)), System.Windows.Threading.DispatcherPriority.Loaded);
+                    }
                 }
             }
         }
+        private void PART_ContentGrid_Loaded(object sender, RoutedEventArgs e)
+        {
+            SelectSection(0);
+        }
+
         private void SelectSection(int index)
         {
             // This expects the ScrollViewer added by DrawControl.
-            var scrollViewer = PART_ContentGrid.Children.OfType<ScrollViewer>().ToList()[0];
+            var scrollViewer = PART_ContentGrid.Children.OfType<ScrollViewer>().FirstOrDefault();
             if (scrollViewer == null) return;
 
             var container = scrollViewer.Content as Grid;
@@ -770,11 +780,11 @@ namespace Controls
                 this.isDataUpdating = false;
                 return;
             }
-            this.UserTuning.Sections[indexSelectedSection].Synthesis();
-            this.UserTuning.Sections[indexSelectedSection].EvaluateFrequencyResponse();
+            this.UserTuning.Sections[indexSection].Synthesis();
+            this.UserTuning.Sections[indexSection].EvaluateFrequencyResponse();
             this.UserTuning.EvaluateFrequencyResponse();
-            this.DataChanged?.Invoke(this, new DataChangedEventArgs(prevUserTuning.Sections[this.indexSelectedSection], this.UserTuning.Sections[this.indexSelectedSection]));
-            prevUserTuning.Sections[indexSelectedSection].CopyFrom(this.UserTuning.Sections[this.indexSelectedSection]);
+            this.DataChanged?.Invoke(this, new DataChangedEventArgs(prevUserTuning.Sections[indexSection], this.UserTuning.Sections[indexSection]));
+            prevUserTuning.Sections[indexSection].CopyFrom(this.UserTuning.Sections[indexSection]);
 
             if (this.SectionChangedCommand != null)
             {
