@@ -57,7 +57,8 @@ namespace Controls
 
         /// <summary>
         /// Rebuilds every mark on each call. "|" draws a red tick, "*" a black dot, null or empty
-        /// text draws nothing, and any other text becomes a label of FontSize Size.
+        /// text draws nothing, and any other text becomes a label of FontSize Size (the knob's
+        /// FontSize when Size is not positive).
         /// </summary>
         protected void DrawScale()
         {
@@ -146,7 +147,7 @@ namespace Controls
                                     VerticalContentAlignment = VerticalAlignment.Center,
                                     Content = ScalePoints[i].Text,
                                     Padding = new Thickness(0),
-                                    FontSize = ScalePoints[i].Size,
+                                    FontSize = ScalePoints[i].Size > 0 ? ScalePoints[i].Size : FontSize,
                                 };
                                 // DesiredSize stays zero until the label is measured, so the label
                                 // could not be centred without this.
