@@ -294,9 +294,9 @@ namespace Controls
                 }
             }
 
-            // Runs on every apply, even when the frequency did not change. It reads Device, so a
-            // set command needs a non-null Device. CanExecute is queried with null, not with args.
-            if (this.SamplingFrequencyChangedCommand != null)
+            // Runs on every apply, even when the frequency did not change. It reads Device, so it
+            // is skipped while Device is null. CanExecute is queried with null, not with args.
+            if (this.SamplingFrequencyChangedCommand != null && this.Device != null)
             {
                 CommandArgsSamplingFrequency args = new CommandArgsSamplingFrequency() { SamplingFrequency = this.Device.SamplingFrequency };
                 if (this.SamplingFrequencyChangedCommand.CanExecute(null))
