@@ -357,7 +357,7 @@ namespace Controls
                         var radioButton = new RadioButton
                         {
                             Tag = this.Sources[index].Key,
-                            GroupName = "Source_RadioButtons",
+                            GroupName = string.Empty,
                             Width = 72,
                             Height = 32,
                             Margin = new Thickness(2),
