@@ -145,6 +145,8 @@ namespace Controls
                 if (Array.Exists(Groups, (o) => o.Key == 5))
                 {
                     this.SubGroup = Array.Find(Groups, (o) => o.Key == 5);
+                    if (PART_Frame != null)
+                        PART_Frame.Visibility = Visibility.Visible;
                 }
                 else
                 {
