@@ -48,6 +48,11 @@ namespace Controls.Trigger
             // bound triggers change only in ApplyChanges. Null entries stay null in the copy.
             // Drawing reads this copy, not Triggerss.
             TriggerPanel thisControl = d as TriggerPanel;
+            if (thisControl.Triggerss == null)
+            {
+                thisControl.triggersCopy = null;
+                return;
+            }
             thisControl.triggersCopy = new CTrigger[thisControl.Triggerss.Length];
             for (int i = 0; i < thisControl.Triggerss.Length; i++)
             {
@@ -64,6 +69,7 @@ namespace Controls.Trigger
                     thisControl.triggersCopy[i] = (CTrigger)thisControl.Triggerss[i].Clone();
                 }
             }
+            thisControl.DrawControl();
         }
 
         // Sources property
@@ -386,7 +392,8 @@ namespace Controls.Trigger
         private void DrawSelectedTriggerControl()
         {
             // Converts the 1-based selection to an array index. The content is drawn only if that
-            // index lies within the copy; otherwise only the empty rows and columns remain.
+            // index lies within the copy and holds a trigger; otherwise only the empty rows and
+            // columns remain.
             int selectedTrigger = this.SelectedTrigger - 1;
             if ((triggersCopy != null) &&
                 (PART_TriggerContent != null))
@@ -418,7 +425,7 @@ namespace Controls.Trigger
                 rowDef1 = new RowDefinition() { Height = new GridLength(1, GridUnitType.Auto) };
                 this.PART_TriggerContent.RowDefinitions.Add(rowDef1);
 
-                if (selectedTrigger < triggersCopy.Length)
+                if (selectedTrigger < triggersCopy.Length && triggersCopy[selectedTrigger] != null)
                 {
                     // Initialize action collection
                     InitializeTriggerActionCollection();
@@ -710,7 +717,7 @@ namespace Controls.Trigger
 
                         Visibility paramVisibility = Visibility.Visible;
                         // No action selected?
-                        if ((byte)actionCombo.SelectedValue == 0)
+                        if (actionCombo.SelectedValue == null || (byte)actionCombo.SelectedValue == 0)
                         {
                             // Yes: hide the other stuff
                             paramVisibility = Visibility.Collapsed;
@@ -943,7 +950,7 @@ namespace Controls.Trigger
                 triggersCopy != null)
             {
                 ComboBox combo = (ComboBox)sender;
-                if ((int)combo.Tag < triggersCopy.Length)
+                if ((int)combo.Tag < triggersCopy.Length && combo.SelectedValue != null)
                 {
                     if (triggersCopy[(int)combo.Tag] is CTriggerGpHiIn)
                     {
@@ -1302,7 +1309,8 @@ namespace Controls.Trigger
                     {
                         // Entries are paired by Key, not by position. Because of the break below,
                         // only the first copy with a matching key is used.
-                        if (Triggerss[ixKey].Key == triggersCopy[ixKeyCopy].Key)
+                        if (Triggerss[ixKey] != null && triggersCopy[ixKeyCopy] != null &&
+                            Triggerss[ixKey].Key == triggersCopy[ixKeyCopy].Key)
                         {
                             bool isEnabledChanged = false;
                             if (Triggerss[ixKey].IsEnabled != triggersCopy[ixKeyCopy].IsEnabled)
