@@ -55,6 +55,12 @@ namespace Controls
                 viewer.prevUserTuning = (CUserTuning)viewer.UserTuning.Clone();
             }
             viewer.InitializeUserTuningTypesCollection();
+            if (viewer.PART_UserTuningContentGrid != null)
+            {
+                viewer.DrawControl();
+                if (viewer.UserTuning != null) { viewer.DrawGraph(); }
+                viewer.SetCommands();
+            }
         }
 
 
@@ -966,7 +972,7 @@ namespace Controls
                 if (UserTuning.Type == 1)
                 {
                     DrawSectionsPinpoints();
-                    DataChanged?.Invoke(this, new DataChangedEventArgs(prevUserTuning.Sections[SelectedSection.Key-1], SelectedSection));
+                    if (SelectedSection != null) { DataChanged?.Invoke(this, new DataChangedEventArgs(prevUserTuning.Sections[SelectedSection.Key-1], SelectedSection)); }
                 }
                 else if(SelectedSection != null)
                 {
@@ -1171,7 +1177,7 @@ namespace Controls
             }
             if (msg == WM_EXITSIZEMOVE)
             {
-                if (WindowWasResized)
+                if (WindowWasResized && UserTuning != null)
                 {
                     frequency_response_length = (uint)Math.Round(PART_Graph.ActualWidth / 2);
                     EvaluateWPoints();
@@ -1191,7 +1197,7 @@ namespace Controls
         /// </summary>
         private void OnSizeChanged(object sender, SizeChangedEventArgs e)
         {
-            if (Window.GetWindow(this).WindowState == WindowState.Maximized)
+            if (Window.GetWindow(this).WindowState == WindowState.Maximized && UserTuning != null)
             {
                 frequency_response_length = (uint)Math.Round(PART_Graph.ActualWidth / 2);
                 EvaluateWPoints();
