@@ -94,6 +94,8 @@ internal class UserTuningToolTip : Control
     this.PART_Graph.AddGrid(this.graphGrid);
     // The sampling rate is pushed into the tuning before SetWPoints, so the section responses are
     // computed for the same rate that the x positions use.
+    if (this.UserTuning == null)
+      return;
     this.UserTuning.SamplingFrequency = this.SamplingFrequency;
     this.SetWPoints();
   }
