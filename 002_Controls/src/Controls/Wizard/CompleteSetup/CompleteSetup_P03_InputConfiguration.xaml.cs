@@ -1879,23 +1879,22 @@ namespace Controls.Wizard.CompleteSetup
 
     /// <summary>
     /// Returns false only when channelIndex is past the last channel, and then sets
-    /// nextChannelIndex to the channel count so later calls fail too. A NonRemovableDisabled
-    /// channel still uses up its turn: the index advances, but the code meant for that turn is not
-    /// given to any channel. This method never writes InputChannelNames itself. The stored value
+    /// nextChannelIndex to the channel count so later calls fail too. NonRemovableDisabled channels
+    /// and channels hidden on the low-level page are passed over, and the code goes to the next
+    /// shown channel. This method never writes InputChannelNames itself. The stored value
     /// changes only through the combo box's SelectionChanged handler.
     /// </summary>
     private bool GetAndSetInputChannelNameComboBox(int channelIndex, out int nextChannelIndex, byte channelNameToSelect)
     {
+      while ((channelIndex < this.Sources[this.sourceIndex].InputChannels.Length) && ((this.Sources[this.sourceIndex].InputChannels[channelIndex].IsEnabled == (byte)TargetEnableStatus.NonRemovableDisabled) || (!this.Fronts[this.sourceIndex].IsHighLevel && (this.Sources[this.sourceIndex].InputChannels[channelIndex].GetInputChannelType() == InputChannelType.SpeakerIn))))
+      {
+        channelIndex++;
+      }
+
       if (channelIndex >= this.Sources[this.sourceIndex].InputChannels.Length)
       {
         nextChannelIndex = this.Sources[this.sourceIndex].InputChannels.Length;
         return false;
-      }
-
-      if (this.Sources[this.sourceIndex].InputChannels[channelIndex].IsEnabled == (byte)TargetEnableStatus.NonRemovableDisabled)
-      {
-        nextChannelIndex = channelIndex + 1;
-        return true;
       }
 
       // When no combo box with this name is in the visual tree, the code is skipped and the index
@@ -2288,14 +2287,15 @@ namespace Controls.Wizard.CompleteSetup
       }
 
       // Presets that need more channels than the source has usable ones are removed.
-      // NonRemovableDisabled channels are not counted. Example with 4 usable channels: "Front" (2)
-      // and "Front+Rear" (4) stay, and "Front+Rear+Sub" (5) is removed.
+      // NonRemovableDisabled channels, and SpeakerIn channels on the low-level page, are not
+      // counted. Example with 4 usable channels: "Front" (2) and "Front+Rear" (4) stay, and
+      // "Front+Rear+Sub" (5) is removed.
       if ((this.Sources != null) && (this.sourceIndex < this.Sources.Length) && (this.Sources[this.sourceIndex].InputChannels != null))
       {
         var inputChannelsCount = 0;
         for (int i = 0; i < this.Sources[this.sourceIndex].InputChannels.Length; i++)
         {
-          if (this.Sources[this.sourceIndex].InputChannels[i].IsEnabled != (byte)TargetEnableStatus.NonRemovableDisabled)
+          if ((this.Sources[this.sourceIndex].InputChannels[i].IsEnabled != (byte)TargetEnableStatus.NonRemovableDisabled) && (isHighLevelChannel || (this.Sources[this.sourceIndex].InputChannels[i].GetInputChannelType() != InputChannelType.SpeakerIn)))
           {
             inputChannelsCount++;
           }
