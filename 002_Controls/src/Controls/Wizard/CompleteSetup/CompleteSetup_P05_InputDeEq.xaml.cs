@@ -874,11 +874,15 @@ namespace Controls.Wizard.CompleteSetup
 			SetCursorWait();
 			if (InitializeDravoNixHelperIr() != 0)
 			{
+				SetWizardPageButtons(false);
+				SetCursorArrow();
 				return -4;
 			}
 
 			if (DravoNixHelperPlay() != 0)
 			{
+				SetWizardPageButtons(false);
+				SetCursorArrow();
 				return -5;
 			}
 
@@ -1031,6 +1035,8 @@ namespace Controls.Wizard.CompleteSetup
 							{
 								lowerIndex = 0;
 								upperIndex = NUM_LOG_POINTS_FFT - 1;
+								loInd4T = 0;
+								upInd4T = NUM_LOG_POINTS_FFT - 1;
 							}
 
 							// The target becomes the mean of the response inside the cost window.
@@ -1165,6 +1171,13 @@ namespace Controls.Wizard.CompleteSetup
 						RefreshIrParametersWorker(true);
 					}
 				}
+				else
+				{
+					// No equalizer for this channel: move on to the next one
+					sectionIndex = 0;
+					plotIndex = 0;
+					RefreshIrParametersWorker(true);
+				}
 			}
 		}
 
@@ -1205,7 +1218,7 @@ namespace Controls.Wizard.CompleteSetup
 					irParametersChanged.Reset();
 					SetCursorWait();
 
-					CInputEqualizer channelInputEqualizer = InputEqualizers[sourceIndex].First(o => o.InputChannelRef == Sources[sourceIndex].InputChannels[inputIndex].Key);
+					CInputEqualizer channelInputEqualizer = InputEqualizers[sourceIndex].FirstOrDefault(o => o.InputChannelRef == Sources[sourceIndex].InputChannels[inputIndex].Key);
 					// Read before sectionIndex is cleared. The channel is shown as processed only
 					// if at least one section was fitted.
 					bool sectionIndexGreaterThanZero = (sectionIndex > 0) ? true : false;
@@ -1237,10 +1250,9 @@ namespace Controls.Wizard.CompleteSetup
 							// Reset filter and curve
 							ResetInputEqualizer(ref channelInputEqualizer);
 						}
-						Thread.Sleep(500);
-						RefreshIrParametersWorker(changed);
-
 					}
+					Thread.Sleep(500);
+					RefreshIrParametersWorker(changed);
 				}
 				else
 				{
@@ -1939,7 +1951,7 @@ namespace Controls.Wizard.CompleteSetup
 			}
 
 			this.selectedCaptureItem = cList.Find(o => o.Name.Contains(adId));
-			if (awh.SelectInputDevice(this.selectedCaptureItem.Id) != 0)
+			if (this.selectedCaptureItem == null || awh.SelectInputDevice(this.selectedCaptureItem.Id) != 0)
 			{
 				return -9;
 			}
