@@ -728,7 +728,7 @@ namespace Controls.Wizard.CompleteSetup
                         
                         this.UpdateDelayText(this.Sources[sourceIndex].InputChannels[i].Key);
 
-                        if (this.LinkProtocol != null)
+                        if (this.LinkProtocol != null && this.InputDelays[sourceIndex].Any(o => o.SourceRef == this.Sources[sourceIndex].Key && o.InputChannelRef == this.Sources[sourceIndex].InputChannels[i].Key))
                             this.LinkProtocol.SetInputDelayInSample(this.Sources[sourceIndex].Key, this.Sources[sourceIndex].InputChannels[i].Key, this.InputDelays[sourceIndex].First(o => o.SourceRef == this.Sources[sourceIndex].Key && o.InputChannelRef == this.Sources[sourceIndex].InputChannels[i].Key).DelayInSamples);
                     }
                 }
@@ -811,6 +811,22 @@ namespace Controls.Wizard.CompleteSetup
             this.DestroyPdeSupervisorTimer();
         }
 
+        private void AbortPdeStart()
+        {
+            if (this.awh != null && this.AudioDeviceConfiguration != null && this.AudioDeviceConfiguration.AudioDevice != null)
+            {
+                this.DravoNixHelperPause();
+                this.FinalizeDravoNixHelper();
+            }
+
+            this.Wizard.Button2.Text = CultureManager.GetString(this.LanguagePack, "BTN_start");
+            this.Wizard.Button1.IsEnabled = true;
+            this.Wizard.Button2.IsEnabled = true;
+            this.Wizard.Button3.IsEnabled = true;
+            this.Wizard.Button4.IsEnabled = true;
+            this.SetCursorArrow();
+        }
+
         /// <summary>
         /// Returns 0 when started, or a distinct negative code for each failed precondition or
         /// capture step. Codes -1 to -3 return before anything is changed.
@@ -847,10 +863,16 @@ namespace Controls.Wizard.CompleteSetup
             this.SetCursorWait();
 
             if (this.InitializeDravoNixHelperPde() != 0)
+            {
+                this.AbortPdeStart();
                 return -4;
+            }
 
             if (this.DravoNixHelperPlay() != 0)
+            {
+                this.AbortPdeStart();
                 return -5;
+            }
 
             this.refInputChannel = null;
 
@@ -1144,9 +1166,9 @@ namespace Controls.Wizard.CompleteSetup
                 }
             }
 
-            // The phase is stored at the index of the channel's entry in InputDelays[sourceIndex].
-            // A channel without an entry gets its mark updated but no stored phase.
-            int idDev = this.InputDelays[sourceIndex].FindIndex(o => o.InputChannelRef == channelKey);
+            // The phase is stored at the channel's position in Sources[sourceIndex].InputChannels.
+            // A channel not found there gets its mark updated but no stored phase.
+            int idDev = Array.FindIndex(this.Sources[sourceIndex].InputChannels, o => o.Key == channelKey);
             if(idDev >= 0)
             {
                 switch (phase)
@@ -1284,7 +1306,7 @@ namespace Controls.Wizard.CompleteSetup
 
             this.selectedCaptureItem = captureDevices.Find(o => o.Name.Contains(adId));
 
-            if (awh.SelectInputDevice(selectedCaptureItem.Id) != 0)
+            if (selectedCaptureItem == null || awh.SelectInputDevice(selectedCaptureItem.Id) != 0)
                 return -9;
 
 
