@@ -76,11 +76,12 @@ namespace Controls.Wizard.CompleteSetup
 
                             if (bridgeSwitchToggleButton != null)
                             {
-                                // Unboxing to byte needs SelectedValue to hold a boxed byte; a
-                                // null or an int there throws. This loop runs before the try
-                                // below, so such an exception is not caught by it. The bridge
-                                // switch can only be used once the channel has a nonzero name.
-                                if ((byte)carriageName.SelectedValue == 0)
+                                // Unboxing to byte needs SelectedValue to hold a boxed byte; an
+                                // int there throws, while a null counts as no name. This loop runs
+                                // before the try below, so such an exception is not caught by it.
+                                // The bridge switch can only be used once the channel has a
+                                // nonzero name.
+                                if (carriageName.SelectedValue == null || (byte)carriageName.SelectedValue == 0)
                                     bridgeSwitchToggleButton.IsEnabled = false;
                                 else
                                     bridgeSwitchToggleButton.IsEnabled = true;
