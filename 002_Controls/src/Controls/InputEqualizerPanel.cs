@@ -631,7 +631,7 @@ namespace Controls
                 }
 
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Arrow;
-                Mouse.OverrideCursor = Cursors.Arrow;
+                Mouse.OverrideCursor = null;
             };
 
             dialogBase.Show();

@@ -798,7 +798,7 @@ namespace Controls.Wizard.CompleteSetup
                 }
 
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Arrow;
-                Mouse.OverrideCursor = Cursors.Arrow;
+                Mouse.OverrideCursor = null;
             };
 
             dialogBase.Show();
