@@ -171,6 +171,10 @@ namespace Controls.Wizard
 
         public WizardControl()
         {
+            SetCurrentValue(Button1Property, new WizardButtonConfiguration());
+            SetCurrentValue(Button2Property, new WizardButtonConfiguration());
+            SetCurrentValue(Button3Property, new WizardButtonConfiguration());
+            SetCurrentValue(Button4Property, new WizardButtonConfiguration());
             InitializeComponent();
         }
 
