@@ -193,8 +193,9 @@ namespace Controls
 
                 radioButton.Tag = Zones[i].Key;
                 radioButton.Content = Zones[i].Tag;
-                // All buttons share this group name, so checking one unchecks the others.
-                radioButton.GroupName = "Zone_RadioButtons";
+                // No group name: the buttons are grouped by their shared parent panel, so checking
+                // one unchecks the others.
+                radioButton.GroupName = string.Empty;
 
                 radioButton.Width = 72;
                 radioButton.Height = 32;
