@@ -81,8 +81,11 @@ namespace Controls
 
             // Setting IsChecked here raises Checked/Unchecked; the mute and solo handlers ignore
             // it only while isDataUpdating is set.
+            bool wasDataUpdating = panel.isDataUpdating;
+            panel.isDataUpdating = true;
             panel.CheckZoneIsMute();
             panel.CheckZoneIsSolo();
+            panel.isDataUpdating = wasDataUpdating;
 
 
             if (panel.Zone != null)
@@ -335,6 +338,11 @@ namespace Controls
         private void OnMainVolumeSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             if (isDataUpdating)
+            {
+                return;
+            }
+
+            if (Zone == null || prevZone == null)
             {
                 return;
             }
