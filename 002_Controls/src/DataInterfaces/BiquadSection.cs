@@ -307,7 +307,10 @@ namespace DataInterfaces
                     DataModels.CDevice.GetSamplingFrequencyHz(samplingFrequency) <= 0)
                 {
                     // Para que pueda quitar la sección y que no hayan otras secciones que hagan automáticamente la transferencia puesta a flat.
-                    if (!((0 == this.Q) && ((byte)SectionTypes.AllPass1st == this.Type)))
+                    if (!((0 == this.Q) && ((byte)SectionTypes.AllPass1st == this.Type) &&
+                        !Double.IsNaN(Frequency) && !Double.IsInfinity(Frequency) &&
+                        !Double.IsNaN(Gain) && !Double.IsInfinity(Gain) &&
+                        DataModels.CDevice.GetSamplingFrequencyHz(samplingFrequency) > 0))
                     {
                         // AllPass1st does not read Q, so Q == 0 is let through for that type
                         // instead of forcing flat.
