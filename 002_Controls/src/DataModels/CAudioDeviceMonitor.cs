@@ -19,7 +19,7 @@ namespace DataModels
 			}
 			else
 			{
-				this.TestPoints = new CAudioDeviceMonitorTestPoint[ testPoints.Length ];
+				this.TestPoints = new DataInterfaces.IAudioDeviceMonitorTestPoint[ testPoints.Length ];
 				for ( int i = 0; i < testPoints.Length; i++ )
 				{
 					this.TestPoints[i] = testPoints[i];
@@ -32,7 +32,7 @@ namespace DataModels
 			}
 			else
 			{
-				this.MonitorChannels = new CAudioDeviceMonitorChannel[ monitorChannels.Length ];
+				this.MonitorChannels = new DataInterfaces.IAudioDeviceMonitorChannel[ monitorChannels.Length ];
 				for ( int i = 0; i < monitorChannels.Length; i++ )
 				{
 					this.MonitorChannels[i] = monitorChannels[i];
@@ -45,7 +45,7 @@ namespace DataModels
 			}
 			else
 			{
-				this.Probes = new CAudioDeviceMonitorProbe[ probes.Length ];
+				this.Probes = new DataInterfaces.IAudioDeviceMonitorProbe[ probes.Length ];
 				for ( int i = 0; i < probes.Length; i++ )
 				{
 					this.Probes[i] = probes[i];
