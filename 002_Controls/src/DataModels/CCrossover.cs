@@ -113,10 +113,10 @@ namespace DataModels
 		public byte InvertPhase
 		{
 			get { return invertPhase; }
-			// Every assignment negates the first section's numerator, and this happens before
-			// SetField compares values. Assigning the current value therefore still flips the
-			// coefficient signs.
-			set { InvertFilterCoefficients(); SetField( ref invertPhase, value ); }
+			// An assignment that turns inversion on or off negates the first section's numerator
+			// before SetField stores the value. Assigning an equivalent value leaves the
+			// coefficient signs alone.
+			set { if( ( invertPhase != 0x00 ) != ( value != 0x00 ) ) InvertFilterCoefficients(); SetField( ref invertPhase, value ); }
 		}
 
 		public Biquad[] HighPassSections { get; private set; }
@@ -1782,7 +1782,7 @@ namespace DataModels
 
 			LowPassFrequency = ( (CCrossover)source ).LowPassFrequency;
 
-			// This goes through the setter and negates this object's first section. The section
+			// This goes through the setter and may negate this object's first section. The section
 			// copies below then overwrite those coefficients with the source's, which already
 			// carry the source's polarity.
 			InvertPhase = ( (CCrossover)source ).InvertPhase;
