@@ -112,8 +112,8 @@ namespace DataModels
             // The casts hold because InputChannels is only created as a
             // CFeatureAdsMaestroArInputChannel[] in these constructors. The constructor then
             // builds its own channel copies as well.
-            CFeatureAdsMaestroArInputChannel[] channels = new CFeatureAdsMaestroArInputChannel[this.InputChannels.Length];
-            for (int i = 0; i < this.InputChannels.Length; i++)
+            CFeatureAdsMaestroArInputChannel[] channels = this.InputChannels == null ? null : new CFeatureAdsMaestroArInputChannel[this.InputChannels.Length];
+            for (int i = 0; channels != null && i < channels.Length; i++)
             {
                 channels[i] = (CFeatureAdsMaestroArInputChannel)((CFeatureAdsMaestroArInputChannel)this.InputChannels[i]).Clone();
             }
