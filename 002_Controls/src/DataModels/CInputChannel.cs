@@ -170,7 +170,7 @@ namespace DataModels
         public DataInterfaces.IData Clone()
         {
             return new CInputChannel(this.SourceRef, this.Key, this.TagLength, this.Tag, this.Paint, this.IsEnabled, this.DigitalClip, this.DigitalClipEnabled,
-                                        this.SensitivityScale, this.SensitivityFactor, this.Sensitivity, this.MaximumDelayInSamples, this.Info);
+                                        this.SensitivityScale, this.SensitivityFactor, this.Sensitivity, this.MaximumDelayInSamples, this.Info == null ? null : new List<byte>(this.Info));
         }
 
         // Copy contructor
