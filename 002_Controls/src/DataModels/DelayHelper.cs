@@ -147,6 +147,7 @@ namespace DataModels
         public static bool CheckRays(CDelay[,] delays, COutputChannel[] outputChannels, byte[] outputChannelRefsFilteredList, byte currentMemory,float newRay, byte outputChannelKey, float samplingFrequency)
         {
             float[] rays = new float[outputChannelRefsFilteredList.Length];
+            GetRaysFromSamples(outputChannels, delays, currentMemory, samplingFrequency, out float[] currentRays);
 
             for(int i = 0; i < outputChannelRefsFilteredList.Length; i++)
             {
@@ -156,7 +157,7 @@ namespace DataModels
                 }
                 else
                 {
-                    rays[i] = (float)SoundSpeedHelper.Samples2Mm(delays[currentMemory - 1, outputChannelRefsFilteredList[i] - 1].DelayInSamples, samplingFrequency);
+                    rays[i] = currentRays[outputChannelRefsFilteredList[i] - 1];
                 }
             }
             // This is a position in rays, not a channel key, and ties keep the earlier entry.
@@ -213,10 +214,12 @@ namespace DataModels
         public static int GetFarestOutptuChannel(double[] distances, byte[] outputChannelFilteredList)
         {
             int farestOutptuChannel = outputChannelFilteredList[0];
+            int farestIndex = 0;
             for (int i = 0; i < outputChannelFilteredList.Length; i++)
             {
-                if (distances[i] > distances[farestOutptuChannel-1])
+                if (distances[i] > distances[farestIndex])
                 {
+                    farestIndex = i;
                     farestOutptuChannel = outputChannelFilteredList[i];
                 }
             }
@@ -385,9 +388,16 @@ namespace DataModels
             }
             if (!delaysOk)
             {
-                // Only the reference entry changes, so maxDistanceOutputChannelIndex keeps
-                // pointing at it even if another ray is now larger.
+                // Only the reference entry changes, so the largest ray is searched for again
+                // in case another ray is now larger.
                 rays[maxDistanceOutputChannelIndex] = (float)Math.Round(SoundSpeedHelper.Sec2Mm(minCorrection / samplingFrequency));
+                for (int i = 0; i < outputChannels.Length; i++)
+                {
+                    if (rays[i] > rays[maxDistanceOutputChannelIndex])
+                    {
+                        maxDistanceOutputChannelIndex = i;
+                    }
+                }
             }
 
             for (int i = 0; i < outputChannels.Length; i++)
