@@ -42,7 +42,7 @@ namespace DataModels
         {
             // The image file is copied completely into memory, then closed. A missing file throws
             // from FileMode.Open.
-            FileStream fs = new FileStream(imagePath, FileMode.Open);
+            FileStream fs = new FileStream(imagePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             ImageStream = new MemoryStream();
             fs.CopyTo(ImageStream);
             fs.Close();
@@ -137,7 +137,7 @@ namespace DataModels
             try
             {
                 XmlDocument xmlDocument = new XmlDocument();
-                FileStream fileStream = File.Open(filepath, FileMode.Open);
+                FileStream fileStream = File.Open(filepath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 // The last 4 bytes hold the checksum, not encrypted data.
                 byte[] encryptedStream = new byte[fileStream.Length - 4];
                 fileStream.Read(encryptedStream, 0, (int)fileStream.Length - 4);
