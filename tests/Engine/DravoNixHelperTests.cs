@@ -54,6 +54,7 @@ namespace Tests
             Assert.Equal(0, capture.GetOutputChannel(channel, out ChannelItem source));
             Assert.Equal(0, filter.GetInputChannel(channel, out ChannelItem sink));
             Assert.Equal(0, helper.CreateWire(capture, source, filter, sink, out WireItem wire));
+            Assert.Equal(0, wire.Release());
         }
 
         /// <summary>

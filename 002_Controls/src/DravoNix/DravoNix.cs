@@ -201,15 +201,15 @@ namespace DravoNix
         {
             try
             {
-                // Release is invoked as a static member with no target, so it does not act on this
-                // particular wire object.
-                return (int)this.wireInterfaceType.InvokeMember("Release", BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Static, null, null, null);
+                // Release is invoked as an instance member on this particular wire object.
+                this.wireInterfaceType.InvokeMember("Release", BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Instance, null, this.wireObject, null);
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
                 return ex.HResult;
             }
+            return 0;
         }
 
         public int GetSource(out BlockItem source)
