@@ -99,7 +99,7 @@ namespace GraphTools
       {
          base.OnPreviewMouseLeftButtonDown(e);
          // Mouse.OverrideCursor is application-wide, so button-up and leaving with the button held
-         // both set it back to Arrow.
+         // both clear it.
          Mouse.OverrideCursor = Cursors.Cross;
 
          Point p = e.GetPosition(PART_PlotCanvas);
@@ -115,7 +115,7 @@ namespace GraphTools
       protected override void OnPreviewMouseLeftButtonUp(MouseButtonEventArgs e)
       {
          base.OnPreviewMouseLeftButtonUp(e);
-         Mouse.OverrideCursor = Cursors.Arrow;
+         Mouse.OverrideCursor = null;
 
          // Disabling always reports (0,0); listeners should not treat this point as a position.
          CursorPositionEnable?.Invoke(this, false, new Point());
@@ -128,7 +128,7 @@ namespace GraphTools
          // still held.
          if (e.LeftButton == MouseButtonState.Pressed)
          {
-            Mouse.OverrideCursor = Cursors.Arrow;
+            Mouse.OverrideCursor = null;
 
             CursorPositionEnable?.Invoke(this, false, new Point());
          }
