@@ -103,6 +103,8 @@ namespace GraphTools
                   DrawLinesAxeXScale(fx);
                   break;
                case GraphGridScaleType.Logarithmic:
+                  if (MinValueX <= 0)
+                     break;
                   var f = GetFactorsLogarithmicScale(GridAxes.ActualWidth, Math.Log10(MaxValueX), Math.Log10(MinValueX));
                   DrawLinesAxeXScale(f);
                   break;
@@ -121,6 +123,8 @@ namespace GraphTools
                   DrawLinesAxeYScale(f);
                   break;
                case GraphGridScaleType.Logarithmic:
+                  if (MinValueY <= 0)
+                     break;
                   f = GetFactorsLogarithmicScale(GridAxes.ActualHeight, Math.Log10(MaxValueY), Math.Log10(MinValueY));
                   DrawLinesAxeYScale(f);
                   break;
