@@ -123,7 +123,7 @@ namespace GraphTools
         /// </summary>
         public static List<DoubleTick> DoubleLogarithmicScale(double minValue, double maxValue)
         {
-            double logMin = Math.Truncate(Math.Log10(minValue));
+            double logMin = Math.Floor(Math.Log10(minValue));
             double logMax = Math.Ceiling(Math.Log10(maxValue));
 
             List<DoubleTick> listTicksLabels = new List<DoubleTick>();
