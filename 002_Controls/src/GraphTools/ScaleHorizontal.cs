@@ -37,11 +37,11 @@ namespace GraphTools
         /// </summary>
         private static void OnDockTopChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ScaleHorizontalRuler scale = (d as ScaleHorizontalRuler);
+            ScaleHorizontal scale = (d as ScaleHorizontal);
 
-            if ((bool)e.NewValue == true)
+            if (scale is ScaleHorizontalRuler && (bool)e.NewValue == true)
                 scale.Style = (Style)scale.Resources["ScaleHorizontalRulerTopStyle"];
-            else
+            else if (scale is ScaleHorizontalRuler)
                 scale.Style = (Style)scale.Resources["ScaleHorizontalRulerBottomStyle"];
 
             scale.DrawScale();
