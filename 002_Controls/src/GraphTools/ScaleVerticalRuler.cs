@@ -309,7 +309,7 @@ namespace GraphTools
                 PART_PositionLabel.Width = PART_LabelCanvas.Width;
 
                 // Expected Label Size
-                Size expectedLabelSize = ScaleHelper.ExpectedLabelSize(Minimum, Maximum, ActualWidth - (TopMargin + BottomMargin), FontFamily, FontStyle, FontSize);
+                Size expectedLabelSize = ScaleHelper.ExpectedLabelSize(Minimum, Maximum, ActualHeight - (TopMargin + BottomMargin), FontFamily, FontStyle, FontSize);
 
                 // Compute Scale
                 List<DoubleTick> scale = IsLogarithmic ? ScaleHelper.DoubleLogarithmicScale(Minimum, Maximum) : ScaleHelper.DoubleLinearScale(Minimum, Maximum, ActualHeight - (TopMargin + BottomMargin), expectedLabelSize.Height);
