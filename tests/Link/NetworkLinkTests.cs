@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using bitComposer;
 using Link;
 using Xunit;
@@ -54,6 +55,9 @@ namespace Tests
                 Assert.Equal(0, protocol.SetVolume(21));
                 Assert.Equal(0, protocol.GetDevice(out _, out _, out _, out _, out _, out _, out _, out _, out _, out _, out _, out byte volume, out _, out _, out _, out _, out _, out _, out _));
                 Assert.Equal(21, volume);
+                // Each request's reply handler is gone once its reply is in.
+                object host = typeof(NetworkDeviceLink).GetField("localHost", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(link);
+                Assert.Null(typeof(UdpHandler).GetField("PacketReceived", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host));
 
                 standIn.Dispose();
                 Assert.Equal(-3, protocol.GetDevice(out _, out _, out _, out _, out _, out _, out _, out _, out _, out _, out _, out _, out _, out _, out _, out _, out _, out _, out _));

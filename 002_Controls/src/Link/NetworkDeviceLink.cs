@@ -268,26 +268,35 @@ namespace Link
                 {
                     ManualResetEvent packetReceivedEvent = new ManualResetEvent(false);
                     Packet receivedPacket = null;
+                    UdpHandler host = localHost;
+                    void OnPacketReceived(object sender, Packet packet) { receivedPacket = packet; packetReceivedEvent.Set(); }
                     // The handler is subscribed before sending so a fast reply is not missed.
-                    localHost.PacketReceived += (object sender, Packet packet) => { receivedPacket = packet; packetReceivedEvent.Set(); };
+                    host.PacketReceived += OnPacketReceived;
 
-                    if (Send(outData, SEND_AND_RECEIVE_TIMEOUT_IN_MS) == 0)
+                    try
                     {
-                        // With one handle, WaitAny returns 0 when signalled and WaitTimeout
-                        // otherwise.
-                        if (WaitHandle.WaitAny(new WaitHandle[] { packetReceivedEvent }, SEND_AND_RECEIVE_TIMEOUT_IN_MS) == 0)
+                        if (Send(outData, SEND_AND_RECEIVE_TIMEOUT_IN_MS) == 0)
                         {
-                            // Received packet
-                            inData = receivedPacket.Data;
-                            packetReceivedEvent.Reset();
+                            // With one handle, WaitAny returns 0 when signalled and WaitTimeout
+                            // otherwise.
+                            if (WaitHandle.WaitAny(new WaitHandle[] { packetReceivedEvent }, SEND_AND_RECEIVE_TIMEOUT_IN_MS) == 0)
+                            {
+                                // Received packet
+                                inData = receivedPacket.Data;
+                                packetReceivedEvent.Reset();
 
-                            return 0;
+                                return 0;
+                            }
+                            else
+                            {
+                                // Timeout occured
+                                return -2;
+                            }
                         }
-                        else
-                        {
-                            // Timeout occured
-                            return -2;
-                        }
+                    }
+                    finally
+                    {
+                        host.PacketReceived -= OnPacketReceived;
                     }
                 }
 
