@@ -85,6 +85,14 @@ namespace Link
                     // Task is cancelled
                     break;
                 }
+                catch (SocketException)
+                {
+                    // A receive error such as a reset from an unreachable port does not end reception
+                    if (cancellationTokenSource.IsCancellationRequested)
+                    {
+                        break;
+                    }
+                }
                 catch (ObjectDisposedException)
                 {
                     // Disposed while a packet was handed on
@@ -146,8 +154,8 @@ namespace Link
         /// </summary>
         public void Dispose()
         {
-            // If the thread is still running
-            if (receiverThread != null && receiverThread.IsAlive)
+            // If the handler has not been closed yet
+            if (receiverThread != null)
             {
                 Close();
             }
