@@ -1,7 +1,9 @@
 using System.Linq;
+using bitComposer;
 using DataModels;
 using DeviceData;
 using Extensions;
+using Link;
 using Xunit;
 
 namespace Tests
@@ -40,6 +42,63 @@ namespace Tests
                 Assert.Equal(new byte[] { 1, 2, 129 }, configuration.Features.Select(f => f.Key));
                 Assert.Equal(new[] { typeof(CTriggerGpHiIn), typeof(CTriggerGpLoIn) }, configuration.Triggers.Select(t => t.GetType()));
                 Assert.Equal(((CTriggerGpLoIn)model.Triggers[1]).ActionParameter, ((CTriggerGpLoIn)configuration.Triggers[1]).ActionParameter);
+            }
+        }
+
+        /// <summary>
+        /// A device without sources, and one without the data of the features it lists: the download
+        /// goes on past the missing part.
+        /// </summary>
+        [Theory]
+        [InlineData((int)LinkProtocol.Opcode.SOURCE_REQ)]
+        [InlineData((int)LinkProtocol.Opcode.FEATURE_GET_REQ)]
+        public void DownloadGoesOnPastAPartTheDeviceReportsMissing(int opcode)
+        {
+            LinkProtocol.Opcode missing = (LinkProtocol.Opcode)opcode;
+            PartMissing link = new PartMissing(missing);
+            Assert.Equal(0, link.OpenDevice(OfflineDevice.ModelPath));
+            using (LinkProtocol protocol = new LinkProtocol(link))
+            {
+                DownloadFromDevice download = new DownloadFromDevice(new DeviceInfo(OfflineDevice.ModelPath), protocol, null);
+                Assert.True(download.RunAndWait(60000));
+                link.CloseDevice();
+
+                Assert.Equal(0, download.ReturnCode);
+                DeviceConfiguration configuration = download.Configuration;
+                Assert.Equal(missing == LinkProtocol.Opcode.SOURCE_REQ, configuration.Sources == null);
+                Assert.NotNull(configuration.Mixers);
+                Assert.Equal(missing == LinkProtocol.Opcode.FEATURE_GET_REQ ? 0 : 3, configuration.Features.Length);
+            }
+        }
+
+        /// <summary>
+        /// The simulated device, answering one request as a device that lacks that part.
+        /// </summary>
+        sealed class PartMissing : DeviceLink
+        {
+            private readonly OfflineDeviceLink device = new OfflineDeviceLink();
+            private readonly LinkProtocol.Opcode missing;
+
+            public PartMissing(LinkProtocol.Opcode missing) { this.missing = missing; }
+
+            public override event DeviceLinkEventHandler DeviceLinkEvent { add { device.DeviceLinkEvent += value; } remove { device.DeviceLinkEvent -= value; } }
+            public override bool IsOpen => device.IsOpen;
+            public override string Address => device.Address;
+            public override int OpenDevice(string address) => device.OpenDevice(address);
+            public override int OpenDevice(string address, string deviceUID) => device.OpenDevice(address, deviceUID);
+            public override int CloseDevice() => device.CloseDevice();
+            public override int Send(byte[] outData, int timeoutInMs) => device.Send(outData, timeoutInMs);
+
+            public override int SendAndReceive(byte[] outData, out byte[] inData, int timeoutInMs)
+            {
+                if ((LinkProtocol.Opcode)((outData[0] << 8) + outData[1]) != missing)
+                    return device.SendAndReceive(outData, out inData, timeoutInMs);
+                // The answer's opcode, a payload of one byte, NOT_AVAILABLE_FEATURE, and the 16-bit sum.
+                inData = new byte[] { outData[0], (byte)(outData[1] + 1), 0, 1, (byte)LinkProtocol.ResponseCode.NOT_AVAILABLE_FEATURE, 0, 0 };
+                int sum = inData.Take(5).Sum(b => b);
+                inData[5] = (byte)(sum >> 8);
+                inData[6] = (byte)sum;
+                return 0;
             }
         }
     }

@@ -104,6 +104,12 @@ namespace bitComposer
                 // The local function shares progress with this method, so the count seen here is
                 // the one reached inside the download.
                 ReturnCode = -((progress << 8) | 1);
+                try
+                {
+                    this.Link?.Connection?.CloseDevice();
+                    this.Link?.SetEndSync();
+                }
+                catch (Exception) { }
             }
 
 
@@ -628,11 +634,12 @@ namespace bitComposer
                         // The mixer reply for one source is a flat list ordered by output channel,
                         // then by input channel. With 2 input channels and 3 outputs there are 6
                         // gains, and output 2, input 1 sits at index 1 * 2 + 0 = 2.
-                        sbyte[] gainSet = new sbyte[sources[srcIndex].InputChannels.Length];
+                        int inChCount = sources != null ? sources[srcIndex].InputChannels.Length : (devOutputChannels > 0 ? gains.Length / devOutputChannels : 0);
+                        sbyte[] gainSet = new sbyte[inChCount];
                         for (int mixerConfiguration = 0; mixerConfiguration < devOutputChannels; mixerConfiguration++)
                         {
                             byte mixerId = (byte)(mixerConfiguration + 1);
-                            for (int gainIndex = 0; gainIndex < sources[srcIndex].InputChannels.Length; gainIndex++)
+                            for (int gainIndex = 0; gainIndex < inChCount; gainIndex++)
                             {
                                 gainSet[gainIndex] = gains[count++];
                             }
@@ -671,7 +678,7 @@ namespace bitComposer
                         List<byte> castedList = new List<byte>();
                         for (int i = 0; i < aMask.Length; i++)
                         {
-                            for (int j = 0; j < sources.Length; j++)
+                            for (int j = 0; j < (sources?.Length ?? 0); j++)
                             {
                                 if (sources[j].Key == aMask[i])
                                 {
@@ -1016,6 +1023,7 @@ namespace bitComposer
                                         features[i] = null;
                                     
                                         System.Threading.Thread.Sleep((int)MainWindow.WAIT_DELAY_COMMAND_INMS);
+                                        continue;
                                     }
                                     else
                                     {
@@ -1107,6 +1115,9 @@ namespace bitComposer
                             }
                         }
                     }
+
+                    // A feature the device reports missing leaves no slot behind.
+                    features = features?.Where(f => f != null).ToArray();
 
                     // The whole feature section counts as one step.
                     progress++;
