@@ -254,11 +254,11 @@ namespace bitComposer
 
         private static double VERTICAL_SCALE_SUP_LIM { get; } = 40d;
 
-        private static readonly string DEFAULT_FILENAME = string.Concat("noname", CONFIGURATION_FILE_EXT);
-
         public static readonly string PLOTDATA_FILE_EXT = "txt";
 
         public static readonly string CONFIGURATION_FILE_EXT = "cfg";
+
+        private static readonly string DEFAULT_FILENAME = string.Concat("noname", ".", CONFIGURATION_FILE_EXT);
 
         /// <summary>
         /// Editable frequency range in Hz, 20 to 20000.
