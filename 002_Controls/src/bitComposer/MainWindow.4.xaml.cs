@@ -350,7 +350,7 @@ namespace bitComposer
                 {
                     if (GraphControl.SelectedOutputs[n])
                     {
-                        if ((wpoints.Length != deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, n].FrequencyResponse!.Length))
+                        if ((wpoints.Length != deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, n].FrequencyResponse?.Length))
                         {
                             continue;
                         }
