@@ -84,10 +84,10 @@ namespace bitComposer
                 this.MemoryControl.CurrentMemoryChangedCommand = null;
             }
 
-            // CurrentSource is 1-based, so source 1 reads Sources[0]. This check assumes Device
-            // and Sources are both set; unlike the other checks here, it indexes into them
-            // directly.
-            if (deviceConfiguration.Sources[deviceConfiguration.Device.CurrentSource - 1].InputChannels != null)
+            // CurrentSource is 1-based, so source 1 reads Sources[0]. This check confirms Device
+            // and Sources are both set before it indexes into them.
+            if ((deviceConfiguration.Device != null) && (deviceConfiguration.Sources != null) &&
+                (deviceConfiguration.Sources[deviceConfiguration.Device.CurrentSource - 1].InputChannels != null))
             {
                 this.IORoutingControl.DigitalClipRequest = new RelayRequest<RequestArgsInputChannelDigitalClip, byte[]>(Request_InputChannelDigitalClipChanged, CommandRequest_CanExecute);
                 this.IORoutingControl.SensitivityChangedCommand = new RelayCommand<CommandArgsInputChannelSensitivity>(Command_InputChannelSensitivityChanged, CommandRequest_CanExecute);
@@ -466,9 +466,11 @@ namespace bitComposer
                 // on a 3×8 array yields the 8 values of row 1.
                 DelayControl.Delays = Enumerable.Range(0, deviceConfiguration.Delays.GetLength(1)).Select((r) => { return deviceConfiguration.Delays[deviceConfiguration.Device.CurrentMemory - 1, r]; }).ToArray();
                 DelayControl.OutputChannels = deviceConfiguration.OutputChannels;
-                // Zones is indexed directly here, so a delay section is expected together with a
-                // zone list.
-                DelayControl.Zone = deviceConfiguration.Zones[ZoneControl.CurrentZone - 1];
+                // The delays follow the zone selected above, when a zone list is present.
+                if ((deviceConfiguration.Zones != null) && (deviceConfiguration.Zones.Length > 0))
+                {
+                    DelayControl.Zone = deviceConfiguration.Zones[ZoneControl.CurrentZone - 1];
+                }
                 DelayControl.Groups = deviceConfiguration.Groups;
             }
             else
@@ -487,9 +489,12 @@ namespace bitComposer
             }
 
             GraphControl.OutputChannels = deviceConfiguration.OutputChannels;
-            // The graph follows the zone selected above and indexes Zones directly, so Zones is
-            // expected whenever this point is reached.
-            GraphControl.Zone = deviceConfiguration.Zones[ZoneControl.CurrentZone - 1];
+            // The graph follows the zone selected above, and is given a zone only when a zone
+            // list is present.
+            if ((deviceConfiguration.Zones != null) && (deviceConfiguration.Zones.Length > 0))
+            {
+                GraphControl.Zone = deviceConfiguration.Zones[ZoneControl.CurrentZone - 1];
+            }
 
             // The monitor toggle is offered only when an audio device configuration with a monitor
             // is present.
