@@ -112,6 +112,7 @@ namespace bitComposer
         private bool isLinkErrorOccurredCloseWoSave = false;       
         private int pingFailedCount = 0;
         private Timer pingTimer;
+        private readonly object pingLock = new object();
 
         private uint autoSnapshotTimeoutInMs = 60000;
         private bool isCurrentDeviceConfigModified = false;
@@ -238,11 +239,14 @@ namespace bitComposer
             {
                 // Both timers are stopped before the link is disposed and set to null, since their
                 // callbacks use it.
-                StopPingTimer();
-                StopAutoSnapshotTimer();
-                linkProtocol.Connection.CloseDevice();
-                linkProtocol.Dispose();
-                linkProtocol = null;
+                lock (pingLock)
+                {
+                    StopPingTimer();
+                    StopAutoSnapshotTimer();
+                    linkProtocol.Connection.CloseDevice();
+                    linkProtocol.Dispose();
+                    linkProtocol = null;
+                }
             }
             OnMainWindowClose?.Invoke(this, new EventArgs());
             Closing -= OnMainWindowClosing;
@@ -815,7 +819,18 @@ namespace bitComposer
         /// </summary>
         private void PingTimerExpired(object stateInfo)
         {
-            int errorCode = linkProtocol.GetPing(25, out byte[] data);
+            int errorCode;
+            byte[] data;
+            bool isLinkOnline;
+            lock (pingLock)
+            {
+                if (linkProtocol == null)
+                {
+                    return;
+                }
+                errorCode = linkProtocol.GetPing(25, out data);
+                isLinkOnline = !(linkProtocol.Connection is OfflineDeviceLink);
+            }
             if (errorCode == 0)
             {
                 Single deviceTemperature = Single.NaN;
@@ -907,7 +922,7 @@ namespace bitComposer
                 // Temperature and voltage are reported on every successful poll, even when the
                 // reply carried no value for them, in which case NaN is sent. Offline links never
                 // raise these two events.
-                if (linkProtocol != null && !(linkProtocol.Connection is OfflineDeviceLink))
+                if (linkProtocol != null && isLinkOnline)
                 {
                     DeviceTemperatureReceived?.Invoke(this, deviceTemperature);
                     BatteryVoltageReceived?.Invoke(this, deviceBatteryVoltage);
@@ -946,7 +961,13 @@ namespace bitComposer
             }
             else
             {
-                pingTimer.Change(pingTimeoutInMs, Timeout.Infinite);
+                lock (pingLock)
+                {
+                    if (linkProtocol != null)
+                    {
+                        pingTimer?.Change(pingTimeoutInMs, Timeout.Infinite);
+                    }
+                }
             }
             return 0;
         }
@@ -966,7 +987,7 @@ namespace bitComposer
         private int StopPingTimer()
         {
             pingFailedCount = 0;
-            pingTimer.Change(Timeout.Infinite, Timeout.Infinite);
+            pingTimer?.Change(Timeout.Infinite, Timeout.Infinite);
             return 0;
         }
 
@@ -1008,7 +1029,7 @@ namespace bitComposer
             {
                 if (settingsManager.AutoSnapshot == true)
                 {
-                    autoSnapshotTimer.Change(autoSnapshotTimeoutInMs, Timeout.Infinite);
+                    autoSnapshotTimer?.Change(autoSnapshotTimeoutInMs, Timeout.Infinite);
                 }
                 else
                 {
@@ -1029,7 +1050,7 @@ namespace bitComposer
 
         private int StopAutoSnapshotTimer()
         {
-            autoSnapshotTimer.Change(Timeout.Infinite, Timeout.Infinite);
+            autoSnapshotTimer?.Change(Timeout.Infinite, Timeout.Infinite);
             return 0;
         }
 
