@@ -515,6 +515,8 @@ namespace bitComposer
                 return;
             }
 
+            try
+            {
             this.Dispatcher.Invoke(() => {
                 // Only the checked connection type is rebuilt. The list is emptied first, so a
                 // type with no devices, or one whose scan throws, leaves an empty or partial list.
@@ -788,6 +790,10 @@ namespace bitComposer
                     }
                 }
             }, System.Windows.Threading.DispatcherPriority.Send);
+            }
+            catch (ThreadInterruptedException)
+            {
+            }
         }
 
         /// <summary>
@@ -890,7 +896,7 @@ namespace bitComposer
 
         /// <summary>
         /// Order matters here. The timer is stopped and disposed first so no tick can start a new
-        /// worker. The device worker is then joined, HTTP requests are cancelled before the feed
+        /// worker. The device worker is then interrupted and joined, HTTP requests are cancelled before the feed
         /// thread is joined, and the exit event is raised last.
         /// </summary>
         private void PART_Close_Click(object sender, RoutedEventArgs e)
@@ -899,6 +905,7 @@ namespace bitComposer
             DestroyTimer();
             if ((threadDeviceList != null) && (threadDeviceList.IsAlive == true))
             {
+                threadDeviceList.Interrupt();
                 threadDeviceList.Join();
             }
             // cancel pending timeout http requests to avoid exceptions
@@ -923,6 +930,7 @@ namespace bitComposer
             DestroyTimer();
             if ((threadDeviceList != null) && (threadDeviceList.IsAlive == true))
             {
+                threadDeviceList.Interrupt();
                 threadDeviceList.Join();
             }
             // cancel pending timeout http requests to avoid exceptions
