@@ -723,7 +723,9 @@ namespace Controls
                             // evaluated, because the response comes from them.
                             SelectedInputEqualizer.Sections[parametric_input_equalizer_view.SelectedSection.Key - 1].Synthesis();
                             SelectedInputEqualizer.Sections[parametric_input_equalizer_view.SelectedSection.Key - 1].EvaluateFrequencyResponse();
+                            SelectedInputEqualizer.EvaluateTotalFrequencyResponse();
                             DataChanged?.Invoke(this, new DataInterfaces.DataChangedEventArgs(prevInputEqualizer.Sections[parametric_input_equalizer_view.SelectedSection.Key - 1], SelectedInputEqualizer.Sections[parametric_input_equalizer_view.SelectedSection.Key - 1]));
+                            SendSections();
                             prevInputEqualizer.Sections[parametric_input_equalizer_view.SelectedSection.Key - 1].CopyFrom(SelectedInputEqualizer.Sections[parametric_input_equalizer_view.SelectedSection.Key - 1]);
                         }
                         break;
@@ -736,13 +738,28 @@ namespace Controls
                             SelectedInputEqualizer.Sections[graphic_input_equalizer_view.SelectedSection.Key - 1].Gain = SelectedInputEqualizer.Sections[graphic_input_equalizer_view.SelectedSection.Key - 1].DefaultGain;
                             SelectedInputEqualizer.Sections[graphic_input_equalizer_view.SelectedSection.Key - 1].Synthesis();
                             SelectedInputEqualizer.Sections[graphic_input_equalizer_view.SelectedSection.Key - 1].EvaluateFrequencyResponse();
+                            SelectedInputEqualizer.EvaluateTotalFrequencyResponse();
                             DataChanged?.Invoke(this, new DataInterfaces.DataChangedEventArgs(prevInputEqualizer.Sections[graphic_input_equalizer_view.SelectedSection.Key - 1], SelectedInputEqualizer.Sections[graphic_input_equalizer_view.SelectedSection.Key - 1]));
+                            SendSections();
                             prevInputEqualizer.Sections[graphic_input_equalizer_view.SelectedSection.Key - 1].CopyFrom(SelectedInputEqualizer.Sections[graphic_input_equalizer_view.SelectedSection.Key - 1]);
                         }
                         break;
                 }
             }
         }
+
+        private void SendSections()
+        {
+            if (SectionChangedCommand != null && SectionChangedCommand.CanExecute(null))
+            {
+                SectionChangedCommand.Execute(new CommandArgsInputEqualizerSection()
+                {
+                    SourceRef = SelectedInputEqualizer.SourceRef,
+                    InputChannelRef = SelectedInputEqualizer.InputChannelRef,
+                    Sections = SelectedInputEqualizer.Sections
+                });
+            }
+        }//SendSections
         
         /// <summary>
         /// Channel radio buttons are built only once, while the selection grid is still empty.

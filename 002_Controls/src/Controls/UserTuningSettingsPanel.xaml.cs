@@ -1023,10 +1023,12 @@ namespace Controls
                                 UserTuning.Sections[parametricUserTuningView.SelectedSection.Key - 1].Q = UserTuning.Sections[parametricUserTuningView.SelectedSection.Key - 1].DefaultQ;
                                 UserTuning.Sections[parametricUserTuningView.SelectedSection.Key - 1].Synthesis();
                                 UserTuning.Sections[parametricUserTuningView.SelectedSection.Key - 1].EvaluateFrequencyResponse();
+                                UserTuning.EvaluateTotalFrequencyResponse();
 
                                 // Only the affected section is reported, and only that section is
                                 // synced in prevUserTuning.
                                 DataChanged?.Invoke(this, new DataChangedEventArgs(prevUserTuning.Sections[parametricUserTuningView.SelectedSection.Key - 1], UserTuning.Sections[parametricUserTuningView.SelectedSection.Key - 1]));
+                                SendSections();
                                 prevUserTuning.Sections[parametricUserTuningView.SelectedSection.Key - 1].CopyFrom(UserTuning.Sections[parametricUserTuningView.SelectedSection.Key - 1]);
                             }
                             break;
@@ -1038,8 +1040,10 @@ namespace Controls
                                 UserTuning.Sections[graphicUserTuningView.SelectedSection.Key - 1].Gain = UserTuning.Sections[graphicUserTuningView.SelectedSection.Key - 1].DefaultGain;
                                 UserTuning.Sections[graphicUserTuningView.SelectedSection.Key - 1].Synthesis();
                                 UserTuning.Sections[graphicUserTuningView.SelectedSection.Key - 1].EvaluateFrequencyResponse();
+                                UserTuning.EvaluateTotalFrequencyResponse();
 
                                 DataChanged?.Invoke(this, new DataChangedEventArgs(prevUserTuning.Sections[graphicUserTuningView.SelectedSection.Key - 1], UserTuning.Sections[graphicUserTuningView.SelectedSection.Key - 1]));
+                                SendSections();
                                 prevUserTuning.Sections[graphicUserTuningView.SelectedSection.Key - 1].CopyFrom(UserTuning.Sections[graphicUserTuningView.SelectedSection.Key - 1]);
                             }
                             break;
@@ -1050,6 +1054,13 @@ namespace Controls
         }
         #endregion
         #region Private methods
+        private void SendSections()
+        {
+            if (SectionChangedCommand != null && SectionChangedCommand.CanExecute(null))
+            {
+                SectionChangedCommand.Execute(new CommandArgsUserTuningSection() { Sections = UserTuning.Sections });
+            }
+        }
         /// <summary>
         /// The list holds only the types allowed by UserTuning.TypeMaskCollection. Values other
         /// than 0, 1 and 2 are skipped. SetStrings relabels the items when a language pack is set.
