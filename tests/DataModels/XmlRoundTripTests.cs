@@ -53,5 +53,29 @@ namespace Tests
             Assert.Equal(model.Zones[0].ZoneOutputChannelRefs, loaded.Zones[0].ZoneOutputChannelRefs);
             Assert.Equal(xml, Xml(loaded));
         }
+
+        /// <summary>
+        /// A saved input without a sensitivity scale (written as "") reads back as none, and the wizard's
+        /// default set names the inputs of a two-input source as optical ones.
+        /// </summary>
+        [Fact]
+        public void InputsWithoutSensitivityScaleSetToDefault()
+        {
+            DeviceConfiguration model;
+            Assert.True(DeviceConfiguration.LoadFromFile(out model, ModelPath));
+            XmlDocument document = new XmlDocument();
+            document.LoadXml(Xml(model));
+            foreach (XmlElement input in document.GetElementsByTagName("InputChannel"))
+            {
+                input.SetAttribute("SensitivityScale", "");
+                input.SetAttribute("DigitalClipEnabled", "0");
+            }
+            DeviceConfiguration loaded = new DeviceConfiguration(document);
+
+            loaded.SetDefault();
+
+            CSource twoInputs = loaded.Sources.First(s => s.InputChannels.Length == 2);
+            Assert.Equal(new[] { "Opt L", "Opt R" }, twoInputs.InputChannels.Select(c => c.Tag));
+        }
     }
 }

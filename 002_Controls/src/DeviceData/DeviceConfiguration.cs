@@ -783,7 +783,7 @@ namespace DeviceData
                                 // A two-channel source with digital clip off and an empty
                                 // sensitivity scale is tagged "Opt L" and "Opt R" instead.
                                 if (Sources[i].InputChannels[j].DigitalClipEnabled == 0 &&
-                                    Sources[i].InputChannels[j].SensitivityScale.Length == 0 &&
+                                    (Sources[i].InputChannels[j].SensitivityScale?.Length ?? 0) == 0 &&
                                     Sources[i].InputChannels.Length == 2)
                                 {
                                     if (enabledIpts == 1)
@@ -803,7 +803,7 @@ namespace DeviceData
                                 // Sensitivity is set to 15 only when the scale has more than 15
                                 // entries; a value of byte.MaxValue is left as it is.
                                 if (Sources[i].InputChannels[j].Sensitivity != byte.MaxValue &&
-                                    Sources[i].InputChannels[j].SensitivityScale.Length > 15)
+                                    Sources[i].InputChannels[j].SensitivityScale?.Length > 15)
                                 {
                                     Sources[i].InputChannels[j].Sensitivity = 15;
                                 }

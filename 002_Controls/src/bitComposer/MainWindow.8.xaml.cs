@@ -289,7 +289,7 @@ namespace bitComposer
                                 {
                                     // Channels with no sensitivity scale, or with Sensitivity 255,
                                     // are skipped.
-                                    if (deviceConfiguration.Sources[z].InputChannels[j].SensitivityScale.Length == 0 || deviceConfiguration.Sources[z].InputChannels[j].Sensitivity == 255)
+                                    if ((deviceConfiguration.Sources[z].InputChannels[j].SensitivityScale?.Length ?? 0) == 0 || deviceConfiguration.Sources[z].InputChannels[j].Sensitivity == 255)
                                     {
                                         continue;
                                     }

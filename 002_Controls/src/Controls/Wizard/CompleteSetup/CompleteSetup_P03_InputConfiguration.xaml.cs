@@ -965,7 +965,7 @@ namespace Controls.Wizard.CompleteSetup
 
         foreach (var ich in network.InputChannels)
         {
-          if ((ich.DigitalClipEnabled != 0) || (ich.SensitivityScale.Length != 0))
+          if ((ich.DigitalClipEnabled != 0) || (ich.SensitivityScale?.Length > 0))
           {
             result = false;
             break;

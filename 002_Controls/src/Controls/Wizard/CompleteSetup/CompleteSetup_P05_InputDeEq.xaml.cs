@@ -807,7 +807,7 @@ namespace Controls.Wizard.CompleteSetup
 						if (Sources[sourceIndex].InputChannels[cn].IsEnabled != 0
 							&& Sources[sourceIndex].InputChannels[cn].IsEnabled != 254
 							&& Sources[sourceIndex].InputChannels[cn].DigitalClipEnabled != 0
-							&& Sources[sourceIndex].InputChannels[cn].SensitivityScale.Length > 0
+							&& Sources[sourceIndex].InputChannels[cn].SensitivityScale?.Length > 0
 							&& !p4.AutoSensitivityAlgoExecuted[sourceIndex][cn])
 						{
 							return -1;

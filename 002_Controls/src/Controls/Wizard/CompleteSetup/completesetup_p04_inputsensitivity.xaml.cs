@@ -267,7 +267,7 @@ namespace Controls.Wizard.CompleteSetup
             {
                 foreach (var input in Sources[sourceIndex].InputChannels)
                 {
-                    if ((input.DigitalClipEnabled != 0) || (input.SensitivityScale.Length != 0))
+                    if ((input.DigitalClipEnabled != 0) || (input.SensitivityScale?.Length > 0))
                     {
                         hasNot = false;
                         break;
@@ -796,7 +796,7 @@ namespace Controls.Wizard.CompleteSetup
                 SensitivitiesCollections = new Dictionary<int, ObservableCollection<InputSensitivityItem>>();
                 for (int i = 0; i < Sources[sourceIndex].InputChannels.Length; i++)
                 {
-                    if (Sources[sourceIndex].InputChannels[i].SensitivityScale.Length != 0)
+                    if (Sources[sourceIndex].InputChannels[i].SensitivityScale?.Length > 0)
                     {
                         ObservableCollection<InputSensitivityItem> inputSensitivityCollection = new ObservableCollection<InputSensitivityItem>();
                         for (int j = 0; j < Sources[sourceIndex].InputChannels[i].SensitivityScale.Length; j++)
