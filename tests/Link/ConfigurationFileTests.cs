@@ -23,7 +23,9 @@ namespace Tests
                 Assert.True(DeviceConfiguration.SaveToFile(configuration, path));
 
                 DeviceConfiguration loaded;
-                Assert.True(DeviceConfiguration.LoadFromFile(out loaded, path));
+                // Another program may hold the file open for reading.
+                using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    Assert.True(DeviceConfiguration.LoadFromFile(out loaded, path));
                 Assert.Equal("Optical in", loaded.Sources[1].Tag);
                 Assert.Equal(80, loaded.Crossovers[1, 2].HighPassFrequency);
                 Assert.Equal(-4.5f, loaded.Equalizers[0, 3].Sections[4].Gain);

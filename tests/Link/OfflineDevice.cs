@@ -13,7 +13,7 @@ namespace Tests
     sealed class OfflineDevice : IDisposable
     {
         /// <summary>
-        /// The program opens a model file exclusively, so the tests that read it run one after another.
+        /// The tests that open the shipped model run one after another.
         /// </summary>
         public const string Collection = "Offline device";
 

@@ -705,7 +705,7 @@ namespace DeviceData
         public DeviceConfiguration(string filePath)
         {
             XmlDocument doc = new XmlDocument();
-            FileStream fileStream = File.Open(filePath, FileMode.Open);
+            FileStream fileStream = File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             // A file shorter than 4 bytes gives a negative array length and throws.
             byte[] byteArray = new byte[fileStream.Length - 4];
             fileStream.Read(byteArray, 0, (int)fileStream.Length - 4);
@@ -2331,7 +2331,7 @@ namespace DeviceData
             {
                 XmlDocument doc = new XmlDocument();
 
-                FileStream fileStream = File.Open(filepath, FileMode.Open);
+                FileStream fileStream = File.Open(filepath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 
                 byte[] byteArray = new byte[fileStream.Length - 4];
                 fileStream.Read(byteArray, 0, (int)fileStream.Length - 4);
