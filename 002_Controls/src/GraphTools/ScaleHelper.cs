@@ -123,6 +123,10 @@ namespace GraphTools
         /// </summary>
         public static List<DoubleTick> DoubleLogarithmicScale(double minValue, double maxValue)
         {
+            // A lower bound of 0 or below has no logarithm, and no tick above it would ever be reached.
+            if (minValue <= 0)
+                return new List<DoubleTick>();
+
             double logMin = Math.Floor(Math.Log10(minValue));
             double logMax = Math.Ceiling(Math.Log10(maxValue));
 
