@@ -282,7 +282,7 @@ namespace Controls
         /// </summary>
         private void OnSection_ValuesChanged(object sender, double value)
         {
-            if (isDataUpdating)
+            if (isDataUpdating || InputEqualizer == null || indexSelectedSection < 0)
                 return;
 
             if (!IsConsistentData(InputEqualizer.Sections[indexSelectedSection]))
@@ -348,6 +348,7 @@ namespace Controls
         /// </summary>
         private void DrawControl()
         {
+            indexSelectedSection = -1;
             if (PART_ContentGrid != null)
             {
                 PART_ContentGrid.Children.Clear();
@@ -479,7 +480,8 @@ namespace Controls
                     b.Style = (Style)this.TryFindResource("Qualenia.BorderClusterUncheckedParametricEqualizerStyle");
                 }
             }
-            SetLayout();
+            if (indexSelectedSection >= 0)
+                SetLayout();
         }
         private void Combo_box_DropDownClosed(object sender, EventArgs e, int index)
         {

@@ -233,7 +233,7 @@ namespace Controls
 
         private void OnSection_ValuesChanged(object sender, double value)
         {
-            if (this.isDataUpdating || this.UserTuning == null)
+            if (this.isDataUpdating || this.UserTuning == null || this.indexSelectedSection < 0)
             {
                 return;
             }
@@ -275,6 +275,7 @@ namespace Controls
         /// </summary>
         private void DrawControl()
         {
+            this.indexSelectedSection = -1;
             if (this.PART_ContentGrid != null)
             {
                 this.PART_ContentGrid.Children.Clear();
@@ -442,7 +443,10 @@ namespace Controls
             }
 
             // This runs after the loop so visibility follows the selected section's type.
-            SetLayout();
+            if (this.indexSelectedSection >= 0)
+            {
+                SetLayout();
+            }
         }
 
         private void Combo_box_DropDownClosed(object sender, EventArgs e, int index)
