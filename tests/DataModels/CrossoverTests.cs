@@ -118,6 +118,25 @@ namespace Tests
             crossover.LowPassFrequency = 1000;
             Assert.True(crossover.Synthesis());
             Assert.Equal(995, crossover.LowPassFrequency);
+            // Above the table the highest tabulated cutoff is taken.
+            crossover.LowPassFrequency = 24000;
+            Assert.True(crossover.Synthesis());
+            Assert.Equal(20000, crossover.LowPassFrequency);
+        }
+
+        [Fact]
+        public void InvertPhaseFlipsTheSignalOnlyWhenItChanges()
+        {
+            CCrossover crossover = Synthesize(CCrossover.CrossoverNames.LinkwitzRiley, CCrossover.CrossoverTypes.HighPass, 1, 200, 20000, Fs48);
+            float[] normal = crossover.HighPassSections.Select(s => s.B0).ToArray();
+
+            crossover.InvertPhase = (byte)COutputChannel.INVERT_PHASE_ACTIVATED;
+            float[] inverted = crossover.HighPassSections.Select(s => s.B0).ToArray();
+            Assert.NotEqual(normal, inverted);
+            crossover.InvertPhase = (byte)COutputChannel.INVERT_PHASE_ACTIVATED;
+            Assert.Equal(inverted, crossover.HighPassSections.Select(s => s.B0));
+            crossover.InvertPhase = (byte)COutputChannel.INVERT_PHASE_DEACTIVATED;
+            Assert.Equal(normal, crossover.HighPassSections.Select(s => s.B0));
         }
     }
 }
