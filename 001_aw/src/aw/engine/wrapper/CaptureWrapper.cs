@@ -22,7 +22,7 @@ namespace aw.engine.wrapper
 
         // Releases the native Capture object: the device stays the engine's, so this unhooks the
         // callback, frees its handle and forgets the pointer.
-        private void ih()
+        private void ReleaseCapture()
         {
             if (this.capture != null)
             {
@@ -147,11 +147,11 @@ namespace aw.engine.wrapper
         }
 
         //Here are the destructors
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             // Only an explicit Dispose releases anything; the false path does nothing.
-            if (A_0)
-                this.ih();
+            if (disposing)
+                this.ReleaseCapture();
         }
 
 

@@ -51,10 +51,10 @@ namespace aw.engine.wrapper
             return this.parent;
         }
         //Here are the destructors
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             // The false path leaves the pointer as it is.
-            if (A_0)
+            if (disposing)
                 this.ReleaseChannel();
         }
 

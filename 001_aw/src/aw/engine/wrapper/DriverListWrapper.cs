@@ -16,7 +16,7 @@ namespace aw.engine.wrapper
         }
 
         // Releases the native DriverList object, which the engine made for this wrapper.
-        private void ik()
+        private void ReleaseDriverList()
         {
             if (this.driverlist != null)
             {
@@ -51,11 +51,11 @@ namespace aw.engine.wrapper
             return name == null ? null : new string(name);
         }
         //Here are the destructors
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             // Only an explicit Dispose releases; the false path does nothing.
-            if (A_0)
-                this.ik();
+            if (disposing)
+                this.ReleaseDriverList();
         }
 
         /// Dispose the DriverList so that it releases the native DriverList object

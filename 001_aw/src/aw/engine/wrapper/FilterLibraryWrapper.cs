@@ -14,7 +14,7 @@ namespace aw.engine.wrapper
         }
 
         // Releases the native FilterLibrary object: the engine removes the library.
-        private void il()
+        private void ReleaseFilterLibrary()
         {
             if (this.filterlibrary != null)
             {
@@ -58,11 +58,11 @@ namespace aw.engine.wrapper
             return new string(this.filterlibrary->GetPath());
         }
         //Here are the destructors
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             // Only an explicit Dispose releases; the false path does nothing.
-            if (A_0)
-                il();
+            if (disposing)
+                ReleaseFilterLibrary();
         }
 
         /// Dispose the FilterLibrary so that it releases the native FilterLibrary object

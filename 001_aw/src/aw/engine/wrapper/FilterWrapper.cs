@@ -22,7 +22,7 @@ namespace aw.engine.wrapper
         }
 
         // Releases the native Filter object: the engine drops the filter and its wires.
-        private void im()
+        private void ReleaseFilter()
         {
             if (this.filter != null)
             {
@@ -248,11 +248,11 @@ namespace aw.engine.wrapper
         }
 
         //Here are the destructors
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             // Only an explicit Dispose releases; the false path does nothing.
-            if (A_0)
-                this.im();
+            if (disposing)
+                this.ReleaseFilter();
         }
 
         /// Dispose the Filter so that it releases the native Filter object

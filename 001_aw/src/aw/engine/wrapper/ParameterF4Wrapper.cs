@@ -78,9 +78,9 @@ namespace aw.engine.wrapper
 
         //Here are the destructors
         [HandleProcessCorruptedStateExceptions]
-        protected override void Dispose(bool A_0)
+        protected override void Dispose(bool disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 // The finally clears the pointer even when freeing the handle throws. The
                 // attribute lets it run for corrupted-state exceptions too.

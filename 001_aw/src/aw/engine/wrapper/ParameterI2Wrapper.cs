@@ -77,9 +77,9 @@ namespace aw.engine.wrapper
 
         //Here are the destructors
         [HandleProcessCorruptedStateExceptions]
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 // The finally clears the pointer even when freeing the handle throws. The
                 // attribute lets it run for corrupted-state exceptions too.

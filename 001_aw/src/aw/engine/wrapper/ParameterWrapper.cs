@@ -189,10 +189,10 @@ namespace aw.engine.wrapper
         }
 
         //Here are the destructors
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             // Typed subclasses reach this last, after freeing their handle.
-            if (A_0)
+            if (disposing)
                 this.ReleaseParameter();
         }
 

@@ -92,11 +92,11 @@ namespace aw.engine.wrapper
         }
 
         [global::System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        protected override void Dispose([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0)
+        protected override void Dispose([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
         {
             // True means an explicit Dispose: release first, and base.Dispose still runs if the
             // release throws. The false path skips ReleaseHandle.
-            if (A_0)
+            if (disposing)
             {
                 try
                 {
