@@ -297,9 +297,9 @@ namespace Algorithms
                         // line. That line fails to parse and is skipped.
                         do
                         {
-                            string skyKey = reader.ReadLine();
+                            string line = reader.ReadLine();
                             //--------------------------------------------------
-                            if (StringToKeyValuePair(skyKey, out double key, out double[] values))
+                            if (StringToKeyValuePair(line, out double key, out double[] values))
                             {
                                 dictionary.Add(key, values);
                             }

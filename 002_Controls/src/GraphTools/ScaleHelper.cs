@@ -175,14 +175,14 @@ namespace GraphTools
         public static string DoubleToString(double val)
         {
             string str;
-            double quotient = Math.Log10(Math.Abs(val));
-            if (double.NegativeInfinity < quotient && quotient < -3)
+            double exponent = Math.Log10(Math.Abs(val));
+            if (double.NegativeInfinity < exponent && exponent < -3)
                 str = val.ToString("E", CultureInfo.InvariantCulture);
-            else if (3 <= quotient && quotient < 6)
+            else if (3 <= exponent && exponent < 6)
                 str = (val / 1000).ToString(CultureInfo.InvariantCulture) + "k";
-            else if (6 <= quotient && quotient < 9)
+            else if (6 <= exponent && exponent < 9)
                 str = (val / 1000000).ToString(CultureInfo.InvariantCulture) + "M";
-            else if (9 <= quotient)
+            else if (9 <= exponent)
                 str = val.ToString("E", CultureInfo.InvariantCulture);
             else
                 str = val.ToString(CultureInfo.InvariantCulture);

@@ -268,7 +268,7 @@ namespace bitComposer
                     };
                     PART_AlgorithmParametersWindow.Children.Add(title);
 
-                    StackPanel wowPanel = new StackPanel()
+                    StackPanel barsLinePanel = new StackPanel()
                     {
                         Orientation = System.Windows.Controls.Orientation.Horizontal,
                         HorizontalAlignment = System.Windows.HorizontalAlignment.Center,
@@ -314,10 +314,10 @@ namespace bitComposer
                         Style = (System.Windows.Style)this.TryFindResource("Qualenia.BrokenLinePlotDrawingStyle")
                     };
 
-                    wowPanel.Children.Add(barsImage);
-                    wowPanel.Children.Add(BarsLineSwitch);
-                    wowPanel.Children.Add(lineImage);
-                    PART_AlgorithmParametersWindow.Children.Add(wowPanel);
+                    barsLinePanel.Children.Add(barsImage);
+                    barsLinePanel.Children.Add(BarsLineSwitch);
+                    barsLinePanel.Children.Add(lineImage);
+                    PART_AlgorithmParametersWindow.Children.Add(barsLinePanel);
 
                     TextBlock yAxisScale = new TextBlock
                     {

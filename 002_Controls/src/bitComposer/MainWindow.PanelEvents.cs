@@ -396,8 +396,8 @@ namespace bitComposer
                         CDelay dataOld = e.OldData as CDelay;
                         // OutputChannelRef is 1-based. The position found here selects the front
                         // channels of the current zone that are adjusted together.
-                        Extensions.OutputChannelPosition osition = deviceConfiguration.OutputChannels[dataNew.OutputChannelRef - 1].GetOutputChannelPosition(deviceConfiguration.Groups);
-                        COutputChannel[] frontDualOutputChannels = deviceConfiguration.OutputChannels.GetOutputChannelFront(deviceConfiguration.Zones[ZoneControl.CurrentZone - 1], deviceConfiguration.Groups, osition);
+                        Extensions.OutputChannelPosition outputChannelPosition = deviceConfiguration.OutputChannels[dataNew.OutputChannelRef - 1].GetOutputChannelPosition(deviceConfiguration.Groups);
+                        COutputChannel[] frontDualOutputChannels = deviceConfiguration.OutputChannels.GetOutputChannelFront(deviceConfiguration.Zones[ZoneControl.CurrentZone - 1], deviceConfiguration.Groups, outputChannelPosition);
                         // The front lookup may return null or contain null entries. The edited
                         // channel itself is skipped.
                         if (frontDualOutputChannels != null)

@@ -73,10 +73,10 @@ private void OnCrossoverChangedOutputChannelLink(object sender, DataInterfaces.D
                             // First throws when no item's Number equals the twin's key as text.
                             // The empty catch swallows it, so a missing item only skips the panel
                             // update.
-                            SoundSystemElement ogget = SoundSystemControl.Items.First((o) => o.Number == deviceConfiguration.OutputChannels[twinCh.Key - 1].Key.ToString());
-                            ogget.CrossoverFrequencies = SoundSystemPanel.GetItemCrossoverInfo(deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, twinCh.Key - 1]);
+                            SoundSystemElement soundSystemElement = SoundSystemControl.Items.First((o) => o.Number == deviceConfiguration.OutputChannels[twinCh.Key - 1].Key.ToString());
+                            soundSystemElement.CrossoverFrequencies = SoundSystemPanel.GetItemCrossoverInfo(deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, twinCh.Key - 1]);
                             // InvertedPhase is true for any non-zero InvertPhase value.
-                            ogget.InvertedPhase = deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, twinCh.Key - 1].InvertPhase != 0 ? true : false;
+                            soundSystemElement.InvertedPhase = deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, twinCh.Key - 1].InvertPhase != 0 ? true : false;
                         }
                         catch { /* Eccezioni da ignorare */ }
                     }
@@ -196,9 +196,9 @@ private void OnCrossoverChangedOutputChannelLink(object sender, DataInterfaces.D
                                     {
                                         try
                                         {
-                                            SoundSystemElement ogget = SoundSystemControl.Items.First((o) => o.Number == deviceConfiguration.OutputChannels[linkedChannelsFront[i].Key - 1].Key.ToString());
-                                            ogget.CrossoverFrequencies = SoundSystemPanel.GetItemCrossoverInfo(deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, linkedChannelsFront[i].Key - 1]);
-                                            ogget.InvertedPhase = deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, linkedChannelsFront[i].Key - 1].InvertPhase != 0 ? true : false;
+                                            SoundSystemElement soundSystemElement = SoundSystemControl.Items.First((o) => o.Number == deviceConfiguration.OutputChannels[linkedChannelsFront[i].Key - 1].Key.ToString());
+                                            soundSystemElement.CrossoverFrequencies = SoundSystemPanel.GetItemCrossoverInfo(deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, linkedChannelsFront[i].Key - 1]);
+                                            soundSystemElement.InvertedPhase = deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, linkedChannelsFront[i].Key - 1].InvertPhase != 0 ? true : false;
                                         }
                                         catch { /* Eccezioni da ignorare */ }
                                     }
@@ -307,9 +307,9 @@ private void OnCrossoverChangedOutputChannelLink(object sender, DataInterfaces.D
                                     {
                                         try
                                         {
-                                            SoundSystemElement ogget = SoundSystemControl.Items.First((o) => o.Number == deviceConfiguration.OutputChannels[linkedChannelsFront[i].Key - 1].Key.ToString());
-                                            ogget.CrossoverFrequencies = SoundSystemPanel.GetItemCrossoverInfo(deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, linkedChannelsFront[i].Key - 1]);
-                                            ogget.InvertedPhase = deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, linkedChannelsFront[i].Key - 1].InvertPhase != 0 ? true : false;
+                                            SoundSystemElement soundSystemElement = SoundSystemControl.Items.First((o) => o.Number == deviceConfiguration.OutputChannels[linkedChannelsFront[i].Key - 1].Key.ToString());
+                                            soundSystemElement.CrossoverFrequencies = SoundSystemPanel.GetItemCrossoverInfo(deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, linkedChannelsFront[i].Key - 1]);
+                                            soundSystemElement.InvertedPhase = deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, linkedChannelsFront[i].Key - 1].InvertPhase != 0 ? true : false;
                                         }
                                         catch { /* Eccezioni da ignorare */ }
                                     }
@@ -348,9 +348,9 @@ private void OnCrossoverChangedOutputChannelLink(object sender, DataInterfaces.D
                                         {
                                             try
                                             {
-                                                SoundSystemElement ogget = SoundSystemControl.Items.First((o) => o.Number == deviceConfiguration.OutputChannels[twinCh.Key - 1].Key.ToString());
-                                                ogget.CrossoverFrequencies = SoundSystemPanel.GetItemCrossoverInfo(deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, twinCh.Key - 1]);
-                                                ogget.InvertedPhase = deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, twinCh.Key - 1].InvertPhase != 0 ? true : false;
+                                                SoundSystemElement soundSystemElement = SoundSystemControl.Items.First((o) => o.Number == deviceConfiguration.OutputChannels[twinCh.Key - 1].Key.ToString());
+                                                soundSystemElement.CrossoverFrequencies = SoundSystemPanel.GetItemCrossoverInfo(deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, twinCh.Key - 1]);
+                                                soundSystemElement.InvertedPhase = deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, twinCh.Key - 1].InvertPhase != 0 ? true : false;
                                             }
                                             catch { /* Eccezioni da ignorare */ }
                                         }
@@ -395,9 +395,9 @@ private void OnCrossoverChangedOutputChannelLink(object sender, DataInterfaces.D
                     {
                         try
                         {
-                            SoundSystemElement ogget = SoundSystemControl.Items.First((o) => o.Number == deviceConfiguration.OutputChannels[twinChannel.Key - 1].Key.ToString());
-                            ogget.CrossoverFrequencies = SoundSystemPanel.GetItemCrossoverInfo(deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, twinChannel.Key - 1]);
-                            ogget.InvertedPhase = deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, twinChannel.Key - 1].InvertPhase != 0 ? true : false;
+                            SoundSystemElement soundSystemElement = SoundSystemControl.Items.First((o) => o.Number == deviceConfiguration.OutputChannels[twinChannel.Key - 1].Key.ToString());
+                            soundSystemElement.CrossoverFrequencies = SoundSystemPanel.GetItemCrossoverInfo(deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, twinChannel.Key - 1]);
+                            soundSystemElement.InvertedPhase = deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, twinChannel.Key - 1].InvertPhase != 0 ? true : false;
                         }
                         catch { /* Eccezioni da ignorare */ }
                     }
@@ -567,9 +567,9 @@ private void OnCrossoverExportClicked(object sender, EventArgs e)
                             // First throws when no SoundSystem item has this number. The empty
                             // catch then leaves that item as it was, and the loop goes on with the
                             // next target.
-                            SoundSystemElement ogget = SoundSystemControl.Items.First((o) => o.Number == deviceConfiguration.OutputChannels[(int)indexDestinations[i].Tag].Key.ToString());
-                            ogget.CrossoverFrequencies = SoundSystemPanel.GetItemCrossoverInfo(deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, (int)indexDestinations[i].Tag]);
-                            ogget.InvertedPhase = deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, (int)indexDestinations[i].Tag].InvertPhase != 0 ? true : false;
+                            SoundSystemElement soundSystemElement = SoundSystemControl.Items.First((o) => o.Number == deviceConfiguration.OutputChannels[(int)indexDestinations[i].Tag].Key.ToString());
+                            soundSystemElement.CrossoverFrequencies = SoundSystemPanel.GetItemCrossoverInfo(deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, (int)indexDestinations[i].Tag]);
+                            soundSystemElement.InvertedPhase = deviceConfiguration.Crossovers[deviceConfiguration.Device.CurrentMemory - 1, (int)indexDestinations[i].Tag].InvertPhase != 0 ? true : false;
                         }
                         catch { /* Eccezioni da ignorare */ }
                     }

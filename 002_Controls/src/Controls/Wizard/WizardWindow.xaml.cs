@@ -103,7 +103,7 @@ namespace Controls.Wizard
 
         #region - Children -
 
-        private WizardControl Oz = new WizardControl()
+        private WizardControl wizardControl = new WizardControl()
         {
             Margin = new Thickness(4),
         };
@@ -137,13 +137,13 @@ namespace Controls.Wizard
 
             // Start depends on WizardSetup, so the setup is assigned and the handler attached
             // first. Events raised from the first page therefore already reach this window.
-            Oz.WizardSetup = new WizardCompleteSetup(Oz, this.LinkProtocol, this.DeviceConfiguration, this.AudioDeviceConfiguration, this.LanguageCode, this.IsUnitOfMeaseureInInch);
-            Oz.OnWizardEvent += Oz_OnWizardEvent;
-            this.LayoutRoot.Children.Add(Oz);
-            Oz.Start();
+            wizardControl.WizardSetup = new WizardCompleteSetup(wizardControl, this.LinkProtocol, this.DeviceConfiguration, this.AudioDeviceConfiguration, this.LanguageCode, this.IsUnitOfMeaseureInInch);
+            wizardControl.OnWizardEvent += WizardControl_OnWizardEvent;
+            this.LayoutRoot.Children.Add(wizardControl);
+            wizardControl.Start();
         }
 
-        private void Oz_OnWizardEvent(object sender, WizardEventArgs e)
+        private void WizardControl_OnWizardEvent(object sender, WizardEventArgs e)
         {
             // The same key supplies the window title.
             string title = CultureManager.GetString(this.LanguagePack, "wiz.4.0.0");
@@ -154,7 +154,7 @@ namespace Controls.Wizard
                     this.TheWizardResult = WizardResult.WizardCompleted;
                     // Unsubscribing before Close stops further wizard events from reaching a
                     // window that is closing.
-                    this.Oz.OnWizardEvent -= Oz_OnWizardEvent;
+                    this.wizardControl.OnWizardEvent -= WizardControl_OnWizardEvent;
                     this.Close();
                     break;
 
@@ -164,7 +164,7 @@ namespace Controls.Wizard
                     if (DialogMessageBox.Show(CultureManager.GetString(this.LanguagePack, "wiz.4.2.0"), title, CultureManager.GetButtonsString(this.LanguagePack), DialogBase.DialogBaseVisibleButtons.YesNo, DialogBase.DialogBaseButtonsPosition.Center, GetWindow(this)) == DialogBase.DialogBaseResult.Yes)
                     {
                         this.TheWizardResult = WizardResult.WizardCanceled;
-                        this.Oz.OnWizardEvent -= Oz_OnWizardEvent;
+                        this.wizardControl.OnWizardEvent -= WizardControl_OnWizardEvent;
                         this.Close();
                     }
                     break;

@@ -68,7 +68,7 @@ namespace Controls.Wizard.CompleteSetup
 		private ManualResetEvent irParametersChanged;
 		private int sourceIndex;
 		private ObservableCollection<TestPointItem> TestPointCollection;
-		private DravoNixHelper awh;
+		private DravoNixHelper dravoNixHelper;
 		private DriverItem[] drivers;
 		private CaptureItem selectedCaptureItem;
 		private FilterLibraryItem irFilterLibrary;
@@ -1894,34 +1894,34 @@ namespace Controls.Wizard.CompleteSetup
 
 			// DravoNix intialization
 			string awPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dravonix");
-			awh = new DravoNixHelper(awPath);
+			dravoNixHelper = new DravoNixHelper(awPath);
 
 			string driverPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dravonix", "drivers", "aw.driver.wasapi.dll");
-			if (awh.SelectEngine(driverPath) != 0)
+			if (dravoNixHelper.SelectEngine(driverPath) != 0)
 			{
 				return -3;
 			}
 
-			if (awh.GetDriverList(out this.drivers) != 0)
+			if (dravoNixHelper.GetDriverList(out this.drivers) != 0)
 			{
 				return -4;
 			}
 
-			if (awh.OpenDriver(this.drivers[0].Id) != 0)
+			if (dravoNixHelper.OpenDriver(this.drivers[0].Id) != 0)
 			{
 				return -5;
 			}
 
 			// Gets all supported sample format items and collect the related ids
 			List<SampleFormatItem> sList = new List<SampleFormatItem>();
-			if (awh.GetSampleFormatCount(out int count) != 0)
+			if (dravoNixHelper.GetSampleFormatCount(out int count) != 0)
 			{
 				return -6;
 			}
 
 			for (int i = 0; i < count; i++)
 			{
-				if (awh.GetSampleFormat(i, out SampleFormatItem itm) != 0)
+				if (dravoNixHelper.GetSampleFormat(i, out SampleFormatItem itm) != 0)
 				{
 					return -100 - i;
 				}
@@ -1930,20 +1930,20 @@ namespace Controls.Wizard.CompleteSetup
 
 			// The format id is the rate in six digits followed by the sample size in two. 48000
 			// and 24 give "04800024".
-			if (awh.SelectSampleFormat(audioDeviceFs.ToString("D6", CultureInfo.InvariantCulture) + (sampleSize).ToString("D2", CultureInfo.InvariantCulture)) != 0)
+			if (dravoNixHelper.SelectSampleFormat(audioDeviceFs.ToString("D6", CultureInfo.InvariantCulture) + (sampleSize).ToString("D2", CultureInfo.InvariantCulture)) != 0)
 			{
 				return -7;
 			}
 
 			List<CaptureItem> cList = new List<CaptureItem>();
-			if (awh.GetInputDeviceCount(out int inDevCnt) != 0)
+			if (dravoNixHelper.GetInputDeviceCount(out int inDevCnt) != 0)
 			{
 				return -8;
 			}
 
 			for (int i = 0; i < inDevCnt; i++)
 			{
-				if (awh.GetInputDevice(i, out CaptureItem itm) != 0)
+				if (dravoNixHelper.GetInputDevice(i, out CaptureItem itm) != 0)
 				{
 					return -200 - i;
 				}
@@ -1951,7 +1951,7 @@ namespace Controls.Wizard.CompleteSetup
 			}
 
 			this.selectedCaptureItem = cList.Find(o => o.Name.Contains(adId));
-			if (this.selectedCaptureItem == null || awh.SelectInputDevice(this.selectedCaptureItem.Id) != 0)
+			if (this.selectedCaptureItem == null || dravoNixHelper.SelectInputDevice(this.selectedCaptureItem.Id) != 0)
 			{
 				return -9;
 			}
@@ -1962,17 +1962,17 @@ namespace Controls.Wizard.CompleteSetup
 			}
 
 			string flp = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dravonix", "filters", "ir.dll");
-			if (awh.AddFilterLibrary(flp) != 0)
+			if (dravoNixHelper.AddFilterLibrary(flp) != 0)
 			{
 				return -11;
 			}
 
-			if (awh.GetFilterLibrary(0, out this.irFilterLibrary) != 0)
+			if (dravoNixHelper.GetFilterLibrary(0, out this.irFilterLibrary) != 0)
 			{
 				return -12;
 			}
 
-			if (awh.QueryFilter(this.irFilterLibrary.Id, out this.irFilter) != 0)
+			if (dravoNixHelper.QueryFilter(this.irFilterLibrary.Id, out this.irFilter) != 0)
 			{
 				return -13;
 			}
@@ -2034,7 +2034,7 @@ namespace Controls.Wizard.CompleteSetup
 			AttachIrParameterChangedEvent();
 
 			WireItem[] wires = new WireItem[1 * 1];
-			if (awh.CreateWire(this.selectedCaptureItem, cInList[0], this.irFilter, c1InList[0], out wires[0]) != 0)
+			if (dravoNixHelper.CreateWire(this.selectedCaptureItem, cInList[0], this.irFilter, c1InList[0], out wires[0]) != 0)
 			{
 				return -18;
 			}
@@ -2063,14 +2063,14 @@ namespace Controls.Wizard.CompleteSetup
 		private Int32 DravoNixHelperPlay()
 		{
 			Int32 returnValue = 0;
-			if (AudioDeviceConfiguration == null || awh == null)
+			if (AudioDeviceConfiguration == null || dravoNixHelper == null)
 			{
 				returnValue = -1;
 			}
 
-			if (awh.FrameworkState == FrameworkStates.READY)
+			if (dravoNixHelper.FrameworkState == FrameworkStates.READY)
 			{
-				returnValue = awh.Start();
+				returnValue = dravoNixHelper.Start();
 			}
 
 			return returnValue;
@@ -2170,14 +2170,14 @@ namespace Controls.Wizard.CompleteSetup
 		private Int32 DravoNixHelperPause()
 		{
 			int returnValue = 0;
-			if (AudioDeviceConfiguration == null || awh == null)
+			if (AudioDeviceConfiguration == null || dravoNixHelper == null)
 			{
 				returnValue = -1;
 			}
 
-			if (awh.FrameworkState == FrameworkStates.PLAYING)
+			if (dravoNixHelper.FrameworkState == FrameworkStates.PLAYING)
 			{
-				returnValue = awh.Stop();
+				returnValue = dravoNixHelper.Stop();
 			}
 
 			return returnValue;
@@ -2189,12 +2189,12 @@ namespace Controls.Wizard.CompleteSetup
 		/// </summary>
 		private Int32 FinalizeDravoNixHelper()
 		{
-			if (AudioDeviceConfiguration == null || awh == null)
+			if (AudioDeviceConfiguration == null || dravoNixHelper == null)
 			{
 				return -1;
 			}
 
-			if (awh.FrameworkState != FrameworkStates.READY)
+			if (dravoNixHelper.FrameworkState != FrameworkStates.READY)
 			{
 				return -2;
 			}
@@ -2202,35 +2202,35 @@ namespace Controls.Wizard.CompleteSetup
 			// Ir filter
 			if (this.irFilter != null && this.irFilter.Id != null)
 			{
-				awh.ReleaseFilter(this.irFilter.Id);
+				dravoNixHelper.ReleaseFilter(this.irFilter.Id);
 				this.irFilter = null;
 			}
 
 			if (this.irFilterLibrary != null && this.irFilterLibrary.Id != null)
 			{
-				awh.RemoveFilterLibrary(this.irFilterLibrary.Id);
+				dravoNixHelper.RemoveFilterLibrary(this.irFilterLibrary.Id);
 				this.irFilterLibrary = null;
 			}
 
-			awh.GetInputDeviceCount(out int idCount);
+			dravoNixHelper.GetInputDeviceCount(out int idCount);
 			for (int i = 0; i < idCount; i++)
 			{
-				awh.GetInputDevice(i, out CaptureItem itm);
+				dravoNixHelper.GetInputDevice(i, out CaptureItem itm);
 				if (itm.Name.Contains(AudioDeviceConfiguration.AudioDevice.AudioDeviceId))
 				{
-					awh.ReleaseInputDevice(itm.Id);
+					dravoNixHelper.ReleaseInputDevice(itm.Id);
 				}
 			}
 
-			awh.GetWireCount(out int wireCount);
+			dravoNixHelper.GetWireCount(out int wireCount);
 			for (int i = 0; i < wireCount; i++)
 			{
-				awh.GetWire(i, out WireItem itm);
-				awh.DestroyWire(itm.Id);
+				dravoNixHelper.GetWire(i, out WireItem itm);
+				dravoNixHelper.DestroyWire(itm.Id);
 			}
 
-			awh.CloseDriver();
-			awh.ReleaseEngine();
+			dravoNixHelper.CloseDriver();
+			dravoNixHelper.ReleaseEngine();
 			return 0;
 		}
 

@@ -119,7 +119,7 @@ namespace Controls.Wizard.CompleteSetup
         /// </summary>
         private int pdeSupervisorTimeoutInMs = 10000;
         private ObservableCollection<TestPointItem> TestPointCollection = null;
-        private DravoNixHelper awh = null;
+        private DravoNixHelper dravoNixHelper = null;
         private DravoNix.DriverItem[] drivers = null;
         private DravoNix.CaptureItem selectedCaptureItem = null;
         private DravoNix.FilterLibraryItem pdeFilterLibrary = null;
@@ -813,7 +813,7 @@ namespace Controls.Wizard.CompleteSetup
 
         private void AbortPdeStart()
         {
-            if (this.awh != null && this.AudioDeviceConfiguration != null && this.AudioDeviceConfiguration.AudioDevice != null)
+            if (this.dravoNixHelper != null && this.AudioDeviceConfiguration != null && this.AudioDeviceConfiguration.AudioDevice != null)
             {
                 this.DravoNixHelperPause();
                 this.FinalizeDravoNixHelper();
@@ -1256,47 +1256,47 @@ namespace Controls.Wizard.CompleteSetup
             int device_input_channels = this.AudioDeviceConfiguration.AudioDevice.RecordingChannelsCount;
             int device_play_channels = this.AudioDeviceConfiguration.AudioDevice.PlayingChannelsCount;
 
-            awh = new DravoNixHelper(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dravonix"));
+            dravoNixHelper = new DravoNixHelper(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dravonix"));
 
-            if (awh.SelectEngine(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dravonix", "drivers", "aw.driver.wasapi.dll")) != 0)
+            if (dravoNixHelper.SelectEngine(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dravonix", "drivers", "aw.driver.wasapi.dll")) != 0)
                 return -3;
 
-            if (awh.GetDriverList(out drivers) != 0)
+            if (dravoNixHelper.GetDriverList(out drivers) != 0)
                 return -4;
 
-            if (awh.OpenDriver(drivers[0].Id) != 0)
+            if (dravoNixHelper.OpenDriver(drivers[0].Id) != 0)
                 return -5;
 
             // Sample Format List
             List<DravoNix.SampleFormatItem> sampleFormats = new List<DravoNix.SampleFormatItem>();
             int sample_count;
 
-            if (awh.GetSampleFormatCount(out sample_count) != 0)
+            if (dravoNixHelper.GetSampleFormatCount(out sample_count) != 0)
                 return -6;
 
             for (int i = 0; i < sample_count; i++)
             {
                 DravoNix.SampleFormatItem item;
-                if (awh.GetSampleFormat(i, out item) != 0)
+                if (dravoNixHelper.GetSampleFormat(i, out item) != 0)
                     return -100 - i;
                 sampleFormats.Add(item);
             }
 
             // Device Setup
-            if (awh.SelectSampleFormat(audioDeviceFs.ToString("D6", System.Globalization.CultureInfo.InvariantCulture) + ss.ToString("D2", System.Globalization.CultureInfo.InvariantCulture)) != 0)
+            if (dravoNixHelper.SelectSampleFormat(audioDeviceFs.ToString("D6", System.Globalization.CultureInfo.InvariantCulture) + ss.ToString("D2", System.Globalization.CultureInfo.InvariantCulture)) != 0)
                 return -7;
 
             // Input Capture Device List
             List<DravoNix.CaptureItem> captureDevices = new List<DravoNix.CaptureItem>();
             int capture_count;
 
-            if (awh.GetInputDeviceCount(out capture_count) != 0)
+            if (dravoNixHelper.GetInputDeviceCount(out capture_count) != 0)
                 return -8;
 
             for (int i = 0; i < capture_count; i++)
             {
                 DravoNix.CaptureItem item;
-                if (awh.GetInputDevice(i, out item) != 0)
+                if (dravoNixHelper.GetInputDevice(i, out item) != 0)
                     return -200 - i;
                 captureDevices.Add(item);
             }
@@ -1306,7 +1306,7 @@ namespace Controls.Wizard.CompleteSetup
 
             this.selectedCaptureItem = captureDevices.Find(o => o.Name.Contains(adId));
 
-            if (selectedCaptureItem == null || awh.SelectInputDevice(selectedCaptureItem.Id) != 0)
+            if (selectedCaptureItem == null || dravoNixHelper.SelectInputDevice(selectedCaptureItem.Id) != 0)
                 return -9;
 
 
@@ -1315,13 +1315,13 @@ namespace Controls.Wizard.CompleteSetup
             if (selectedCaptureItem.GetOutputChannelCount(out capture_channel_count) != 0)
                 return -10;
 
-            if (awh.AddFilterLibrary(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dravonix", "filters", "pde.dll")) != 0)
+            if (dravoNixHelper.AddFilterLibrary(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dravonix", "filters", "pde.dll")) != 0)
                 return -11;
 
-            if (awh.GetFilterLibrary(0, out pdeFilterLibrary) != 0)
+            if (dravoNixHelper.GetFilterLibrary(0, out pdeFilterLibrary) != 0)
                 return -12;
 
-            if (awh.QueryFilter(pdeFilterLibrary.Id, out this.pdeFilter) != 0)
+            if (dravoNixHelper.QueryFilter(pdeFilterLibrary.Id, out this.pdeFilter) != 0)
                 return -13;
 
             int filter_input_channel_count;
@@ -1386,10 +1386,10 @@ namespace Controls.Wizard.CompleteSetup
 
             // Capture channel 0 feeds filter input 0 and capture channel 1 feeds input 1. The
             // capture device must expose at least two channels.
-            if (awh.CreateWire(this.selectedCaptureItem, capture_channel_Items[0], this.pdeFilter, filter_channel_Items[0], out pdeWires[0]) != 0)
+            if (dravoNixHelper.CreateWire(this.selectedCaptureItem, capture_channel_Items[0], this.pdeFilter, filter_channel_Items[0], out pdeWires[0]) != 0)
                 return -18;
 
-            if (awh.CreateWire(this.selectedCaptureItem, capture_channel_Items[1], this.pdeFilter, filter_channel_Items[1], out pdeWires[1]) != 0)
+            if (dravoNixHelper.CreateWire(this.selectedCaptureItem, capture_channel_Items[1], this.pdeFilter, filter_channel_Items[1], out pdeWires[1]) != 0)
                 return -19;
 
             return 0;
@@ -1402,11 +1402,11 @@ namespace Controls.Wizard.CompleteSetup
         {
             int err = 0;
 
-            if (this.AudioDeviceConfiguration == null || awh == null)
+            if (this.AudioDeviceConfiguration == null || dravoNixHelper == null)
                 err = -1;
 
-            if (awh.FrameworkState == DravoNix.FrameworkStates.READY)
-                err = awh.Start();
+            if (dravoNixHelper.FrameworkState == DravoNix.FrameworkStates.READY)
+                err = dravoNixHelper.Start();
 
             return err;
         }
@@ -1489,11 +1489,11 @@ namespace Controls.Wizard.CompleteSetup
         {
             int err = 0;
 
-            if (this.AudioDeviceConfiguration == null || awh == null)
+            if (this.AudioDeviceConfiguration == null || dravoNixHelper == null)
                 err = -1;
 
-            if (awh.FrameworkState == DravoNix.FrameworkStates.PLAYING)
-                err = awh.Stop();
+            if (dravoNixHelper.FrameworkState == DravoNix.FrameworkStates.PLAYING)
+                err = dravoNixHelper.Stop();
 
             return err;
         }
@@ -1505,58 +1505,58 @@ namespace Controls.Wizard.CompleteSetup
         /// </summary>
         private int FinalizeDravoNixHelper()
         {
-            if (this.AudioDeviceConfiguration == null || awh == null)
+            if (this.AudioDeviceConfiguration == null || dravoNixHelper == null)
                 return -1;
 
-            if (awh.FrameworkState != DravoNix.FrameworkStates.READY)
+            if (dravoNixHelper.FrameworkState != DravoNix.FrameworkStates.READY)
                 return -2;
 
             {
                 if (this.pdeFilter != null && this.pdeFilter.Id != null)
                 {
-                    awh.ReleaseFilter(this.pdeFilter.Id);
+                    dravoNixHelper.ReleaseFilter(this.pdeFilter.Id);
                     this.pdeFilter = null;
                 }
 
                 if (this.pdeFilterLibrary != null && this.pdeFilterLibrary.Id != null)
                 {
-                    awh.RemoveFilterLibrary(this.pdeFilterLibrary.Id);
+                    dravoNixHelper.RemoveFilterLibrary(this.pdeFilterLibrary.Id);
                     this.pdeFilterLibrary = null;
                 }
             }
 
             {
                 int count;
-                awh.GetInputDeviceCount(out count);
+                dravoNixHelper.GetInputDeviceCount(out count);
 
                 for (int i = 0; i < count; i++)
                 {
                     DravoNix.CaptureItem cItem;
-                    awh.GetInputDevice(i, out cItem);
+                    dravoNixHelper.GetInputDevice(i, out cItem);
 
                     if (cItem.Name.Contains(this.AudioDeviceConfiguration.AudioDevice.AudioDeviceId))
                     {
-                        awh.ReleaseInputDevice(cItem.Id);
+                        dravoNixHelper.ReleaseInputDevice(cItem.Id);
                     }
                 }
             }
 
             {
                 int count;
-                awh.GetWireCount(out count);
+                dravoNixHelper.GetWireCount(out count);
 
                 for (int i = 0; i < count; i++)
                 {
                     DravoNix.WireItem wItem;
-                    awh.GetWire(i, out wItem);
+                    dravoNixHelper.GetWire(i, out wItem);
 
-                    awh.DestroyWire(wItem.Id);
+                    dravoNixHelper.DestroyWire(wItem.Id);
                 }
             }
 
-            awh.CloseDriver();
+            dravoNixHelper.CloseDriver();
 
-            awh.ReleaseEngine();
+            dravoNixHelper.ReleaseEngine();
 
             return 0;
         }
