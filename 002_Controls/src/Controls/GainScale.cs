@@ -326,12 +326,10 @@ namespace Controls
                                 // 10 and 10, Maximum 15, Minimum -15; value 0 gives factor 0.5 and
                                 // position 10 + 180 × 0.5 = 100.
                                 var factor = 1 - (pointsList[i] - Minimum) / (Maximum - Minimum);
-                                // In the horizontal layout y holds the horizontal position,
-                                // despite its name.
-                                var y = TopLeftMargin + (this.ActualWidth - TopLeftMargin - BottomRightMargin) * factor;
+                                var x = TopLeftMargin + (this.ActualWidth - TopLeftMargin - BottomRightMargin) * factor;
 
                                 // Centres the label horizontally on its tick.
-                                Canvas.SetLeft(tBlock, y - tBlock.DesiredSize.Width / 2);
+                                Canvas.SetLeft(tBlock, x - tBlock.DesiredSize.Width / 2);
                                 // Labels are anchored by their bottom edge, 2 units above the
                                 // canvas bottom. A Canvas does not clip its children by default,
                                 // so the text can extend above the 4-unit row.
@@ -343,8 +341,8 @@ namespace Controls
                                 {
                                     Y1 = 0,
                                     Y2 = 4,
-                                    X1 = y,
-                                    X2 = y,
+                                    X1 = x,
+                                    X2 = x,
                                     Fill = this.Foreground,
                                     Stroke = this.Foreground,
                                     StrokeThickness = 1
@@ -514,9 +512,9 @@ namespace Controls
                                 tBlock.Measure(new System.Windows.Size(Double.PositiveInfinity, Double.PositiveInfinity));
 
                                 var factor = 1 - (pointsList[i] - Minimum) / (Maximum - Minimum);
-                                var y = TopLeftMargin + (this.ActualWidth - TopLeftMargin - BottomRightMargin) * factor;
+                                var x = TopLeftMargin + (this.ActualWidth - TopLeftMargin - BottomRightMargin) * factor;
 
-                                Canvas.SetLeft(tBlock, y - tBlock.DesiredSize.Width / 2);
+                                Canvas.SetLeft(tBlock, x - tBlock.DesiredSize.Width / 2);
                                 // Centres each label across the strip using the control's full
                                 // ActualHeight.
                                 Canvas.SetTop(tBlock, (this.ActualHeight - tBlock.DesiredSize.Height) / 2);
@@ -642,14 +640,14 @@ namespace Controls
                             for (int i = 0; i < pointsList.Count; i++)
                             {
                                 var factor = 1 - (pointsList[i] - Minimum) / (Maximum - Minimum);
-                                var y = TopLeftMargin + (this.ActualWidth - TopLeftMargin - BottomRightMargin) * factor;
+                                var x = TopLeftMargin + (this.ActualWidth - TopLeftMargin - BottomRightMargin) * factor;
 
                                 var ln = new Line()
                                 {
                                     Y1 = 0,
                                     Y2 = 4,
-                                    X1 = y,
-                                    X2 = y,
+                                    X1 = x,
+                                    X2 = x,
                                     Fill = this.Foreground,
                                     Stroke = this.Foreground,
                                     StrokeThickness = 1

@@ -64,18 +64,17 @@ namespace bitComposer
             string deviceProducCodeDevice, deviceTagDevice, deviceUidFirmwareDevice;
             byte deviceHardwareRevisionDevice, deviceSamplingFrequencyMaskLengthDevice, deviceSamplingFrequencyDevice, deviceVolumeDevice, sourcesCountDevice, inputChannelsTotalCountDevice, ouputChannelsCountDevice, inputChannelsCountDevice, zonesCountDevice, groupsCountDevice, memoriesCountDevice, currentMemoryDevice;
             System.Version deviceFirmwareVersionDevice;
-            // Despite its name, this receives the mask read from the device, and the file's mask
-            // collection is compared against it below.
-            byte[] deviceSamplingFrequencyMaskFile;
+            // The mask read from the device; the file's mask collection is compared against it below.
+            byte[] deviceSamplingFrequencyMaskDevice;
             // Gets all device data.
-            if (this.linkProtocol.GetDevice(out deviceProducCodeDevice, out deviceTagLenghtDevice, out deviceTagDevice, out deviceHardwareRevisionDevice, out deviceUidFirmwareDevice, out deviceFirmwareVersionDevice, out deviceSamplingFrequencyMaskLengthDevice, out deviceSamplingFrequencyMaskFile, out deviceSamplingFrequencyDevice, out deviceMinimumVolume, out deviceMaximumVolume, out deviceVolumeDevice, out sourcesCountDevice, out inputChannelsTotalCountDevice, out ouputChannelsCountDevice, out zonesCountDevice, out groupsCountDevice, out memoriesCountDevice, out currentMemoryDevice) != 0)
+            if (this.linkProtocol.GetDevice(out deviceProducCodeDevice, out deviceTagLenghtDevice, out deviceTagDevice, out deviceHardwareRevisionDevice, out deviceUidFirmwareDevice, out deviceFirmwareVersionDevice, out deviceSamplingFrequencyMaskLengthDevice, out deviceSamplingFrequencyMaskDevice, out deviceSamplingFrequencyDevice, out deviceMinimumVolume, out deviceMaximumVolume, out deviceVolumeDevice, out sourcesCountDevice, out inputChannelsTotalCountDevice, out ouputChannelsCountDevice, out zonesCountDevice, out groupsCountDevice, out memoriesCountDevice, out currentMemoryDevice) != 0)
                 return -2;
             // Device.
             if (deviceConfig.Device.ProductCode != deviceProducCodeDevice ||
                 deviceConfig.Device.TagLength != deviceTagLenghtDevice ||
                 deviceConfig.Device.Tag != deviceTagDevice ||
                 deviceConfig.Device.HardwareRevision != deviceHardwareRevisionDevice ||
-                !deviceConfig.Device.SamplingFrequencyMaskCollection.SequenceEqual(deviceSamplingFrequencyMaskFile) ||
+                !deviceConfig.Device.SamplingFrequencyMaskCollection.SequenceEqual(deviceSamplingFrequencyMaskDevice) ||
                 deviceConfig.Device.SamplingFrequency != deviceSamplingFrequencyDevice ||
                 deviceConfig.Device.MinimumVolume != deviceMinimumVolume ||
                 deviceConfig.Device.MaximumVolume != deviceMaximumVolume ||

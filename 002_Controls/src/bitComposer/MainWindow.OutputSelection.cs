@@ -133,29 +133,29 @@ namespace bitComposer
         }
         /// <summary>
         /// The current output stays selected only when it is in the current zone, is enabled, and
-        /// no output with Bridge == 1 names it as its BridgeConfiguration. Despite its name,
-        /// isBridge records that outcome.
+        /// no output with Bridge == 1 names it as its BridgeConfiguration; keepsSelection records
+        /// that outcome.
         /// </summary>
         private void RefreshOutputChannelSelected()
         {
-            bool isBridge = false;
+            bool keepsSelection = false;
             byte oc = 0;
             if (deviceConfiguration.Zones != null)
             {
                 if (IORoutingControl.CurrentOutputChannel > 0 && deviceConfiguration.Zones[ZoneControl.CurrentZone - 1].ZoneOutputChannelRefs.Contains(deviceConfiguration.OutputChannels[IORoutingControl.CurrentOutputChannel - 1].Key)
                     && deviceConfiguration.OutputChannels[IORoutingControl.CurrentOutputChannel - 1].IsEnabled != 0)
                 {
-                    isBridge = true;
+                    keepsSelection = true;
                     for (int i = 0; i < deviceConfiguration.OutputChannels.Length; ++i)
                         if (deviceConfiguration.OutputChannels[i].Bridge == 1 && deviceConfiguration.OutputChannels[i].BridgeConfiguration == IORoutingControl.CurrentOutputChannel)
                         {
-                            isBridge = false;
+                            keepsSelection = false;
                             break;
                         }
                 }
             }
 
-            if (!isBridge)
+            if (!keepsSelection)
             {
                 // If no output qualifies, oc stays 0. Zero means no selection, and the selection
                 // handler then does nothing.
