@@ -457,18 +457,18 @@ namespace Controls
             {
                 val = MinValue + (MaxValue - MinValue) / (MaxAngle - MinAngle) * (xa - MinAngle);
             }
-            double quot1 = (((int)(val / Increment)) * Increment);
-            double quot2 = (((int)(val / Increment + 1)) * Increment);
+            double lowerMultiple = (((int)(val / Increment)) * Increment);
+            double upperMultiple = (((int)(val / Increment + 1)) * Increment);
             // On an exact tie neither branch runs, and the unsnapped value is kept. For example,
             // 50.5 with Increment 1 stays 50.5.
-            if (val - quot1 < quot2 - val)
+            if (val - lowerMultiple < upperMultiple - val)
             {
-                val = quot1;
+                val = lowerMultiple;
             }
-            else if (val - quot1 > quot2 - val)
+            else if (val - lowerMultiple > upperMultiple - val)
             {
 
-                val = quot2;
+                val = upperMultiple;
             }
             if (val < MinValue)
             {

@@ -129,24 +129,24 @@ public class SoundSystemVehicle : Control, ILanguage
     switch (this.ListenerPosition)
     {
       case 3221241856:
-        double val_1 = (this.PART_ListenerPosition_FL.ActualWidth - this.PART_ListenerPositionPointer.ActualWidth) / 2.0;
-        this.ListenerPositionX = Canvas.GetLeft((UIElement) this.PART_ListenerPosition_FL) + val_1;
-        this.ListenerPositionY = Canvas.GetTop((UIElement) this.PART_ListenerPosition_FL) + val_1;
+        double offsetFL = (this.PART_ListenerPosition_FL.ActualWidth - this.PART_ListenerPositionPointer.ActualWidth) / 2.0;
+        this.ListenerPositionX = Canvas.GetLeft((UIElement) this.PART_ListenerPosition_FL) + offsetFL;
+        this.ListenerPositionY = Canvas.GetTop((UIElement) this.PART_ListenerPosition_FL) + offsetFL;
         break;
       case 16384:
-        double val_0 = (this.PART_ListenerPosition_FC.ActualWidth - this.PART_ListenerPositionPointer.ActualWidth) / 2.0;
-        this.ListenerPositionX = Canvas.GetLeft((UIElement) this.PART_ListenerPosition_FC) + val_0;
-        this.ListenerPositionY = Canvas.GetTop((UIElement) this.PART_ListenerPosition_FC) + val_0;
+        double offsetFC = (this.PART_ListenerPosition_FC.ActualWidth - this.PART_ListenerPositionPointer.ActualWidth) / 2.0;
+        this.ListenerPositionX = Canvas.GetLeft((UIElement) this.PART_ListenerPosition_FC) + offsetFC;
+        this.ListenerPositionY = Canvas.GetTop((UIElement) this.PART_ListenerPosition_FC) + offsetFC;
         break;
       case 1073758208:
-        double val_2 = (this.PART_ListenerPosition_FR.ActualWidth - this.PART_ListenerPositionPointer.ActualWidth) / 2.0;
-        this.ListenerPositionX = Canvas.GetLeft((UIElement) this.PART_ListenerPosition_FR) + val_2;
-        this.ListenerPositionY = Canvas.GetTop((UIElement) this.PART_ListenerPosition_FR) + val_2;
+        double offsetFR = (this.PART_ListenerPosition_FR.ActualWidth - this.PART_ListenerPositionPointer.ActualWidth) / 2.0;
+        this.ListenerPositionX = Canvas.GetLeft((UIElement) this.PART_ListenerPosition_FR) + offsetFR;
+        this.ListenerPositionY = Canvas.GetTop((UIElement) this.PART_ListenerPosition_FR) + offsetFR;
         break;
       default:
-        double num = (this.PART_ListenerPosition_CC.ActualWidth - this.PART_ListenerPositionPointer.ActualWidth) / 2.0;
-        this.ListenerPositionX = Canvas.GetLeft((UIElement) this.PART_ListenerPosition_CC) + num;
-        this.ListenerPositionY = Canvas.GetTop((UIElement) this.PART_ListenerPosition_CC) + num;
+        double offsetCC = (this.PART_ListenerPosition_CC.ActualWidth - this.PART_ListenerPositionPointer.ActualWidth) / 2.0;
+        this.ListenerPositionX = Canvas.GetLeft((UIElement) this.PART_ListenerPosition_CC) + offsetCC;
+        this.ListenerPositionY = Canvas.GetTop((UIElement) this.PART_ListenerPosition_CC) + offsetCC;
         break;
     }
   }

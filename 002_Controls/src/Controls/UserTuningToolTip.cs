@@ -109,19 +109,19 @@ internal class UserTuningToolTip : Control
     this.wpoints = new double[(int) this.frequency_response_length];
     if (this.wpoints.Length == 0)
       return;
-    // num1 is the step in decades between points. For example, a 20 to 20000 Hz range over 200
+    // decadeStep is the step in decades between points. For example, a 20 to 20000 Hz range over 200
     // points steps 3 / 199 ≈ 0.0151 decades.
-    double num1 = (Math.Log10((double) MainWindow.MAX_FREQUENCY) - Math.Log10((double) MainWindow.MIN_FREQUENCY)) / (double) (this.frequency_response_length - 1U);
+    double decadeStep = (Math.Log10((double) MainWindow.MAX_FREQUENCY) - Math.Log10((double) MainWindow.MIN_FREQUENCY)) / (double) (this.frequency_response_length - 1U);
     // Stores normalized angular frequency ω = 2πf / fs. At 1000 Hz and 48000 Hz this is about
     // 0.1309 rad/sample.
     for (uint index = 0; (long) index < (long) this.frequency_response_length; ++index)
-      this.wpoints[(int) index] = 2.0 * Math.PI * (MainWindow.MIN_FREQUENCY * Math.Pow(10.0, num1 * (double) index)) / (double) CDevice.GetSamplingFrequencyHz(this.SamplingFrequency);
+      this.wpoints[(int) index] = 2.0 * Math.PI * (MainWindow.MIN_FREQUENCY * Math.Pow(10.0, decadeStep * (double) index)) / (double) CDevice.GetSamplingFrequencyHz(this.SamplingFrequency);
     // Maps ω back to Hz: ω / π · fs / 2. So 0.1309 / π · 24000 gives 1000 Hz again.
-    double num2 = this.wpoints[0] / Math.PI * (double) CDevice.GetSamplingFrequencyHz(this.SamplingFrequency) / 2.0;
-    double num3 = this.wpoints[this.wpoints.Length - 1] / Math.PI * (double) CDevice.GetSamplingFrequencyHz(this.SamplingFrequency) / 2.0;
-    double num4 = (double) MainWindow.MIN_DB;
-    double max_db = (double) MainWindow.MAX_DB;
-    this.userTuningPlot.DataView = new DataRect(num2, num4, num3 - num2, max_db - num4);
+    double minFrequency = this.wpoints[0] / Math.PI * (double) CDevice.GetSamplingFrequencyHz(this.SamplingFrequency) / 2.0;
+    double maxFrequency = this.wpoints[this.wpoints.Length - 1] / Math.PI * (double) CDevice.GetSamplingFrequencyHz(this.SamplingFrequency) / 2.0;
+    double minDb = MainWindow.MIN_DB;
+    double maxDb = MainWindow.MAX_DB;
+    this.userTuningPlot.DataView = new DataRect(minFrequency, minDb, maxFrequency - minFrequency, maxDb - minDb);
     this.userTuningPlot.DataCollection.Clear();
     for (int index = 0; index < this.wpoints.Length; ++index)
     {
@@ -158,9 +158,9 @@ internal class UserTuningToolTip : Control
     {
       // Converts magnitude to dB: 2.0 gives about 6.02 dB and 1.0 gives 0 dB. A zero magnitude
       // gives negative infinity.
-      double Mag = 20.0 * Math.Log10(this.UserTuning.FrequencyResponse[index].Magnitude);
+      double magnitudeDb = 20.0 * Math.Log10(this.UserTuning.FrequencyResponse[index].Magnitude);
       double x = this.wpoints[index] / Math.PI * (double) CDevice.GetSamplingFrequencyHz(this.SamplingFrequency) / 2.0;
-      this.userTuningPlot.DataCollection[index] = new Point(x, Mag);
+      this.userTuningPlot.DataCollection[index] = new Point(x, magnitudeDb);
     }
   }
 }
