@@ -33,293 +33,235 @@ namespace Controls.Wizard.CompleteSetup
                 ///////////
                 // 0 //
                 ///////////
-                System.String _0 = CultureManager.GetString(LanguagePack, "6.3.1");
-                OutputChannelNameCollection.Add(new ValueItem(0, GetName(_0), 0));
+                OutputChannelNameCollection.Add(new ValueItem(0, GetName(CultureManager.GetString(LanguagePack, "6.3.1")), 0));
                 ///////////
                 // 1 //
                 ///////////
-                System.String _1 = CultureManager.GetString(LanguagePack, "6.3.2");
-                OutputChannelNameCollection.Add(new ValueItem(16, GetName(_1), 1));
+                OutputChannelNameCollection.Add(new ValueItem(16, GetName(CultureManager.GetString(LanguagePack, "6.3.2")), 1));
                 ///////////
                 // 2 //
                 ///////////
-                System.String _2 = CultureManager.GetString(LanguagePack, "6.3.3");
-                OutputChannelNameCollection.Add(new ValueItem(17, GetName(_2), 2));
+                OutputChannelNameCollection.Add(new ValueItem(17, GetName(CultureManager.GetString(LanguagePack, "6.3.3")), 2));
                 ///////////
                 // 3 //
                 ///////////
-                System.String _3 = CultureManager.GetString(LanguagePack, "6.3.4");
-                OutputChannelNameCollection.Add(new ValueItem(18, GetName(_3), 3));
+                OutputChannelNameCollection.Add(new ValueItem(18, GetName(CultureManager.GetString(LanguagePack, "6.3.4")), 3));
                 ///////////
                 // 4 //
                 ///////////
-                System.String _4 = CultureManager.GetString(LanguagePack, "6.3.5");
-                OutputChannelNameCollection.Add(new ValueItem(19, GetName(_4), 4));
+                OutputChannelNameCollection.Add(new ValueItem(19, GetName(CultureManager.GetString(LanguagePack, "6.3.5")), 4));
                 ///////////
                 // 5 //
                 ///////////
-                System.String _5 = CultureManager.GetString(LanguagePack, "6.3.6");
-                OutputChannelNameCollection.Add(new ValueItem(20, GetName(_5), 5));
+                OutputChannelNameCollection.Add(new ValueItem(20, GetName(CultureManager.GetString(LanguagePack, "6.3.6")), 5));
                 ///////////
                 // 6 //
                 ///////////
-                System.String _6 = CultureManager.GetString(LanguagePack, "6.3.7");
-                OutputChannelNameCollection.Add(new ValueItem(22, GetName(_6), 6));
+                OutputChannelNameCollection.Add(new ValueItem(22, GetName(CultureManager.GetString(LanguagePack, "6.3.7")), 6));
                 ///////////
                 // 7 //
                 ///////////
-                System.String _7 = CultureManager.GetString(LanguagePack, "6.3.8");
-                OutputChannelNameCollection.Add(new ValueItem(23, GetName(_7), 7));
+                OutputChannelNameCollection.Add(new ValueItem(23, GetName(CultureManager.GetString(LanguagePack, "6.3.8")), 7));
                 ///////////
                 // 8 //
                 ///////////
-                System.String _8 = CultureManager.GetString(LanguagePack, "6.3.9");
-                OutputChannelNameCollection.Add(new ValueItem(24, GetName(_8), 8));
+                OutputChannelNameCollection.Add(new ValueItem(24, GetName(CultureManager.GetString(LanguagePack, "6.3.9")), 8));
                 ///////////
                 // 9 //
                 ///////////
-                System.String _9 = CultureManager.GetString(LanguagePack, "6.3.10");
-                OutputChannelNameCollection.Add(new ValueItem(25, GetName(_9), 9));
+                OutputChannelNameCollection.Add(new ValueItem(25, GetName(CultureManager.GetString(LanguagePack, "6.3.10")), 9));
                 ///////////
                 // 10 //
                 ///////////
-                System.String _10 = CultureManager.GetString(LanguagePack, "6.3.11");
-                OutputChannelNameCollection.Add(new ValueItem(32, GetName(_10), 10));
+                OutputChannelNameCollection.Add(new ValueItem(32, GetName(CultureManager.GetString(LanguagePack, "6.3.11")), 10));
                 ///////////
                 // 11 //
                 ///////////
-                System.String _11 = CultureManager.GetString(LanguagePack, "6.3.12");
-                OutputChannelNameCollection.Add(new ValueItem(33, GetName(_11), 11));
+                OutputChannelNameCollection.Add(new ValueItem(33, GetName(CultureManager.GetString(LanguagePack, "6.3.12")), 11));
                 ///////////
                 // 12 //
                 ///////////
-                System.String _12 = CultureManager.GetString(LanguagePack, "6.3.13");
-                OutputChannelNameCollection.Add(new ValueItem(34, GetName(_12), 12));
+                OutputChannelNameCollection.Add(new ValueItem(34, GetName(CultureManager.GetString(LanguagePack, "6.3.13")), 12));
                 ///////////
                 // 13 //
                 ///////////
-                System.String _13 = CultureManager.GetString(LanguagePack, "6.3.14");
-                OutputChannelNameCollection.Add(new ValueItem(35, GetName(_13), 13));
+                OutputChannelNameCollection.Add(new ValueItem(35, GetName(CultureManager.GetString(LanguagePack, "6.3.14")), 13));
                 ///////////
                 // 14 //
                 ///////////
-                System.String _14 = CultureManager.GetString(LanguagePack, "6.3.15");
-                OutputChannelNameCollection.Add(new ValueItem(36, GetName(_14), 14));
+                OutputChannelNameCollection.Add(new ValueItem(36, GetName(CultureManager.GetString(LanguagePack, "6.3.15")), 14));
                 ///////////
                 // 15 //
                 ///////////
-                System.String _15 = CultureManager.GetString(LanguagePack, "6.3.16");
-                OutputChannelNameCollection.Add(new ValueItem(38, GetName(_15), 15));
+                OutputChannelNameCollection.Add(new ValueItem(38, GetName(CultureManager.GetString(LanguagePack, "6.3.16")), 15));
                 ///////////
                 // 16 //
                 ///////////
-                System.String _16 = CultureManager.GetString(LanguagePack, "6.3.17");
-                OutputChannelNameCollection.Add(new ValueItem(39, GetName(_16), 16));
+                OutputChannelNameCollection.Add(new ValueItem(39, GetName(CultureManager.GetString(LanguagePack, "6.3.17")), 16));
                 ///////////
                 // 17 //
                 ///////////
-                System.String _17 = CultureManager.GetString(LanguagePack, "6.3.18");
-                OutputChannelNameCollection.Add(new ValueItem(40, GetName(_17), 17));
+                OutputChannelNameCollection.Add(new ValueItem(40, GetName(CultureManager.GetString(LanguagePack, "6.3.18")), 17));
                 ///////////
                 // 18 //
                 ///////////
-                System.String _18 = CultureManager.GetString(LanguagePack, "6.3.19");
-                OutputChannelNameCollection.Add(new ValueItem(41, GetName(_18), 18));
+                OutputChannelNameCollection.Add(new ValueItem(41, GetName(CultureManager.GetString(LanguagePack, "6.3.19")), 18));
                 ///////////
                 // 19 //
                 ///////////
-                System.String _19 = CultureManager.GetString(LanguagePack, "6.3.20");
-                OutputChannelNameCollection.Add(new ValueItem(48, GetName(_19), 19));
+                OutputChannelNameCollection.Add(new ValueItem(48, GetName(CultureManager.GetString(LanguagePack, "6.3.20")), 19));
                 ///////////
                 // 20 //
                 ///////////
-                System.String _20 = CultureManager.GetString(LanguagePack, "6.3.21");
-                OutputChannelNameCollection.Add(new ValueItem(50, GetName(_20), 20));
+                OutputChannelNameCollection.Add(new ValueItem(50, GetName(CultureManager.GetString(LanguagePack, "6.3.21")), 20));
                 ///////////
                 // 21 //
                 ///////////
-                System.String _21 = CultureManager.GetString(LanguagePack, "6.3.22");
-                OutputChannelNameCollection.Add(new ValueItem(51, GetName(_21), 21));
+                OutputChannelNameCollection.Add(new ValueItem(51, GetName(CultureManager.GetString(LanguagePack, "6.3.22")), 21));
                 ///////////
                 // 22 //
                 ///////////
-                System.String _22 = CultureManager.GetString(LanguagePack, "6.3.23");
-                OutputChannelNameCollection.Add(new ValueItem(52, GetName(_22), 22));
+                OutputChannelNameCollection.Add(new ValueItem(52, GetName(CultureManager.GetString(LanguagePack, "6.3.23")), 22));
                 ///////////
                 // 23 //
                 ///////////
-                System.String _23 = CultureManager.GetString(LanguagePack, "6.3.24");
-                OutputChannelNameCollection.Add(new ValueItem(54, GetName(_23), 23));
+                OutputChannelNameCollection.Add(new ValueItem(54, GetName(CultureManager.GetString(LanguagePack, "6.3.24")), 23));
                 ///////////
                 // 24 //
                 ///////////
-                System.String _24 = CultureManager.GetString(LanguagePack, "6.3.25");
-                OutputChannelNameCollection.Add(new ValueItem(55, GetName(_24), 24));
+                OutputChannelNameCollection.Add(new ValueItem(55, GetName(CultureManager.GetString(LanguagePack, "6.3.25")), 24));
                 ///////////
                 // 25 //
                 ///////////
-                System.String _25 = CultureManager.GetString(LanguagePack, "6.3.26");
-                OutputChannelNameCollection.Add(new ValueItem(56, GetName(_25), 25));
+                OutputChannelNameCollection.Add(new ValueItem(56, GetName(CultureManager.GetString(LanguagePack, "6.3.26")), 25));
                 ///////////
                 // 26 //
                 ///////////
-                System.String _26 = CultureManager.GetString(LanguagePack, "6.3.27");
-                OutputChannelNameCollection.Add(new ValueItem(57, GetName(_26), 26));
+                OutputChannelNameCollection.Add(new ValueItem(57, GetName(CultureManager.GetString(LanguagePack, "6.3.27")), 26));
                 ///////////
                 // 27 //
                 ///////////
-                System.String _27 = CultureManager.GetString(LanguagePack, "6.3.28");
-                OutputChannelNameCollection.Add(new ValueItem(64, GetName(_27), 27));
+                OutputChannelNameCollection.Add(new ValueItem(64, GetName(CultureManager.GetString(LanguagePack, "6.3.28")), 27));
                 ///////////
                 // 28 //
                 ///////////
-                System.String _28 = CultureManager.GetString(LanguagePack, "6.3.29");
-                OutputChannelNameCollection.Add(new ValueItem(66, GetName(_28), 28));
+                OutputChannelNameCollection.Add(new ValueItem(66, GetName(CultureManager.GetString(LanguagePack, "6.3.29")), 28));
                 ///////////
                 // 29 //
                 ///////////
-                System.String _29 = CultureManager.GetString(LanguagePack, "6.3.30");
-                OutputChannelNameCollection.Add(new ValueItem(67, GetName(_29), 29));
+                OutputChannelNameCollection.Add(new ValueItem(67, GetName(CultureManager.GetString(LanguagePack, "6.3.30")), 29));
                 ///////////
                 // 30 //
                 ///////////
-                System.String _30 = CultureManager.GetString(LanguagePack, "6.3.31");
-                OutputChannelNameCollection.Add(new ValueItem(68, GetName(_30), 30));
+                OutputChannelNameCollection.Add(new ValueItem(68, GetName(CultureManager.GetString(LanguagePack, "6.3.31")), 30));
                 ///////////
                 // 31 //
                 ///////////
-                System.String _31 = CultureManager.GetString(LanguagePack, "6.3.32");
-                OutputChannelNameCollection.Add(new ValueItem(70, GetName(_31), 31));
+                OutputChannelNameCollection.Add(new ValueItem(70, GetName(CultureManager.GetString(LanguagePack, "6.3.32")), 31));
                 ///////////
                 // 32 //
                 ///////////
-                System.String _32 = CultureManager.GetString(LanguagePack, "6.3.33");
-                OutputChannelNameCollection.Add(new ValueItem(71, GetName(_32), 32));
+                OutputChannelNameCollection.Add(new ValueItem(71, GetName(CultureManager.GetString(LanguagePack, "6.3.33")), 32));
                 ///////////
                 // 33 //
                 ///////////
-                System.String _33 = CultureManager.GetString(LanguagePack, "6.3.34");
-                OutputChannelNameCollection.Add(new ValueItem(72, GetName(_33), 33));
+                OutputChannelNameCollection.Add(new ValueItem(72, GetName(CultureManager.GetString(LanguagePack, "6.3.34")), 33));
                 ///////////
                 // 34 //
                 ///////////
-                System.String _34 = CultureManager.GetString(LanguagePack, "6.3.35");
-                OutputChannelNameCollection.Add(new ValueItem(73, GetName(_34), 34));
+                OutputChannelNameCollection.Add(new ValueItem(73, GetName(CultureManager.GetString(LanguagePack, "6.3.35")), 34));
                 ///////////
                 // 35 //
                 ///////////
-                System.String _35 = CultureManager.GetString(LanguagePack, "6.3.36");
-                OutputChannelNameCollection.Add(new ValueItem(80, GetName(_35), 35));
+                OutputChannelNameCollection.Add(new ValueItem(80, GetName(CultureManager.GetString(LanguagePack, "6.3.36")), 35));
                 ///////////
                 // 36 //
                 ///////////
-                System.String _36 = CultureManager.GetString(LanguagePack, "6.3.37");
-                OutputChannelNameCollection.Add(new ValueItem(82, GetName(_36), 36));
+                OutputChannelNameCollection.Add(new ValueItem(82, GetName(CultureManager.GetString(LanguagePack, "6.3.37")), 36));
                 ///////////
                 // 37 //
                 ///////////
-                System.String _37 = CultureManager.GetString(LanguagePack, "6.3.38");
-                OutputChannelNameCollection.Add(new ValueItem(83, GetName(_37), 37));
+                OutputChannelNameCollection.Add(new ValueItem(83, GetName(CultureManager.GetString(LanguagePack, "6.3.38")), 37));
                 ///////////
                 // 38 //
                 ///////////
-                System.String _38 = CultureManager.GetString(LanguagePack, "6.3.39");
-                OutputChannelNameCollection.Add(new ValueItem(84, GetName(_38), 38));
+                OutputChannelNameCollection.Add(new ValueItem(84, GetName(CultureManager.GetString(LanguagePack, "6.3.39")), 38));
                 ///////////
                 // 39 //
                 ///////////
-                System.String _39 = CultureManager.GetString(LanguagePack, "6.3.40");
-                OutputChannelNameCollection.Add(new ValueItem(86, GetName(_39), 39));
+                OutputChannelNameCollection.Add(new ValueItem(86, GetName(CultureManager.GetString(LanguagePack, "6.3.40")), 39));
                 ///////////
                 // 40 //
                 ///////////
-                System.String _40 = CultureManager.GetString(LanguagePack, "6.3.41");
-                OutputChannelNameCollection.Add(new ValueItem(87, GetName(_40), 40));
+                OutputChannelNameCollection.Add(new ValueItem(87, GetName(CultureManager.GetString(LanguagePack, "6.3.41")), 40));
                 ///////////
                 // 41 //
                 ///////////
-                System.String _41 = CultureManager.GetString(LanguagePack, "6.3.42");
-                OutputChannelNameCollection.Add(new ValueItem(88, GetName(_41), 41));
+                OutputChannelNameCollection.Add(new ValueItem(88, GetName(CultureManager.GetString(LanguagePack, "6.3.42")), 41));
                 ///////////
                 // 42 //
                 ///////////
-                System.String _42 = CultureManager.GetString(LanguagePack, "6.3.43");
-                OutputChannelNameCollection.Add(new ValueItem(89, GetName(_42), 42));
+                OutputChannelNameCollection.Add(new ValueItem(89, GetName(CultureManager.GetString(LanguagePack, "6.3.43")), 42));
                 ///////////
                 // 43 //
                 ///////////
-                System.String _43 = CultureManager.GetString(LanguagePack, "6.3.44");
-                OutputChannelNameCollection.Add(new ValueItem(96, GetName(_43), 43));
+                OutputChannelNameCollection.Add(new ValueItem(96, GetName(CultureManager.GetString(LanguagePack, "6.3.44")), 43));
                 ///////////
                 // 44 //
                 ///////////
-                System.String _44 = CultureManager.GetString(LanguagePack, "6.3.45");
-                OutputChannelNameCollection.Add(new ValueItem(98, GetName(_44), 44));
+                OutputChannelNameCollection.Add(new ValueItem(98, GetName(CultureManager.GetString(LanguagePack, "6.3.45")), 44));
                 ///////////
                 // 45 //
                 ///////////
-                System.String _45 = CultureManager.GetString(LanguagePack, "6.3.46");
-                OutputChannelNameCollection.Add(new ValueItem(99, GetName(_45), 45));
+                OutputChannelNameCollection.Add(new ValueItem(99, GetName(CultureManager.GetString(LanguagePack, "6.3.46")), 45));
                 ///////////
                 // 46 //
                 ///////////
-                System.String _46 = CultureManager.GetString(LanguagePack, "6.3.47");
-                OutputChannelNameCollection.Add(new ValueItem(100, GetName(_46), 46));
+                OutputChannelNameCollection.Add(new ValueItem(100, GetName(CultureManager.GetString(LanguagePack, "6.3.47")), 46));
                 ///////////
                 // 47 //
                 ///////////
-                System.String _47 = CultureManager.GetString(LanguagePack, "6.3.48");
-                OutputChannelNameCollection.Add(new ValueItem(102, GetName(_47), 47));
+                OutputChannelNameCollection.Add(new ValueItem(102, GetName(CultureManager.GetString(LanguagePack, "6.3.48")), 47));
                 ///////////
                 // 48 //
                 ///////////
-                System.String _48 = CultureManager.GetString(LanguagePack, "6.3.49");
-                OutputChannelNameCollection.Add(new ValueItem(103, GetName(_48), 48));
+                OutputChannelNameCollection.Add(new ValueItem(103, GetName(CultureManager.GetString(LanguagePack, "6.3.49")), 48));
                 ///////////
                 // 49 //
                 ///////////
-                System.String _49 = CultureManager.GetString(LanguagePack, "6.3.50");
-                OutputChannelNameCollection.Add(new ValueItem(104, GetName(_49), 49));
+                OutputChannelNameCollection.Add(new ValueItem(104, GetName(CultureManager.GetString(LanguagePack, "6.3.50")), 49));
                 ///////////
                 // 50 //
                 ///////////
-                System.String _50 = CultureManager.GetString(LanguagePack, "6.3.51");
-                OutputChannelNameCollection.Add(new ValueItem(105, GetName(_50), 50));
+                OutputChannelNameCollection.Add(new ValueItem(105, GetName(CultureManager.GetString(LanguagePack, "6.3.51")), 50));
                 ///////////
                 // 51 //
                 ///////////
-                System.String _51 = CultureManager.GetString(LanguagePack, "6.3.52");
-                OutputChannelNameCollection.Add(new ValueItem(117, GetName(_51), 51));
+                OutputChannelNameCollection.Add(new ValueItem(117, GetName(CultureManager.GetString(LanguagePack, "6.3.52")), 51));
                 ///////////
                 // 52 //
                 ///////////
-                System.String _52 = CultureManager.GetString(LanguagePack, "6.3.53");
-                OutputChannelNameCollection.Add(new ValueItem(133, GetName(_52), 52));
+                OutputChannelNameCollection.Add(new ValueItem(133, GetName(CultureManager.GetString(LanguagePack, "6.3.53")), 52));
                 ///////////
                 // 53 //
                 ///////////
-                System.String _53 = CultureManager.GetString(LanguagePack, "6.3.54");
-                OutputChannelNameCollection.Add(new ValueItem(149, GetName(_53), 53));
+                OutputChannelNameCollection.Add(new ValueItem(149, GetName(CultureManager.GetString(LanguagePack, "6.3.54")), 53));
                 ///////////
                 // 54 //
                 ///////////
-                System.String _54 = CultureManager.GetString(LanguagePack, "6.3.55");
-                OutputChannelNameCollection.Add(new ValueItem(166, GetName(_54), 54));
+                OutputChannelNameCollection.Add(new ValueItem(166, GetName(CultureManager.GetString(LanguagePack, "6.3.55")), 54));
                 ///////////
                 // 55 //
                 ///////////
-                System.String _55 = CultureManager.GetString(LanguagePack, "6.3.56");
-                OutputChannelNameCollection.Add(new ValueItem(182, GetName(_55), 55));
+                OutputChannelNameCollection.Add(new ValueItem(182, GetName(CultureManager.GetString(LanguagePack, "6.3.56")), 55));
                 ///////////
                 // 56 //
                 ///////////
-                System.String _56 = CultureManager.GetString(LanguagePack, "6.3.57");
-                OutputChannelNameCollection.Add(new ValueItem(198, GetName(_56), 56));
+                OutputChannelNameCollection.Add(new ValueItem(198, GetName(CultureManager.GetString(LanguagePack, "6.3.57")), 56));
                 ///////////
                 // 57 //
                 ///////////
-                System.String _57 = CultureManager.GetString(LanguagePack, "6.3.58");
-                OutputChannelNameCollection.Add(new ValueItem(214, GetName(_57), 57));
+                OutputChannelNameCollection.Add(new ValueItem(214, GetName(CultureManager.GetString(LanguagePack, "6.3.58")), 57));
 
                 /////////////////
                 // FILTER LIST //
@@ -415,7 +357,7 @@ namespace Controls.Wizard.CompleteSetup
                 // is touched.
                 if (Outputs[index].BridgeConfiguration == 0)
                     return;
-                TextBlock _TextBlock = FindChild<TextBlock>(ContentGrid, $"outputNameTextBlock{index}");
+                TextBlock masterNameTextBlock = FindChild<TextBlock>(ContentGrid, $"outputNameTextBlock{index}");
                 // The master's Bridge is set before the partner lookup, so it changes even when no
                 // partner is found below.
                 Outputs[index].Bridge = onOff;
@@ -438,14 +380,14 @@ namespace Controls.Wizard.CompleteSetup
                     // For example, Key 4 gives i = 3. This relies on Outputs[Key - 1] being the
                     // same channel as bridgeSlave.
                     Int32 i = bridgeSlave.Key - 1;
-                    TextBlock _TextBlock2 = FindChild<TextBlock>(ContentGrid, $"outputNameTextBlock{i}");
-                    ComboBox _ComboBox1 = FindChild<ComboBox>(ContentGrid, $"channelNameComboBox{i}");
-                    ComboBox _ComboBox2 = FindChild<ComboBox>(ContentGrid, $"loudspeakerModelComboBox{i}");
-                    TextBlock _TextBlock3 = FindChild<TextBlock>(ContentGrid, $"bridgeSlaveDescriptionTextBlock{i}");
-                    Button _Button1 = FindChild<Button>(ContentGrid, $"resetOutputChannelButton{i}");
+                    TextBlock partnerNameTextBlock = FindChild<TextBlock>(ContentGrid, $"outputNameTextBlock{i}");
+                    ComboBox partnerChannelNameComboBox = FindChild<ComboBox>(ContentGrid, $"channelNameComboBox{i}");
+                    ComboBox partnerLoudspeakerModelComboBox = FindChild<ComboBox>(ContentGrid, $"loudspeakerModelComboBox{i}");
+                    TextBlock partnerDescriptionTextBlock = FindChild<TextBlock>(ContentGrid, $"bridgeSlaveDescriptionTextBlock{i}");
+                    Button partnerResetButton = FindChild<Button>(ContentGrid, $"resetOutputChannelButton{i}");
                     // All four controls are required to change the partner. The reset button is
                     // optional and is only handled when present.
-                    if (_TextBlock2 != null && _ComboBox1 != null && _ComboBox2 != null && _TextBlock3 != null)
+                    if (partnerNameTextBlock != null && partnerChannelNameComboBox != null && partnerLoudspeakerModelComboBox != null && partnerDescriptionTextBlock != null)
                     {
                         if (onOff == 1)
                         {
@@ -455,19 +397,19 @@ namespace Controls.Wizard.CompleteSetup
                             // type is updated to match before the combo boxes are reset.
                             OutputChannelNames[i] = 0;
                             COutputChannelExtension.SetOutputChannelGroupsLoudTypeFromName(bridgeSlave, (OutputChannelName)OutputChannelNames[i], Groups);
-                            _ComboBox1.SelectedValue = OutputChannelNames[i];
-                            _ComboBox2.SelectedIndex = 0;
+                            partnerChannelNameComboBox.SelectedValue = OutputChannelNames[i];
+                            partnerLoudspeakerModelComboBox.SelectedIndex = 0;
                             //
-                            Outputs[i].Tag = $"{CultureManager.GetString(LanguagePack, "6.4")} {Convert.ToInt32(_TextBlock2.Tag) + 1}";
-                            _TextBlock2.Text = Outputs[i].Tag;
-                            _ComboBox1.Visibility = Visibility.Hidden;
-                            _ComboBox2.Visibility = Visibility.Hidden;
+                            Outputs[i].Tag = $"{CultureManager.GetString(LanguagePack, "6.4")} {Convert.ToInt32(partnerNameTextBlock.Tag) + 1}";
+                            partnerNameTextBlock.Text = Outputs[i].Tag;
+                            partnerChannelNameComboBox.Visibility = Visibility.Hidden;
+                            partnerLoudspeakerModelComboBox.Visibility = Visibility.Hidden;
                             // The description names the master channel by its one-based number
                             // taken from the master's label Tag.
-                            _TextBlock3.Text = $"{CultureManager.GetString(LanguagePack, "6.2.1")} {Convert.ToInt32(_TextBlock.Tag) + 1}";
-                            if (_Button1 != null)
+                            partnerDescriptionTextBlock.Text = $"{CultureManager.GetString(LanguagePack, "6.2.1")} {Convert.ToInt32(masterNameTextBlock.Tag) + 1}";
+                            if (partnerResetButton != null)
                             {
-                                _Button1.IsEnabled = false;
+                                partnerResetButton.IsEnabled = false;
                             }
                         }
                         else
@@ -477,21 +419,21 @@ namespace Controls.Wizard.CompleteSetup
                             if (onOff == 0)
                             {
                                 Outputs[i].Bridge = 0;
-                                _ComboBox1.Visibility = Visibility.Visible;
+                                partnerChannelNameComboBox.Visibility = Visibility.Visible;
                                 // The model combo box reappears only if it is enabled; otherwise
                                 // it stays hidden.
-                                if (_ComboBox2.IsEnabled)
+                                if (partnerLoudspeakerModelComboBox.IsEnabled)
                                 {
-                                    _ComboBox2.Visibility = Visibility.Visible;
+                                    partnerLoudspeakerModelComboBox.Visibility = Visibility.Visible;
                                 }
                                 else
                                 {
-                                    _ComboBox2.Visibility = Visibility.Hidden;
+                                    partnerLoudspeakerModelComboBox.Visibility = Visibility.Hidden;
                                 }
-                                _TextBlock3.Text = string.Empty;
-                                if (_Button1 != null)
+                                partnerDescriptionTextBlock.Text = string.Empty;
+                                if (partnerResetButton != null)
                                 {
-                                    _Button1.IsEnabled = true;
+                                    partnerResetButton.IsEnabled = true;
                                 }
                             }
                         }
