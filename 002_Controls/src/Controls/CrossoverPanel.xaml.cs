@@ -1151,9 +1151,9 @@ namespace Controls
                 // An indeterminate IsChecked (null) leaves InvertPhase as it was, but the rest of
                 // the apply still runs.
                 if (PART_InvertPhase.IsChecked == true)
-                    Crossover.InvertPhase = (byte)COutputChannel.INVERT_PHASE_ACTIVATED;
+                    Crossover.InvertPhase = COutputChannel.INVERT_PHASE_ACTIVATED;
                 else if (PART_InvertPhase.IsChecked == false)
-                    Crossover.InvertPhase = (byte)COutputChannel.INVERT_PHASE_DEACTIVATED;
+                    Crossover.InvertPhase = COutputChannel.INVERT_PHASE_DEACTIVATED;
                 CrossoverCopy.InvertPhase = Crossover.InvertPhase;
             }
             else  // Si es un cambio en el crossover

@@ -544,8 +544,8 @@ namespace Controls
 
             // Places the tip 1.2 times the half-size out from centre, in the knob's direction. At
             // Angle 0, x is 0 and y is minus half the height, so the tip sits above.
-            double x =  PART_Rotating.ActualWidth / 2 * Math.Cos((double)(Angle-90) * Math.PI / 180);
-            double y = PART_Rotating.ActualHeight / 2 * Math.Sin((double)(Angle-90) * Math.PI / 180); 
+            double x =  PART_Rotating.ActualWidth / 2 * Math.Cos((Angle-90) * Math.PI / 180);
+            double y = PART_Rotating.ActualHeight / 2 * Math.Sin((Angle-90) * Math.PI / 180); 
             PART_FloatingTip.HorizontalOffset=x*1.2;
             PART_FloatingTip.VerticalOffset = y*1.2;
             
@@ -614,8 +614,8 @@ namespace Controls
                     PreviousAngle = angle;
                     PreviousValue = value;
                 }
-                double x = PART_Rotating.ActualWidth / 2 * Math.Cos((double)(angle-90) * Math.PI / 180);
-                double y = PART_Rotating.ActualHeight / 2 * Math.Sin((double)(angle-90) * Math.PI / 180);
+                double x = PART_Rotating.ActualWidth / 2 * Math.Cos((angle-90) * Math.PI / 180);
+                double y = PART_Rotating.ActualHeight / 2 * Math.Sin((angle-90) * Math.PI / 180);
                 PART_FloatingTip.HorizontalOffset = x * 1.2;
                 PART_FloatingTip.VerticalOffset = y * 1.2;
             }

@@ -277,8 +277,7 @@ namespace Controls
             {
                 if (Value + Step <= Maximum)
                 {
-                    double next = Value + Step;
-                    Value = (double)next;
+                    Value = Value + Step;
                 }
                 else
                 {
@@ -289,8 +288,7 @@ namespace Controls
             {
                 if (Value - Step >= Minimum)
                 {
-                    double next = Value - Step;
-                    Value = (double)next;
+                    Value = Value - Step;
                 }
                 else
                 {
@@ -323,8 +321,7 @@ namespace Controls
 
                     if (Value + Step <= Maximum)
                     {
-                        double next = Value + Step;
-                        Value = (double)next;
+                        Value = Value + Step;
                     }
                     else
                     {
@@ -339,8 +336,7 @@ namespace Controls
 
                     if (Value - Step >= Minimum)
                     {
-                        double next = Value - Step;
-                        Value = (double)next;
+                        Value = Value - Step;
                     }
 
                     else

@@ -72,7 +72,7 @@ namespace Controls
                 {
                     if (uc is OutputCluster)
                     {
-                        var c = (OutputCluster)(uc as OutputCluster);
+                        var c = uc as OutputCluster;
                         if (c != null && c.OutputChannel.Key == currentOutputChannel)
                         {
                             c.IsSelected = true;
@@ -82,7 +82,7 @@ namespace Controls
                     }
                     else if (uc is OutputBridgedCluster)
                     {
-                        var c = (OutputBridgedCluster)(uc as OutputBridgedCluster);
+                        var c = uc as OutputBridgedCluster;
                         if (c != null && c.OutputChannel.Key == currentOutputChannel)
                         {
                             c.IsSelected = true;
@@ -92,7 +92,7 @@ namespace Controls
                     }
                     else if (uc is OutputReducedCluster)
                     {
-                        var c = (OutputReducedCluster)(uc as OutputReducedCluster);
+                        var c = uc as OutputReducedCluster;
                         if (c != null && c.OutputChannel.Key == currentOutputChannel)
                         {
                             c.IsSelected = true;
@@ -102,7 +102,7 @@ namespace Controls
                     }
                     else if (uc is OutputBridgedReducedCluster)
                     {
-                        var c = (OutputBridgedReducedCluster)(uc as OutputBridgedReducedCluster);
+                        var c = uc as OutputBridgedReducedCluster;
                         if (c != null && c.OutputChannel.Key == currentOutputChannel)
                         {
                             c.IsSelected = true;

@@ -1273,7 +1273,7 @@ namespace Controls
                 {
                     if (item.ZoneOutputChannelRefs[i] == OutputChannel.Key)
                     {
-                        item.ZoneOutputChannelRefs.RemoveAt((int)i);
+                        item.ZoneOutputChannelRefs.RemoveAt(i);
                         i--;
                     }
                 }

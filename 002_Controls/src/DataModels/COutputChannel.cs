@@ -168,7 +168,7 @@ namespace DataModels
                     Key = 0;
                     TagLength = 0;
                     Tag = string.Empty;
-                    IsEnabled = (byte)OUTPUTCHANNEL_DISABLED;
+                    IsEnabled = OUTPUTCHANNEL_DISABLED;
                     Paint = 0;
                     DigitalClip = 0;
                     DigitalClipEnabled = 0;
@@ -176,8 +176,8 @@ namespace DataModels
                     MaximumVolume = 0;
                     Mute = 0;
                     Solo = 0;
-                    BridgeConfiguration = (byte)BRIDGE_NOT_AVAILABLE;
-                    Bridge = (byte)BRIDGE_OFF;
+                    BridgeConfiguration = BRIDGE_NOT_AVAILABLE;
+                    Bridge = BRIDGE_OFF;
                     MaximumDelayInSamples = 0;
                     Info = new List<byte>();
                 }

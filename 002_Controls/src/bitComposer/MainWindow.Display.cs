@@ -434,11 +434,11 @@ namespace bitComposer
             // Converting back with w / π · fs / 2 gives the frequency in Hz, so the x range is
             // MIN_FREQUENCY..MAX_FREQUENCY up to rounding. DataRect takes x, y, width and height,
             // hence the differences.
-            var _xMin = (double)(wpoints[0] / Math.PI * CDevice.GetSamplingFrequencyHz(deviceConfiguration.Device.SamplingFrequency) / 2.0);
-            var _xMax = (double)(wpoints[wpoints.Length - 1] / Math.PI * CDevice.GetSamplingFrequencyHz(deviceConfiguration.Device.SamplingFrequency) / 2.0);
-            var _yMin = MIN_DB;
-            var _yMax = MAX_DB;
-            DataRect dataRect = new DataRect(_xMin, _yMin, _xMax - _xMin, _yMax - _yMin);
+            var xMin = wpoints[0] / Math.PI * CDevice.GetSamplingFrequencyHz(deviceConfiguration.Device.SamplingFrequency) / 2.0;
+            var xMax = wpoints[wpoints.Length - 1] / Math.PI * CDevice.GetSamplingFrequencyHz(deviceConfiguration.Device.SamplingFrequency) / 2.0;
+            var yMin = MIN_DB;
+            var yMax = MAX_DB;
+            DataRect dataRect = new DataRect(xMin, yMin, xMax - xMin, yMax - yMin);
             // plots must hold at least one entry per output channel, in the same order as
             // OutputChannels.
             for (int i = 0; i < deviceConfiguration.OutputChannels.Length; i++)
@@ -457,22 +457,22 @@ namespace bitComposer
             sumPlot.DataCollection.Clear();
             eqSectionPlot.DataCollection.Clear();
             // Re-draw the 0dB lines
-            var _x = (double)(wpoints[0] / Math.PI * CDevice.GetSamplingFrequencyHz(deviceConfiguration.Device.SamplingFrequency) / 2.0);
+            var x = wpoints[0] / Math.PI * CDevice.GetSamplingFrequencyHz(deviceConfiguration.Device.SamplingFrequency) / 2.0;
             // Only the sum trace gets an extra point at MIN_DB at each end, so it starts and ends
             // on the bottom edge of the view. The output and section traces have no such points.
-            sumPlot.DataCollection.Add(new System.Windows.Point(_x, MIN_DB));
+            sumPlot.DataCollection.Add(new System.Windows.Point(x, MIN_DB));
             for (int i = 0; i < wpoints.Length; i++)
             {
-                _x = (double)(wpoints[i] / Math.PI * CDevice.GetSamplingFrequencyHz(deviceConfiguration.Device.SamplingFrequency) / 2.0);
+                x = wpoints[i] / Math.PI * CDevice.GetSamplingFrequencyHz(deviceConfiguration.Device.SamplingFrequency) / 2.0;
                 for (int j = 0; j < deviceConfiguration.OutputChannels.Length; j++)
                 {
-                    plots[j].DataCollection.Add(new System.Windows.Point(_x, 0));
+                    plots[j].DataCollection.Add(new System.Windows.Point(x, 0));
                 }
-                sumPlot.DataCollection.Add(new System.Windows.Point(_x, 0));
-                eqSectionPlot.DataCollection.Add(new System.Windows.Point(_x, 0));
+                sumPlot.DataCollection.Add(new System.Windows.Point(x, 0));
+                eqSectionPlot.DataCollection.Add(new System.Windows.Point(x, 0));
             }
-            _x = (double)(wpoints[wpoints.Length - 1] / Math.PI * CDevice.GetSamplingFrequencyHz(deviceConfiguration.Device.SamplingFrequency) / 2.0);
-            sumPlot.DataCollection.Add(new System.Windows.Point(_x, MIN_DB));
+            x = wpoints[wpoints.Length - 1] / Math.PI * CDevice.GetSamplingFrequencyHz(deviceConfiguration.Device.SamplingFrequency) / 2.0;
+            sumPlot.DataCollection.Add(new System.Windows.Point(x, MIN_DB));
         }
 
         /// <summary>

@@ -308,7 +308,7 @@ namespace aw.engine.wrapper
         /// </summary>
         private void NativeSynchCallback(long counter)
         {
-            raise_Synch((long)(counter));
+            raise_Synch(counter);
         }
 
         /// <summary>
@@ -320,10 +320,10 @@ namespace aw.engine.wrapper
             string strcodSString, strvalSString;
             // Both native strings are copied into managed strings before any handler runs, so
             // handlers never hold the native pointers.
-            strcodSString = (string)(new String(strcod));
-            strvalSString = (string)(new String(strval));
+            strcodSString = new String(strcod);
+            strvalSString = new String(strval);
 
-            raise_DriverNotification((string)(strcodSString), (string)(strvalSString));
+            raise_DriverNotification(strcodSString, strvalSString);
         }
 
         private unsafe void NativeGraphNotificationCallback(char* strcod, char* strhval, char* strlval)
@@ -331,11 +331,11 @@ namespace aw.engine.wrapper
             string strcodSString, strhvalSString, strlvalSString;
             // Each of the three native strings is copied before the event is raised, so the
             // pointers only need to stay valid for this call.
-            strcodSString = (string)(new String(strcod));
-            strhvalSString = (string)(new String(strhval));
-            strlvalSString = (string)(new String(strlval));
+            strcodSString = new String(strcod);
+            strhvalSString = new String(strhval);
+            strlvalSString = new String(strlval);
 
-            raise_GraphNotification((string)(strcodSString), (string)(strhvalSString), (string)(strlvalSString));
+            raise_GraphNotification(strcodSString, strhvalSString, strlvalSString);
         }
 
         public virtual event SynchEventHandler Synch

@@ -357,7 +357,7 @@ namespace Controls.Wizard.CompleteSetup
         if ((this.Delays != null) && (this.CurrentMemory != 0))
         {
           for (int i = 0; i < this.Outputs.Length; i++)
-            if (this.Outputs[i].IsEnabled == (byte)COutputChannel.OUTPUTCHANNEL_DISABLED)
+            if (this.Outputs[i].IsEnabled == COutputChannel.OUTPUTCHANNEL_DISABLED)
             {
               this.Delays[this.CurrentMemory - 1, this.Outputs[i].Key - 1].TimeOfFlight = 0;
               this.Delays[this.CurrentMemory - 1, this.Outputs[i].Key - 1].DelayInSamples = 0;
@@ -371,22 +371,22 @@ namespace Controls.Wizard.CompleteSetup
         var farestToF_ms = SoundSpeedHelper.Sec2Mm(Delays[CurrentMemory - 1, farestOutptu - 1].TimeOfFlight);
 
         for (int i = 0; i < this.Outputs.Length; i++)
-          if (this.Outputs[i].IsEnabled != (byte)COutputChannel.OUTPUTCHANNEL_ALWAYS_DISABLED 
-            && this.Outputs[i].IsEnabled != (byte)COutputChannel.OUTPUTCHANNEL_DISABLED)
+          if (this.Outputs[i].IsEnabled != COutputChannel.OUTPUTCHANNEL_ALWAYS_DISABLED 
+            && this.Outputs[i].IsEnabled != COutputChannel.OUTPUTCHANNEL_DISABLED)
           {
             string textToDisplay = null;
             var isRouted = false;
 
             // A bridged output is labelled with the 8.4 suffix. An output with BridgeConfiguration
             // 0 that some other output bridges onto is the partner channel, and it gets no row.
-            if ((this.Outputs[i].BridgeConfiguration != 0) && (this.Outputs[i].Bridge == (byte)COutputChannel.BRIDGE_ON))
+            if ((this.Outputs[i].BridgeConfiguration != 0) && (this.Outputs[i].Bridge == COutputChannel.BRIDGE_ON))
               textToDisplay = this.Outputs[i].Tag + "  ( " + CultureManager.GetString(LanguagePack, "8.4") + " )";
-            else if ((this.Outputs[i].BridgeConfiguration != 0) && (this.Outputs[i].Bridge == (byte)COutputChannel.BRIDGE_OFF))
+            else if ((this.Outputs[i].BridgeConfiguration != 0) && (this.Outputs[i].Bridge == COutputChannel.BRIDGE_OFF))
               textToDisplay = this.Outputs[i].Tag;
             else if ((this.Outputs[i].BridgeConfiguration == 0))
             {
               foreach (var item in Outputs)
-                if ((item.BridgeConfiguration == Outputs[i].Key) && (item.Bridge == (byte)COutputChannel.BRIDGE_ON))
+                if ((item.BridgeConfiguration == Outputs[i].Key) && (item.Bridge == COutputChannel.BRIDGE_ON))
                 {
                   isRouted = true;
                   break;
@@ -587,7 +587,7 @@ namespace Controls.Wizard.CompleteSetup
         List<Byte> deleteChannelsList = new List<Byte>();
         foreach (var item in Outputs)
         {
-          if (item.IsEnabled == (Byte)COutputChannel.OUTPUTCHANNEL_DISABLED || item.IsEnabled == (Byte)COutputChannel.OUTPUTCHANNEL_ALWAYS_DISABLED)
+          if (item.IsEnabled == COutputChannel.OUTPUTCHANNEL_DISABLED || item.IsEnabled == COutputChannel.OUTPUTCHANNEL_ALWAYS_DISABLED)
             deleteChannelsList.Add(item.Key);
           else if ((item.BridgeConfiguration != 0) && (item.Bridge == 1))
             deleteChannelsList.Add(item.BridgeConfiguration);
@@ -641,10 +641,10 @@ namespace Controls.Wizard.CompleteSetup
         && (this.Delays != null))
         for (Int32 memoryIndex = 0; memoryIndex < this.Memories.Length; memoryIndex++)
           if ((this.Memories[memoryIndex].Key != this.CurrentMemory)
-            && (this.Memories[memoryIndex].IsEnabled != (byte)CMemory.MEMORY_DISABLED)
-            && (this.Memories[memoryIndex].IsEnabled != (byte)CMemory.MEMORY_ALWAYS_DISABLED))
+            && (this.Memories[memoryIndex].IsEnabled != CMemory.MEMORY_DISABLED)
+            && (this.Memories[memoryIndex].IsEnabled != CMemory.MEMORY_ALWAYS_DISABLED))
             for (Int32 outputIndex = 0; outputIndex < this.Outputs.Length; outputIndex++)
-              if (this.Outputs[outputIndex].IsEnabled != (byte)COutputChannel.OUTPUTCHANNEL_ALWAYS_DISABLED)
+              if (this.Outputs[outputIndex].IsEnabled != COutputChannel.OUTPUTCHANNEL_ALWAYS_DISABLED)
                 this.Delays[this.CurrentMemory - 1, outputIndex].CopyTo(this.Delays[memoryIndex, outputIndex]);
     }
 

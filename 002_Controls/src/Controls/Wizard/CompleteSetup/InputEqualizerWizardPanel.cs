@@ -863,9 +863,7 @@ namespace Controls.Wizard.CompleteSetup
                 if (SectionChangedCommand.CanExecute(null))
                 {
                     // send command
-                    int res = SectionChangedCommand.Execute(cmd);
-
-                    return res;
+                    return SectionChangedCommand.Execute(cmd);
                 }
             }
 
