@@ -622,12 +622,12 @@ namespace Controls
                     {
                         excludedOutputChannels.Add(OutputChannels[i].Key);
                     }
-                    else if (OutputChannels[i].IsEnabled == 0)
+                    else if (OutputChannels[i].IsEnabled == COutputChannel.OUTPUTCHANNEL_DISABLED)
                     {
                         excludedOutputChannels.Add(OutputChannels[i].Key);
                     }
 
-                    if (OutputChannels[i].BridgeConfiguration != 0 && OutputChannels[i].Bridge == 1)
+                    if (OutputChannels[i].BridgeConfiguration != 0 && OutputChannels[i].Bridge == DataModels.COutputChannel.BRIDGE_ON)
                     {
                         excludedOutputChannels.Add(OutputChannels[i].BridgeConfiguration);
                     }

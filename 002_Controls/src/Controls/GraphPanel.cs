@@ -579,7 +579,7 @@ namespace Controls
                         // BridgeConfiguration value treated as a channel key to hide. For example,
                         // key 3 with BridgeConfiguration 4 hides the box of key 4, while key 3
                         // stays visible.
-                        if (OutputChannels[i].BridgeConfiguration != 0 && OutputChannels[i].Bridge != 0 && Zone.ZoneOutputChannelRefs.Contains(OutputChannels[i].Key))
+                        if (OutputChannels[i].BridgeConfiguration != 0 && OutputChannels[i].Bridge != COutputChannel.BRIDGE_OFF && Zone.ZoneOutputChannelRefs.Contains(OutputChannels[i].Key))
                         {
                             temporarySkipList.Add(OutputChannels[i].BridgeConfiguration);
                         }
@@ -588,7 +588,7 @@ namespace Controls
                     for (int i = 0; i < OutputChannels.Length; i++)
                     {
                         // Clean disabled channels
-                        if (OutputChannels[i].IsEnabled == 0 || OutputChannels[i].IsEnabled == 254)
+                        if (OutputChannels[i].IsEnabled == COutputChannel.OUTPUTCHANNEL_DISABLED || OutputChannels[i].IsEnabled == COutputChannel.OUTPUTCHANNEL_ALWAYS_DISABLED)
                         {
                             temporarySkipList.Add(OutputChannels[i].Key);
                         }

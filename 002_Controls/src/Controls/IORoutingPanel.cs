@@ -792,7 +792,7 @@ namespace Controls
 
                 for (int i = 0; i < InputChannels.Length; i++)
                 {
-                    if (InputChannels[i].DigitalClipEnabled != 0 && InputChannels[i].IsEnabled != 0 && InputChannels[i].IsEnabled != 254)
+                    if (InputChannels[i].DigitalClipEnabled != 0 && InputChannels[i].IsEnabled != CInputChannel.INPUTCHANNEL_DISABLED && InputChannels[i].IsEnabled != CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED)
                     {
                         PART_InputsDigitalClip.Visibility = Visibility.Visible;
                         break;
@@ -811,7 +811,7 @@ namespace Controls
 
                 for (int i = 0; i < OutputChannels.Length; i++)
                 {
-                    if (OutputChannels[i].DigitalClipEnabled != 0 && OutputChannels[i].IsEnabled != 0 && OutputChannels[i].IsEnabled != 254)
+                    if (OutputChannels[i].DigitalClipEnabled != 0 && OutputChannels[i].IsEnabled != COutputChannel.OUTPUTCHANNEL_DISABLED && OutputChannels[i].IsEnabled != COutputChannel.OUTPUTCHANNEL_ALWAYS_DISABLED)
                     {
                         PART_OutputsDigitalClip.Visibility = Visibility.Visible;
                         break;

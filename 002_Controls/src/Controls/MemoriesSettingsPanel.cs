@@ -177,17 +177,17 @@ namespace Controls
             IsEnableChanged[i] = false;
             // A null (indeterminate) toggle matches neither condition, so IsEnabled stays
             // unchanged.
-            if ((memoriesSettingCluster.PART_IsEnabledToggleButton.IsChecked == true && this.Memories[i].IsEnabled == 0)
-                    || (memoriesSettingCluster.PART_IsEnabledToggleButton.IsChecked == false && this.Memories[i].IsEnabled == 1)
+            if ((memoriesSettingCluster.PART_IsEnabledToggleButton.IsChecked == true && this.Memories[i].IsEnabled == CMemory.MEMORY_DISABLED)
+                    || (memoriesSettingCluster.PART_IsEnabledToggleButton.IsChecked == false && this.Memories[i].IsEnabled == CMemory.MEMORY_ENABLED)
                     )
             {
               if (memoriesSettingCluster.PART_IsEnabledToggleButton.IsChecked == true)
               {
-                this.Memories[i].IsEnabled = 1;
+                this.Memories[i].IsEnabled = CMemory.MEMORY_ENABLED;
               }
               else
               {
-                this.Memories[i].IsEnabled = 0;
+                this.Memories[i].IsEnabled = CMemory.MEMORY_DISABLED;
               }
               if (IsEnabledChangedCommand != null)
               {
@@ -206,7 +206,7 @@ namespace Controls
             IsSourcesChanged[i] = false;
             // Sources are not applied to memories with IsEnabled 254 or 255. DrawControl creates
             // no cluster for 254.
-            if (this.Memories[i].IsEnabled != 255 && this.Memories[i].IsEnabled != 254)
+            if (this.Memories[i].IsEnabled != CMemory.MEMORY_ALWAYS_ENABLED && this.Memories[i].IsEnabled != CMemory.MEMORY_ALWAYS_DISABLED)
             {
               List<byte> tmpSourceRefs = new List<byte>();
               tmpSourceRefs.AddRange(this.Memories[i].MemorySourceRefs);
@@ -307,7 +307,7 @@ namespace Controls
         {
           for (int i = 0; i < this.Memories.Length; i++)
           {
-            if (this.Memories[i].IsEnabled != 254)
+            if (this.Memories[i].IsEnabled != CMemory.MEMORY_ALWAYS_DISABLED)
             {
 
               MemorySettingsCluster cluster = new MemorySettingsCluster

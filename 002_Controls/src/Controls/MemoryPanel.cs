@@ -256,7 +256,7 @@ namespace Controls
                         // Here a memory is matched to the current one by Key.
                         if (Memories[i].Key != Device.CurrentMemory
                             &&
-                            Memories[i].IsEnabled != 0 && Memories[i].MemorySourceRefs.Count > 0)
+                            Memories[i].IsEnabled != CMemory.MEMORY_DISABLED && Memories[i].MemorySourceRefs.Count > 0)
                         {
                             iMemNotEmpty++;
                         }
@@ -290,7 +290,7 @@ namespace Controls
                     };
 
                     // Disabled or empty memories still get a button, shown disabled.
-                    radioButton.IsEnabled = Memories[i].IsEnabled != 0 && Memories[i].MemorySourceRefs.Count > 0;
+                    radioButton.IsEnabled = Memories[i].IsEnabled != CMemory.MEMORY_DISABLED && Memories[i].MemorySourceRefs.Count > 0;
 
                     Binding binding = new Binding("Tag")
                     {
@@ -329,7 +329,7 @@ namespace Controls
                 // skipped. CurrentMemory 0 skips nothing.
                 if (i != Device.CurrentMemory - 1
                     &&
-                    Memories[i].IsEnabled != 0 && Memories[i].MemorySourceRefs.Count > 0)
+                    Memories[i].IsEnabled != CMemory.MEMORY_DISABLED && Memories[i].MemorySourceRefs.Count > 0)
                 {
                     iMemNotEmpty++;
                 }

@@ -270,7 +270,7 @@ namespace Controls
                             for (int i = 0; i < Sources.Length; i++)
                             {
                                 // A source IsEnabled of 254 gets no pair at all.
-                                if (Sources[i].IsEnabled != 254)
+                                if (Sources[i].IsEnabled != CSource.SOURCE_ALWAYS_DISABLED)
                                 {
                                     TextBlock sourceTextBlock = new TextBlock
                                     {
@@ -295,12 +295,12 @@ namespace Controls
                                     // key and the source IsEnabled is non-zero. With null
                                     // references, every box stays unchecked.
                                     if ((Memory.MemorySourceRefs != null) && (Memory.MemorySourceRefs!.Contains(Sources[i].Key))
-                                        && (Sources[i].IsEnabled != 0))
+                                        && (Sources[i].IsEnabled != CSource.SOURCE_DISABLED))
                                         sourceCheckBox.IsChecked = true;
 
                                     // An IsEnabled of 0 keeps its pair in place but hidden, so the
                                     // remaining pairs keep their positions.
-                                    if (Sources[i].IsEnabled == 0)
+                                    if (Sources[i].IsEnabled == CSource.SOURCE_DISABLED)
                                     {
                                         sourceTextBlock.Visibility = Visibility.Hidden;
                                         sourceCheckBox.Visibility = Visibility.Hidden;

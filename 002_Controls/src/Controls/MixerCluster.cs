@@ -336,10 +336,10 @@ namespace Controls
                             mixerQuickAccess.Background = (Brush)PaintHelper.PaintToSolidBrush_Alpha(OutputChannel.Paint, 128);
 
                         //If the input channel has been disabled
-                        if (InputChannels[i].IsEnabled == 254)
+                        if (InputChannels[i].IsEnabled == CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED)
                             mixerQuickAccess.Visibility = Visibility.Hidden;
                         //Else if the output channel is disabled or the input channel has been disabled
-                        else if ((OutputChannel.IsEnabled == 0) || (InputChannels[i].IsEnabled == 0))
+                        else if ((OutputChannel.IsEnabled == 0) || (InputChannels[i].IsEnabled == CInputChannel.INPUTCHANNEL_DISABLED))
                             mixerQuickAccess.Visibility = Visibility.Collapsed;
                         else
                             mixerQuickAccess.Visibility = Visibility.Visible;

@@ -1162,7 +1162,7 @@ namespace Controls
             {
                 if (OutputChannel.BridgeConfiguration == 0 ||
                     PART_IsEnabledToggleButton.IsChecked == false ||
-                    OutputChannels[OutputChannel.BridgeConfiguration - 1].IsEnabled == 0)
+                    OutputChannels[OutputChannel.BridgeConfiguration - 1].IsEnabled == COutputChannel.OUTPUTCHANNEL_DISABLED)
                     PART_BridgeContent.Visibility = Visibility.Hidden;
                 else
                 {

@@ -346,7 +346,7 @@ namespace Controls
                     for (var index = 0; index < this.Sources.Length; index++)
                     {
                         // Check if disabled by Amp version.
-                        if (this.Sources[index].IsEnabled == 254)
+                        if (this.Sources[index].IsEnabled == CSource.SOURCE_ALWAYS_DISABLED)
                         {
                             // A source whose IsEnabled is 254 gets no button at all. Any other
                             // zero value gives a visible but disabled button.
@@ -365,7 +365,7 @@ namespace Controls
                             FontFamily = this.FontFamily,
                             FontSize = this.FontSize,
                             Style = (Style)this.FindResource("Qualenia.LightRadioButtonStyle"),
-                            IsEnabled = this.Sources[index].IsEnabled != 0,
+                            IsEnabled = this.Sources[index].IsEnabled != CSource.SOURCE_DISABLED,
                         };
 
                         // and set the checked state.

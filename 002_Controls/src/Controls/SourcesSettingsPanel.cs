@@ -256,16 +256,16 @@ namespace Controls
                     this.IsEnableChanged[k] = false;
                     // Any nonzero IsEnabled counts as on, but a change always writes exactly 1 or
                     // 0. A source at 255 with the switch on is left as it is.
-                    if ((cluster.PART_IsEnabledToggleButton.IsChecked == true && this.Sources[k].IsEnabled == 0) || (cluster.PART_IsEnabledToggleButton.IsChecked == false && this.Sources[k].IsEnabled != 0))
+                    if ((cluster.PART_IsEnabledToggleButton.IsChecked == true && this.Sources[k].IsEnabled == CSource.SOURCE_DISABLED) || (cluster.PART_IsEnabledToggleButton.IsChecked == false && this.Sources[k].IsEnabled != CSource.SOURCE_DISABLED))
                     {
                         // Update data and send command
                         if (cluster.PART_IsEnabledToggleButton.IsChecked == true)
                         {
-                            this.Sources[k].IsEnabled = 1;
+                            this.Sources[k].IsEnabled = CSource.SOURCE_ENABLED;
                         }
                         else
                         {
-                            this.Sources[k].IsEnabled = 0;
+                            this.Sources[k].IsEnabled = CSource.SOURCE_DISABLED;
                         }
 
                         if (this.IsEnabledChangedCommand is not null)
@@ -330,7 +330,7 @@ namespace Controls
                     for (var index = 0; index < this.Sources.Length; index++)
                     {
                         // Check if disabled by Amp version.
-                        if (this.Sources[index].IsEnabled == 254)
+                        if (this.Sources[index].IsEnabled == CSource.SOURCE_ALWAYS_DISABLED)
                         {
                             continue;
                         }

@@ -67,13 +67,13 @@ namespace DeviceData
             {
                 // Both 0 and 254 count as disabled here; every other value, 255 included, is
                 // checked.
-                if (Sources[srcIndex].IsEnabled != 0 && Sources[srcIndex].IsEnabled != 254)
+                if (Sources[srcIndex].IsEnabled != CSource.SOURCE_DISABLED && Sources[srcIndex].IsEnabled != CSource.SOURCE_ALWAYS_DISABLED)
                 {
                     // check all input channels for the current source
                     for (int iptIndex = 0; iptIndex < Sources[srcIndex].InputChannels.Length; iptIndex++)
                     {
-                        if (Sources[srcIndex].InputChannels[iptIndex].IsEnabled != 0 &&
-                            Sources[srcIndex].InputChannels[iptIndex].IsEnabled != 254)
+                        if (Sources[srcIndex].InputChannels[iptIndex].IsEnabled != CInputChannel.INPUTCHANNEL_DISABLED &&
+                            Sources[srcIndex].InputChannels[iptIndex].IsEnabled != CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED)
                         {
                             // check if the current input channel is not attached to any acoustic channels
                             bool isAttached = false;
@@ -82,8 +82,8 @@ namespace DeviceData
                             // input channel position.
                             for (int outIndex = 0; outIndex < OutputChannels.Length; outIndex++)
                             {
-                                if (OutputChannels[outIndex].IsEnabled != 0 &&
-                                    OutputChannels[outIndex].IsEnabled != 254)
+                                if (OutputChannels[outIndex].IsEnabled != COutputChannel.OUTPUTCHANNEL_DISABLED &&
+                                    OutputChannels[outIndex].IsEnabled != COutputChannel.OUTPUTCHANNEL_ALWAYS_DISABLED)
                                 {
                                     if (Mixers[srcIndex, outIndex].Sends[iptIndex] != 0)
                                     {
@@ -109,14 +109,14 @@ namespace DeviceData
                     // Keys and is compared against oc.Key.
                     for (int outIndex = 0; outIndex < OutputChannels.Length; outIndex++)
                     {
-                        if (OutputChannels[outIndex].IsEnabled == 0 || OutputChannels[outIndex].IsEnabled == 254)
+                        if (OutputChannels[outIndex].IsEnabled == COutputChannel.OUTPUTCHANNEL_DISABLED || OutputChannels[outIndex].IsEnabled == COutputChannel.OUTPUTCHANNEL_ALWAYS_DISABLED)
                         {
                             refOutputChannels.Add(OutputChannels[outIndex].Key);
                         }
                         else
                         {
                             // check the bridge configuration of the oc, if bridged
-                            if (OutputChannels[outIndex].BridgeConfiguration != 0 && OutputChannels[outIndex].Bridge == 1)
+                            if (OutputChannels[outIndex].BridgeConfiguration != 0 && OutputChannels[outIndex].Bridge == COutputChannel.BRIDGE_ON)
                             {
                                 // and if enabled, save the bridged channel index
                                 refOutputChannels.Add(OutputChannels[outIndex].BridgeConfiguration);
@@ -760,11 +760,11 @@ namespace DeviceData
                 {
                     // An entry marked 254 is skipped entirely. One marked 255 keeps that value
                     // while the rest of the reset still applies. Every other value becomes 1.
-                    if (Sources[i].IsEnabled != 254)
+                    if (Sources[i].IsEnabled != CSource.SOURCE_ALWAYS_DISABLED)
                     {
-                        if (Sources[i].IsEnabled != 255)
+                        if (Sources[i].IsEnabled != CSource.SOURCE_ALWAYS_ENABLED)
                         {
-                            Sources[i].IsEnabled = 1;
+                            Sources[i].IsEnabled = CSource.SOURCE_ENABLED;
                         }
                         // Only channels not marked 254 are counted, so tags are numbered without
                         // gaps: channels marked [254, 1, 1] become "Input 1" and "Input 2".
@@ -772,12 +772,12 @@ namespace DeviceData
 
                         for (int j = 0; j < Sources[i].InputChannels.Length; j++)
                         {
-                            if (Sources[i].InputChannels[j].IsEnabled != 254)
+                            if (Sources[i].InputChannels[j].IsEnabled != CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED)
                             {
                                 enabledIpts++;
-                                if (Sources[i].InputChannels[j].IsEnabled != 255)
+                                if (Sources[i].InputChannels[j].IsEnabled != CInputChannel.INPUTCHANNEL_ALWAYS_ENABLED)
                                 {
-                                    Sources[i].InputChannels[j].IsEnabled = 1;
+                                    Sources[i].InputChannels[j].IsEnabled = CInputChannel.INPUTCHANNEL_ENABLED;
                                 }
 
                                 // A two-channel source with digital clip off and an empty
@@ -851,14 +851,14 @@ namespace DeviceData
                 {
                     // The same 254/255 rule as for sources applies, but outputs are switched off
                     // (0) rather than on. Numbering skips entries marked 254.
-                    if (OutputChannels[i].IsEnabled != 254)
+                    if (OutputChannels[i].IsEnabled != COutputChannel.OUTPUTCHANNEL_ALWAYS_DISABLED)
                     {
                         enabledOcs++;
-                        if (OutputChannels[i].IsEnabled != 255)
+                        if (OutputChannels[i].IsEnabled != COutputChannel.OUTPUTCHANNEL_ALWAYS_ENABLED)
                         {
-                            OutputChannels[i].IsEnabled = 0;
+                            OutputChannels[i].IsEnabled = COutputChannel.OUTPUTCHANNEL_DISABLED;
                         }
-                        OutputChannels[i].Bridge = 0;
+                        OutputChannels[i].Bridge = COutputChannel.BRIDGE_OFF;
                         OutputChannels[i].Tag = "Output " + (enabledOcs).ToString();
                         OutputChannels[i].SetOutputChannelPosition(OutputChannelPosition.Unknown, Groups);
                         OutputChannels[i].SetOutputLoudspeakerType(OutputLoudspeakerType.Unknown);

@@ -123,7 +123,7 @@ namespace bitComposer
                 // indexed like Sources, so it needs at least as many entries.
                 for (int i = 0; i < deviceConfiguration.Sources.Length; i++)
                 {
-                    if (sourcesSettingsPanel.IsEnableChanged[i] && deviceConfiguration.Sources[i].IsEnabled == 0)
+                    if (sourcesSettingsPanel.IsEnableChanged[i] && deviceConfiguration.Sources[i].IsEnabled == DataModels.CSource.SOURCE_DISABLED)
                     {
                         DownloadSourceFromDevice(deviceConfiguration.Sources[i].Key);
                     }
@@ -133,11 +133,11 @@ namespace bitComposer
                 // Sources[2]. If the current source is now disabled, the first enabled source
                 // replaces it. If none is enabled, CurrentSource stays as it was, but
                 // SourceChanged still runs.
-                if (deviceConfiguration.Sources[deviceConfiguration.Device.CurrentSource - 1].IsEnabled == 0)
+                if (deviceConfiguration.Sources[deviceConfiguration.Device.CurrentSource - 1].IsEnabled == DataModels.CSource.SOURCE_DISABLED)
                 {
                     for (int i = 0; i < deviceConfiguration.Sources.Length; i++)
                     {
-                        if (deviceConfiguration.Sources[i].IsEnabled != 0)
+                        if (deviceConfiguration.Sources[i].IsEnabled != DataModels.CSource.SOURCE_DISABLED)
                         {
                             // The local model is updated before the device command, so it changes
                             // even when the command cannot be sent.
@@ -223,7 +223,7 @@ namespace bitComposer
 
                 for (int i = 0; i < deviceConfiguration.Memories.Length; i++)
                 {
-                    if (memoriesSettingsPanel.IsEnableChanged[i] && deviceConfiguration.Memories[i].IsEnabled == 0)
+                    if (memoriesSettingsPanel.IsEnableChanged[i] && deviceConfiguration.Memories[i].IsEnabled == DataModels.CMemory.MEMORY_DISABLED)
                     {
                         DownloadMemoryFromDevice(deviceConfiguration.Memories[i].Key);
                     }
@@ -233,13 +233,13 @@ namespace bitComposer
                 // source's key in MemorySourceRefs. Both CurrentMemory and CurrentSource are
                 // 1-based, e.g. CurrentMemory 2 reads Memories[1]. If no enabled memory holds that
                 // source, CurrentMemory stays unchanged and nothing below is refreshed.
-                if (deviceConfiguration.Memories[deviceConfiguration.Device.CurrentMemory - 1].IsEnabled == 0 || !deviceConfiguration.Memories[deviceConfiguration.Device.CurrentMemory - 1].MemorySourceRefs.Contains(deviceConfiguration.Sources[deviceConfiguration.Device.CurrentSource - 1].Key))
+                if (deviceConfiguration.Memories[deviceConfiguration.Device.CurrentMemory - 1].IsEnabled == DataModels.CMemory.MEMORY_DISABLED || !deviceConfiguration.Memories[deviceConfiguration.Device.CurrentMemory - 1].MemorySourceRefs.Contains(deviceConfiguration.Sources[deviceConfiguration.Device.CurrentSource - 1].Key))
                 {
                     for (int i = 0; i < deviceConfiguration.Memories.Length; i++)
                     {
                         // The first enabled memory that contains the current source wins, so array
                         // order decides between candidates.
-                        if (deviceConfiguration.Memories[i].IsEnabled != 0 && deviceConfiguration.Memories[i].MemorySourceRefs.Contains(deviceConfiguration.Sources[deviceConfiguration.Device.CurrentSource - 1].Key))
+                        if (deviceConfiguration.Memories[i].IsEnabled != DataModels.CMemory.MEMORY_DISABLED && deviceConfiguration.Memories[i].MemorySourceRefs.Contains(deviceConfiguration.Sources[deviceConfiguration.Device.CurrentSource - 1].Key))
                         {
                             deviceConfiguration.Device.CurrentMemory = deviceConfiguration.Memories[i].Key;
 

@@ -279,13 +279,13 @@ namespace bitComposer
                     for (int z = 0; z < deviceConfiguration.Sources.Length; z++)
                     {
                         // se source e' abilitato...
-                        if (deviceConfiguration.Sources[z].IsEnabled != 0 && deviceConfiguration.Sources[z].IsEnabled != 254)
+                        if (deviceConfiguration.Sources[z].IsEnabled != CSource.SOURCE_DISABLED && deviceConfiguration.Sources[z].IsEnabled != CSource.SOURCE_ALWAYS_DISABLED)
                         {
                             // Only sources and input channels whose IsEnabled is neither 0 nor 254
                             // are synced.
                             for (int j = 0; j < deviceConfiguration.Sources[z].InputChannels.Length; j++)
                             {
-                                if (deviceConfiguration.Sources[z].InputChannels[j].IsEnabled != 0 && deviceConfiguration.Sources[z].InputChannels[j].IsEnabled != 254)
+                                if (deviceConfiguration.Sources[z].InputChannels[j].IsEnabled != CInputChannel.INPUTCHANNEL_DISABLED && deviceConfiguration.Sources[z].InputChannels[j].IsEnabled != CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED)
                                 {
                                     // Channels with no sensitivity scale, or with Sensitivity 255,
                                     // are skipped.
@@ -322,7 +322,7 @@ namespace bitComposer
                     for (int z = 0; z < deviceConfiguration.Sources.Length; z++)
                     {
                         // se source e' abilitato...
-                        if (deviceConfiguration.Sources[z].IsEnabled != 0 && deviceConfiguration.Sources[z].IsEnabled != 254)
+                        if (deviceConfiguration.Sources[z].IsEnabled != CSource.SOURCE_DISABLED && deviceConfiguration.Sources[z].IsEnabled != CSource.SOURCE_ALWAYS_DISABLED)
                         {
                             // Sync input delays
                             if (z < deviceConfiguration.InputDelays.Length)

@@ -105,7 +105,7 @@ namespace bitComposer
         {
             // A zero index means no output is selected, and disabled outputs are never loaded into
             // the panels.
-            if (IORoutingControl.CurrentOutputChannel > 0 && deviceConfiguration.OutputChannels[IORoutingControl.CurrentOutputChannel - 1].IsEnabled != 0)
+            if (IORoutingControl.CurrentOutputChannel > 0 && deviceConfiguration.OutputChannels[IORoutingControl.CurrentOutputChannel - 1].IsEnabled != COutputChannel.OUTPUTCHANNEL_DISABLED)
             {
                 // The pinpoints are removed before the section data is reloaded and recreated only
                 // after the graph is rebuilt, so they match the newly selected output.
@@ -143,11 +143,11 @@ namespace bitComposer
             if (deviceConfiguration.Zones != null)
             {
                 if (IORoutingControl.CurrentOutputChannel > 0 && deviceConfiguration.Zones[ZoneControl.CurrentZone - 1].ZoneOutputChannelRefs.Contains(deviceConfiguration.OutputChannels[IORoutingControl.CurrentOutputChannel - 1].Key)
-                    && deviceConfiguration.OutputChannels[IORoutingControl.CurrentOutputChannel - 1].IsEnabled != 0)
+                    && deviceConfiguration.OutputChannels[IORoutingControl.CurrentOutputChannel - 1].IsEnabled != COutputChannel.OUTPUTCHANNEL_DISABLED)
                 {
                     keepsSelection = true;
                     for (int i = 0; i < deviceConfiguration.OutputChannels.Length; ++i)
-                        if (deviceConfiguration.OutputChannels[i].Bridge == 1 && deviceConfiguration.OutputChannels[i].BridgeConfiguration == IORoutingControl.CurrentOutputChannel)
+                        if (deviceConfiguration.OutputChannels[i].Bridge == COutputChannel.BRIDGE_ON && deviceConfiguration.OutputChannels[i].BridgeConfiguration == IORoutingControl.CurrentOutputChannel)
                         {
                             keepsSelection = false;
                             break;
@@ -174,7 +174,7 @@ namespace bitComposer
 
                         bool isBridged = false;
                         for (int k = 0; k < deviceConfiguration.OutputChannels.Length; ++k)
-                            if (deviceConfiguration.OutputChannels[k].Bridge == 1 && deviceConfiguration.OutputChannels[k].BridgeConfiguration == channelRef)
+                            if (deviceConfiguration.OutputChannels[k].Bridge == COutputChannel.BRIDGE_ON && deviceConfiguration.OutputChannels[k].BridgeConfiguration == channelRef)
                             {
                                 isBridged = true;
                                 break;

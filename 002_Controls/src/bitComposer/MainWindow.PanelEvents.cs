@@ -240,11 +240,11 @@ namespace bitComposer
                 // channel and disabled channels (IsEnabled 0 or 0xFE).
                 if (i == indexCurrentOutput)
                     outputChannelRefs.Add((int)(deviceConfiguration.OutputChannels[i].Key));
-                else if (deviceConfiguration.OutputChannels[i].IsEnabled == 0 || deviceConfiguration.OutputChannels[i].IsEnabled == 0xFE)
+                else if (deviceConfiguration.OutputChannels[i].IsEnabled == COutputChannel.OUTPUTCHANNEL_DISABLED || deviceConfiguration.OutputChannels[i].IsEnabled == 0xFE)
                     outputChannelRefs.Add((int)(deviceConfiguration.OutputChannels[i].Key));
                 // A channel with Bridge 1 also excludes the key held in its BridgeConfiguration. A
                 // BridgeConfiguration of 0 adds nothing.
-                if (deviceConfiguration.OutputChannels[i].BridgeConfiguration != 0 && deviceConfiguration.OutputChannels[i].Bridge == 1)
+                if (deviceConfiguration.OutputChannels[i].BridgeConfiguration != 0 && deviceConfiguration.OutputChannels[i].Bridge == COutputChannel.BRIDGE_ON)
                     outputChannelRefs.Add((int)(deviceConfiguration.OutputChannels[i].BridgeConfiguration));
             }
             List<CopyElement> destinations = new List<CopyElement>();
@@ -432,7 +432,7 @@ namespace bitComposer
             for (int i = 0; i < deviceConfiguration.Memories.Length; i++)
             {
                 // The current memory and disabled memories (0 or 0xFE) are never offered.
-                if (i != indexCurrentMemory && deviceConfiguration.Memories[i].IsEnabled != 0 && deviceConfiguration.Memories[i].IsEnabled != 0xFE)
+                if (i != indexCurrentMemory && deviceConfiguration.Memories[i].IsEnabled != CMemory.MEMORY_DISABLED && deviceConfiguration.Memories[i].IsEnabled != 0xFE)
                 {
                     bool isSourcesDisabled = true;
                     // A memory is offered only if at least one source it lists is enabled, so an
@@ -479,9 +479,9 @@ namespace bitComposer
                 List<int> outputChannelRefs = new List<int>();
                 for (int i = 0; i < deviceConfiguration.OutputChannels.Length; i++)
                 {
-                    if (deviceConfiguration.OutputChannels[i].IsEnabled == 0xFE || deviceConfiguration.OutputChannels[i].IsEnabled == 0)
+                    if (deviceConfiguration.OutputChannels[i].IsEnabled == 0xFE || deviceConfiguration.OutputChannels[i].IsEnabled == COutputChannel.OUTPUTCHANNEL_DISABLED)
                         outputChannelRefs.Add((int)(deviceConfiguration.OutputChannels[i].Key));
-                    if (deviceConfiguration.OutputChannels[i].BridgeConfiguration != 0 && deviceConfiguration.OutputChannels[i].Bridge == 1)
+                    if (deviceConfiguration.OutputChannels[i].BridgeConfiguration != 0 && deviceConfiguration.OutputChannels[i].Bridge == COutputChannel.BRIDGE_ON)
                         outputChannelRefs.Add((int)(deviceConfiguration.OutputChannels[i].BridgeConfiguration));
                 }
 
@@ -604,7 +604,7 @@ namespace bitComposer
                 bool changeSourceFound = false;
                 for (int i = 0; i < deviceConfiguration.Sources.Length; i++)
                 {
-                    if (deviceConfiguration.Sources[i].IsEnabled != 0xFE && deviceConfiguration.Sources[i].IsEnabled != 0 && deviceConfiguration.Memories[deviceConfiguration.Device.CurrentMemory - 1].MemorySourceRefs.Contains(deviceConfiguration.Sources[i].Key))
+                    if (deviceConfiguration.Sources[i].IsEnabled != 0xFE && deviceConfiguration.Sources[i].IsEnabled != CSource.SOURCE_DISABLED && deviceConfiguration.Memories[deviceConfiguration.Device.CurrentMemory - 1].MemorySourceRefs.Contains(deviceConfiguration.Sources[i].Key))
                     {
                         // The clone is taken before CurrentSource changes, so OnDataChanged
                         // receives the device state from before and after the switch.
@@ -640,7 +640,7 @@ namespace bitComposer
                             memoryNew = 0;
                         }
                         // CurrentSource is used here as a 1-based index into Sources.
-                        if (deviceConfiguration.Memories[memoryNew].IsEnabled != 0xFE && deviceConfiguration.Memories[memoryNew].IsEnabled != 0 && deviceConfiguration.Memories[memoryNew].MemorySourceRefs.Contains(deviceConfiguration.Sources[deviceConfiguration.Device.CurrentSource - 1].Key))
+                        if (deviceConfiguration.Memories[memoryNew].IsEnabled != 0xFE && deviceConfiguration.Memories[memoryNew].IsEnabled != CMemory.MEMORY_DISABLED && deviceConfiguration.Memories[memoryNew].MemorySourceRefs.Contains(deviceConfiguration.Sources[deviceConfiguration.Device.CurrentSource - 1].Key))
                         {
                             // The memory's Key becomes CurrentMemory, and CurrentMemory - 1 is
                             // used as an array index throughout. Memory keys are therefore

@@ -657,7 +657,7 @@ namespace bitComposer
                     if (currentMemory >= deviceConfiguration.Memories.Length)
                         currentMemory = 0;
 
-                    if (deviceConfiguration.Memories[currentMemory].IsEnabled != 0 && deviceConfiguration.Memories[currentMemory].MemorySourceRefs.Contains(deviceConfiguration.Sources[deviceConfiguration.Device.CurrentSource - 1].Key))
+                    if (deviceConfiguration.Memories[currentMemory].IsEnabled != CMemory.MEMORY_DISABLED && deviceConfiguration.Memories[currentMemory].MemorySourceRefs.Contains(deviceConfiguration.Sources[deviceConfiguration.Device.CurrentSource - 1].Key))
                     {
                         deviceConfiguration.Device.CurrentMemory = deviceConfiguration.Memories[currentMemory].Key;
                         var arg = new CommandRequest.CommandArgsCurrentMemory() { CurrentMemory = deviceConfiguration.Device.CurrentMemory };

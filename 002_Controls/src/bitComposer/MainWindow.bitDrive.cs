@@ -431,14 +431,14 @@ private void OnCrossoverExportClicked(object sender, EventArgs e)
         {
             invalidIndexes.Add(deviceConfiguration.OutputChannels[i].Key);
         }
-        else if (deviceConfiguration.OutputChannels[i].IsEnabled == 0 || deviceConfiguration.OutputChannels[i].IsEnabled == 254)
+        else if (deviceConfiguration.OutputChannels[i].IsEnabled == DataModels.COutputChannel.OUTPUTCHANNEL_DISABLED || deviceConfiguration.OutputChannels[i].IsEnabled == DataModels.COutputChannel.OUTPUTCHANNEL_ALWAYS_DISABLED)
         {
             invalidIndexes.Add(deviceConfiguration.OutputChannels[i].Key);
         }
         // This check is separate from the ones above, so it also applies to the source channel and
         // to disabled channels. Whenever Bridge is 1 with a non-zero BridgeConfiguration, that
         // value is excluded as a key.
-        if (deviceConfiguration.OutputChannels[i].BridgeConfiguration != 0 && deviceConfiguration.OutputChannels[i].Bridge == 1)
+        if (deviceConfiguration.OutputChannels[i].BridgeConfiguration != 0 && deviceConfiguration.OutputChannels[i].Bridge == DataModels.COutputChannel.BRIDGE_ON)
         {
             invalidIndexes.Add(deviceConfiguration.OutputChannels[i].BridgeConfiguration);
         }

@@ -215,7 +215,7 @@ namespace bitComposer
             {
                 // Sources whose IsEnabled is 254 produce nothing at all, not even a tag line. The
                 // same value hides individual input and output channels below.
-                if (deviceConfiguration.Sources[index].IsEnabled != 254)
+                if (deviceConfiguration.Sources[index].IsEnabled != CSource.SOURCE_ALWAYS_DISABLED)
                 {
 
                     StackPanel sourceInfo = new StackPanel
@@ -346,7 +346,7 @@ namespace bitComposer
                     {
                         // Channels with IsEnabled 254 are omitted. Disabled channels stay and read
                         // "DISABLE".
-                        if (deviceConfiguration.Sources[index].InputChannels[indexInputChannel].IsEnabled != 254)
+                        if (deviceConfiguration.Sources[index].InputChannels[indexInputChannel].IsEnabled != CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED)
                         {
                             Grid sourceContent = new Grid
                             {
@@ -547,7 +547,7 @@ namespace bitComposer
                     // and channels whose IsEnabled is 254 are left out. Every zone scans the whole
                     // OutputChannels array, so a channel matching several zones would be listed
                     // under each.
-                    if ((deviceConfiguration.OutputChannels[indexOutputChannel].GetOutputChannelZoneKey(deviceConfiguration.Zones) == deviceConfiguration.Zones[index].Key) && (deviceConfiguration.OutputChannels[indexOutputChannel].Bridge != COutputChannel.BRIDGE_ON_SLAVE) && (deviceConfiguration.OutputChannels[indexOutputChannel].IsEnabled != 254))
+                    if ((deviceConfiguration.OutputChannels[indexOutputChannel].GetOutputChannelZoneKey(deviceConfiguration.Zones) == deviceConfiguration.Zones[index].Key) && (deviceConfiguration.OutputChannels[indexOutputChannel].Bridge != COutputChannel.BRIDGE_ON_SLAVE) && (deviceConfiguration.OutputChannels[indexOutputChannel].IsEnabled != COutputChannel.OUTPUTCHANNEL_ALWAYS_DISABLED))
                     {
 
                         Grid zoneContent = new Grid

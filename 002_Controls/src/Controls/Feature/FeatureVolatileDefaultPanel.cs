@@ -579,7 +579,7 @@ namespace Controls.Feature
 				{
 					// Items whose IsEnabled is 0 or 254 are left out. Each entry pairs the item's
 					// Key as the value with its Tag as the display name.
-					if (Sources[i].IsEnabled != 0 && Sources[i].IsEnabled != 254)
+					if (Sources[i].IsEnabled != CSource.SOURCE_DISABLED && Sources[i].IsEnabled != CSource.SOURCE_ALWAYS_DISABLED)
 					{
 						SourcesItemCollection.Add(new ValueItem(Sources[i].Key, Sources[i].Tag));
 					}
@@ -595,7 +595,7 @@ namespace Controls.Feature
 				for (int i = 0; i < Memories.Length; i++)
 				{
 					// Same filter as for sources: IsEnabled values 0 and 254 are excluded.
-					if (Memories[i].IsEnabled != 0 && Memories[i].IsEnabled != 254)
+					if (Memories[i].IsEnabled != CMemory.MEMORY_DISABLED && Memories[i].IsEnabled != CMemory.MEMORY_ALWAYS_DISABLED)
 					{
 						MemoriesItemCollection.Add(new ValueItem(Memories[i].Key, Memories[i].Tag));
 					}

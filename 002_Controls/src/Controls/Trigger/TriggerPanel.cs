@@ -990,8 +990,8 @@ namespace Controls.Trigger
                         {
                             // Entries with IsEnabled 0 or 254 are left out. The parameter is the
                             // item's one-byte key and the shown name is its Tag.
-                            if (this.Sources[ix].IsEnabled != 0 &&
-                                this.Sources[ix].IsEnabled != 254)
+                            if (this.Sources[ix].IsEnabled != CSource.SOURCE_DISABLED &&
+                                this.Sources[ix].IsEnabled != CSource.SOURCE_ALWAYS_DISABLED)
                             {
                                 this.TriggerParameterCollection.Add(
                                     new ValueItem<byte[]>(
@@ -1010,8 +1010,8 @@ namespace Controls.Trigger
                     {
                         for (int ix = 0; ix < this.Memories.Length; ix++)
                         {
-                            if (this.Memories[ix].IsEnabled != 0 &&
-                                this.Memories[ix].IsEnabled != 254)
+                            if (this.Memories[ix].IsEnabled != CMemory.MEMORY_DISABLED &&
+                                this.Memories[ix].IsEnabled != CMemory.MEMORY_ALWAYS_DISABLED)
                             {
                                 this.TriggerParameterCollection.Add(
                                     new ValueItem<byte[]>(

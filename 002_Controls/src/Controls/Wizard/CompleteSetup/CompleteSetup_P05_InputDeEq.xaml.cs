@@ -326,8 +326,8 @@ namespace Controls.Wizard.CompleteSetup
 			sourceIndex++;
 			if (sourceIndex < Sources.Length)
 			{
-				if (Sources[sourceIndex].IsEnabled != 0
-					&& Sources[sourceIndex].IsEnabled != 254
+				if (Sources[sourceIndex].IsEnabled != CSource.SOURCE_DISABLED
+					&& Sources[sourceIndex].IsEnabled != CSource.SOURCE_ALWAYS_DISABLED
 					&& ChannelsHaveInputEq())
 				{
 					LoadPage();
@@ -348,8 +348,8 @@ namespace Controls.Wizard.CompleteSetup
 			sourceIndex--;
 			if (sourceIndex >= 0)
 			{
-				if (Sources[sourceIndex].IsEnabled != 0
-					&& Sources[sourceIndex].IsEnabled != 254
+				if (Sources[sourceIndex].IsEnabled != CSource.SOURCE_DISABLED
+					&& Sources[sourceIndex].IsEnabled != CSource.SOURCE_ALWAYS_DISABLED
 					&& ChannelsHaveInputEq())
 				{
 					LoadPage();
@@ -398,8 +398,8 @@ namespace Controls.Wizard.CompleteSetup
 			{
 				if (sourceIndex >= Sources.Length) { sourceIndex = Sources.Length - 1; }
 				if (sourceIndex < 0) { sourceIndex = 0; }
-				if (Sources[sourceIndex].IsEnabled == 0
-					|| Sources[sourceIndex].IsEnabled == 254
+				if (Sources[sourceIndex].IsEnabled == CSource.SOURCE_DISABLED
+					|| Sources[sourceIndex].IsEnabled == CSource.SOURCE_ALWAYS_DISABLED
 					|| !ChannelsHaveInputEq()
 					|| AudioDeviceConfiguration == null)
 				{
@@ -419,8 +419,8 @@ namespace Controls.Wizard.CompleteSetup
 			if (InputEqualizers != null)
 			{
 				if (sourceIndex < Sources.Length
-					&& Sources[sourceIndex].IsEnabled != 0
-					&& Sources[sourceIndex].IsEnabled != 254)
+					&& Sources[sourceIndex].IsEnabled != CSource.SOURCE_DISABLED
+					&& Sources[sourceIndex].IsEnabled != CSource.SOURCE_ALWAYS_DISABLED)
 				{
 					foreach (CInputEqualizer chEq in InputEqualizers[sourceIndex])
 					{
@@ -710,7 +710,7 @@ namespace Controls.Wizard.CompleteSetup
 				for (int cEq = 0; cEq < InputEqualizers[sourceIndex].Count; cEq++)
 				{
 					if (InputEqualizers[sourceIndex][cEq].Sections != null
-						&& Sources[sourceIndex].InputChannels[cEq].IsEnabled != 254)
+						&& Sources[sourceIndex].InputChannels[cEq].IsEnabled != CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED)
 					{
 						for (int si = 0; si < InputEqualizers[sourceIndex][cEq].Sections.Length; si++)
 						{
@@ -744,7 +744,7 @@ namespace Controls.Wizard.CompleteSetup
 					{
 						for (int cEq = 0; cEq < PreviousInputEqualizers[s].Count; cEq++)
 						{
-							if (Sources[s].InputChannels[cEq].IsEnabled != 254)
+							if (Sources[s].InputChannels[cEq].IsEnabled != CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED)
 							{
 								LinkProtocol.SetInputEqualizerSection(PreviousInputEqualizers[s][cEq].SourceRef, PreviousInputEqualizers[s][cEq].InputChannelRef, PreviousInputEqualizers[s][cEq].Sections);
 								Thread.Sleep((Int32)LinkProtocol.DeviceLinkDelayInMs);
@@ -773,7 +773,7 @@ namespace Controls.Wizard.CompleteSetup
 			{
 				for (int cEq = 0; cEq < InputEqualizers[indexOfSource].Count; cEq++)
 				{
-					if (Sources[indexOfSource].InputChannels[cEq].IsEnabled != 254)
+					if (Sources[indexOfSource].InputChannels[cEq].IsEnabled != CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED)
 					{
 						LinkProtocol.SetInputEqualizerSection(InputEqualizers[indexOfSource][cEq].SourceRef, InputEqualizers[indexOfSource][cEq].InputChannelRef, InputEqualizers[indexOfSource][cEq].Sections);
 						Thread.Sleep((Int32)LinkProtocol.DeviceLinkDelayInMs);
@@ -804,8 +804,8 @@ namespace Controls.Wizard.CompleteSetup
 				{
 					for (int cn = 0; cn < Sources[sourceIndex].InputChannels.Length; cn++)
 					{
-						if (Sources[sourceIndex].InputChannels[cn].IsEnabled != 0
-							&& Sources[sourceIndex].InputChannels[cn].IsEnabled != 254
+						if (Sources[sourceIndex].InputChannels[cn].IsEnabled != CInputChannel.INPUTCHANNEL_DISABLED
+							&& Sources[sourceIndex].InputChannels[cn].IsEnabled != CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED
 							&& Sources[sourceIndex].InputChannels[cn].DigitalClipEnabled != 0
 							&& Sources[sourceIndex].InputChannels[cn].SensitivityScale?.Length > 0
 							&& !p4.AutoSensitivityAlgoExecuted[sourceIndex][cn])
@@ -914,8 +914,8 @@ namespace Controls.Wizard.CompleteSetup
 					inputIndex++;
 					if (inputIndex >= 0 && inputIndex < Sources[sourceIndex].InputChannels.Length)
 					{
-						if (Sources[sourceIndex].InputChannels[inputIndex].IsEnabled != 254
-							&& Sources[sourceIndex].InputChannels[inputIndex].IsEnabled != 0)
+						if (Sources[sourceIndex].InputChannels[inputIndex].IsEnabled != CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED
+							&& Sources[sourceIndex].InputChannels[inputIndex].IsEnabled != CInputChannel.INPUTCHANNEL_DISABLED)
 						{
 							isSearched = false;
 							SetMonitorProbe(1, Sources[sourceIndex].InputChannels[inputIndex].Key, false);
@@ -936,8 +936,8 @@ namespace Controls.Wizard.CompleteSetup
 				if (settingProbeSend)
 				{
 					if (inputIndex >= 0 && inputIndex < Sources[sourceIndex].InputChannels.Length &&
-						Sources[sourceIndex].InputChannels[inputIndex].IsEnabled != 254
-						&& Sources[sourceIndex].InputChannels[inputIndex].IsEnabled != 0)
+						Sources[sourceIndex].InputChannels[inputIndex].IsEnabled != CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED
+						&& Sources[sourceIndex].InputChannels[inputIndex].IsEnabled != CInputChannel.INPUTCHANNEL_DISABLED)
 					{
 						SetMonitorProbe(1, Sources[sourceIndex].InputChannels[inputIndex].Key, true);
 					}
@@ -2561,8 +2561,8 @@ namespace Controls.Wizard.CompleteSetup
 			{
 				for (int c = 0; c < Sources[sourceIndex].InputChannels.Length; c++)
 				{
-					if (Sources[sourceIndex].InputChannels[c].IsEnabled != 254
-						&& Sources[sourceIndex].InputChannels[c].IsEnabled != 0)
+					if (Sources[sourceIndex].InputChannels[c].IsEnabled != CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED
+						&& Sources[sourceIndex].InputChannels[c].IsEnabled != CInputChannel.INPUTCHANNEL_DISABLED)
 					{
 						TextBlock deEqResultText = FindChild<TextBlock>(ContentGrid, "deEqResultText" + Sources[sourceIndex].InputChannels[c].Key.ToString());
 

@@ -265,7 +265,7 @@ namespace Controls.Wizard.CompleteSetup
 
             if (this.sourceIndex < this.Sources.Length)
             {
-                if (this.Sources[sourceIndex].IsEnabled != 0 && this.Sources[sourceIndex].IsEnabled != 254)
+                if (this.Sources[sourceIndex].IsEnabled != CSource.SOURCE_DISABLED && this.Sources[sourceIndex].IsEnabled != CSource.SOURCE_ALWAYS_DISABLED)
                 {
                     if (this.ChannelsHaveInputDelay() == true)
                     {
@@ -289,7 +289,7 @@ namespace Controls.Wizard.CompleteSetup
 
             if (this.sourceIndex >= 0)
             {
-                if (this.Sources[sourceIndex].IsEnabled != 0 && this.Sources[sourceIndex].IsEnabled != 254)
+                if (this.Sources[sourceIndex].IsEnabled != CSource.SOURCE_DISABLED && this.Sources[sourceIndex].IsEnabled != CSource.SOURCE_ALWAYS_DISABLED)
                 {
                     if (this.ChannelsHaveInputDelay() == true)
                     {
@@ -329,7 +329,7 @@ namespace Controls.Wizard.CompleteSetup
                 }
                 
 
-                if (this.Sources[sourceIndex].IsEnabled == 0 || this.Sources[sourceIndex].IsEnabled == 254 || this.ChannelsHaveInputDelay() == false || this.AudioDeviceConfiguration == null)
+                if (this.Sources[sourceIndex].IsEnabled == CSource.SOURCE_DISABLED || this.Sources[sourceIndex].IsEnabled == CSource.SOURCE_ALWAYS_DISABLED || this.ChannelsHaveInputDelay() == false || this.AudioDeviceConfiguration == null)
                 {
                     this.sourceIndex--;
                 }
@@ -354,7 +354,7 @@ namespace Controls.Wizard.CompleteSetup
             {
                 if (this.sourceIndex < this.Sources.Length)
                 {
-                    if (this.Sources[sourceIndex].IsEnabled != 0 && this.Sources[sourceIndex].IsEnabled != 254)
+                    if (this.Sources[sourceIndex].IsEnabled != CSource.SOURCE_DISABLED && this.Sources[sourceIndex].IsEnabled != CSource.SOURCE_ALWAYS_DISABLED)
                     {
                         foreach (var p in this.InputDelays[sourceIndex])
                         {
@@ -619,7 +619,7 @@ namespace Controls.Wizard.CompleteSetup
             {
                 for(int i = 0; i < this.Sources[sourceIndex].InputChannels.Length; i++)
                 {
-                    if(this.Sources[sourceIndex].InputChannels[i].IsEnabled != 254)
+                    if(this.Sources[sourceIndex].InputChannels[i].IsEnabled != CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED)
                     {
                         for (int j = 0; j < 10; j++)
                             p03.Fronts[sourceIndex].InputSendsPolarity[i, j] = 1;
@@ -695,7 +695,7 @@ namespace Controls.Wizard.CompleteSetup
 
                 for (int i = 0; i < this.Sources[sourceIndex].InputChannels.Length; i++)
                 {
-                    if (this.Sources[sourceIndex].InputChannels[i].IsEnabled == 254 || this.Sources[sourceIndex].InputChannels[i].IsEnabled == 0)
+                    if (this.Sources[sourceIndex].InputChannels[i].IsEnabled == CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED || this.Sources[sourceIndex].InputChannels[i].IsEnabled == CInputChannel.INPUTCHANNEL_DISABLED)
                         continue;
                     
                     int idx = this.delayComparisons.FindIndex(o => o.Key == this.Sources[sourceIndex].InputChannels[i].Key);
@@ -764,7 +764,7 @@ namespace Controls.Wizard.CompleteSetup
                         {
                             // Here InputCounterphases[sourceIndex] is indexed by position in
                             // InputChannels, which is how it was sized in OnInputDelaysChanged.
-                            if(this.Sources[sourceIndex].InputChannels[i].IsEnabled != 254 && this.InputCounterphases[sourceIndex][i] == InputPhaseType.Counterphase)
+                            if(this.Sources[sourceIndex].InputChannels[i].IsEnabled != CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED && this.InputCounterphases[sourceIndex][i] == InputPhaseType.Counterphase)
                             {
                                 // All ten sends of the input are inverted. The channel is then
                                 // marked CounterphaseMixerFixed, which displays with the same
@@ -883,7 +883,7 @@ namespace Controls.Wizard.CompleteSetup
                 // listed codes. High-level fronts accept four codes; other fronts accept only 80.
                 for (int i = 0; i < this.Sources[sourceIndex].InputChannels.Length; i++)
                 {
-                    if (this.Sources[sourceIndex].InputChannels[i].IsEnabled != 254)
+                    if (this.Sources[sourceIndex].InputChannels[i].IsEnabled != CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED)
                     {
                         if (p03.Fronts[sourceIndex].IsHighLevel == true)
                         {
@@ -949,7 +949,7 @@ namespace Controls.Wizard.CompleteSetup
                 this.inputIndex++;
                 if (this.inputIndex >= 0 && this.inputIndex < this.Sources[sourceIndex].InputChannels.Length)
                 {
-                    if (this.Sources[sourceIndex].InputChannels[this.inputIndex].IsEnabled != 254 && this.Sources[sourceIndex].InputChannels[this.inputIndex].IsEnabled != 0)
+                    if (this.Sources[sourceIndex].InputChannels[this.inputIndex].IsEnabled != CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED && this.Sources[sourceIndex].InputChannels[this.inputIndex].IsEnabled != CInputChannel.INPUTCHANNEL_DISABLED)
                     {
                         cond = false;
                         this.SetMonitorProbe(2, this.Sources[sourceIndex].InputChannels[this.inputIndex].Key);
@@ -1069,7 +1069,7 @@ namespace Controls.Wizard.CompleteSetup
                             while (find == false)
                             {
                                 idRef++;
-                                if (idRef >= 0 && idRef < this.Sources[sourceIndex].InputChannels.Length && this.Sources[sourceIndex].InputChannels[idRef].IsEnabled != 254 && this.Sources[sourceIndex].InputChannels[idRef].IsEnabled != 0)
+                                if (idRef >= 0 && idRef < this.Sources[sourceIndex].InputChannels.Length && this.Sources[sourceIndex].InputChannels[idRef].IsEnabled != CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED && this.Sources[sourceIndex].InputChannels[idRef].IsEnabled != CInputChannel.INPUTCHANNEL_DISABLED)
                                 {
                                     this.refInputChannel = (CInputChannel)this.Sources[sourceIndex].InputChannels[idRef];
                                     find = true;
@@ -1102,7 +1102,7 @@ namespace Controls.Wizard.CompleteSetup
                                 this.inputIndex--;
                                 if (this.inputIndex >= 0 && this.inputIndex < this.Sources[sourceIndex].InputChannels.Length)
                                 {
-                                    if (this.Sources[sourceIndex].InputChannels[this.inputIndex].IsEnabled != 254 && this.Sources[sourceIndex].InputChannels[this.inputIndex].IsEnabled != 0)
+                                    if (this.Sources[sourceIndex].InputChannels[this.inputIndex].IsEnabled != CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED && this.Sources[sourceIndex].InputChannels[this.inputIndex].IsEnabled != CInputChannel.INPUTCHANNEL_DISABLED)
                                     {
                                         find = true;
                                     }

@@ -172,11 +172,11 @@ namespace Controls.Wizard.CompleteSetup
                             return x.BridgeConfiguration == Outputs[i].Key && x.Bridge == 1;
                         }))
                     {
-                        Outputs[i].IsEnabled = 1;
+                        Outputs[i].IsEnabled = COutputChannel.OUTPUTCHANNEL_ENABLED;
                     }
                     else
                     {
-                        Outputs[i].IsEnabled = 0;
+                        Outputs[i].IsEnabled = COutputChannel.OUTPUTCHANNEL_DISABLED;
                     }
                 }
                 else
@@ -195,7 +195,7 @@ namespace Controls.Wizard.CompleteSetup
                     // 0xFF is preserved, so such outputs stay as they are instead of becoming 1.
                     if (Outputs[i].IsEnabled != 0xFF)
                     {
-                        Outputs[i].IsEnabled = 1;
+                        Outputs[i].IsEnabled = COutputChannel.OUTPUTCHANNEL_ENABLED;
                     }
                 }
             }
@@ -220,11 +220,11 @@ namespace Controls.Wizard.CompleteSetup
             {
                 // Disabled outputs are flattened in every memory that is in use, not only in
                 // memoryIndex. The indexing is Crossovers[memory, output].
-                if (Outputs[i].IsEnabled == 0)
+                if (Outputs[i].IsEnabled == COutputChannel.OUTPUTCHANNEL_DISABLED)
                 {
                     for (int j = 0; j < Memories.Length; j++)
                     {
-                        if (Memories[j].IsEnabled != 0 && Memories[j].IsEnabled != 0xFE)
+                        if (Memories[j].IsEnabled != CMemory.MEMORY_DISABLED && Memories[j].IsEnabled != 0xFE)
                         {
                             Crossovers[j, i].SetFlat();
                         }
@@ -234,7 +234,7 @@ namespace Controls.Wizard.CompleteSetup
 
 
                 // Other states, such as 0xFE, fall through with no change and no entry.
-                if (Outputs[i].IsEnabled == 1 || Outputs[i].IsEnabled == 0xFF)
+                if (Outputs[i].IsEnabled == COutputChannel.OUTPUTCHANNEL_ENABLED || Outputs[i].IsEnabled == 0xFF)
                 {
                     bool bridge = false;
                     // An output that another output names as its bridge partner with Bridge == 1

@@ -32,7 +32,7 @@ namespace Controls.Wizard.CompleteSetup
             // Moves past outputs whose IsEnabled is 254 or whose Bridge is 2 and returns the first
             // remaining index. Running past the end returns 0 without testing output 0. The start
             // index must lie within Outputs.
-            while (Outputs[outputChannelIndexToCheck].IsEnabled == 254 || Outputs[outputChannelIndexToCheck].Bridge == 2)
+            while (Outputs[outputChannelIndexToCheck].IsEnabled == COutputChannel.OUTPUTCHANNEL_ALWAYS_DISABLED || Outputs[outputChannelIndexToCheck].Bridge == COutputChannel.BRIDGE_ON_SLAVE)
             {
                 outputChannelIndexToCheck++;
 
@@ -148,7 +148,7 @@ namespace Controls.Wizard.CompleteSetup
                 {
                     // Outputs marked 254 are skipped. The output being edited is skipped below by
                     // comparing combobox names.
-                    if (Outputs[i].IsEnabled != 254)
+                    if (Outputs[i].IsEnabled != COutputChannel.OUTPUTCHANNEL_ALWAYS_DISABLED)
                     {
                         ComboBox toUpdate_channelNameComboBox = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + i.ToString());
 

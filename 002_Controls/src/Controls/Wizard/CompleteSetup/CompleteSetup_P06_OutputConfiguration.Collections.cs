@@ -273,7 +273,7 @@ namespace Controls.Wizard.CompleteSetup
                 if (Outputs != null)
                     for (int i = 0; i < Outputs.Length; i++)
                     {
-                        if (Outputs[i].IsEnabled == 254)
+                        if (Outputs[i].IsEnabled == COutputChannel.OUTPUTCHANNEL_ALWAYS_DISABLED)
                         {
                             // A channel whose IsEnabled is 254 gets a null entry rather than a
                             // list. Readers of OutputChannelNamesSortedLists must handle null.
@@ -392,7 +392,7 @@ namespace Controls.Wizard.CompleteSetup
                         if (onOff == 1)
                         {
                             // The partner is marked with 2, while the master holds 1.
-                            Outputs[i].Bridge = 2;
+                            Outputs[i].Bridge = COutputChannel.BRIDGE_ON_SLAVE;
                             // The partner's role is forced to value 0 and its group loudspeaker
                             // type is updated to match before the combo boxes are reset.
                             OutputChannelNames[i] = 0;
@@ -418,7 +418,7 @@ namespace Controls.Wizard.CompleteSetup
                             // channel is not bridged.
                             if (onOff == 0)
                             {
-                                Outputs[i].Bridge = 0;
+                                Outputs[i].Bridge = COutputChannel.BRIDGE_OFF;
                                 partnerChannelNameComboBox.Visibility = Visibility.Visible;
                                 // The model combo box reappears only if it is enabled; otherwise
                                 // it stays hidden.

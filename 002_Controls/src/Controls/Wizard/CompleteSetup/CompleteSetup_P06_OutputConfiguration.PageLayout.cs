@@ -205,7 +205,7 @@ namespace Controls.Wizard.CompleteSetup
                         // count only shown outputs, while control names, most Tags and the list
                         // lookups keep the array index i. With outputs 0 and 1 skipped, Outputs[2]
                         // is labelled 1 but its controls end in 2.
-                        if (Outputs[i].IsEnabled == 254)
+                        if (Outputs[i].IsEnabled == DataModels.COutputChannel.OUTPUTCHANNEL_ALWAYS_DISABLED)
                             // not configurable = not present into compactConfiguration
                             continue;
 
@@ -417,7 +417,7 @@ namespace Controls.Wizard.CompleteSetup
 
                             // The switch starts on only when the output has a partner and a
                             // nonzero Bridge value.
-                            if ((Outputs[i].BridgeConfiguration != 0) && (Outputs[i].Bridge != 0))
+                            if ((Outputs[i].BridgeConfiguration != 0) && (Outputs[i].Bridge != DataModels.COutputChannel.BRIDGE_OFF))
                                 bridgeToggleButton.IsChecked = true;
 
                             // Subscribed after IsChecked is set, so the restored bridge state does

@@ -43,7 +43,7 @@ namespace Controls.Wizard.CompleteSetup
                 {
                     // An output whose IsEnabled holds 254 is skipped entirely. Its name is not
                     // cleared, and its controls are neither locked nor unlocked.
-                    if (Outputs[i].IsEnabled == 254)
+                    if (Outputs[i].IsEnabled == DataModels.COutputChannel.OUTPUTCHANNEL_ALWAYS_DISABLED)
                         continue;
 
                     var carriageName = FindChild<ComboBox>(ContentGrid, "channelNameComboBox" + i.ToString());

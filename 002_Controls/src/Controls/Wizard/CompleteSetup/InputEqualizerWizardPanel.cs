@@ -199,7 +199,7 @@ namespace Controls.Wizard.CompleteSetup
 
                 for (int i = 0; i < p.InputChannels.Length; i++)
                 {
-                    if ((p.InputChannels[i].IsEnabled != 0) && (p.InputChannels[i].IsEnabled != 254))
+                    if ((p.InputChannels[i].IsEnabled != CInputChannel.INPUTCHANNEL_DISABLED) && (p.InputChannels[i].IsEnabled != CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED))
                     {
                         p.CurrentInputChannel = (byte)(i + 1);
 
@@ -683,7 +683,7 @@ namespace Controls.Wizard.CompleteSetup
                     {
                         those.Add(InputChannels[i].Key);
                     }
-                    else if ((InputChannels[i].IsEnabled == 0) || (InputChannels[i].IsEnabled == 254))
+                    else if ((InputChannels[i].IsEnabled == CInputChannel.INPUTCHANNEL_DISABLED) || (InputChannels[i].IsEnabled == CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED))
                     {
                         those.Add(InputChannels[i].Key);
                     }
@@ -728,7 +728,7 @@ namespace Controls.Wizard.CompleteSetup
                 {
                     those.Add(InputEqualizers.ElementAt(i).InputChannelRef);
                 }
-                else if ((InputChannels[i].IsEnabled == 0) || (InputChannels[i].IsEnabled == 254))
+                else if ((InputChannels[i].IsEnabled == CInputChannel.INPUTCHANNEL_DISABLED) || (InputChannels[i].IsEnabled == CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED))
                 {
                     those.Add(InputEqualizers.ElementAt(i).InputChannelRef);
                 }
@@ -919,7 +919,7 @@ namespace Controls.Wizard.CompleteSetup
                             // Only enabled channels get a column. The column index counts enabled
                             // channels, but Tag keeps the raw array index. With channels 1 and 3
                             // enabled, the columns are 0 and 1 and the tags are 0 and 2.
-                            if ((InputChannels[i].IsEnabled != 0) && (InputChannels[i].IsEnabled != 254))
+                            if ((InputChannels[i].IsEnabled != CInputChannel.INPUTCHANNEL_DISABLED) && (InputChannels[i].IsEnabled != CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED))
                             {
                                 columnsCount++;
 
@@ -1128,13 +1128,13 @@ namespace Controls.Wizard.CompleteSetup
 
             bool isChannelValid = true;
 
-            if ((InputChannels[currentChannel - 1].IsEnabled == 0) || (InputChannels[currentChannel - 1].IsEnabled == 254))
+            if ((InputChannels[currentChannel - 1].IsEnabled == CInputChannel.INPUTCHANNEL_DISABLED) || (InputChannels[currentChannel - 1].IsEnabled == CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED))
             {
                 isChannelValid = false;
 
                 for (int i = 0; i < InputChannels.Length; i++)
                 {
-                    if ((InputChannels[i].IsEnabled != 0) && (InputChannels[i].IsEnabled != 254))
+                    if ((InputChannels[i].IsEnabled != CInputChannel.INPUTCHANNEL_DISABLED) && (InputChannels[i].IsEnabled != CInputChannel.INPUTCHANNEL_ALWAYS_DISABLED))
                     {
                         currentChannel = (byte)(i + 1);
                         isChannelValid = true;

@@ -191,7 +191,7 @@ namespace Controls.Wizard.CompleteSetup
             // array is not indexed out of bounds, and SetSourceIndex clamps the index back into
             // range on the next LoadPage. When the next source is unusable, the wizard leaves the
             // page instead of looking at later sources.
-            if (((sourceIndex < Sources.Length) && (Sources[sourceIndex].IsEnabled != 0) && (Sources[sourceIndex].IsEnabled != 0xFE) && ChannelsHaveSensitivity()))
+            if (((sourceIndex < Sources.Length) && (Sources[sourceIndex].IsEnabled != CSource.SOURCE_DISABLED) && (Sources[sourceIndex].IsEnabled != 0xFE) && ChannelsHaveSensitivity()))
                 LoadPage();
             else
                 Wizard.GoToNextPage();
@@ -204,7 +204,7 @@ namespace Controls.Wizard.CompleteSetup
             sourceIndex--;
             // sourceIndex may be -1 here. The >= 0 check has to come first, and SetSourceIndex
             // clamps the index back to 0 if this page is loaded again.
-            if (((sourceIndex >= 0) && (Sources[sourceIndex].IsEnabled != 0) && (Sources[sourceIndex].IsEnabled != 0xFE) && ChannelsHaveSensitivity()))
+            if (((sourceIndex >= 0) && (Sources[sourceIndex].IsEnabled != CSource.SOURCE_DISABLED) && (Sources[sourceIndex].IsEnabled != 0xFE) && ChannelsHaveSensitivity()))
                 LoadPage();
             else
                 Wizard.GoToPreviousPage();
@@ -249,7 +249,7 @@ namespace Controls.Wizard.CompleteSetup
 
                 // IsEnabled values of 0 and 0xFE both count as not enabled here and everywhere
                 // else in this page.
-                if ((Sources[sourceIndex].IsEnabled == 0) || (Sources[sourceIndex].IsEnabled == 0xFE) || !ChannelsHaveSensitivity())
+                if ((Sources[sourceIndex].IsEnabled == CSource.SOURCE_DISABLED) || (Sources[sourceIndex].IsEnabled == 0xFE) || !ChannelsHaveSensitivity())
                     sourceIndex--;
                 if (sourceIndex < 0)
                     sourceIndex = 0;
@@ -263,7 +263,7 @@ namespace Controls.Wizard.CompleteSetup
         private bool ChannelsHaveSensitivity()
         {
             bool hasNot = true;
-            if ((sourceIndex < Sources.Length) && (Sources[sourceIndex].IsEnabled != 0) && (Sources[sourceIndex].IsEnabled != 0xFE))
+            if ((sourceIndex < Sources.Length) && (Sources[sourceIndex].IsEnabled != CSource.SOURCE_DISABLED) && (Sources[sourceIndex].IsEnabled != 0xFE))
             {
                 foreach (var input in Sources[sourceIndex].InputChannels)
                 {
@@ -332,7 +332,7 @@ namespace Controls.Wizard.CompleteSetup
                 // counter is incremented before use, so the first channel lands in row 2.
                 for (int i = 0; i < Sources[sourceIndex].InputChannels.Length; i++)
                 {
-                    if ((Sources[sourceIndex].InputChannels[i].IsEnabled != 0) && (Sources[sourceIndex].InputChannels[i].IsEnabled != 0xFE) && (Sources[sourceIndex].InputChannels[i].DigitalClipEnabled != 0))
+                    if ((Sources[sourceIndex].InputChannels[i].IsEnabled != CInputChannel.INPUTCHANNEL_DISABLED) && (Sources[sourceIndex].InputChannels[i].IsEnabled != 0xFE) && (Sources[sourceIndex].InputChannels[i].DigitalClipEnabled != 0))
                     {
                         ContentGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
                         row++;
@@ -470,7 +470,7 @@ namespace Controls.Wizard.CompleteSetup
                 {
                     if (terminateAutoSensMre)
                         break;
-                    if ((Sources[sourceIndex].InputChannels[i].IsEnabled != 0) && (Sources[sourceIndex].InputChannels[i].IsEnabled != 0xFE))
+                    if ((Sources[sourceIndex].InputChannels[i].IsEnabled != CInputChannel.INPUTCHANNEL_DISABLED) && (Sources[sourceIndex].InputChannels[i].IsEnabled != 0xFE))
                     {
                         AutoSensitivityAlgoExecuted[sourceIndex][i] = false;
                         ComboBox inputSensitivityComboBox = FindChild<ComboBox>(ContentGrid, "inputSensitivityComboBox" + i.ToString());
@@ -676,7 +676,7 @@ namespace Controls.Wizard.CompleteSetup
                 /// Inputs
                 for (int i = 0; i < Sources[sourceIndex].InputChannels.Length; i++)
                 {
-                    if ((Sources[sourceIndex].InputChannels[i].IsEnabled != 0) && (Sources[sourceIndex].InputChannels[i].IsEnabled != 0xFE))
+                    if ((Sources[sourceIndex].InputChannels[i].IsEnabled != CInputChannel.INPUTCHANNEL_DISABLED) && (Sources[sourceIndex].InputChannels[i].IsEnabled != 0xFE))
                     {
                         TextBlock tb = FindChild<TextBlock>(ContentGrid, "AutoSensitivity" + (i + 1).ToString());
                         if (tb != null)
@@ -719,7 +719,7 @@ namespace Controls.Wizard.CompleteSetup
                     /// Inputs
                     for (int i = 0; i < Sources[sourceIndex].InputChannels.Length; i++)
                     {
-                        if ((Sources[sourceIndex].InputChannels[i].IsEnabled != 0) && (Sources[sourceIndex].InputChannels[i].IsEnabled != 0xFE))
+                        if ((Sources[sourceIndex].InputChannels[i].IsEnabled != CInputChannel.INPUTCHANNEL_DISABLED) && (Sources[sourceIndex].InputChannels[i].IsEnabled != 0xFE))
                         {
                             ToggleButton dClipLed = FindChild<ToggleButton>(ContentGrid, "inputDigitalClipLed" + i.ToString());
                             ComboBox sensitivityComboBox = FindChild<ComboBox>(ContentGrid, "inputSensitivityComboBox" + i.ToString());
@@ -865,7 +865,7 @@ namespace Controls.Wizard.CompleteSetup
                 byte[] numberOfByte = new byte[1];
                 for (int j = 0; j < Sources[sourceIndex].InputChannels.Length; j++)
                 {
-                    if ((Sources[sourceIndex].InputChannels[j].IsEnabled != 0) && (Sources[sourceIndex].InputChannels[j].IsEnabled != 0xFE))
+                    if ((Sources[sourceIndex].InputChannels[j].IsEnabled != CInputChannel.INPUTCHANNEL_DISABLED) && (Sources[sourceIndex].InputChannels[j].IsEnabled != 0xFE))
                     {
                         LinkProtocol.GetInputChannelDigitalClip(Sources[sourceIndex].Key, Sources[sourceIndex].InputChannels[j].Key, out numberOfByte);
                         Sources[sourceIndex].InputChannels[j].DigitalClip = numberOfByte[0];
