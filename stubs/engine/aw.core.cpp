@@ -4,7 +4,7 @@
 // wrapper's DllImport of "aw.core.dll" to it under Mono.
 //
 // It exports GetEngine/ReleaseEngine and serves the objects in the layout of
-// 001_aw/src/aw/engine/NativeInterfaces.cs: each object starts with a table of Cdecl function
+// aw.engine/src/aw/engine/NativeInterfaces.cs: each object starts with a table of Cdecl function
 // pointers in the order of its managed interface's methods (the extended interface's first; an
 // event is a Set...Callback slot). Strings are UTF-16.
 //

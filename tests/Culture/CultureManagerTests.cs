@@ -102,12 +102,12 @@ namespace Tests
         private static string FindSourceFolder()
         {
             DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "002_Controls", "src")))
+            while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "bitDrive", "src")))
             {
                 dir = dir.Parent;
             }
             Assert.NotNull(dir);
-            return Path.Combine(dir.FullName, "002_Controls", "src");
+            return Path.Combine(dir.FullName, "bitDrive", "src");
         }
     }
 }
