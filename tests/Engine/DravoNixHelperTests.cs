@@ -8,8 +8,9 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The engine jobs through DravoNixHelper, on the built aw.engine.dll and the native stand-in
-    /// of aw.core.dll next to it. One class: the engine manager holds one engine for all helpers.
+    /// What the wizard and the RTA run on the engine through DravoNixHelper, on the built aw.engine.dll
+    /// and the native stand-in of aw.core.dll next to it. One class: the engine manager holds one engine
+    /// for all helpers.
     /// </summary>
     public class DravoNixHelperTests
     {
