@@ -293,14 +293,14 @@ namespace aw.engine
         char* strlval);
 
     /// <summary>
-    /// indexes points at d ints. The XY wrapper shows the pattern of copying them into a managed
-    /// array of length d before raising.
+    /// indexes points at indexCount ints. The XY wrapper shows the pattern of copying them into a managed
+    /// array of length indexCount before raising.
     /// </summary>
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public unsafe delegate void NativeParameterValueB1ChangedEventHandler(
         [MarshalAs(UnmanagedType.U1)] bool value,
         int* indexes,
-        int d);
+        int indexCount);
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public unsafe delegate void NativeParameterValueChangedEventHandler(
@@ -312,70 +312,70 @@ namespace aw.engine
     public unsafe delegate void NativeParameterValueF4ChangedEventHandler(
         float value,
         int* indexes,
-        int d);
+        int indexCount);
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public unsafe delegate void NativeParameterValueF8ChangedEventHandler(
         double value,
         int* indexes,
-        int d);
+        int indexCount);
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public unsafe delegate void NativeParameterValueI1ChangedEventHandler(
         sbyte value,
         int* indexes,
-        int d);
+        int indexCount);
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public unsafe delegate void NativeParameterValueI2ChangedEventHandler(
         short value,
         int* indexes,
-        int d);
+        int indexCount);
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public unsafe delegate void NativeParameterValueI4ChangedEventHandler(
         int value,
         int* indexes,
-        int d);
+        int indexCount);
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public unsafe delegate void NativeParameterValueI8ChangedEventHandler(
         long value,
         int* indexes,
-        int d);
+        int indexCount);
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public unsafe delegate void NativeParameterValueU1ChangedEventHandler(
         byte value,
         int* indexes,
-        int d);
+        int indexCount);
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public unsafe delegate void NativeParameterValueU2ChangedEventHandler(
         ushort value,
         int* indexes,
-        int d);
+        int indexCount);
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public unsafe delegate void NativeParameterValueU4ChangedEventHandler(
         uint value,
         int* indexes,
-        int d);
+        int indexCount);
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public unsafe delegate void NativeParameterValueU8ChangedEventHandler(
         ulong value,
         int* indexes,
-        int d);
+        int indexCount);
 
     /// <summary>
-    /// Same shape as the I4 callback: an int value with d indexes.
+    /// Same shape as the I4 callback: an int value with indexCount indexes.
     /// </summary>
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public unsafe delegate void NativeParameterValueXYChangedEventHandler(
         int value,
         int* indexes,
-        int d);
+        int indexCount);
 
     /// <summary>
     /// The counter is passed as a 64-bit value.

@@ -163,8 +163,8 @@ namespace aw.engine
         // Copies at most size values into rawdata and returns how many the parameter holds.
         public int GetValues(void* rawdata, int size) { fixed (IParameter* t = &this) return ((delegate* unmanaged[Cdecl]<IParameter*, void*, int, int>)vtbl[8])(t, rawdata, size); }
         public void SetValueChangedCallback(System.IntPtr callback) { fixed (IParameter* t = &this) ((delegate* unmanaged[Cdecl]<IParameter*, System.IntPtr, void>)vtbl[9])(t, callback); }
-        public int SetValue(void* value, int* indexes, int d) { fixed (IParameter* t = &this) return ((delegate* unmanaged[Cdecl]<IParameter*, void*, int*, int, int>)vtbl[10])(t, value, indexes, d); }
-        public int GetValue(void* value, int* indexes, int d) { fixed (IParameter* t = &this) return ((delegate* unmanaged[Cdecl]<IParameter*, void*, int*, int, int>)vtbl[11])(t, value, indexes, d); }
+        public int SetValue(void* value, int* indexes, int indexCount) { fixed (IParameter* t = &this) return ((delegate* unmanaged[Cdecl]<IParameter*, void*, int*, int, int>)vtbl[10])(t, value, indexes, indexCount); }
+        public int GetValue(void* value, int* indexes, int indexCount) { fixed (IParameter* t = &this) return ((delegate* unmanaged[Cdecl]<IParameter*, void*, int*, int, int>)vtbl[11])(t, value, indexes, indexCount); }
         public void SetValueTypedChangedCallback(System.IntPtr callback) { fixed (IParameter* t = &this) ((delegate* unmanaged[Cdecl]<IParameter*, System.IntPtr, void>)vtbl[12])(t, callback); }
     }
 

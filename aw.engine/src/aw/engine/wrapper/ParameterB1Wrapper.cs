@@ -70,12 +70,12 @@ namespace aw.engine.wrapper
 
         // Native Event: ParameterValueB1Changed
         // This function gets called from the native world
-        private void NativeParameterValueB1Changed([MarshalAs(UnmanagedType.U1)] bool value, int* indexes, int d)
+        private void NativeParameterValueB1Changed([MarshalAs(UnmanagedType.U1)] bool value, int* indexes, int indexCount)
         {
-            // Copies d indexes so handlers can keep the array after the callback returns. For
-            // example, d = 3 copies indexes[0] to indexes[2], and d = 0 gives an empty array.
-            int[] indexes1 = new int[d];
-            for (int index = 0; index < d; ++index)
+            // Copies indexCount indexes so handlers can keep the array after the callback returns. For
+            // example, indexCount = 3 copies indexes[0] to indexes[2], and indexCount = 0 gives an empty array.
+            int[] indexes1 = new int[indexCount];
+            for (int index = 0; index < indexCount; ++index)
                 indexes1[index] = indexes[index];
             this.raise_ParameterValueB1Changed(value, indexes1);
         }

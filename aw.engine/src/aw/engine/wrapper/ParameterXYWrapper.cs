@@ -76,14 +76,14 @@ namespace aw.engine.wrapper
         }
 
         /// <summary>
-        /// Copies d ints out of the native buffer so handlers never keep the native pointer. A d of
-        /// zero gives an empty array, and a negative d throws OverflowException.
+        /// Copies indexCount ints out of the native buffer so handlers never keep the native pointer. A indexCount of
+        /// zero gives an empty array, and a negative indexCount throws OverflowException.
         /// </summary>
-        private unsafe void NativeParameterValueXYChanged(int value, int* indexes, int d)
+        private unsafe void NativeParameterValueXYChanged(int value, int* indexes, int indexCount)
         {
             int index;
-            int[] array = new int[d];
-            for (index = 0; index < d; index = index + 1)
+            int[] array = new int[indexCount];
+            for (index = 0; index < indexCount; index = index + 1)
             {
                 array[index] = ((int*)indexes)[index];
             }
