@@ -122,8 +122,8 @@ namespace aw.engine.wrapper
         {
             // The values are boxed into a new array before raising, so handlers never hold the
             // native buffer.
-            string str1 = id == null ? null : new string(id);
-            this.raise_ParameterValueChanged(str1, this.ToObjects(rawdata, size));
+            string parameterId = id == null ? null : new string(id);
+            this.raise_ParameterValueChanged(parameterId, this.ToObjects(rawdata, size));
         }
 
         /// <summary>

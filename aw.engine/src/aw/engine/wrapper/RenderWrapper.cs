@@ -116,10 +116,10 @@ namespace aw.engine.wrapper
             // Each native string is copied into a managed string before raising, so handlers never
             // hold pointers into native memory. Each pointer must point to null-terminated UTF-16
             // text.
-            string str1 = new string(strcod);
-            string str2 = new string(strhval);
-            string str3 = new string(strlval);
-            this.raise_GraphNotification(str1, str2, str3);
+            string code = new string(strcod);
+            string highValue = new string(strhval);
+            string lowValue = new string(strlval);
+            this.raise_GraphNotification(code, highValue, lowValue);
         }
 
         public virtual event GraphNotificationEventHandler GraphNotification

@@ -317,25 +317,25 @@ namespace aw.engine.wrapper
         /// </summary>
         private unsafe void NativeDriverNotificationCallback(char* strcod, char* strval)
         {
-            string strcodSString, strvalSString;
+            string code, value;
             // Both native strings are copied into managed strings before any handler runs, so
             // handlers never hold the native pointers.
-            strcodSString = new String(strcod);
-            strvalSString = new String(strval);
+            code = new String(strcod);
+            value = new String(strval);
 
-            raise_DriverNotification(strcodSString, strvalSString);
+            raise_DriverNotification(code, value);
         }
 
         private unsafe void NativeGraphNotificationCallback(char* strcod, char* strhval, char* strlval)
         {
-            string strcodSString, strhvalSString, strlvalSString;
+            string code, highValue, lowValue;
             // Each of the three native strings is copied before the event is raised, so the
             // pointers only need to stay valid for this call.
-            strcodSString = new String(strcod);
-            strhvalSString = new String(strhval);
-            strlvalSString = new String(strlval);
+            code = new String(strcod);
+            highValue = new String(strhval);
+            lowValue = new String(strlval);
 
-            raise_GraphNotification(strcodSString, strhvalSString, strlvalSString);
+            raise_GraphNotification(code, highValue, lowValue);
         }
 
         public virtual event SynchEventHandler Synch
