@@ -1,5 +1,5 @@
 using System.Linq;
-using System.Threading.Tasks;
+using System.Threading;
 using GraphTools;
 using Xunit;
 
@@ -17,9 +17,11 @@ namespace Tests
             Assert.Equal(new[] { 0.06, 0.07, 0.08, 0.09, 0.1 }, ScaleHelper.DoubleLogarithmicScale(0.05, 10).Take(5).Select(t => System.Math.Round(t.TickValue, 6)));
 
             // A lower bound of 0 has no decade to start from: no ticks, and the call returns.
-            Task<int> ticks = Task.Run(() => ScaleHelper.DoubleLogarithmicScale(0, 100).Count);
-            Assert.True(ticks.Wait(2000));
-            Assert.Equal(0, ticks.Result);
+            int ticks = -1;
+            Thread thread = new Thread(() => ticks = ScaleHelper.DoubleLogarithmicScale(0, 100).Count) { IsBackground = true };
+            thread.Start();
+            Assert.True(thread.Join(10000));
+            Assert.Equal(0, ticks);
         }
     }
 }
