@@ -308,20 +308,7 @@ namespace Controls
 
                     // Sections are sent before the type command further down.
                     ParseSections4GraphicEqualizer();
-                    
-                    if (SectionChangedCommand != null)
-                    {
-                        CommandArgsInputEqualizerSection commandArgsInputEqualizerSection = new CommandArgsInputEqualizerSection()
-                        {
-                            SourceRef = SelectedInputEqualizer.SourceRef,
-                            InputChannelRef = SelectedInputEqualizer.InputChannelRef,
-                            Sections = SelectedInputEqualizer.Sections,
-                        };
-                        if (SectionChangedCommand.CanExecute(null))
-                        {
-                            SectionChangedCommand.Execute(commandArgsInputEqualizerSection);
-                        }
-                    }
+                    SendSections();
 
                 }
                 else

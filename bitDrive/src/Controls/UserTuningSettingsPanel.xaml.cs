@@ -843,19 +843,7 @@ namespace Controls
                     // so listeners receive the old and new states.
                     prevUserTuning.CopyFrom(UserTuning);
 
-
-
-                    if (SectionChangedCommand != null)
-                    {
-                        CommandArgsUserTuningSection arg = new CommandArgsUserTuningSection()
-                        {
-                            Sections = UserTuning.Sections
-                        };
-                        if (SectionChangedCommand.CanExecute(null))
-                        {
-                            SectionChangedCommand.Execute(arg);
-                        }
-                    }
+                    SendSections();
                 }
                 else
                 {
