@@ -59,6 +59,7 @@ namespace Tests
             Assert.Equal(0, link.OpenDevice(OfflineDevice.ModelPath));
             using (LinkProtocol protocol = new LinkProtocol(link))
             {
+                link.Protocol = protocol;
                 DownloadFromDevice download = new DownloadFromDevice(new DeviceInfo(OfflineDevice.ModelPath), protocol, null);
                 Assert.True(download.RunAndWait(60000));
                 link.CloseDevice();
@@ -81,6 +82,11 @@ namespace Tests
 
             public PartMissing(LinkProtocol.Opcode missing) { this.missing = missing; }
 
+            /// <summary>
+            /// The protocol on this link, which frames the answer.
+            /// </summary>
+            public LinkProtocol Protocol { get; set; }
+
             public override event DeviceLinkEventHandler DeviceLinkEvent { add { device.DeviceLinkEvent += value; } remove { device.DeviceLinkEvent -= value; } }
             public override bool IsOpen => device.IsOpen;
             public override string Address => device.Address;
@@ -93,11 +99,7 @@ namespace Tests
             {
                 if ((LinkProtocol.Opcode)((outData[0] << 8) + outData[1]) != missing)
                     return device.SendAndReceive(outData, out inData, timeoutInMs);
-                // The answer's opcode, a payload of one byte, NOT_AVAILABLE_FEATURE, and the 16-bit sum.
-                inData = new byte[] { outData[0], (byte)(outData[1] + 1), 0, 1, (byte)LinkProtocol.ResponseCode.NOT_AVAILABLE_FEATURE, 0, 0 };
-                int sum = inData.Take(5).Sum(b => b);
-                inData[5] = (byte)(sum >> 8);
-                inData[6] = (byte)sum;
+                inData = Protocol.GetOutData(missing + 1, new[] { (byte)LinkProtocol.ResponseCode.NOT_AVAILABLE_FEATURE });
                 return 0;
             }
         }
