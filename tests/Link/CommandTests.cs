@@ -1,3 +1,4 @@
+using System.Threading;
 using DataInterfaces;
 using DataModels;
 using Link;
@@ -73,6 +74,58 @@ namespace Tests
                 LinkProtocol protocol = device.Protocol;
                 Assert.Equal((int)LinkProtocol.ResponseCode.OUT_OF_BOUNDS, protocol.GetSource(3, out _, out _, out _, out _));
                 Assert.Equal((int)LinkProtocol.ERR_CODE.NO_DEVICE, protocol.GetAudioDevice(out _, out _, out _, out _, out _));
+            }
+        }
+
+        /// <summary>
+        /// The protocol closes while one request is on the link and another waits in the queue:
+        /// the waiting one returns its error instead of waiting for ever.
+        /// </summary>
+        [Fact]
+        public void RequestStillQueuedWhenTheProtocolClosesReturnsItsError()
+        {
+            HeldLink link = new HeldLink();
+            LinkProtocol protocol = new LinkProtocol(link);
+            int second = 0;
+            new Thread(() => protocol.GetLevel(1, 1, out _)) { IsBackground = true }.Start();
+            Assert.True(link.Entered.WaitOne(10000));
+            Thread waiting = new Thread(() => second = protocol.GetLevel(1, 2, out _)) { IsBackground = true };
+            waiting.Start();
+            while (protocol.GetQueueFillPercentage() == 0)
+                Thread.Sleep(10);
+
+            Thread closing = new Thread(protocol.Dispose) { IsBackground = true };
+            closing.Start();
+            while ((closing.ThreadState & ThreadState.WaitSleepJoin) == 0)
+                Thread.Sleep(10);
+            link.Release.Set();
+
+            Assert.True(waiting.Join(10000));
+            Assert.Equal(-3, second);
+        }
+
+        /// <summary>
+        /// A link that holds each request until released, then reports it failed.
+        /// </summary>
+        sealed class HeldLink : DeviceLink
+        {
+            public readonly ManualResetEvent Entered = new ManualResetEvent(false);
+            public readonly ManualResetEvent Release = new ManualResetEvent(false);
+
+            public override event DeviceLinkEventHandler DeviceLinkEvent { add { } remove { } }
+            public override bool IsOpen => true;
+            public override string Address => string.Empty;
+            public override int OpenDevice(string address) => 0;
+            public override int OpenDevice(string address, string deviceUID) => 0;
+            public override int CloseDevice() => 0;
+            public override int Send(byte[] outData, int timeoutInMs) => 0;
+
+            public override int SendAndReceive(byte[] outData, out byte[] inData, int timeoutInMs)
+            {
+                Entered.Set();
+                Release.WaitOne();
+                inData = null;
+                return -1;
             }
         }
     }

@@ -63,7 +63,8 @@ namespace Link
 
         /// <summary>
         /// WaitAny reports the lowest signalled index, so a close request (index 0) wins over
-        /// pending messages, which stay queued and unsent.
+        /// pending messages, which stay unsent. Their error signal is set, so no caller of a
+        /// request waits for an answer that will not come.
         /// </summary>
         private void QueueManagerWorker(object obj)
         {
@@ -112,6 +113,10 @@ namespace Link
                     System.Threading.Monitor.Exit(queue);
 
                 }
+            }
+            while (queue.TryDequeue(out QueueData unsent))
+            {
+                unsent.InDataError.Set();
             }
             System.Console.WriteLine("QueueManagerWorker finished");
         }
