@@ -87,8 +87,8 @@ namespace Controls
         static void OnLevelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             OutputReducedCluster control = d as OutputReducedCluster;
-            // Keeps the raw byte level as the undo baseline for volume edits. Volume edits do not
-            // update it.
+            // Keeps the raw byte level as the undo baseline for volume edits. Each volume edit
+            // moves it on to the level it sets.
             control.prevLevel = ((ILevel)e.NewValue).Level;
         }
 
@@ -435,6 +435,7 @@ namespace Controls
             CLevel prevLevel = new CLevel(CurrentMemory, OutputChannel.Key, this.prevLevel);
 
             this.DataChanged?.Invoke(this, new DataChangedEventArgs(prevLevel, curentLevel));
+            this.prevLevel = curentLevel.Level;
 
             if (VolumeChangedCommand != null)
             {
