@@ -688,12 +688,16 @@ namespace bitComposer
 
             if (ShowOpenFileDialog(out string fileName) == System.Windows.Forms.DialogResult.OK)
             {
-                // The name is assigned before opening, so it stays set even when
-                // OpenDeviceConfiguration returns nonzero.
+                // The name is assigned before opening, so the open steps see the new file. A file
+                // that fails to open gives the name back, so Save does not write over that file.
+                string previousFileName = fileNameDeviceConfiguration;
                 fileNameDeviceConfiguration = fileName;
 
                 if (OpenDeviceConfiguration(fileName) != 0)
+                {
+                    fileNameDeviceConfiguration = previousFileName;
                     return;
+                }
 
                 UpdateTitle();
             }
