@@ -384,7 +384,9 @@ namespace bitComposer
                 bool beforeIsUnitOfMeaseureInInch = cultureManager.IsUnitOfMeaseureInInch;
                 bool beforeAutoSnapshot = settingsManager.AutoSnapshot;
 
-                if (deviceConfiguration.Device.SamplingFrequency != beforeSamplingFrequency)
+                // The frequency chosen in the panel is compared, since ApplyChanges has not yet
+                // written it to the device.
+                if (settingsPanel.PART_SamplingFrequencySelection.SelectedItem is Controls.SamplingFrequencyItem selected && selected.ItemValue != beforeSamplingFrequency)
                 {
                     if (DialogMessageBox.Show(CultureManager.GetString(cultureManager.LanguagePack, "1.2.5"), CultureManager.GetString(cultureManager.LanguagePack, "1.2.0"), CultureManager.GetButtonsString(cultureManager.LanguagePack), DialogBase.DialogBaseVisibleButtons.YesNo, DialogBase.DialogBaseButtonsPosition.Center, this) == DialogBase.DialogBaseResult.No)
                     {
