@@ -518,6 +518,7 @@ namespace Controls.Wizard.CompleteSetup
                             }
                         }
 
+                        bool stopRun = false;
                         if ((0x00 <= max1) && (max1 <= 0xFF))
                         {
                             if (max1 == 0x00)
@@ -542,10 +543,11 @@ namespace Controls.Wizard.CompleteSetup
                                     SetCursorArrow();
                                     DialogBase.DialogBaseResult result = DialogMessageBox.Show(string.Format(Culture.CultureManager.GetString(LanguagePack, "4.4"), Sources[sourceIndex].InputChannels[i].Tag), Culture.CultureManager.GetString(LanguagePack, "80.0"), Culture.CultureManager.GetButtonsString(LanguagePack), DialogBase.DialogBaseVisibleButtons.YesNo, DialogBase.DialogBaseButtonsPosition.Center, Window.GetWindow(this));
                                     // Any answer other than Yes stops measuring the rest of the
-                                    // channels. Yes moves on to the next channel.
+                                    // channels once this channel's handler is reattached. Yes
+                                    // moves on to the next channel.
                                     if (result != DialogBase.DialogBaseResult.Yes)
                                     {
-                                        break;
+                                        stopRun = true;
                                     }
                                     SetCursorWait();
                                 }
@@ -570,12 +572,12 @@ namespace Controls.Wizard.CompleteSetup
                                     DialogBase.DialogBaseResult result = DialogMessageBox.Show(string.Format(Culture.CultureManager.GetString(LanguagePack, "4.3"), Sources[sourceIndex].InputChannels[i].Tag), Culture.CultureManager.GetString(LanguagePack, "80.0"), Culture.CultureManager.GetButtonsString(LanguagePack), DialogBase.DialogBaseVisibleButtons.YesNo, DialogBase.DialogBaseButtonsPosition.Center, Window.GetWindow(this));
                                     if (result != DialogBase.DialogBaseResult.Yes)
                                     {
-                                        break;
+                                        stopRun = true;
                                     }
                                     SetCursorWait();
                                 }
                             }
-                            else if ((max1 >= 0x01) && (max1 <= Sources[sourceIndex].InputChannels[i].SensitivityScale.Length))
+                            else if ((max1 >= 0x01) && (max1 <= Sources[sourceIndex].InputChannels[i].SensitivityScale?.Length))
                             {
                                 Sources[sourceIndex].InputChannels[i].Sensitivity = (byte)(max1 - 1);
                                 AutoSensitivityAlgoExecuted[sourceIndex][i] = true;
@@ -602,7 +604,7 @@ namespace Controls.Wizard.CompleteSetup
                                     DialogBase.DialogBaseResult result = DialogMessageBox.Show(string.Format(Culture.CultureManager.GetString(LanguagePack, "4.6"), Sources[sourceIndex].InputChannels[i].Tag), Culture.CultureManager.GetString(LanguagePack, "80.0"), Culture.CultureManager.GetButtonsString(LanguagePack), DialogBase.DialogBaseVisibleButtons.YesNo, DialogBase.DialogBaseButtonsPosition.Center, Window.GetWindow(this));
                                     if (result != DialogBase.DialogBaseResult.Yes)
                                     {
-                                        break;
+                                        stopRun = true;
                                     }
                                     SetCursorWait();
                                 }
@@ -613,7 +615,7 @@ namespace Controls.Wizard.CompleteSetup
                                 // This only selects an entry that exists in the channel's
                                 // collection, so an out-of-range Sensitivity leaves the combo box
                                 // selection unchanged.
-                                if ((SensitivitiesCollections != null) && (Sources[sourceIndex].InputChannels[i].Sensitivity < SensitivitiesCollections[i].Count))
+                                if ((SensitivitiesCollections != null) && (Sources[sourceIndex].InputChannels[i].Sensitivity < SensitivitiesCollections[i]?.Count))
                                 {
                                     inputSensitivityComboBox.SelectedValue = Sources[sourceIndex].InputChannels[i].Sensitivity;
                                 }
@@ -624,6 +626,8 @@ namespace Controls.Wizard.CompleteSetup
                         {
                             inputSensitivityComboBox.SelectionChanged += InputSensitivityComboBox_SelectionChanged;
                         }
+                        if (stopRun)
+                            break;
                     }
                     if (terminateAutoSensMre)
                         break;
