@@ -631,14 +631,18 @@ namespace Controls
         private void DrawControl()
         {
             // Hidden rather than Collapsed, so the panel keeps its layout space while no channel
-            // or delay is set.
-            if (this.OutputChannel == null || this.Delay == null)
+            // or delay is set. Before the template is applied there is no panel yet, and
+            // OnApplyTemplate draws again.
+            if (this.PART_ContentPanel != null)
             {
-                this.PART_ContentPanel.Visibility = Visibility.Hidden;
-            }
-            else
-            {
-                this.PART_ContentPanel.Visibility = Visibility.Visible;
+                if (this.OutputChannel == null || this.Delay == null)
+                {
+                    this.PART_ContentPanel.Visibility = Visibility.Hidden;
+                }
+                else
+                {
+                    this.PART_ContentPanel.Visibility = Visibility.Visible;
+                }
             }
 
             SetCorrectionTextLimit();
@@ -724,13 +728,14 @@ namespace Controls
 
             if (this.PART_CorrectionText != null)
             {
-                // Same flag use as in UpdateTimeText, and the flag is cleared here unconditionally
-                // as well.
+                // Same flag use as in UpdateTimeText, but a flag the caller had already set stays
+                // set, as OnTimeTextValueChanged still needs it after this call.
+                bool wasDataUpdating = this.isDataUpdating;
                 this.isDataUpdating = true;
 
                 this.PART_CorrectionText.Value = Math.Round(this.Delay.DelayCorrection / DataModels.CDevice.GetSamplingFrequencyHz(this.SamplingFrequency) * 1000.0f, this.PART_CorrectionText.DecimalPlaces);
 
-                this.isDataUpdating = false;
+                this.isDataUpdating = wasDataUpdating;
             }
         }
 
