@@ -157,7 +157,7 @@ namespace bitComposer
                 if (dravoNixHelper.FrameworkState == FrameworkStates.BLANK && InitializeAudioEngine(audioAndGraphSettingsManager.AudioSettings.Source, audioAndGraphSettingsManager.AcousticGraphSettings.RtaBands, audioAndGraphSettingsManager.AcousticGraphSettings.RtaAverage) == 0)
                 {
                     // These stay disabled while the RTA runs. They are re-enabled only in the
-                    // Unchecked handler's PLAYING branch.
+                    // Unchecked handler's teardown.
                     AudioSettingsButton.IsEnabled = false;
                     MonitorToggleButton.IsEnabled = false;
 
@@ -182,9 +182,9 @@ namespace bitComposer
                     // @-110.3.R01 TK16
                     DialogMessageBox.Show(CultureManager.GetString(cultureManager.LanguagePack, "11.0.2.2"), CultureManager.GetString(cultureManager.LanguagePack, "11.0.2.1"), CultureManager.GetButtonsString(cultureManager.LanguagePack), DialogBase.DialogBaseVisibleButtons.Ok, DialogBase.DialogBaseButtonsPosition.Center, Window.GetWindow(this));
                     e.Handled = false;
-                    // Unchecking raises the Unchecked handler. It clears the reference curve but
-                    // tears down only when the engine is PLAYING, so a refused start leaves the
-                    // panel and plots as they are.
+                    // Unchecking raises the Unchecked handler. It clears the reference curve and
+                    // tears down an engine an earlier run left READY or PLAYING. After a failed
+                    // init the engine is BLANK, and nothing else changes.
                     RtaToggleButton.IsChecked = false;
                 }
             }
@@ -206,8 +206,9 @@ namespace bitComposer
                 referenceCurvePlot.Visibility = System.Windows.Visibility.Hidden;
                 // Teardown runs in this order: stop the engine, remove the plots and null their
                 // fields, drop the parameter controls, then release the engine for the current
-                // source.
-                if (dravoNixHelper.FrameworkState == FrameworkStates.PLAYING)
+                // source. An engine left READY, because it did not start, is torn down the same
+                // way; Stop refuses it and changes nothing.
+                if (dravoNixHelper.FrameworkState >= FrameworkStates.READY)
                 {
                     dravoNixHelper.Stop();
 
