@@ -132,15 +132,18 @@ namespace Controls
         {
             base.OnApplyTemplate();
 
-            DataContext = "{Binding RelativeSource={RelativeSource Self}}";
+            DataContext = this;
 
             // The buttons are looked up first because SetStrings, run at the end of SetupLayout,
             // sets the mode button tooltip.
             SetupPanelLayout();
             SetupLayout();
             // Both events are static, so a selection in any OutputPanel and a listener move on any
-            // SoundSystemVehicle reach this panel.
+            // SoundSystemVehicle reach this panel. The template is applied again on each design
+            // mode switch, so the handlers are first removed and stay subscribed once.
+            OutputPanel.OutputPanelSelectedOutputChannelChanged -= OutputPanel_SelectedOutputChannelChanged;
             OutputPanel.OutputPanelSelectedOutputChannelChanged += OutputPanel_SelectedOutputChannelChanged;
+            SoundSystemVehicle.ListenerPositionChanged -= SoundSystemVehicle_ListenerPositionChanged;
             SoundSystemVehicle.ListenerPositionChanged += new SoundSystemVehicle.SelectedListenerPositionEventHandler(SoundSystemVehicle_ListenerPositionChanged);
         }
 
