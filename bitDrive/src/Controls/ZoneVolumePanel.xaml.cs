@@ -391,10 +391,13 @@ namespace Controls
             // 1 when checked and 0 otherwise.
             for (int i = 0; i < Zone.ZoneOutputChannelRefs.Count; i++)
             {
+                // The old value is a copy taken before the change, since both refs name the same
+                // channel object.
+                IData prevOutputChannel = OutputChannels.First(x => x.Key == prevZone.ZoneOutputChannelRefs[i]).Clone();
                 OutputChannels.First(x => x.Key == Zone.ZoneOutputChannelRefs[i]).Mute = (byte)(PART_Mute.IsChecked == true ? 1 : 0);
                 // Index i is also read from prevZone's refs, so both lists must be the same length
                 // and in the same order.
-                DataChanged?.Invoke(this, new DataChangedEventArgs(OutputChannels.First(x => x.Key == prevZone.ZoneOutputChannelRefs[i]), OutputChannels.First(x => x.Key == Zone.ZoneOutputChannelRefs[i])));
+                DataChanged?.Invoke(this, new DataChangedEventArgs(prevOutputChannel, OutputChannels.First(x => x.Key == Zone.ZoneOutputChannelRefs[i])));
                 OutputChannels.First(x => x.Key == prevZone.ZoneOutputChannelRefs[i]).Mute = OutputChannels.First(x => x.Key == Zone.ZoneOutputChannelRefs[i]).Mute;
                 if (MuteChangedCommand != null)
                 {
@@ -436,8 +439,9 @@ namespace Controls
 
             for (int i = 0; i < Zone.ZoneOutputChannelRefs.Count; i++)
             {
+                IData prevOutputChannel = OutputChannels.First(x => x.Key == prevZone.ZoneOutputChannelRefs[i]).Clone();
                 OutputChannels.First(x => x.Key == Zone.ZoneOutputChannelRefs[i]).Solo = (byte)(PART_Solo.IsChecked == true ? 1 : 0);
-                DataChanged?.Invoke(this, new DataChangedEventArgs(OutputChannels.First(x => x.Key == prevZone.ZoneOutputChannelRefs[i]), OutputChannels.First(x => x.Key == Zone.ZoneOutputChannelRefs[i])));
+                DataChanged?.Invoke(this, new DataChangedEventArgs(prevOutputChannel, OutputChannels.First(x => x.Key == Zone.ZoneOutputChannelRefs[i])));
                 OutputChannels.First(x => x.Key == prevZone.ZoneOutputChannelRefs[i]).Solo = OutputChannels.First(x => x.Key == Zone.ZoneOutputChannelRefs[i]).Solo;
                 if (SoloChangedCommand != null)
                 {
