@@ -37,6 +37,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ScaleModeSetAfterBuildingMapsInTheNewMode()
+        {
+            CoordinateTransform transform = CoordinateTransform.FromRects(new DataRect(20, -100, 19980, 200), Canvas, ScaleModes.LogX);
+
+            transform.ScaleMode = ScaleModes.Linear;
+
+            AssertPoint(new Point(300, 200), transform.DataToScreen(new Point(10010, 0)));
+        }
+
+        [Fact]
         public void LogModeCannotPlaceZeroOrNegativeValues()
         {
             CoordinateTransform transform = CoordinateTransform.FromRects(new DataRect(20, -24, 19980, 48), Canvas, ScaleModes.LogX);

@@ -16,10 +16,10 @@ namespace GraphTools
     public sealed class CoordinateTransform
     {
         /// <summary>
-        /// These ratios are fixed for the mode given at construction. In log modes they count
-        /// pixels per decade: XMin 20, XMax 20000 and width 600 give 3 decades, 200 pixels each.
+        /// These ratios follow the scale mode. In log modes they count pixels per decade: XMin 20,
+        /// XMax 20000 and width 600 give 3 decades, 200 pixels each.
         /// </summary>
-        private readonly double rxToScreen, ryToScreen, rxToData, ryToData;
+        private double rxToScreen, ryToScreen, rxToData, ryToData;
         private ScaleModes scaleMode;
         private DataRect visibleRect;
         private Rect screenRect;
@@ -30,9 +30,16 @@ namespace GraphTools
         public ScaleModes ScaleMode
         {
             get { return scaleMode; }
-            // Setting the mode does not recompute the readonly ratios, so switching mode after
-            // construction keeps the old mode's scaling.
-            set { scaleMode = value; }
+            // The ratios are taken from a transform built for the new mode.
+            set
+            {
+                CoordinateTransform transform = new CoordinateTransform(visibleRect, screenRect, value);
+                scaleMode = value;
+                rxToScreen = transform.rxToScreen;
+                ryToScreen = transform.ryToScreen;
+                rxToData = transform.rxToData;
+                ryToData = transform.ryToData;
+            }
         }
         /// <summary>
         /// Readonly data rectangle, referred to the left bottom.
