@@ -77,5 +77,23 @@ namespace Tests
             CSource twoInputs = loaded.Sources.First(s => s.InputChannels.Length == 2);
             Assert.Equal(new[] { "Opt L", "Opt R" }, twoInputs.InputChannels.Select(c => c.Tag));
         }
+
+        /// <summary>
+        /// A saved crossover that lacks an attribute reads back flat, and the rest of the file still loads.
+        /// </summary>
+        [Fact]
+        public void CrossoverWithAMissingAttributeReadsBackFlat()
+        {
+            DeviceConfiguration model;
+            Assert.True(DeviceConfiguration.LoadFromFile(out model, ModelPath));
+            XmlDocument document = new XmlDocument();
+            document.LoadXml(Xml(model));
+            ((XmlElement)document.GetElementsByTagName("Crossover")[0]).RemoveAttribute("Type");
+
+            DeviceConfiguration loaded = new DeviceConfiguration(document);
+
+            Assert.Equal((byte)CCrossover.CrossoverTypes.Flat, loaded.Crossovers[0, 0].Type);
+            Assert.Equal(model.Crossovers[0, 1].HighPassFrequency, loaded.Crossovers[0, 1].HighPassFrequency);
+        }
     }
 }

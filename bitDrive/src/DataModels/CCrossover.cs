@@ -1753,6 +1753,10 @@ namespace DataModels
 				}
 				catch
 				{
+					// Section arrays the node did not get to are left empty, so SetFlat finds
+					// arrays to walk.
+					HighPassSections = HighPassSections ?? new Biquad[] { };
+					LowPassSections = LowPassSections ?? new Biquad[] { };
 					SetFlat();
 				}
 			}
