@@ -366,6 +366,10 @@ namespace Controls
 
         private void Items_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            // Before the template is applied there are no areas to lay the tiles out in, and
+            // OnApplyTemplate lays them out then.
+            if (VisualChildrenCount == 0)
+                return;
             SetupLayout();
         }
 
