@@ -49,9 +49,10 @@ namespace Controls
         private static void OnSamplingFrequencyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             DelayPanel delayPanel = d as DelayPanel;
-            // A new rate changes both the step size and the milliseconds shown for unchanged
-            // sample counts, so all three are refreshed.
+            // A new rate changes the step size, the correction limits and the milliseconds shown
+            // for unchanged sample counts, so all are refreshed, the limits before the values.
             delayPanel.SetTimeTextCorrectionTextStep();
+            delayPanel.SetCorrectionTextLimit();
             delayPanel.UpdateTimeText();
             delayPanel.UpdateCorrectionText();
         }
