@@ -20,6 +20,17 @@ namespace Tests
             return document.OuterXml;
         }
 
+        /// <summary>
+        /// The shipped model, and its XML as a saved file holds it.
+        /// </summary>
+        static XmlDocument SavedModel(out DeviceConfiguration model)
+        {
+            Assert.True(DeviceConfiguration.LoadFromFile(out model, ModelPath));
+            XmlDocument document = new XmlDocument();
+            document.LoadXml(Xml(model));
+            return document;
+        }
+
         [Fact]
         public void DeviceModelsReadBackFromTheirXmlAsTheyWere()
         {
@@ -61,10 +72,7 @@ namespace Tests
         [Fact]
         public void InputsWithoutSensitivityScaleSetToDefault()
         {
-            DeviceConfiguration model;
-            Assert.True(DeviceConfiguration.LoadFromFile(out model, ModelPath));
-            XmlDocument document = new XmlDocument();
-            document.LoadXml(Xml(model));
+            XmlDocument document = SavedModel(out _);
             foreach (XmlElement input in document.GetElementsByTagName("InputChannel"))
             {
                 input.SetAttribute("SensitivityScale", "");
@@ -84,10 +92,7 @@ namespace Tests
         [Fact]
         public void CrossoverWithAMissingAttributeReadsBackFlat()
         {
-            DeviceConfiguration model;
-            Assert.True(DeviceConfiguration.LoadFromFile(out model, ModelPath));
-            XmlDocument document = new XmlDocument();
-            document.LoadXml(Xml(model));
+            XmlDocument document = SavedModel(out DeviceConfiguration model);
             ((XmlElement)document.GetElementsByTagName("Crossover")[0]).RemoveAttribute("Type");
 
             DeviceConfiguration loaded = new DeviceConfiguration(document);
