@@ -185,9 +185,9 @@ namespace Controls
         #region internal functions
 
         /// <summary>
-        /// A section is usable only if it is Bypass, or has a nonzero Q and a frequency within
-        /// MIN_FREQUENCY..MAX_FREQUENCY inclusive. Sections that fail are neither synthesized,
-        /// reported nor sent.
+        /// A section is usable only if it is Bypass, or has a nonzero Q (HighPass, whose Q is 0,
+        /// excepted) and a frequency within MIN_FREQUENCY..MAX_FREQUENCY inclusive. Sections that
+        /// fail are neither synthesized, reported nor sent.
         /// </summary>
         private bool IsConsistentData(BiquadSection section)
         {
@@ -197,7 +197,7 @@ namespace Controls
             }
             if (section.Type != BiquadType.Bypass)
             {
-                if (section.Q == 0.0f)
+                if (section.Q == 0.0f && section.Type != BiquadType.HighPass)
                 {
                     return false;
                 }
