@@ -101,24 +101,11 @@ namespace Controls
         public CDelay Delay
         {
             get => (CDelay)GetValue(DelayProperty);
-            // Moves the PropertyChanged subscription from the old model to the new one. Only this
-            // wrapper does that: WPF bindings and direct SetValue calls bypass it and leave the
-            // model unsubscribed.
             set
             {
                 isDataUpdating = true;
 
-                if (this.Delay != null)
-                {
-                    this.Delay.PropertyChanged -= this.OnDataModePropertyChanged;
-                }
-
                 SetValue(DelayProperty, value);
-
-                if (this.Delay != null)
-                {
-                    this.Delay.PropertyChanged += this.OnDataModePropertyChanged;
-                }
 
                 isDataUpdating = false;
             }
@@ -127,6 +114,18 @@ namespace Controls
         private static void OnDelayChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             DelayPanel delayPanel = d as DelayPanel;
+
+            // Moves the PropertyChanged subscription from the old model to the new one, here
+            // rather than in the wrapper, so WPF bindings and direct SetValue calls get it too.
+            if (e.OldValue != null)
+            {
+                ((CDelay)e.OldValue).PropertyChanged -= delayPanel.OnDataModePropertyChanged;
+            }
+
+            if (e.NewValue != null)
+            {
+                ((CDelay)e.NewValue).PropertyChanged += delayPanel.OnDataModePropertyChanged;
+            }
 
             if (delayPanel.Delay != null)
             {
@@ -163,23 +162,11 @@ namespace Controls
         public COutputChannel OutputChannel
         {
             get => (COutputChannel)GetValue(OutputChannelProperty);
-            // Same subscription move as Delay, with the same caveat for bindings and direct
-            // SetValue calls.
             set
             {
                 isDataUpdating = true;
 
-                if (this.OutputChannel != null)
-                {
-                    this.OutputChannel.PropertyChanged -= this.OnDataModePropertyChanged;
-                }
-
                 SetValue(OutputChannelProperty, value);
-
-                if (this.OutputChannel != null)
-                {
-                    this.OutputChannel.PropertyChanged += this.OnDataModePropertyChanged;
-                }
 
                 isDataUpdating = false;
             }
@@ -188,6 +175,17 @@ namespace Controls
         private static void OnOutputChannelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             DelayPanel delayPanel = d as DelayPanel;
+
+            // Same subscription move as Delay, for bindings and direct SetValue calls as well.
+            if (e.OldValue != null)
+            {
+                ((COutputChannel)e.OldValue).PropertyChanged -= delayPanel.OnDataModePropertyChanged;
+            }
+
+            if (e.NewValue != null)
+            {
+                ((COutputChannel)e.NewValue).PropertyChanged += delayPanel.OnDataModePropertyChanged;
+            }
             delayPanel.DrawControl();
             delayPanel.UpdateTimeText();
             delayPanel.UpdateCorrectionText();
